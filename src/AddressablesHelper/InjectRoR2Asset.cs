@@ -1,0 +1,52 @@
+using System;
+using RoR2;
+using RoR2.ContentManagement;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace AddressablesHelper
+{
+    /// <summary>
+    /// ExecuteAlways makes this work in edit mode too. It instantiates the addressable prefab named
+    /// by Key as a child, for previewing scenes.
+    /// </summary>
+    [ExecuteAlways]
+    public class InjectRoR2Asset : MonoBehaviour
+    {
+        public string Key;
+
+        private GameObject instance;
+
+        private void OnEnable()
+        {
+            this.Refresh();
+        }
+
+        private void OnDisable()
+        {
+            if (this.instance)
+            {
+                // DestroyImmediate is needed because Destroy is not allowed in edit mode.
+                UnityEngine.Object.DestroyImmediate(this.instance);
+            }
+        }
+
+        private void OnValidate()
+        {
+            this.Refresh();
+        }
+
+        /// <summary>
+        /// The previous copy is removed first so OnEnable and OnValidate don't stack copies.
+        /// WaitForCompletion blocks until the asset loads.
+        /// </summary>
+        private void Refresh()
+        {
+            if (this.instance)
+            {
+                UnityEngine.Object.DestroyImmediate(this.instance);
+            }
+            this.instance = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>(this.Key).WaitForCompletion(), base.gameObject.transform);
+        }
+    }
+}

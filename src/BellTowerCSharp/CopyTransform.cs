@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace BellTowerCSharp {
+public class CopyTransform : MonoBehaviour
+{
+	public GameObject target;
+
+	/// <summary>
+	/// Copies the target's position and rotation each frame. If the target is destroyed, it stays
+	/// at the last pose.
+	/// </summary>
+	private void Update()
+	{
+		if ((bool)target)
+		{
+			base.transform.position = this.target.transform.position;
+			base.transform.rotation = this.target.transform.rotation;
+		}
+	}
+}
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Linq;
+using RoR2;
+using RoR2.ExpansionManagement;
+using UnityEngine;
+
+namespace PriraTix
+{
+    [CreateAssetMenu(menuName = "SyneRel/DCCS/FamilyDCCS/FamilyDCCSPool", order = 0)]
+    public class FamilyDCCSPool : DccsPool
+    {
+        public DirectorCardCategorySelection blankDCCS;
+        public FamilyCategorySelectionBuilder DCCSBuilder;
+
+        /// <summary>
+        /// Merges every qualifying pool entry into DCCSBuilder and returns it as the only choice,
+        /// with weight 1.
+        /// </summary>
+        public WeightedSelection<DirectorCardCategorySelection> GenerateWeightedSelection()
+        {
+            // Entries are merged into a copy, so the blank asset itself stays unchanged.
+            DirectorCardCategorySelection newDCCS = UnityEngine.Object.Instantiate<DirectorCardCategorySelection>(blankDCCS);
+            for (int i = 0; i < this.poolCategories.Length; i++)
+            {
+                DccsPool.Category category = this.poolCategories[i];
+                foreach (DccsPool.PoolEntry poolEntry in category.alwaysIncluded)
+                {
+                    // Entries that point at blankDCCS are skipped, which keeps the blank from
+                    // being merged into its own copy.
+                    if (poolEntry.dccs != blankDCCS)
+                    {
+                        CombineDCCSs(ref newDCCS, poolEntry.dccs);
+                    }
+                }
+                bool flag = false;
+                foreach (DccsPool.ConditionalPoolEntry conditionalPoolEntry in category.includedIfConditionsMet)
+                {
+                    if (conditionalPoolEntry.dccs.IsAvailable() && AreConditionsMet(conditionalPoolEntry))
+                    {
+                        if (conditionalPoolEntry.dccs != blankDCCS)
+                        {
+                            CombineDCCSs(ref newDCCS, conditionalPoolEntry.dccs);
+                        }
+                        // The flag is set even for a blank entry, so a qualifying blank still
+                        // suppresses the fallback entries.
+                        flag = true;
+                    }
+                }
+                // Fallback entries are used only when no conditional entry qualified.
+                if (!flag)
+                {
+                    foreach (DccsPool.PoolEntry poolEntry2 in category.includedIfNoConditionsMet)
+                    {
+                        CombineDCCSs(ref newDCCS, poolEntry2.dccs);
+                    }
+                }
+            }
+            // Merges into the DCCSBuilder asset itself, so its categories keep growing with each
+            // call.
+            this.CombineDCCSs(ref DCCSBuilder, newDCCS);
+            WeightedSelection<DirectorCardCategorySelection> weightedSelection = new WeightedSelection<DirectorCardCategorySelection>(1);
+            weightedSelection.AddChoice(DCCSBuilder, 1f);
+            return weightedSelection;
+        }
+
+        /// <summary>
+        /// Joins cards into the first category with a matching name. Missing names become new
+        /// categories with the source's selection weight.
+        /// </summary>
+        public void CombineDCCSs(ref DirectorCardCategorySelection dccsA, DirectorCardCategorySelection dccsB)
+        {
+            foreach (DirectorCardCategorySelection.Category category in dccsB.categories)
+            {
+                bool flag = false;
+                for (int i = 0; i < dccsA.categories.Length; i++)
+                {
+                    if (dccsA.categories[i].name == category.name)
+                    {
+                        dccsA.categories[i].cards = HG.ArrayUtils.Join(dccsA.categories[i].cards, category.cards);
+                        flag = true;
+                        break;
+                    }
+                }
+                if (!flag)
+                {
+                    // AddCategory returns the new category's index, and its cards are then filled
+                    // from the source.
+                    int num = dccsA.AddCategory(category.name, category.selectionWeight);
+                    dccsA.categories[num].cards = HG.ArrayUtils.Join(dccsA.categories[num].cards, category.cards);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same merge as above, typed for the builder so DCCSBuilder can be passed by ref.
+        /// </summary>
+        public void CombineDCCSs(ref FamilyCategorySelectionBuilder dccsA, DirectorCardCategorySelection dccsB)
+        {
+            foreach (DirectorCardCategorySelection.Category category in dccsB.categories)
+            {
+                bool flag = false;
+                for (int i = 0; i < dccsA.categories.Length; i++)
+                {
+                    if (dccsA.categories[i].name == category.name)
+                    {
+                        dccsA.categories[i].cards = HG.ArrayUtils.Join(dccsA.categories[i].cards, category.cards);
+                        flag = true;
+                        break;
+                    }
+                }
+                if (!flag)
+                {
+                    int num = dccsA.AddCategory(category.name, category.selectionWeight);
+                    dccsA.categories[num].cards = HG.ArrayUtils.Join(dccsA.categories[num].cards, category.cards);
+                }
+            }
+        }
+    }
+}

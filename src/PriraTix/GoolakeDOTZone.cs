@@ -1,0 +1,20 @@
+using UnityEngine;
+using RoR2;
+
+namespace PriraTix
+{
+	public class GoolakeDOTZone : MonoBehaviour
+	{
+		private void OnTriggerStay(Collider other)
+		{
+			CharacterBody component = other.GetComponent<CharacterBody>();
+			if ((bool)component)
+			{
+				// Refreshed on every physics step while inside, with a 1-second duration, so the
+				// slow lasts about a second after leaving. Only colliders on the same object as
+				// the CharacterBody are affected.
+				component.AddTimedBuff(RoR2Content.Buffs.ClayGoo, 1f);
+			}
+		}
+	}
+}

@@ -1,0 +1,140 @@
+using System;
+using BTEntityStates.BellTower;
+using RoR2;
+using RoR2.EntityLogic;
+using UnityEngine;
+using UnityEngine.Networking;
+using VF2.ForgottenAbandonedItems;
+
+namespace PriraTix
+{
+	/// <summary>
+	/// Handlers here are called by name from animation events, so renaming a method silently breaks
+	/// the clips that call it.
+	/// </summary>
+	public class VF2AnimationEvents : MonoBehaviour
+	{
+		public void BellTowerSpawnEffectEnable(AnimationEvent animationEvent)
+		{
+			ChildLocator component = base.GetComponent<ChildLocator>();
+			if (component)
+			{
+				Transform transform = component.FindChild("SpawnDust");
+				if (transform)
+				{
+					// Assumes the SpawnDust child carries both a ParticleSystem and a
+					// ShakeEmitter; either one missing throws here.
+					transform.GetComponent<ParticleSystem>().Play(true);
+					transform.GetComponent<ShakeEmitter>().StartShake();
+				}
+			}
+		}
+
+		public void BellTowerSpawnEffectDisable(AnimationEvent animationEvent)
+		{
+			ChildLocator component = base.GetComponent<ChildLocator>();
+			if (component)
+			{
+				Transform transform = component.FindChild("SpawnDust");
+				if (transform)
+				{
+					// StopEmitting lets the particles already spawned finish instead of clearing
+					// them at once.
+					transform.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
+				}
+			}
+		}
+
+		public void BellTowerStomp(AnimationEvent animationEvent)
+		{
+			ChildLocator component = base.GetComponent<ChildLocator>();
+			if (!component)
+			{
+				return;
+			}
+			Transform transform = component.FindChild("Stomp");
+			if (transform)
+			{
+				CharacterBody body = base.GetComponent<CharacterModel>().body;
+				// Damage only runs on the server, while the particle effect below still spawns on
+				// every client.
+				if (NetworkServer.active && body)
+				{
+					new BlastAttack
+					{
+						// A fixed 10 m stun blast with no falloff; damage is the body's damage
+						// times BTStomp.damageCoef, and crit rolls against the body's crit chance.
+						radius = 10f,
+						procCoefficient = 1.5f,
+						position = transform.position,
+						attacker = base.gameObject,
+						crit = Util.CheckRoll(body.crit, body.master),
+						baseDamage = body.damage * BTStomp.damageCoef,
+						falloffModel = BlastAttack.FalloffModel.None,
+						damageType = DamageType.Stun1s,
+						baseForce = 500f,
+						teamIndex = TeamComponent.GetObjectTeam(base.gameObject),
+						attackerFiltering = AttackerFiltering.NeverHitSelf
+					}.Fire();
+				}
+				// Parented to the Stomp child so the particles follow it.
+				UnityEngine.Object.Instantiate<GameObject>(VF2ContentPackProvider.brassMonolithStompParticles, transform);
+			}
+		}
+
+		public void SanctumWispDeath(AnimationEvent animationEvent)
+		{
+			ChildLocator component = base.GetComponent<ChildLocator>();
+			if (component)
+			{
+				// FindChild's result is used before any null check, so a missing DeathFire child
+				// throws rather than being skipped.
+				ParticleSystem component2 = component.FindChild("DeathFire").GetComponent<ParticleSystem>();
+				if (component2)
+				{
+					// Stopping first restarts the effect from the beginning if it is already
+					// playing.
+					component2.Stop(true, ParticleSystemStopBehavior.StopEmitting);
+					component2.Play(true);
+				}
+			}
+		}
+
+		public void SanctumWispCorpse(AnimationEvent animationEvent)
+		{
+			// The effect is spawned at this object's transform and then unparented with its world
+			// position kept, so it survives the Destroy on the next line.
+			UnityEngine.Object.Instantiate<GameObject>(VF2ContentPackProvider.bundle.LoadAsset<GameObject>("SanctumWispDeathEffect"), base.transform, false).transform.SetParent(null, true);
+			UnityEngine.Object.Destroy(base.gameObject);
+		}
+
+		public void SanctumWispChannel(AnimationEvent animationEvent)
+		{
+			ChildLocator component = base.GetComponent<ChildLocator>();
+			if (!component)
+			{
+				return;
+			}
+			GameObject gameObject = component.FindChild("MuzzleLeft").gameObject;
+			GameObject gameObject2 = component.FindChild("MuzzleRight").gameObject;
+			if (gameObject && gameObject2)
+			{
+				gameObject.GetComponent<ParticleSystem>().Play(false);
+				gameObject2.GetComponent<ParticleSystem>().Play(false);
+				// Both muzzles fire their DelayedEvent 0.1 seconds after their particles start.
+				gameObject.GetComponent<DelayedEvent>().CallDelayed(0.1f);
+				gameObject2.GetComponent<DelayedEvent>().CallDelayed(0.1f);
+			}
+			GameObject gameObject3 = component.FindChild("ChannelEffect").gameObject;
+			if (!gameObject3)
+			{
+				return;
+			}
+			foreach (ParticleSystem particleSystem in gameObject3.GetComponentsInChildren<ParticleSystem>())
+			{
+				particleSystem.Stop(true, ParticleSystemStopBehavior.StopEmitting);
+				particleSystem.Play(true);
+			}
+		}
+	}
+}

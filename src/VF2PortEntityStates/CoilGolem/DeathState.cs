@@ -1,0 +1,38 @@
+using RoR2;
+using UnityEngine;
+using EntityStates.MagmaWorm;
+
+
+namespace VF2PortEntityStates.CoilGolem
+{
+	/// <summary>
+	/// Coil golem death reuses the magma worm death state, then ragdolls the model and stops its
+	/// firing segments.
+	/// </summary>
+	public class DeathState : EntityStates.MagmaWorm.DeathState
+	{
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			// The model transform can be missing, so both steps are skipped then.
+			if (this.cachedModelTransform)
+			{
+				RagdollController component = this.cachedModelTransform.GetComponent<RagdollController>();
+				if (component)
+				{
+					// Zero force starts the ragdoll without any push.
+					component.BeginRagdoll(Vector3.zero);
+				}
+				WormFiringSegment[] componentsInChildren = this.cachedModelTransform.GetComponentsInChildren<WormFiringSegment>();
+				for (int i = 0; i < componentsInChildren.Length; i++)
+				{
+					componentsInChildren[i].enabled = false;
+				}
+			}
+		}
+
+		public float duration = 5f;
+
+	}
+
+}

@@ -1,0 +1,1 @@
+using RoR2;using System.Collections;using System.Collections.Generic;using UnityEngine;namespace BribeVel{[CreateAssetMenu(fileName="UnlockableDef2",menuName="SyneRel/ForgottenHaven/UnlockableDef2",order=1)]public class UnlockableDef2:UnlockableDef{}}
