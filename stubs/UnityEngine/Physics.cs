@@ -1,0 +1,288 @@
+// Stand-in for the Unity engine (UnityEngine.PhysicsModule): colliders with simple shapes
+// (sphere, box, capsule), rigidbodies moved by their velocity each step, and ray, sphere and
+// overlap queries against the enabled colliders in the loaded scenes. Triggers are not detected:
+// a test or host calls OnTriggerEnter/OnTriggerStay itself, as the engine would.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    [System.Flags] public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
+
+    public class Collider : Component
+    {
+        bool enabledValue = true;
+        public bool enabled { get => enabledValue; set => enabledValue = value; }
+        public bool isTrigger { get; set; }
+        public PhysicMaterial sharedMaterial { get; set; }
+        public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+
+        /// <summary>Distance along the ray to the shape's surface, or -1 for a miss.</summary>
+        internal virtual float RayDistance(Ray ray, float radius) => RayBox(ray, new Bounds(bounds.center, bounds.size + Vector3.one * radius * 2f));
+
+        internal static float RayBox(Ray ray, Bounds b)
+        {
+            float tmin = 0f, tmax = float.MaxValue;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = ray.origin[i], d = ray.direction[i], mn = b.min[i], mx = b.max[i];
+                if (Mathf.Abs(d) < 1e-8f) { if (o < mn || o > mx) return -1f; continue; }
+                float t1 = (mn - o) / d, t2 = (mx - o) / d;
+                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+                tmin = Mathf.Max(tmin, t1); tmax = Mathf.Min(tmax, t2);
+                if (tmin > tmax) return -1f;
+            }
+            return tmin;
+        }
+        internal static float RaySphere(Ray ray, Vector3 center, float r)
+        {
+            Vector3 oc = ray.origin - center;
+            float b = Vector3.Dot(oc, ray.direction), c = oc.sqrMagnitude - r * r;
+            if (c <= 0f) return 0f;
+            float disc = b * b - c;
+            if (disc < 0f) return -1f;
+            float t = -b - Mathf.Sqrt(disc);
+            return t >= 0f ? t : -1f;
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * WorldRadius * 2f);
+        public override Vector3 ClosestPoint(Vector3 p)
+        {
+            Vector3 c = transform.TransformPoint(center), d = p - c;
+            return d.magnitude <= WorldRadius ? p : c + d.normalized * WorldRadius;
+        }
+        internal override float RayDistance(Ray ray, float r) => RaySphere(ray, transform.TransformPoint(center), WorldRadius + r);
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 size = Vector3.one * radius * 2f;
+                size[direction] = Mathf.Max(height, radius * 2f);
+                return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+        public override Bounds bounds => sharedMesh != null ? new Bounds(transform.TransformPoint(sharedMesh.bounds.center), Vector3.Scale(sharedMesh.bounds.size, transform.lossyScale)) : new Bounds(transform.position, transform.lossyScale);
+    }
+
+    public class TerrainCollider : Collider { }
+
+    public class PhysicMaterial : Object
+    {
+        public float dynamicFriction { get; set; }
+        public float staticFriction { get; set; }
+        public float bounciness { get; set; }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; }
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public bool detectCollisions { get; set; } = true;
+        public RigidbodyInterpolation interpolation { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public RigidbodyConstraints constraints { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Vector3 centerOfMass { get; set; }
+        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        public void MovePosition(Vector3 p) => transform.position = p;
+        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            switch (mode)
+            {
+                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
+                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
+                case ForceMode.Impulse: velocity += force / mass; break;
+                default: velocity += force; break;
+            }
+        }
+        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += torque / mass;
+        public void AddExplosionForce(float force, Vector3 position, float radius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
+        {
+            Vector3 d = transform.position - position;
+            if (d.magnitude > radius) return;
+            AddForce((d.normalized + Vector3.up * upwardsModifier).normalized * force * (1f - d.magnitude / radius), mode);
+        }
+        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+        public void WakeUp() { }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform => collider ? collider.transform : null;
+        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
+        public int triangleIndex => -1;
+        public Vector2 textureCoord => Vector2.zero;
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; set; }
+        public GameObject gameObject => collider ? collider.gameObject : null;
+        public Transform transform => collider ? collider.transform : null;
+        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
+        public Vector3 relativeVelocity { get; set; }
+        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
+        public ContactPoint GetContact(int index) => contacts[index];
+        public int contactCount => contacts.Length;
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public Collider thisCollider { get; set; }
+        public Collider otherCollider { get; set; }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public const int AllLayers = -1;
+        public const int IgnoreRaycastLayer = 4;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool autoSyncTransforms { get; set; }
+        public static void SyncTransforms() { }
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
+        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
+
+        static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
+        {
+            foreach (GameObject go in SceneManager.AllSceneObjects())
+            {
+                if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
+                foreach (Component c in go.components)
+                {
+                    if (c is Collider col && col.enabled && !(col.isTrigger && q == QueryTriggerInteraction.Ignore)) yield return col;
+                }
+            }
+        }
+
+        static RaycastHit[] Cast(Ray ray, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in Colliders(layerMask, q))
+            {
+                float d = c.RayDistance(ray, radius);
+                if (d < 0f || d > maxDistance) continue;
+                Vector3 p = ray.GetPoint(d);
+                Vector3 normal = (p - c.bounds.center).normalized;
+                if (c is BoxCollider || c is MeshCollider || c is TerrainCollider) normal = BoxNormal(c.bounds, p);
+                hits.Add(new RaycastHit { point = p, distance = d, collider = c, normal = normal });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+
+        static Vector3 BoxNormal(Bounds b, Vector3 p)
+        {
+            Vector3 best = Vector3.up; float bestD = float.MaxValue;
+            for (int i = 0; i < 3; i++)
+            {
+                float dMin = Mathf.Abs(p[i] - b.min[i]), dMax = Mathf.Abs(p[i] - b.max[i]);
+                Vector3 n = Vector3.zero;
+                if (dMin < bestD) { bestD = dMin; n[i] = -1f; best = n; }
+                n = Vector3.zero;
+                if (dMax < bestD) { bestD = dMax; n[i] = 1f; best = n; }
+            }
+            return best;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, q);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, q);
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray, out _, maxDistance, layerMask, q);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            RaycastHit[] hits = Cast(ray, 0f, maxDistance, layerMask, q);
+            hitInfo = hits.Length > 0 ? hits[0] : default;
+            return hits.Length > 0;
+        }
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Cast(ray, 0f, maxDistance, layerMask, q);
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Cast(new Ray(origin, direction), 0f, maxDistance, layerMask, q);
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Linecast(start, end, out _, layerMask, q);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, q);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCast(new Ray(origin, direction), radius, out hitInfo, maxDistance, layerMask, q);
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            RaycastHit[] hits = Cast(ray, radius, maxDistance, layerMask, q);
+            hitInfo = hits.Length > 0 ? hits[0] : default;
+            return hits.Length > 0;
+        }
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Cast(new Ray(origin, direction), radius, maxDistance, layerMask, q);
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Cast(ray, radius, maxDistance, layerMask, q);
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Colliders(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            Collider[] all = OverlapSphere(position, radius, layerMask, q);
+            int n = Mathf.Min(all.Length, results.Length);
+            System.Array.Copy(all, results, n);
+            return n;
+        }
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var box = new Bounds(center, halfExtents * 2f);
+            return Colliders(layerMask, q).Where(c => box.Intersects(c.bounds)).ToArray();
+        }
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(position, radius, layerMask, q).Length > 0;
+
+        /// <summary>One physics step: non-kinematic rigidbodies move by their velocity (no gravity:
+        /// there is no ground to stop them).</summary>
+        internal static void SimulateStep()
+        {
+            foreach (GameObject go in SceneManager.AllSceneObjects())
+            {
+                if (!go.activeInHierarchy) continue;
+                Rigidbody rb = go.GetComponent<Rigidbody>();
+                if (rb == null || rb.isKinematic) continue;
+                go.transform.position += rb.velocity * Time.fixedDeltaTime;
+            }
+        }
+    }
+}
