@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 
 
-namespace BribeVel
+namespace PriraTix
 {
 	/// <summary>
 	/// Asset describing a material loaded by Addressables address, with its properties overridden.

@@ -21,12 +21,11 @@ using UnityEngine.Rendering;
 using static UnityEngine.UI.Image;
 using RoR2.Projectile;
 using RoR2.Audio;
-using static BribeVel.SharedUtilities;
 using RoR2.Navigation;
 using UnityEngine.SceneManagement;
 using static RoR2.PickupPickerController;
 
-namespace BribeVel
+namespace PriraTix
 {
     public class VF2ContentPackProvider : IContentPackProvider
     {
@@ -41,17 +40,26 @@ namespace BribeVel
 		public static RoR2.ItemDef essenceOfTarDef;
 		public static RoR2.ItemDef sunBladeDef;
 		public static RoR2.ItemDef tarCorruptionHiddenDef;
+		public static RoR2.ItemDef emptyRelicDef;
+		public static RoR2.ItemDef sagesBookDef;
+		public static RoR2.ItemDef voidStompersDef;
+		public static GameObject voidStompersController;
+		public static GameObject voidStompersDisplay;
+		public static Material essenceOfTarOverlay;
 
 		public static UnityEngine.GameObject sagesBookDisplay;
 		public static R2API.ItemDisplayRuleDict sagesBookItemDisplayRuleDict;
 
 		public static RoR2.Skills.SkillDef megatonPunchDef;
 
+		public static GameObject materialMaker;
+
 		public static GameObject relicEnergyBody;
 		public static GameObject relicEnergyMaster;
 
 		public static InteractableSpawnCard iscShatteredTeleporter;
 		public static InteractableSpawnCard iscLooseRelic;
+		public static InteractableSpawnCard iscSagesShrine;
 
 		public static GameObject dioramaPrefabFH;
 		public static GameObject dioramaPrefabDB;
@@ -80,6 +88,7 @@ namespace BribeVel
 		public static GameObject frostBlastProjectile;
 		public static GameObject frostPillarProjectile;
 		public static GameObject frostWispSpawnEffect;
+		public static GameObject frostWispMuzzleflash;
 		public static RoR2.Skills.SkillFamily skfmFrostWispPrimary;
 		public static RoR2.Skills.SkillDef skdfFrostWispFrostBlast;
 
@@ -120,7 +129,9 @@ namespace BribeVel
 		public static GameObject projectileBTBallSimple;
 		public static GameObject projectileBTBallCharge;
 		public static GameObject projectileBTBallMini;
-		public static GameObject stompParticles;
+		public static GameObject projectileBTShockwaveLarge;
+		public static GameObject brassMonolithStompParticles;
+		public static GameObject brassMonolithDeathParticles;
 
 		public static RoR2.Skills.SkillFamily skfmBTPrimary;
 		public static RoR2.Skills.SkillFamily skfmBTSecondary;
@@ -141,6 +152,7 @@ namespace BribeVel
 		public static Material[] allMaterials;
 
 		public static ExpansionDef expansion;
+		public static ExpansionDef SoTV;
 
 		public string identifier
 		{
@@ -157,10 +169,8 @@ namespace BribeVel
 			// contentPack before the game collects content.
 			ContentManager.collectContentPackProviders += AddCustomContent;
 
-			// The bundle file sits next to the plugin DLL; its path comes from replacing the DLL's
-			// file name in the assembly location, so renaming the DLL makes the load find nothing
-			// and every later LoadAsset call fails.
-			bundle = AssetBundle.LoadFromFile(System.Reflection.Assembly.GetExecutingAssembly().Location.Replace("BribeVel.dll", "fhresources"));
+			// The bundle file sits next to the plugin DLL, in the folder Main set before calling Init.
+			bundle = AssetBundle.LoadFromFile(System.IO.Path.Combine(ForgottenRelics.Main.PluginDirectory, "fhresources"));
 
 			// Everything below assumes this asset exists; a null expansion throws on the next line
 			// and stops all registration.
@@ -169,6 +179,8 @@ namespace BribeVel
 			expansion.disabledIconSprite = Addressables.LoadAsset<Sprite>("3ec13f47b775f5d478c8a844fa28fdc0").WaitForCompletion();
 
 			contentPack.expansionDefs.Add(expansion);
+
+			SoTV = Addressables.LoadAssetAsync<ExpansionDef>("d4f30c23b971a9b428e2796dc04ae099").WaitForCompletion();
 
 			allMaterials = bundle.LoadAllAssets<Material>();
 
@@ -289,7 +301,12 @@ namespace BribeVel
 
 			uiPrimeScrap = bundle.LoadAsset<GameObject>("PrimeScrapRoot");
 
+			materialMaker = bundle.LoadAsset<GameObject>("MaterialMaker");
+
 			megatonPunchDef = bundle.LoadAsset<RoR2.Skills.SkillDef>("skillLoaderMegatonPunch");
+			contentPack.skillDefs.Add(megatonPunchDef);
+			contentPack.entityStateTypes.Add(typeof(EntityStates.Loader.ChargeMegatonPunch));
+			contentPack.entityStateTypes.Add(typeof(EntityStates.Loader.SwingMegatonPunch));
 			relicOfVolatilityDef = bundle.LoadAsset<ItemDef>("RelicOfVolatility");
 			essenceOfTarDef = bundle.LoadAsset<ItemDef>("EssenceOfTar");
 			tarCorruptionHiddenDef = bundle.LoadAsset<ItemDef>("HiddenTarCorruptionItem");
@@ -297,6 +314,24 @@ namespace BribeVel
 			contentPack.itemDefs.Add(relicOfVolatilityDef);
 			contentPack.itemDefs.Add(essenceOfTarDef);
 			contentPack.itemDefs.Add(tarCorruptionHiddenDef);
+
+			emptyRelicDef = bundle.LoadAsset<ItemDef>("EmptyRelic");
+			contentPack.itemDefs.Add(emptyRelicDef);
+
+			sagesBookDef = bundle.LoadAsset<ItemDef>("SagesBook");
+			sagesBookDisplay = bundle.LoadAsset<GameObject>("DisplaySagesBook");
+			contentPack.itemDefs.Add(sagesBookDef);
+
+			essenceOfTarOverlay = bundle.LoadAsset<Material>("matEssenceOfTarOverlay");
+
+			voidStompersDef = bundle.LoadAsset<ItemDef>("VoidStompers");
+			voidStompersDisplay = bundle.LoadAsset<GameObject>("DisplayVoidStompers");
+			voidStompersController = bundle.LoadAsset<GameObject>("VoidStompersController");
+			PlasmaUtils.RegisterNetworkPrefab(voidStompersController);
+			contentPack.itemDefs.Add(voidStompersDef);
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.VoidStompers.VoidStompersCharge));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.VoidStompers.VoidStompersExplode));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.VoidStompers.VoidStompersCooldown));
 
 			PlasmaLog.Log("Registered itemdefs.");
 
@@ -309,6 +344,9 @@ namespace BribeVel
 			PlasmaUtils.RegisterNetworkPrefab(iscLooseRelic.prefab);
 
 			PlasmaLog.Log("Found iscLooseRelic");
+
+			iscSagesShrine = bundle.LoadAsset<InteractableSpawnCard>("iscSagesShrine");
+			PlasmaUtils.RegisterNetworkPrefab(iscSagesShrine.prefab);
 
 			contentPack.entityStateTypes.Add(typeof(VolatilityBlast));
 
@@ -362,8 +400,10 @@ namespace BribeVel
 
 			sanctumWispFireRamp = bundle.LoadAsset<Texture>("texRampSanctumWisp");
 
-			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.SanctumWisp.SanctumWispChargeCannons));
-			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.SanctumWisp.SanctumWispFireCannons));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.IncineratorWisp.IncineratorWispChargeCannons));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.IncineratorWisp.IncineratorWispFireCannons));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.IncineratorWisp.IncineratorWispChargeInferno));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.IncineratorWisp.IncineratorWispFireInferno));
 			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.SanctumWisp.SanctumWispBuff));
 			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.SanctumWisp.SanctumWispDeath));
 
@@ -429,10 +469,10 @@ namespace BribeVel
 				FrostWispItemDisplays.RegisterDisplays(c2);
 			}
 
-			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.FrostWisp.FrostPillarCharge));
-			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.FrostWisp.FrostPillarRecover));
-			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.FrostWisp.FrostWispDeath));
-			contentPack.entityStateTypes.Add(typeof(VF2PortEntityStates.FrostWisp.FrostWispSpawn));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.FrostWisp.FrostPillarCharge));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.FrostWisp.FrostPillarRecover));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.FrostWisp.FrostWispDeath));
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.FrostWisp.FrostWispSpawn));
 
 			skfmFrostWispPrimary = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmFrostWisp");
 			// Only the first variant of the family is registered; any further variants added in
@@ -462,6 +502,9 @@ namespace BribeVel
 			frostWispSpawnEffect = bundle.LoadAsset<GameObject>("FrostWispSpawnEffect");
 
 			contentPack.effectDefs.Add(new RoR2.EffectDef(frostWispSpawnEffect));
+
+			frostWispMuzzleflash = bundle.LoadAsset<GameObject>("FrostWispMuzzleflash");
+			ContentAddition.AddEffect(frostWispMuzzleflash);
 
 			// Weight 2 makes this card twice as likely as a weight-1 card in the same category;
 			// zero required stage completions lets it appear from the first stage.
@@ -506,6 +549,8 @@ namespace BribeVel
 			contentPack.bodyPrefabs.Add(coilGolemBody);
 
 			PlasmaLog.Log("Registered body CoilGolemBody");
+
+			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.CoilGolem.DeathState));
 
 			cscCoilGolem = bundle.LoadAsset<CharacterSpawnCard>("cscCoilGolem");
 
@@ -559,7 +604,10 @@ namespace BribeVel
 			beamEffect = bundle.LoadAsset<GameObject>("BellBeam");
 			PlasmaUtils.RegisterNetworkPrefab(beamEffect);
 
-			stompParticles = bundle.LoadAsset<GameObject>("StompParticles");
+			brassMonolithStompParticles = bundle.LoadAsset<GameObject>("StompParticles");
+
+			brassMonolithDeathParticles = bundle.LoadAsset<GameObject>("BrassMonolithDeathParticles");
+			ContentAddition.AddEffect(brassMonolithDeathParticles);
 
 			itemTempStun = bundle.LoadAsset<ItemDef>("itemTempStun");
 
@@ -626,12 +674,14 @@ namespace BribeVel
 			contentPack.projectilePrefabs.Add(projectileBTBallCharge);
 			contentPack.projectilePrefabs.Add(projectileBTBallMini);
 
+			projectileBTShockwaveLarge = bundle.LoadAsset<GameObject>("BellTowerShockwaveLarge");
+			PlasmaUtils.RegisterNetworkPrefab(projectileBTShockwaveLarge);
+			contentPack.projectilePrefabs.Add(projectileBTShockwaveLarge);
+
 			skfmBTPrimary = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTPrimary");
 			skfmBTSecondary = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTSecondary");
 			skfmBTUtility = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTUtility");
-			// The asset name must match the bundle's spelling exactly, or the load returns null
-			// and the next lines throw.
-			skfmBTSpecial = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTSpecail");
+			skfmBTSpecial = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTSpecial");
 
 			// The utility family is registered but no skill def is taken from it here.
 			skdfBTBallSimple = skfmBTPrimary.variants[0].skillDef;

@@ -10,6 +10,9 @@ using UnityEngine.SceneManagement;
 using PriraTix;
 using LegacyResourcesAPI = RoR2.LegacyResourcesAPI;
 
+// The game looks for [ConCommand] and [SystemInitializer] methods only in opted-in assemblies.
+[assembly: HG.Reflection.SearchableAttribute.OptIn]
+
 namespace ForgottenRelics
 {
     [BepInDependency("com.bepis.r2api.prefab", BepInDependency.DependencyFlags.HardDependency)]
@@ -239,7 +242,7 @@ namespace DralaTo
             {
                 SceneDef sceneDef = SceneCatalog.allSceneDefs[i];
                 //We ignore menu scenes and bazaar because they throw warnings otherwise
-                if (sceneDef.sceneType == SceneType.Menu || sceneDef.sceneType == SceneType.Intermediate) { continue; }
+                if (sceneDef.sceneType == SceneType.Menu || sceneDef.sceneType == SceneType.Intermission) { continue; }
 
                 //Foreach stored request, we add it to the scene def in question
                 for (int j = 0; j < allStagesInteractableCards.Count; j++)

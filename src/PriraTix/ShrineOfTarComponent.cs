@@ -33,8 +33,8 @@ namespace PriraTix
                 {
                     self.lostBodyToDeath = true;
                     self.deathFootPosition = body.footPosition;
-                    CharacterAI.BaseAI[] array = self.aiComponents;
-                    foreach (CharacterAI.BaseAI obj in array)
+                    RoR2.CharacterAI.BaseAI[] array = self.aiComponents;
+                    foreach (RoR2.CharacterAI.BaseAI obj in array)
                     {
                         obj.OnBodyDeath(body);
                     }

@@ -4,7 +4,6 @@ using RoR2;
 using RoR2.EntityLogic;
 using UnityEngine;
 using UnityEngine.Networking;
-using VF2.ForgottenAbandonedItems;
 
 namespace PriraTix
 {

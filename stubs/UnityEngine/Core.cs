@@ -65,6 +65,7 @@ namespace UnityEngine
         public static void Quit() => quitting?.Invoke();
     }
 
+    [Serializable]
     public struct LayerMask
     {
         int mask;

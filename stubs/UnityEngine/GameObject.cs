@@ -69,6 +69,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type componentType)
         {
+            if (componentType == typeof(RectTransform)) return transform as RectTransform ?? transform.BecomeRect();
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
@@ -77,6 +78,7 @@ namespace UnityEngine
                 }
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
+            PlaceholderAssets.FillSerializedDefaults(c);
             AttachComponent(c);
             if (activeInHierarchy) Engine.ComponentAdded(c);
             return c;

@@ -113,6 +113,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            PlaceholderAssets.FillSerializedDefaults(so);
             Engine.SendMessage(so, "Awake");
             Engine.SendMessage(so, "OnEnable");
             return so;
@@ -175,6 +176,14 @@ namespace StandIn
             return map[original];
         }
 
+        /// <summary>A copy of a hierarchy as an asset (a prefab): in no scene, so it gets no
+        /// lifecycle messages (R2API's PrefabAPI.InstantiateClone).</summary>
+        internal static GameObject CloneAsAsset(GameObject source)
+        {
+            if (!source) throw new ArgumentException("The Object you want to instantiate is null.");
+            return CloneHierarchy(source, new Dictionary<Object, Object>());
+        }
+
         static GameObject CloneHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
             var all = new List<GameObject>();
@@ -200,12 +209,13 @@ namespace StandIn
         static GameObject CreateCopies(GameObject source, Transform parent, Dictionary<Object, Object> map, List<GameObject> all)
         {
             var go = new GameObject(source.name, inScene: false);
+            if (source.transform is RectTransform rect) go.transform.BecomeRect().CopyRect(rect);
             go.SetActiveSilently(source.activeSelf);
             go.layer = source.layer;
             go.tag = source.tag;
             map[source] = go;
             map[source.transform] = go.transform;
-            all.Add(go);
+            all.Add(source);
             Transform st = source.transform;
             if (parent != null) go.transform.AttachTo(parent);
             go.transform.localPosition = st.localPosition;
@@ -228,17 +238,19 @@ namespace StandIn
 
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
-        /// <summary>The serialized fields of a type, base classes included.</summary>
+        /// <summary>The serialized fields of a type, base classes included. The engine's own
+        /// components keep their settings natively, so their auto-properties count too.</summary>
         public static FieldInfo[] SerializedFields(Type type)
         {
             if (fieldCache.TryGetValue(type, out var cached)) return cached;
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
             {
+                bool engineType = t.Assembly == typeof(Object).Assembly && (t.Namespace ?? "").StartsWith("UnityEngine") && t.Namespace != "UnityEngine.Networking";
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsNotSerialized) continue;
-                    bool marked = f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true);
+                    bool marked = f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true) || (engineType && f.Name.EndsWith("k__BackingField"));
                     if (!(f.IsPublic || marked)) continue;
                     if (!IsSerializableType(f.FieldType)) continue;
                     list.Add(f);

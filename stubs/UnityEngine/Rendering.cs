@@ -170,9 +170,9 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material[] shared = new Material[0];
+        [SerializeField] Material[] shared = new Material[0];
         bool instanced;
-        public bool enabled { get; set; } = true;
+        [field: SerializeField] public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
@@ -203,6 +203,8 @@ namespace UnityEngine
             instanced = true;
             for (int i = 0; i < shared.Length; i++) if (shared[i] != null) shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
         }
+        /// <summary>Sets the shared materials from a list.</summary>
+        public void SetMaterials(List<Material> materials) => sharedMaterials = materials?.ToArray();
         MaterialPropertyBlock block;
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties;
         public void GetPropertyBlock(MaterialPropertyBlock dest) { }

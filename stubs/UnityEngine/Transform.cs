@@ -82,6 +82,7 @@ namespace UnityEngine
             rotation = q * rotation;
         }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -150,6 +151,25 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null, true); }
+
+        /// <summary>Puts a RectTransform in this transform's place, keeping parent, children and
+        /// local values (what adding a UI component does to an object).</summary>
+        internal RectTransform BecomeRect()
+        {
+            var rt = new RectTransform();
+            Transform t = rt;
+            t.localPos = localPos; t.localRot = localRot; t.localScl = localScl;
+            t.parentRef = parentRef;
+            if (parentRef != null) parentRef.children[parentRef.children.IndexOf(this)] = rt;
+            foreach (Transform c in children) { c.parentRef = rt; t.children.Add(c); }
+            children.Clear();
+            parentRef = null;
+            GameObject go = gameObject;
+            rt.gameObjectRef = go;
+            go.components[go.components.IndexOf(this)] = rt;
+            destroyed = true;
+            return rt;
+        }
     }
 
     public sealed class RectTransform : Transform
@@ -161,5 +181,11 @@ namespace UnityEngine
         public Vector2 pivot { get; set; }
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
+
+        internal void CopyRect(RectTransform o)
+        {
+            anchoredPosition = o.anchoredPosition; sizeDelta = o.sizeDelta; anchorMin = o.anchorMin; anchorMax = o.anchorMax;
+            pivot = o.pivot; offsetMin = o.offsetMin; offsetMax = o.offsetMax;
+        }
     }
 }

@@ -147,5 +147,17 @@ namespace PriraTix.Hazards
                 rangeIndicator.SetActive(false);
             }
         }
+
+        /// <summary>
+        /// Discharges early onto a body in range: the strike falls on its hurtbox instead of the
+        /// default target.
+        /// </summary>
+        public void Trigger(HurtBox hurtBox)
+        {
+            Transform target = defaultTarget;
+            defaultTarget = hurtBox.transform;
+            Discharge();
+            defaultTarget = target;
+        }
     }
 }

@@ -1,4 +1,4 @@
-using BribeVel;
+using PriraTix;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;

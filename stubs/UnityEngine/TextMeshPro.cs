@@ -1,0 +1,20 @@
+// Stand-in for TextMeshPro (namespace TMPro): text components store their text and settings.
+// Nothing is laid out or drawn. Not the library (see README).
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] string textValue = "";
+        [SerializeField] float fontSizeValue = 36f;
+        public virtual string text { get => textValue; set => textValue = value ?? ""; }
+        public float fontSize { get => fontSizeValue; set => fontSizeValue = value; }
+        public void SetText(string sourceText) => text = sourceText;
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TextMeshPro : TMP_Text { }
+}

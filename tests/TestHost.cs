@@ -1,0 +1,29 @@
+// The start every test shares, done once per test process as the game does once per session: the
+// game launches, the stand-in loader loads the built plug-in DLL, the first frame runs the
+// plug-ins' Start, and the game boots.
+using System;
+using System.IO;
+using BepInEx.Bootstrap;
+using StandIn;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PriraTix.Tests
+{
+    public static class TestHost
+    {
+        static bool started;
+
+        public static readonly string ConfigFolder = Path.Combine(Path.GetTempPath(), "PriraTixTests-" + Guid.NewGuid().ToString("N"), "config");
+
+        public static void EnsureStarted()
+        {
+            if (started) return;
+            started = true;
+            Game.Launch();
+            Chainloader.Start(ConfigFolder, new[] { typeof(ForgottenRelics.Main).Assembly.Location });
+            Engine.Frame();
+            Game.Boot();
+        }
+    }
+}
