@@ -25,5 +25,15 @@ namespace PriraTix.Tests
             Engine.Frame();
             Game.Boot();
         }
+
+        /// <summary>A fresh run as the host (the previous one ended), its first stage loaded.</summary>
+        public static RoR2.Run NewRun(int players = 1, string firstStage = "golemplains")
+        {
+            EnsureStarted();
+            Game.EndRun();
+            Network.Reset();
+            Network.StartHost();
+            return Game.StartRun(players, firstStage);
+        }
     }
 }

@@ -77,6 +77,19 @@ namespace StandIn
             return run;
         }
 
+        /// <summary>Ends the run: the run object, the players' masters and network users and the
+        /// local users are gone.</summary>
+        public static void EndRun()
+        {
+            if (Run.instance) Object.DestroyImmediate(Run.instance.gameObject);
+            foreach (NetworkUser user in NetworkUser.readOnlyInstancesList.ToArray())
+            {
+                if (user.masterObject) Object.DestroyImmediate(user.masterObject);
+                Object.DestroyImmediate(user.gameObject);
+            }
+            LocalUserManager.ClearUsers();
+        }
+
         /// <summary>A player: a network user with a local user profile, and a player master.</summary>
         public static NetworkUser AddPlayer(string name)
         {
