@@ -100,6 +100,8 @@ namespace PriraTix
             // Normal mode leaves the run's stage choice untouched.
             if(progressType != (int)StageProgressType.Normal)
             {
+                //for repeating stage types that function as normal; lunar and void then override the pick
+                Run.instance.PickNextStageSceneFromCurrentSceneDestinations();
                 if(progressType == (int)StageProgressType.Lunar)
                 {
                     Run.instance.nextStageScene = SceneCatalog.GetSceneDefFromSceneName("moon2");
@@ -108,8 +110,6 @@ namespace PriraTix
                 {
                     Run.instance.nextStageScene = SceneCatalog.GetSceneDefFromSceneName("voidstage");
                 }
-                //for repeating stage types that function as normal
-                Run.instance.PickNextStageSceneFromCurrentSceneDestinations();
             }
             orig.Invoke(self);
         }

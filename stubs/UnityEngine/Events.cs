@@ -10,6 +10,9 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
+    /// <summary>What a persistent call passes: the event's own argument, or a value set in the editor.</summary>
+    public enum PersistentListenerMode { EventDefined, Int, Bool }
+
     /// <summary>A listener set up in the editor: a method named on a target object. It is
     /// serialized data, so a copied object's events call the copies of their targets.</summary>
     [Serializable]
@@ -17,11 +20,15 @@ namespace UnityEngine.Events
     {
         public Object target;
         public string methodName;
+        public PersistentListenerMode mode;
+        public int intArgument;
+        public bool boolArgument;
         public PersistentCall() { }
         public PersistentCall(Object target, string methodName) { this.target = target; this.methodName = methodName; }
         internal void Invoke(object arg)
         {
-            if (target) StandIn.Engine.SendMessage(target, methodName, arg);
+            object value = mode == PersistentListenerMode.Int ? intArgument : mode == PersistentListenerMode.Bool ? boolArgument : arg;
+            if (target) StandIn.Engine.SendMessage(target, methodName, value);
         }
     }
 

@@ -118,6 +118,7 @@ namespace RoR2
         public bool shouldShowOnScanner = true;
         public InteractorUnityEvent onActivation = new InteractorUnityEvent();
         public Interactability Networkinteractability { get => interactability; set => SetSyncVar(value, ref interactability, 1u); }
+        public void SetInteractabilityDisabled() => Networkinteractability = Interactability.Disabled;
         public string GetContextString(Interactor activator) => Language.GetString(contextToken);
         public Interactability GetInteractability(Interactor activator) => interactability;
         public void OnInteractionBegin(Interactor activator) => onActivation.Invoke(activator);
