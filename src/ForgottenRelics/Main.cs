@@ -89,6 +89,8 @@ namespace ForgottenRelics
 
             Language.collectLanguageRootFolders += this.CollectLanguageRootFolders;
             On.RoR2.Run.GenerateSeedForNewRun += Run_GenerateSeedForNewRun;
+            // Hooked here, not by FRHooks: FRHooks joins a run in the run's Start, after its Awake.
+            On.RoR2.Run.Awake += FRHooks.Run_Awake;
 
             CreateStaticPortalPrefab();
             On.RoR2.UI.MainMenu.MainMenuController.Start += MainMenuController_Start;

@@ -48,6 +48,10 @@ namespace PriraTix
             On.RoR2.CharacterMaster.GetDeployableSameSlotLimit += CharacterMaster_GetDeployableSameSlotLimit;
             On.RoR2.GlobalEventManager.OnPlayerCharacterDeath += GlobalEventManager_OnPlayerCharacterDeath;
             CharacterBody.onBodyInventoryChangedGlobal += CharacterBody_onBodyInventoryChangedGlobal;
+            On.RoR2.CameraRigController.Start += CameraRigController_Start;
+            On.RoR2.Inventory.GiveItem_ItemIndex_int += Inventory_GiveItem_ItemIndex_int;
+            On.RoR2.PickupDropletController.CreatePickupDroplet_PickupIndex_Vector3_Vector3 += PickupDropletController_CreatePickupDroplet;
+            On.RoR2.AimAnimator.UpdateAnimatorParameters += AimAnimator_UpdateAnimatorParameters;
         }
         public void OnDisable()
         {
@@ -63,6 +67,10 @@ namespace PriraTix
             On.RoR2.CharacterBody.RecalculateStats -= CharacterBody_RecalculateStats;
             On.RoR2.CharacterMaster.GetDeployableSameSlotLimit -= CharacterMaster_GetDeployableSameSlotLimit;
             On.RoR2.GlobalEventManager.OnPlayerCharacterDeath -= GlobalEventManager_OnPlayerCharacterDeath;
+            On.RoR2.CameraRigController.Start -= CameraRigController_Start;
+            On.RoR2.Inventory.GiveItem_ItemIndex_int -= Inventory_GiveItem_ItemIndex_int;
+            On.RoR2.PickupDropletController.CreatePickupDroplet_PickupIndex_Vector3_Vector3 -= PickupDropletController_CreatePickupDroplet;
+            On.RoR2.AimAnimator.UpdateAnimatorParameters -= AimAnimator_UpdateAnimatorParameters;
         }
 
         /// <summary>
@@ -349,7 +357,7 @@ namespace PriraTix
         }
 
         //Hook to spawn PrimeScrapManager in the game itself, which manages and syncs PrimeScrap data
-        public void Run_Awake(On.RoR2.Run.orig_Awake orig, Run self)
+        public static void Run_Awake(On.RoR2.Run.orig_Awake orig, Run self)
         {
             // The manager is spawned only on the server, as a child of the run, so clients receive
             // it through network spawning.
