@@ -328,7 +328,8 @@ namespace PriraTix
 
         public void PickupDropletController_CreatePickupDroplet(On.RoR2.PickupDropletController.orig_CreatePickupDroplet_PickupIndex_Vector3_Vector3 orig, PickupIndex pickupIndex, Vector3 position, Vector3 velocity)
         {
-            ItemIndex index = PickupCatalog.GetPickupDef(pickupIndex).itemIndex;
+            // A droplet of no pickup (PickupIndex.none) has no def and passes through unchanged.
+            ItemIndex index = PickupCatalog.GetPickupDef(pickupIndex)?.itemIndex ?? ItemIndex.None;
             if (index == RoR2Content.Items.ScrapWhite.itemIndex)
             {
                 // Each scrap tier has a 1 in 10 chance to drop as the matching prime scrap tier
