@@ -206,6 +206,8 @@ namespace PriraTix
 			contentPack.unlockableDefs.Add(logbookWS);
 
 			PlasmaLog.Log("Registered unlockables.");
+			Save.PersistentSaveManager.toSaveUnlockables.AddRange(bundle.LoadAllAssets<UnlockableDef2>());
+			Save.PersistentSaveManager.ModInit();
 
 			GameObject batteryPrefab = bundle.LoadAsset<GameObject>("BatterySource");
 

@@ -7,7 +7,7 @@ namespace PriraTix;
 /// Individual Relic Infuser pedestal controlled by the larger RelicInfuser object.<br/>
 /// Mostly used to assist with producing the pickup selector.<br/>
 /// </summary>
-public class RelicInfuserPedestal : PickupPickerController, IDisplayNameProvider
+public class RelicInfuserPedestal : PickupPickerController, IDisplayNameProvider, IInteractable
 {
 	public ItemIndex placedItem = ItemIndex.None;
 	public RelicInfuser mainComponent;

@@ -27,13 +27,12 @@ public class SatelliteEventController : NetworkBehaviour
 		}
 		
 		int num = 0;
-		// The loop stops at the first inactive pedestal, so num ends up as zero or one.
+		// Counts the activated pedestals.
 		foreach (SlumberingPedestalInteraction slumberingPedestalInteraction in pedestals)
 		{
-			if (!slumberingPedestalInteraction.syncActivated)
+			if (slumberingPedestalInteraction.syncActivated)
 			{
 				num++;
-				break;
 			}
 		}
 		// Sends the broadcast once and then disables this component, ending the checks.

@@ -529,7 +529,7 @@ namespace RoR2
         public bool godMode { get; set; }
         public float lastHitTime { get; private set; } = float.NegativeInfinity;
         public GameObject lastHitAttacker { get; private set; }
-        bool killed;
+        bool killed, deathStarted;
 
         public static readonly List<HealthComponent> instancesList = new List<HealthComponent>();
         public static IReadOnlyList<HealthComponent> readOnlyInstancesList => instancesList;
@@ -558,7 +558,8 @@ namespace RoR2
         public void AddBarrierAuthority(float value) => AddBarrier(value);
 
         /// <summary>Lowers barrier, shield, then health by the damage (less armor); at zero health
-        /// the body dies (its death state machine goes to its death state) and the kill is reported.</summary>
+        /// the kill is reported, and the body dies (its death state machine goes to its death
+        /// state) in the next fixed step.</summary>
         public void TakeDamage(DamageInfo damageInfo) => StandIn.Hooks.Chain<On.RoR2.HealthComponent.orig_TakeDamage>("RoR2.HealthComponent::TakeDamage", (h, d) => h.TakeDamageOrig(d))(this, damageInfo);
         void TakeDamageOrig(DamageInfo damageInfo)
         {
@@ -585,6 +586,14 @@ namespace RoR2
             health = 0f;
             killed = true;
             GlobalEventManager.instance?.OnCharacterDeath(report);
+        }
+
+        /// <summary>As in the game, the body's death (its death state, the master told) starts in
+        /// the fixed step after its health ran out, not inside the killing call.</summary>
+        void FixedUpdate()
+        {
+            if (!killed || deathStarted) return;
+            deathStarted = true;
             CharacterDeathBehavior death = GetComponent<CharacterDeathBehavior>();
             if (death) death.OnDeath();
             else if (body) { body.OnDeathStart(); Destroy(gameObject); }

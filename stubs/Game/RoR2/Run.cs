@@ -389,7 +389,8 @@ namespace RoR2
             var p = new UserProfile { name = (string)root.Element("name") ?? "Player" };
             string achievements = (string)root.Element("achievementsList") ?? "";
             p.achievementsList.AddRange(achievements.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
-            foreach (XElement u in root.Element("unlocks")?.Elements("unlock") ?? Enumerable.Empty<XElement>()) p.AddUnlockableName(u.Value);
+            // As the game reads a saved profile: an unlock the unlockable catalog does not know is dropped.
+            foreach (XElement u in root.Element("unlocks")?.Elements("unlock") ?? Enumerable.Empty<XElement>()) if (UnlockableCatalog.GetUnlockableDef(u.Value)) p.AddUnlockableName(u.Value);
             return p;
         }
     }
