@@ -166,6 +166,7 @@ namespace PriraTix.Tests
             CharacterBody body = BatteryWorld.Player();
 
             body.healthComponent.Suicide();
+            Engine.Frame();
 
             Assert.Equal(1, console.required);
             Assert.Equal(0, body.inventory.GetItemCount(Fuel) + body.inventory.GetItemCount(DLC1Content.Items.LunarSun));

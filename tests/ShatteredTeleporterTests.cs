@@ -47,6 +47,7 @@ namespace PriraTix.Tests
         public static void KillBosses(ShatteredTeleporterInteractible tp)
         {
             foreach (CharacterMaster boss in tp.GetComponent<CombatSquad>().readOnlyMembersList.ToArray()) boss.GetBody().healthComponent.Suicide();
+            Engine.Frame();
         }
     }
 
@@ -99,6 +100,7 @@ namespace PriraTix.Tests
             Engine.Frame();
 
             tp.relicInstance.GetComponent<CharacterMaster>().GetBody().healthComponent.Suicide();
+            Engine.Frame();
             Assert.True(tp.broken);
             Assert.Contains("INTERACTIBLE_BROKENTELEPORTER_FAILED", Chat.log.Last());
 
