@@ -201,9 +201,9 @@ namespace PriraTix
 			logbookWS = bundle.LoadAsset<UnlockableDef>("Logs.Stages.WelkinSanctum");
 
 			contentPack.unlockableDefs.Add(logbookFH);
-			contentPack.unlockableDefs.Add(logbookDB);
-			contentPack.unlockableDefs.Add(logbookSS);
-			contentPack.unlockableDefs.Add(logbookWS);
+			if (!VF2ConfigManager.disableDryBasin.Value) contentPack.unlockableDefs.Add(logbookDB);
+			if (!VF2ConfigManager.disableSlumberingSatellite.Value) contentPack.unlockableDefs.Add(logbookSS);
+			if (!VF2ConfigManager.disableWelkinSanctum.Value) contentPack.unlockableDefs.Add(logbookWS);
 
 			PlasmaLog.Log("Registered unlockables.");
 
@@ -215,10 +215,15 @@ namespace PriraTix
 				PlasmaLog.Log("Registered prefab BatterySource");
 			}
 
-			// This walks the scene catalog at Init time, so only scenes already present in
-			// SceneCatalog.allSceneDefs are patched; the diorama fields are read here and hold
+			// The stage switches keep their stage out of the pack and out of the game's stage pools.
+			if (!VF2ConfigManager.disableDryBasin.Value) RegisterStage(bundle.LoadAsset<SceneDef>("drybasin"));
+			RegisterStage(bundle.LoadAsset<SceneDef>("forgottenhaven"));
+			if (!VF2ConfigManager.disableSlumberingSatellite.Value) RegisterStage(bundle.LoadAsset<SceneDef>("slumberingsatellite"), VF2ConfigManager.slumberingSatelliteAsSkyMeadowVariant.Value ? CommonStages.SkyMeadow : null);
+			if (!VF2ConfigManager.disableWelkinSanctum.Value) RegisterStage(bundle.LoadAsset<SceneDef>("welkinsanctum"));
+
+			// This walks the scene defs registered above; the diorama fields are read here and hold
 			// whatever they hold at this point, which is null unless set earlier.
-			foreach (SceneDef sd in SceneCatalog.allSceneDefs)
+			foreach (SceneDef sd in contentPack.sceneDefs)
 			{
 				switch (sd.nameToken)
 				{
@@ -324,6 +329,8 @@ namespace PriraTix
 
 			essenceOfTarOverlay = bundle.LoadAsset<Material>("matEssenceOfTarOverlay");
 
+			if (!VF2ConfigManager.disableVoidStompers.Value)
+			{
 			voidStompersDef = bundle.LoadAsset<ItemDef>("VoidStompers");
 			voidStompersDisplay = bundle.LoadAsset<GameObject>("DisplayVoidStompers");
 			voidStompersController = bundle.LoadAsset<GameObject>("VoidStompersController");
@@ -332,6 +339,7 @@ namespace PriraTix
 			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.VoidStompers.VoidStompersCharge));
 			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.VoidStompers.VoidStompersExplode));
 			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.VoidStompers.VoidStompersCooldown));
+			}
 
 			PlasmaLog.Log("Registered itemdefs.");
 
@@ -372,6 +380,8 @@ namespace PriraTix
 
 			PlasmaLog.Log("Registered body RelicOfVolatility");
 
+			if (!VF2ConfigManager.disableSanctumWisp.Value)
+			{
 			sanctumWispMaster = bundle.LoadAsset<GameObject>("SanctumWispMonsterMaster");
 			PlasmaUtils.RegisterNetworkPrefab(sanctumWispMaster);
 			contentPack.masterPrefabs.Add(sanctumWispMaster);
@@ -416,6 +426,8 @@ namespace PriraTix
 
 			contentPack.skillDefs.Add(skdfSanctumWispFireCannon);
 			contentPack.skillDefs.Add(skdfSanctumWispBuff);
+			contentPack.skillFamilies.Add(skfmSanctumWispPrimary);
+			contentPack.skillFamilies.Add(skfmSanctumWispSecondary);
 
 			sanctumWispWard = bundle.LoadAsset<BuffDef>("bfdfSanctumWispWard");
 
@@ -427,22 +439,26 @@ namespace PriraTix
 			// messages.
 			PlasmaUtils.RegisterNetworkPrefab(SanctumWispProjectile);
 
-			WormEnergyShard = bundle.LoadAsset<GameObject>("WormEnergyShard");
-			PlasmaUtils.RegisterNetworkPrefab(WormEnergyShard);
-
 			contentPack.projectilePrefabs.Add(SanctumWispProjectile);
-			contentPack.projectilePrefabs.Add(WormEnergyShard);
 
 			SanctumWispExplosion = bundle.LoadAsset<GameObject>("SanctumWispExplosion");
 			ContentAddition.AddEffect(SanctumWispExplosion);
 
-			ExplosionSolarFlare = bundle.LoadAsset<GameObject>("ExplosionSolarFlare");
-			ContentAddition.AddEffect(ExplosionSolarFlare);
-
 			logbookSanctumWisp = bundle.LoadAsset<UnlockableDef>("Logs.SanctumWispBody.0");
 
 			contentPack.unlockableDefs.Add(logbookSanctumWisp);
+			}
 
+			// The worm shard and the solar flare stay loaded whichever monster is switched off.
+			WormEnergyShard = bundle.LoadAsset<GameObject>("WormEnergyShard");
+			PlasmaUtils.RegisterNetworkPrefab(WormEnergyShard);
+			contentPack.projectilePrefabs.Add(WormEnergyShard);
+
+			ExplosionSolarFlare = bundle.LoadAsset<GameObject>("ExplosionSolarFlare");
+			ContentAddition.AddEffect(ExplosionSolarFlare);
+
+			if (!VF2ConfigManager.disableFrostWisp.Value)
+			{
 			cscFrostWisp = bundle.LoadAsset<CharacterSpawnCard>("cscFrostWisp");
 
 			frostWispMaster = bundle.LoadAsset<GameObject>("FrostWispMonsterMaster");
@@ -480,6 +496,7 @@ namespace PriraTix
 			skdfFrostWispFrostBlast = skfmFrostWispPrimary.variants[0].skillDef;
 
 			contentPack.skillDefs.Add(skdfFrostWispFrostBlast);
+			contentPack.skillFamilies.Add(skfmFrostWispPrimary);
 
 			logbookFrostWisp = bundle.LoadAsset<UnlockableDef>("Logs.FrostWispBody.0");
 
@@ -532,7 +549,10 @@ namespace PriraTix
 			SpikestripExpansionDirectorHelper.RegisterSpikestripMonster(dc, "Minibosses", CommonStages.Simulacrum("frozenwall"));
 			SpikestripExpansionDirectorHelper.RegisterSpikestripMonster(dc, "Minibosses", "wispgraveyard");
 			SpikestripExpansionDirectorHelper.RegisterSpikestripMonster(dc, "Minibosses", "snowyforest");
+			}
 
+			if (!VF2ConfigManager.disableCoilGolem.Value)
+			{
 			coilGolemMaster = bundle.LoadAsset<GameObject>("CoilGolemMonsterMaster");
 			PlasmaUtils.RegisterNetworkPrefab(coilGolemMaster);
 			contentPack.masterPrefabs.Add(coilGolemMaster);
@@ -600,6 +620,7 @@ namespace PriraTix
 			SpikestripExpansionDirectorHelper.RegisterSpikestripMonster(dccg, "Minibosses", "snowyforest");
 			SpikestripExpansionDirectorHelper.RegisterSpikestripMonster(dccg, "Minibosses", "rootjungle");
 			SpikestripExpansionDirectorHelper.RegisterSpikestripMonster(dccg, "Minibosses", "foggyswamp");
+			}
 
 			beamEffect = bundle.LoadAsset<GameObject>("BellBeam");
 			PlasmaUtils.RegisterNetworkPrefab(beamEffect);
@@ -683,9 +704,9 @@ namespace PriraTix
 			skfmBTUtility = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTUtility");
 			skfmBTSpecial = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTSpecial");
 
-			// The utility family is registered but no skill def is taken from it here.
 			skdfBTBallSimple = skfmBTPrimary.variants[0].skillDef;
 			skdfBTSlam = skfmBTSecondary.variants[0].skillDef;
+			skdfBTBallCharge = skfmBTUtility.variants[0].skillDef;
 			skdfBTSummon = skfmBTSpecial.variants[0].skillDef;
 
 			contentPack.skillFamilies.Add(skfmBTPrimary);
@@ -695,6 +716,7 @@ namespace PriraTix
 
 			contentPack.skillDefs.Add(skdfBTBallSimple);
 			contentPack.skillDefs.Add(skdfBTSlam);
+			contentPack.skillDefs.Add(skdfBTBallCharge);
 			contentPack.skillDefs.Add(skdfBTSummon);
 
 			contentPack.entityStateTypes.Add(typeof(BTEntityStates.BellTower.BTSpawn));
@@ -808,6 +830,34 @@ namespace PriraTix
 					Debug.LogError("[VF2Plugin]: Error unloading additional scene! MAY EFFECT GAME PERFORMANCE! Error: " + e2.ToString());
 				}
 			}
+		}
+
+		/// <summary>
+		/// The stage goes into the pack and into the game's stage pool its stage order names (1 to
+		/// 5; none otherwise). As a variant of another stage it shares that stage's slot: each
+		/// takes half of the slot's weight.
+		/// </summary>
+		private static void RegisterStage(SceneDef sceneDef, string variantOf = null)
+		{
+			contentPack.sceneDefs.Add(sceneDef);
+			string[] stagePools = { "f29d26a41a237d442b128887018341d3", "d44f256f31b98be45bbaeab9a6629b22", "b51820fb42ac86548a66eed8e8116cdc", "9bbbffc3a699dee4a88a283b8421d6a8", "bc7ac47b4f9fefe4581293809704fcb9" };
+			if (sceneDef.stageOrder < 1 || sceneDef.stageOrder > stagePools.Length)
+			{
+				return;
+			}
+			SceneCollection pool = Addressables.LoadAssetAsync<SceneCollection>(stagePools[sceneDef.stageOrder - 1]).WaitForCompletion();
+			List<SceneCollection.SceneEntry> entries = new List<SceneCollection.SceneEntry>(pool._sceneEntries);
+			SceneCollection.SceneEntry entry = new SceneCollection.SceneEntry { sceneDef = sceneDef, weight = 1f };
+			int slot = entries.FindIndex(e => e.sceneDef && e.sceneDef.baseSceneName == variantOf);
+			if (slot >= 0)
+			{
+				SceneCollection.SceneEntry shared = entries[slot];
+				shared.weight /= 2f;
+				entries[slot] = shared;
+				entry.weight = shared.weight;
+			}
+			entries.Add(entry);
+			pool.SetSceneEntries(entries);
 		}
 
 		private static void AddCustomContent(ContentManager.AddContentPackProviderDelegate addContentPackProvider)

@@ -358,7 +358,9 @@ namespace RoR2
         public bool suppressPlayerEntry;
         public bool suppressNpcEntry;
         public ExpansionDef requiredExpansion;
-        public string baseSceneName => string.IsNullOrEmpty(baseSceneNameOverride) ? cachedName : baseSceneNameOverride;
+        /// <summary>The override, else the cached name (the asset's name, which the game's assets
+        /// hold serialized, so it is there before the catalog).</summary>
+        public string baseSceneName => !string.IsNullOrEmpty(baseSceneNameOverride) ? baseSceneNameOverride : !string.IsNullOrEmpty(cachedName) ? cachedName : name;
         public bool hasAnyDestinations => destinationsGroup && destinationsGroup.sceneEntries.Length > 0;
         public void AddDestinationsToWeightedSelection(WeightedSelection<SceneDef> dest, Func<SceneDef, bool> canAdd = null)
         {
