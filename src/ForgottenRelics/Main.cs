@@ -68,6 +68,9 @@ namespace ForgottenRelics
 
             VF2ContentPackProvider.Init();
             FRDirectorFixes.Init();
+            FRItemIDRS.enableSagesBook = VF2ContentPackProvider.sagesBookDef;
+            FRItemIDRS.enableVoidStompers = VF2ContentPackProvider.voidStompersDef && !VF2ConfigManager.disableVoidStompers.Value;
+            On.RoR2.ItemDisplayRuleSet.Init += FRItemIDRS.ItemDisplayRuleSet_Init;
 
             // The LookingGlass integration starts only when that mod is installed and the config
             // option is on.

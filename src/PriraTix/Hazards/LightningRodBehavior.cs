@@ -24,7 +24,7 @@ namespace PriraTix.Hazards
         public float maxTimeToCharge = 30;
 
         [HideInInspector]
-        public float dischargeTimer;
+        public float dischargeTimer = 100000000000;
 
         public float minTimeToDischarge = 10;
 

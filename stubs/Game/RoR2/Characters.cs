@@ -171,6 +171,7 @@ namespace RoR2
         internal void OnInventoryChanged()
         {
             RecalculateStats();
+            Items.BaseItemBodyBehavior.UpdateBodyItemBehaviorStacks(this);
             onBodyInventoryChangedGlobal?.Invoke(this);
         }
 

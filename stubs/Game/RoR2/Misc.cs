@@ -4,9 +4,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using RoR2.ContentManagement;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Networking;
 
 namespace RoR2
 {
@@ -54,7 +56,8 @@ namespace RoR2
             Items.ScrapRed = Item("ScrapRed", ItemTier.Tier3, ItemTag.Scrap);
             Items.ScrapYellow = Item("ScrapYellow", ItemTier.Boss, ItemTag.Scrap);
             Items.EquipmentMagazine = Item("EquipmentMagazine", ItemTier.Tier2, ItemTag.EquipmentRelated);
-            Items.FallBoots = Item("FallBoots", ItemTier.Tier3);
+            Items.FallBoots = StandIn.AssetDatabase.Find<ItemDef>("ItemDefs/FallBoots");
+            pack.itemDefs.Add(Items.FallBoots);
             DLC1Content.Items.EquipmentMagazineVoid = Item("EquipmentMagazineVoid", ItemTier.VoidTier2, ItemTag.EquipmentRelated);
             DLC1Content.Items.LunarSun = Item("LunarSun", ItemTier.Lunar);
             Equipment.QuestVolatileBattery = Make<EquipmentDef>("QuestVolatileBattery", e => { e.nameToken = "EQUIPMENT_QUESTVOLATILEBATTERY_NAME"; e.canDrop = false; });
@@ -183,11 +186,43 @@ namespace RoR2.EntityLogic
 
 namespace RoR2.Items
 {
-    /// <summary>A behaviour on a body for an item it holds, with the item's stack count.</summary>
+    /// <summary>A behaviour on a body for an item it holds, with the item's stack count. The game
+    /// adds and removes the behaviours associated with items ([ItemDefAssociation] on a static
+    /// method returning the ItemDef, in opted-in assemblies) as the body's stacks change, on the
+    /// server or a client as the attribute says; the body is assigned before OnEnable.</summary>
     public abstract class BaseItemBodyBehavior : MonoBehaviour
     {
         public CharacterBody body;
         public int stack;
+        static CharacterBody earlyAssignmentBody;
+        static List<(MethodInfo itemDef, Type type, ItemDefAssociationAttribute attribute)> associations;
+
+        protected void Awake()
+        {
+            body = earlyAssignmentBody;
+            earlyAssignmentBody = null;
+        }
+
+        internal static void UpdateBodyItemBehaviorStacks(CharacterBody body)
+        {
+            associations = associations ?? HG.Reflection.SearchableAttribute.GetMethodsWith<ItemDefAssociationAttribute>()
+                .Select(m => (m, m.DeclaringType, m.GetCustomAttribute<ItemDefAssociationAttribute>())).ToList();
+            foreach (var (itemDef, type, attribute) in associations)
+            {
+                if (!(NetworkServer.active ? attribute.useOnServer : attribute.useOnClient)) continue;
+                int count = body.inventory ? body.inventory.GetItemCountEffective((ItemDef)itemDef.Invoke(null, null)) : 0;
+                var behavior = (BaseItemBodyBehavior)body.GetComponent(type);
+                if (count > 0 && !behavior)
+                {
+                    earlyAssignmentBody = body;
+                    behavior = (BaseItemBodyBehavior)body.gameObject.AddComponent(type);
+                    earlyAssignmentBody = null;
+                }
+                if (!behavior) continue;
+                behavior.stack = count;
+                if (count <= 0) Destroy(behavior);
+            }
+        }
 
         [AttributeUsage(AttributeTargets.Method)]
         public class ItemDefAssociationAttribute : Attribute

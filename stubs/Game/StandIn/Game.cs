@@ -36,6 +36,7 @@ namespace StandIn
             RoR2Content.Create(ContentManager.baseGameContent);
             foreach (SceneDef scene in AssetDatabase.FindAll<SceneDef>()) ContentManager.baseGameContent.sceneDefs.Add(scene);
             foreach (EquipmentDef equipment in AssetDatabase.FindAll<EquipmentDef>()) ContentManager.baseGameContent.equipmentDefs.Add(equipment);
+            foreach (GameObject body in AssetDatabase.FindAll<GameObject>("prefabs/characterbodies")) ContentManager.baseGameContent.bodyPrefabs.Add(body);
             ContentManager.LoadContent();
             Language.LoadAll();
             SystemInitializerAttribute.ExecuteAll();
