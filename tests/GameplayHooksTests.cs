@@ -33,9 +33,9 @@ namespace PriraTix.Tests
         }
 
         [Theory]
-        [InlineData("", "golemplains", "goolake foggyswamp")]
+        [InlineData("", "golemplains", "goolake foggyswamp drybasin")]
         [InlineData("VF2RepeatingStageOrder", "golemplains", "golemplains")]
-        [InlineData("VF2ReversedStageOrder VF2RepeatingStageOrder", "golemplains", "skymeadow")]
+        [InlineData("VF2ReversedStageOrder VF2RepeatingStageOrder", "golemplains", "skymeadow slumberingsatellite")]
         [InlineData("VF2ReversedStageOrder", "goolake", "golemplains blackbeach")]
         [InlineData("VF2RandomRandomOrder VF2ReversedStageOrder VF2RepeatingStageOrder", "golemplains", "*")]
         public void StagePickFollowsTheRunsEventFlags(string flags, string stage, string expected)
