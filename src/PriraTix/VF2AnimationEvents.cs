@@ -72,7 +72,7 @@ namespace PriraTix
 						falloffModel = BlastAttack.FalloffModel.None,
 						damageType = DamageType.Stun1s,
 						baseForce = 500f,
-						teamIndex = TeamComponent.GetObjectTeam(base.gameObject),
+						teamIndex = TeamComponent.GetObjectTeam(body.gameObject),
 						attackerFiltering = AttackerFiltering.NeverHitSelf
 					}.Fire();
 				}

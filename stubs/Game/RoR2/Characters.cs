@@ -534,7 +534,12 @@ namespace RoR2
         public static readonly List<HealthComponent> instancesList = new List<HealthComponent>();
         public static IReadOnlyList<HealthComponent> readOnlyInstancesList => instancesList;
 
-        void Awake() { body = GetComponent<CharacterBody>(); }
+        /// <summary>A new body is alive at full health from the start (its stats are computed in its Awake).</summary>
+        void Awake()
+        {
+            body = GetComponent<CharacterBody>();
+            if (health <= 0f && body) health = body.maxHealth;
+        }
         void Start() { if (health <= 0f && !killed && body) health = body.maxHealth; }
         void OnEnable() => instancesList.Add(this);
         void OnDisable() => instancesList.Remove(this);
