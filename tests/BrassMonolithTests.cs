@@ -391,7 +391,7 @@ namespace PriraTix.Tests
             Assert.Same(near.gameObject, ai.leader.gameObject);
 
             Kill(near);
-            Engine.Frame();
+            Engine.Run(0.04f);
             Assert.Same(far.master, ownership.ownerMaster);
             Assert.Same(far.gameObject, ai.leader.gameObject);
         }
