@@ -7,7 +7,7 @@ public class VF2ServerSpawner : MonoBehaviour
 
     /// <summary>
     /// On the server, spawns the prefab as a child of this object and networks it; the spawner
-    /// destroys itself on every peer.
+    /// component removes itself on every peer (the object stays, holding the spawned child).
     /// </summary>
     public void OnEnable()
     {
@@ -15,6 +15,6 @@ public class VF2ServerSpawner : MonoBehaviour
         {
             NetworkServer.Spawn(Object.Instantiate(Resources.Load<GameObject>(prefabPath), base.transform, false));
         }
-        Object.Destroy(base.gameObject);
+        Object.Destroy(this);
     }
 }
