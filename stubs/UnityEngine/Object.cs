@@ -171,7 +171,7 @@ namespace StandIn
             {
                 if (pair.Value is GameObject g) g.scene = copy.scene;
             }
-            if (copy.scene.IsValid() && parent == null) copy.scene.AddRoot(copy);
+            if (parent == null && copy.scene.IsValid()) copy.scene.AddRoot(copy);
             Engine.Activate(copy);
             return map[original];
         }
