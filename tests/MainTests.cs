@@ -36,8 +36,10 @@ namespace PriraTix.Tests
             // A master with no body, then a sender with no master: nothing is made, nothing fails.
             Object.DestroyImmediate(user.GetCurrentBody().gameObject);
             Game.SubmitConsoleLine("CreateMaterialBuilder");
+            GameObject masterObject = user.masterObject;
             user.masterObject = null;
             Game.SubmitConsoleLine("CreateMaterialBuilder");
+            user.masterObject = masterObject;
             Engine.onLog -= onLog;
             Assert.Single(Named("MaterialMaker(Clone)"));
             Assert.Empty(errors);
