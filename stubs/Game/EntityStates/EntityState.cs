@@ -229,8 +229,11 @@ namespace RoR2
         {
             if (state is EntityStates.Uninitialized)
             {
+                // A state queued before the machine started still follows the initial one.
+                EntityStates.EntityState pending = nextState;
                 EntityStates.EntityState initial = EntityStateCatalog.InstantiateState(initialStateType.stateType);
                 SetState(initial ?? new EntityStates.Idle());
+                nextState = pending;
             }
         }
 
