@@ -123,6 +123,9 @@ namespace PriraTix
                     self.SetInteractableDCCSP(dccsPool: BuildForgottenHavenInteractables());
                     break;
             }
+            // A stage's own addressable pools get their placeholders swapped for the game's assets.
+            if (self.monsterDccsPool is AddressableDCCSPool monsterPool) monsterPool.SwapAddressables();
+            if (self.interactableDccsPool is AddressableDCCSPool interactablePool) interactablePool.SwapAddressables();
             // The pools are swapped before the stock Start runs, so it works from the replaced
             // pools.
             orig(self);
