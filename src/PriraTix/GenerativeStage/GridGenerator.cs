@@ -40,6 +40,7 @@ namespace PriraTix.GenerativeStage
 			// layout rather than building their own.
 			if (!NetworkServer.active)
 			{
+				enabled = false;
 				return;
 			}
 			PlasmaLog.Log("Generating terrain.");
@@ -168,14 +169,14 @@ namespace PriraTix.GenerativeStage
 		/// <summary>
 		/// Places a section in the cell the gate faces, using that cell's pre-rolled shape and
 		/// rotation. Returns false for gates typed "none" or "internal", for targets outside the
-		/// grid, or when no section of the shape places.
+		/// grid or already filled, or when no section of the shape places.
 		/// </summary>
 		public bool ResolveOpenGate(GateInfo target)
 		{
 			PlasmaLog.LogWarn("Resolving gate " + target.position.ToString() + " to " + target.direction.ToString());
 			// For example, position (7,7) with direction (1,0) gives dest (8,7).
 			Vector2Int dest = target.direction + target.position;
-			if (target.type1 != "none" && target.type1 != "internal" && -1 < dest.x && dest.x < sectionGrid.Length && -1 < dest.y && dest.y < sectionGrid[0].Length)
+			if (target.type1 != "none" && target.type1 != "internal" && -1 < dest.x && dest.x < sectionGrid.Length && -1 < dest.y && dest.y < sectionGrid[0].Length && !sectionGrid[dest.x][dest.y].verified)
 			{
 				var connectionData = sectionGrid[target.position.x + target.direction.x][target.position.y + target.direction.y];
 				// This is indexed by the placeholder's shape value, so sectionDefs needs an entry
@@ -242,7 +243,7 @@ namespace PriraTix.GenerativeStage
 			// A side queues a gate only if the neighbour is empty, or is an unverified placeholder
 			// whose opposing gate bit is set. Even then it queues only with probability
 			// chanceToClose. The bounds check comes first so the index stays in range.
-			if (sectionGrid.Length > pos.x + 1 && (sectionGrid[pos.x + 1][pos.y] == null || (sectionGrid[pos.x + 1][pos.y].gates[2] && !sectionGrid[pos.x + 1][pos.y].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
+			if (sectionGrid.Length > pos.x + 1 && (sectionGrid[pos.x + 1][pos.y] == null || (sectionGrid[pos.x + 1][pos.y].gates[1 << 2] && !sectionGrid[pos.x + 1][pos.y].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
 			{
 				if (sectionGrid[pos.x + 1][pos.y] == null)
 				{
@@ -254,7 +255,7 @@ namespace PriraTix.GenerativeStage
 					openGates.Add(new GateInfo(newSection.cellData.gatePosX, sectionGrid[pos.x + 1][pos.y].gateNegX, new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
 				}
 			}
-			if (0 <= pos.x - 1 && (sectionGrid[pos.x - 1][pos.y] == null || (sectionGrid[pos.x - 1][pos.y].gates[0] && !sectionGrid[pos.x - 1][pos.y].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
+			if (0 <= pos.x - 1 && (sectionGrid[pos.x - 1][pos.y] == null || (sectionGrid[pos.x - 1][pos.y].gates[1 << 0] && !sectionGrid[pos.x - 1][pos.y].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
 			{
 				if (sectionGrid[pos.x - 1][pos.y] == null)
 				{
@@ -265,7 +266,7 @@ namespace PriraTix.GenerativeStage
 					openGates.Add(new GateInfo(newSection.cellData.gateNegX, sectionGrid[pos.x - 1][pos.y].gatePosX, new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
 				}
 			}
-			if (sectionGrid[0].Length > pos.y + 1 && (sectionGrid[pos.x][pos.y + 1] == null || (sectionGrid[pos.x][pos.y + 1].gates[1] && !sectionGrid[pos.x][pos.y + 1].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
+			if (sectionGrid[0].Length > pos.y + 1 && (sectionGrid[pos.x][pos.y + 1] == null || (sectionGrid[pos.x][pos.y + 1].gates[1 << 1] && !sectionGrid[pos.x][pos.y + 1].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
 			{
 				if (sectionGrid[pos.x][pos.y + 1] == null)
 				{
@@ -276,7 +277,7 @@ namespace PriraTix.GenerativeStage
 					openGates.Add(new GateInfo(newSection.cellData.gatePosY, sectionGrid[pos.x][pos.y + 1].gateNegY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
 				}
 			}
-			if (0 <= pos.y - 1 && (sectionGrid[pos.x][pos.y - 1] == null || (sectionGrid[pos.x][pos.y - 1].gates[3] && !sectionGrid[pos.x][pos.y - 1].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
+			if (0 <= pos.y - 1 && (sectionGrid[pos.x][pos.y - 1] == null || (sectionGrid[pos.x][pos.y - 1].gates[1 << 3] && !sectionGrid[pos.x][pos.y - 1].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
 			{
 				if (sectionGrid[pos.x][pos.y - 1] == null)
 				{

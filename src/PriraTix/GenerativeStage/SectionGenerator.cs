@@ -180,7 +180,9 @@ namespace PriraTix.GenerativeStage
         /// a quarter turn counter-clockwise, and 0 leaves the cells as they are.
         /// </summary>
         public bool PlaceSection(SectionDef newSection, Vector2Int pos, int rotations = 0) {
-            foreach (CellConnectionData data in newSection.cellDatas) {
+            // Each placement rotates its own copy, so the SectionDef and earlier placements keep their gates.
+            CellConnectionData[] cellDatas = System.Array.ConvertAll(newSection.cellDatas, d => new CellConnectionData(d.gatePosX, d.gatePosY, d.gateNegX, d.gateNegY, d.subroom) { offset = d.offset });
+            foreach (CellConnectionData data in cellDatas) {
                 switch (rotations % 4) {
                     case 1:
                         data.RotateCW();
@@ -193,26 +195,28 @@ namespace PriraTix.GenerativeStage
                         break;
                 }
 
-                if (sectionGrid[pos.x][pos.y] != null) {
+                // Each cell is checked where it lands: the anchor cell plus its offset.
+                Vector2Int cell = pos + data.offset;
+                if (!GetCell(out var centre, cell) || centre != null) {
                     PlasmaLog.LogWarn("Failed to generate section: center is not null");
                     return false;
                 }
 
                 // For each side, if the neighbour lies off the grid, the gate must contain "none".
                 // If the neighbour is occupied, its facing gate must equal this gate exactly.
-                if (!(sectionGrid.Length > pos.x + 1 || data.gatePosX.Contains("none")) || sectionGrid.Length > pos.x + 1 && sectionGrid[pos.x + 1][pos.y] != null && sectionGrid[pos.x + 1][pos.y].gateNegX != data.gatePosX) {
+                if (!(sectionGrid.Length > cell.x + 1 || data.gatePosX.Contains("none")) || sectionGrid.Length > cell.x + 1 && sectionGrid[cell.x + 1][cell.y] != null && sectionGrid[cell.x + 1][cell.y].gateNegX != data.gatePosX) {
                     return false;
                 }
 
-                if (!(-1 < pos.x - 1 || data.gateNegX.Contains("none")) || -1 < pos.x - 1 && sectionGrid[pos.x - 1][pos.y] != null && sectionGrid[pos.x - 1][pos.y].gatePosX != data.gateNegX) {
+                if (!(-1 < cell.x - 1 || data.gateNegX.Contains("none")) || -1 < cell.x - 1 && sectionGrid[cell.x - 1][cell.y] != null && sectionGrid[cell.x - 1][cell.y].gatePosX != data.gateNegX) {
                     return false;
                 }
 
-                if (!(sectionGrid[0].Length > pos.y + 1 || data.gatePosY.Contains("none")) || sectionGrid[0].Length > pos.y + 1 && sectionGrid[pos.x][pos.y + 1] != null && sectionGrid[pos.x][pos.y + 1].gateNegY != data.gatePosY) {
+                if (!(sectionGrid[0].Length > cell.y + 1 || data.gatePosY.Contains("none")) || sectionGrid[0].Length > cell.y + 1 && sectionGrid[cell.x][cell.y + 1] != null && sectionGrid[cell.x][cell.y + 1].gateNegY != data.gatePosY) {
                     return false;
                 }
 
-                if (!(-1 < pos.y - 1 || data.gateNegY.Contains("none")) || -1 < pos.y - 1 && sectionGrid[pos.x][pos.y - 1] != null && sectionGrid[pos.x][pos.y - 1].gatePosY != data.gateNegY) {
+                if (!(-1 < cell.y - 1 || data.gateNegY.Contains("none")) || -1 < cell.y - 1 && sectionGrid[cell.x][cell.y - 1] != null && sectionGrid[cell.x][cell.y - 1].gatePosY != data.gateNegY) {
                     return false;
                 }
             }
@@ -226,7 +230,7 @@ namespace PriraTix.GenerativeStage
 
             // Cells are written at pos plus each cell's offset only after every cell has passed
             // its checks.
-            foreach (CellConnectionData data in newSection.cellDatas) {
+            foreach (CellConnectionData data in cellDatas) {
                 sectionGrid[data.offset.x + pos.x][data.offset.y + pos.y] = data;
             }
 
@@ -246,7 +250,7 @@ namespace PriraTix.GenerativeStage
 
             // Every side facing an empty in-grid cell becomes an open gate, including sides marked
             // "none". ResolveOpenGate discards those later.
-            foreach (CellConnectionData data in newSection.cellDatas) {
+            foreach (CellConnectionData data in cellDatas) {
                 if (sectionGrid.Length > pos.x + data.offset.x + 1 && sectionGrid[pos.x + data.offset.x + 1][pos.y + data.offset.y] == null) {
                     openGates.Add(new GateInfo(data.gatePosX, new Vector2Int(pos.x, pos.y) + data.offset, new Vector2Int(1, 0)));
                 }

@@ -123,7 +123,7 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public bool StepWalker() {
             Vector3Int newPosition = walkerPosition;
-            // Directions are 0 = +x, 1 = -x, 2 = +y, 3 = -y, and both 4 and 5 = +z. Any other
+            // Directions are 0 = +x, 1 = -x, 2 = +y, 3 = -y, 4 = +z and 5 = -z. Any other
             // index leaves the position unchanged.
             switch (walkerDirectionIndex) {
                 case 0:
@@ -139,8 +139,10 @@ namespace PriraTix.GenerativeStage
                     newPosition.y--;
                     break;
                 case 4:
-                case 5:
                     newPosition.z++;
+                    break;
+                case 5:
+                    newPosition.z--;
                     break;
             }
 
