@@ -119,10 +119,25 @@ namespace PriraTix.Tests
     {
         public static CharacterMaster Player() => PlayerCharacterMasterController.instances[0].master;
 
-        /// <summary>The bundle's shrine placed 20 m from the origin, started.</summary>
+        /// <summary>A shrine as the stage holds it, 20 m from the origin, started: its purchase calls
+        /// Begin, and it has two orb start points.</summary>
         public static GameObject Shrine()
         {
-            GameObject shrine = Object.Instantiate(VF2ContentPackProvider.bundle.LoadAsset<GameObject>("ShrineOfTar"), new Vector3(0f, 0f, 20f), Quaternion.identity);
+            var shrine = new GameObject("ShrineOfTar");
+            shrine.SetActive(false);
+            shrine.transform.position = new Vector3(0f, 0f, 20f);
+            shrine.AddComponent<NetworkIdentity>();
+            PurchaseInteraction purchase = shrine.AddComponent<PurchaseInteraction>();
+            PriraTix.ShrineOfTarComponent component = shrine.AddComponent<PriraTix.ShrineOfTarComponent>();
+            purchase.onPurchase.persistentCalls.Add(new UnityEngine.Events.PersistentCall(component, "Begin"));
+            component.orbStartPosistions = new[] { -5f, 5f }.Select(x =>
+            {
+                var start = new GameObject("OrbStart").transform;
+                start.SetParent(shrine.transform, false);
+                start.localPosition = new Vector3(x, 10f, 0f);
+                return start;
+            }).ToArray();
+            shrine.SetActive(true);
             Engine.Frame();
             return shrine;
         }

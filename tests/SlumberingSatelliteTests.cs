@@ -30,7 +30,7 @@ namespace PriraTix.Tests
             var state = new NetworkWriter();
             pedestal.OnSerialize(state, false);
             Network.StartClientOnly();
-            var clientCopy = Object.Instantiate(VF2ContentPackProvider.bundle.LoadAsset<GameObject>("SlumberingPedestal")).GetComponent<SlumberingPedestalInteraction>();
+            var clientCopy = Object.Instantiate(SatelliteHelpers.PedestalPrefab).GetComponent<SlumberingPedestalInteraction>();
             int replayed = 0;
             clientCopy.actionActivated.AddListener(() => replayed++);
             clientCopy.OnDeserialize(new NetworkReader(state.ToArray()), false);
@@ -46,7 +46,7 @@ namespace PriraTix.Tests
         public void APedestalWhoseUnlockIsOwnedStartsPreactivated(bool owned)
         {
             TestHost.NewRun();
-            GameObject prefab = VF2ContentPackProvider.bundle.LoadAsset<GameObject>("SlumberingPedestal");
+            GameObject prefab = SatelliteHelpers.PedestalPrefab;
             if (owned) LocalUserManager.GetFirstLocalUser().userProfile.GrantUnlockable(prefab.GetComponent<SlumberingPedestalInteraction>().unlock);
             var pedestal = Object.Instantiate(prefab).GetComponent<SlumberingPedestalInteraction>();
             int preactivated = 0;
@@ -69,7 +69,7 @@ namespace PriraTix.Tests
             spawnTarget.transform.position = new Vector3(4f, 5f, 6f);
             var island = new GameObject("Island").AddComponent<RandomIslandController>();
             island.eventController = eventController;
-            island.pedestalPrefab = VF2ContentPackProvider.bundle.LoadAsset<GameObject>("SlumberingPedestal");
+            island.pedestalPrefab = SatelliteHelpers.PedestalPrefab;
             island.spawnTarget = spawnTarget;
 
             Engine.Frame();
@@ -141,10 +141,26 @@ namespace PriraTix.Tests
     {
         public static CharacterBody Body() => PlayerCharacterMasterController.instances[0].master.GetBody();
 
+        static GameObject pedestalPrefab;
+        /// <summary>A pedestal prefab as the stage's islands hold it, granting the bundle's unlock.</summary>
+        public static GameObject PedestalPrefab
+        {
+            get
+            {
+                if (pedestalPrefab) return pedestalPrefab;
+                var built = new GameObject("SlumberingPedestal");
+                built.AddComponent<NetworkIdentity>();
+                built.AddComponent<SlumberingPedestalInteraction>().unlock = VF2ContentPackProvider.bundle.LoadAsset<UnlockableDef2>("SlumberingPedestalUnlock");
+                pedestalPrefab = R2API.PrefabAPI.InstantiateClone(built, "SlumberingPedestal", true);
+                Object.DestroyImmediate(built);
+                return pedestalPrefab;
+            }
+        }
+
         /// <summary>The bundle's pedestal, spawned on the server and started.</summary>
         public static SlumberingPedestalInteraction Pedestal()
         {
-            GameObject go = Object.Instantiate(VF2ContentPackProvider.bundle.LoadAsset<GameObject>("SlumberingPedestal"));
+            GameObject go = Object.Instantiate(SatelliteHelpers.PedestalPrefab);
             NetworkServer.Spawn(go);
             Engine.Frame();
             return go.GetComponent<SlumberingPedestalInteraction>();
