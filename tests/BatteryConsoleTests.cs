@@ -13,9 +13,8 @@ namespace PriraTix.Tests
     /// <summary>A run with the battery console placed in its stage, and players with items.</summary>
     public static class BatteryWorld
     {
-        public static CharacterBody Player(int i = 0) => PlayerCharacterMasterController.instances[i].master.GetBody();
-        public static Interactor Hands(int i = 0) => Player(i).GetComponent<Interactor>();
-        public static void Give(ItemDef item, int count = 1, int player = 0) => Player(player).inventory.GiveItem(item, count);
+        public static Interactor Hands(int i = 0) => TestHost.Player(i).GetComponent<Interactor>();
+        public static void Give(ItemDef item, int count = 1, int player = 0) => TestHost.Player(player).inventory.GiveItem(item, count);
 
         /// <summary>The console as its stage holds it: under a parent object, spawned, started.</summary>
         public static BatteryContainerInteraction NewConsole()
@@ -50,7 +49,7 @@ namespace PriraTix.Tests
 
             BatteryWorld.Hands().AttemptInteraction(console.gameObject);
 
-            Assert.Equal(1, BatteryWorld.Player().inventory.GetItemCount(def));
+            Assert.Equal(1, TestHost.Player().inventory.GetItemCount(def));
             Assert.Equal(3, console.required);
             Assert.Equal((int)order, console.stageOrderController.progressType);
             Assert.Equal("Replace Fuel Cells", console.GetContextString(BatteryWorld.Hands()));
@@ -64,7 +63,7 @@ namespace PriraTix.Tests
             BatteryWorld.Give(Fuel);
             BatteryWorld.Give(DLC1Content.Items.EquipmentMagazineVoid);
             BatteryWorld.Give(DLC1Content.Items.LunarSun);
-            Inventory inv = BatteryWorld.Player().inventory;
+            Inventory inv = TestHost.Player().inventory;
 
             BatteryWorld.Hands().AttemptInteraction(console.gameObject);
             Assert.Equal(new[] { 0, 1, 1 }, new[] { inv.GetItemCount(Fuel), inv.GetItemCount(DLC1Content.Items.EquipmentMagazineVoid), inv.GetItemCount(DLC1Content.Items.LunarSun) });
@@ -84,7 +83,7 @@ namespace PriraTix.Tests
             Assert.Equal(Interactability.ConditionsNotMet, console.GetInteractability(BatteryWorld.Hands()));
             BatteryWorld.Hands().AttemptInteraction(console.gameObject);
             Assert.Equal(4, console.required);
-            Assert.Equal(3, BatteryWorld.Player().inventory.GetItemCount(RoR2Content.Items.ScrapGreen));
+            Assert.Equal(3, TestHost.Player().inventory.GetItemCount(RoR2Content.Items.ScrapGreen));
         }
 
         [Fact]
@@ -100,7 +99,7 @@ namespace PriraTix.Tests
             BatteryWorld.Hands().AttemptInteraction(console.gameObject);
 
             Assert.Equal(3, console.required);
-            Assert.Equal(1, BatteryWorld.Player().inventory.GetTotalItemCountOfTier(ItemTier.Tier2));
+            Assert.Equal(1, TestHost.Player().inventory.GetTotalItemCountOfTier(ItemTier.Tier2));
             RunArtifactManager.instance.SetArtifactEnabledServer(RoR2Content.Artifacts.commandArtifactDef, false);
         }
 
@@ -111,12 +110,12 @@ namespace PriraTix.Tests
             var console = BatteryWorld.NewConsole();
             BatteryWorld.Give(Fuel);
             BatteryWorld.Hands().AttemptInteraction(console.gameObject);
-            BatteryWorld.Player().inventory.SetEquipmentIndex(RoR2Content.Equipment.QuestVolatileBattery.equipmentIndex);
+            TestHost.Player().inventory.SetEquipmentIndex(RoR2Content.Equipment.QuestVolatileBattery.equipmentIndex);
 
             Assert.Equal(Interactability.Available, console.GetInteractability(BatteryWorld.Hands()));
             BatteryWorld.Hands().AttemptInteraction(console.gameObject);
 
-            Assert.Equal(EquipmentIndex.None, BatteryWorld.Player().inventory.currentEquipmentIndex);
+            Assert.Equal(EquipmentIndex.None, TestHost.Player().inventory.currentEquipmentIndex);
             Assert.Equal(0, console.required);
             Assert.True(console.activated);
             PickupDropletController drop = Assert.Single(PickupDropletController.instances);
@@ -163,7 +162,7 @@ namespace PriraTix.Tests
             Assert.Equal(hooks + 1, Hooks.Count("RoR2.CharacterBody::OnDeathStart"));
             BatteryWorld.Give(Fuel, 2);
             BatteryWorld.Give(DLC1Content.Items.LunarSun);
-            CharacterBody body = BatteryWorld.Player();
+            CharacterBody body = TestHost.Player();
 
             body.healthComponent.Suicide();
             Engine.Frame();
@@ -205,7 +204,7 @@ namespace PriraTix.Tests
             TestHost.NewRun();
             var console = BatteryWorld.NewConsole();
             var panel = new GameObject("Objectives").AddComponent<ObjectivePanelController>();
-            panel.currentMaster = BatteryWorld.Player().master;
+            panel.currentMaster = TestHost.Player().master;
             console.OnAddObjective();
             BatteryWorld.Give(Fuel, 4);
             BatteryWorld.Hands().AttemptInteraction(console.gameObject);

@@ -24,8 +24,8 @@ namespace PriraTix.Tests
             VF2ConfigManager.sagesBookSeed.Value = 42;
             try
             {
-                Hooked.Player(0).inventory.GiveItem(RoR2Content.Items.ScrapWhite, 1);
-                if (holdsBook) Hooked.Player(0).inventory.GiveItem(VF2ContentPackProvider.sagesBookDef, 1);
+                TestHost.Player(0).inventory.GiveItem(RoR2Content.Items.ScrapWhite, 1);
+                if (holdsBook) TestHost.Player(0).inventory.GiveItem(VF2ContentPackProvider.sagesBookDef, 1);
                 run.BeginGameOver(ScriptableObject.CreateInstance<GameEndingDef>());
                 Assert.Equal(holdsBook ? run.seed : 0UL, VF2ConfigManager.sagesBookSeed.Value);
             }
@@ -62,7 +62,7 @@ namespace PriraTix.Tests
         public void HealsOnATarHolderAreCutToZeroButItsOwnLifesteal(bool holdsTar, bool lifesteal, float healed)
         {
             TestHost.NewRun(2);
-            CharacterBody holder = Hooked.Player(0), other = Hooked.Player(1);
+            CharacterBody holder = TestHost.Player(0), other = TestHost.Player(1);
             if (holdsTar) holder.inventory.GiveItem(VF2ContentPackProvider.essenceOfTarDef, 1);
             holder.healthComponent.health = 50f;
             if (lifesteal) other.healthComponent.TakeDamage(new DamageInfo { attacker = holder.gameObject, damage = 100f, procCoefficient = 0.5f });
@@ -76,7 +76,7 @@ namespace PriraTix.Tests
         public void TarOverlayFollowsTheItemOnTheModel()
         {
             TestHost.NewRun();
-            CharacterBody body = Hooked.Player(0);
+            CharacterBody body = TestHost.Player(0);
             CharacterModel model = body.modelLocator.modelTransform.GetComponent<CharacterModel>();
             body.inventory.GiveItem(VF2ContentPackProvider.essenceOfTarDef, 1);
             Assert.Equal(new[] { VF2ContentPackProvider.essenceOfTarOverlay }, model.currentOverlays.Take(model.activeOverlayCount));
@@ -90,7 +90,7 @@ namespace PriraTix.Tests
         public void TarBornPlayerGetsTarHealthBarAndDeathQuote(bool corrupted, string quote)
         {
             TestHost.NewRun(2);
-            CharacterBody body = Hooked.Player(0);
+            CharacterBody body = TestHost.Player(0);
             body.inventory.GiveItem(VF2ContentPackProvider.essenceOfTarDef, 1);
             if (corrupted) body.inventory.GiveItem(VF2ContentPackProvider.tarCorruptionHiddenDef, 1);
             string name = body.GetUserName();
@@ -100,7 +100,7 @@ namespace PriraTix.Tests
             Assert.Equal((Color)new Color32(90, 0, 0, 255), bar.barInfoCollection.instantHealthbarInfo.color);
             UnityEngine.Object.Destroy(bar.gameObject);
 
-            body.healthComponent.TakeDamage(new DamageInfo { attacker = Hooked.Player(1).gameObject, damage = 1000f });
+            body.healthComponent.TakeDamage(new DamageInfo { attacker = TestHost.Player(1).gameObject, damage = 1000f });
             Assert.Equal(Language.GetStringFormatted(quote, name), Chat.log.Last());
         }
 
@@ -108,7 +108,7 @@ namespace PriraTix.Tests
         public void VoidStompersBehaviourFollowsTheItemCount()
         {
             TestHost.NewRun();
-            CharacterBody body = Hooked.Player(0);
+            CharacterBody body = TestHost.Player(0);
             body.inventory.GiveItem(VF2ContentPackProvider.voidStompersDef, 2);
             Assert.Equal(2, body.GetComponent<VoidStompersItemBehavior>().stack);
             body.inventory.GiveItem(VF2ContentPackProvider.voidStompersDef, 1);
@@ -125,9 +125,9 @@ namespace PriraTix.Tests
         public void HitsOnASanctumWardedBodyKeepAQuarterOfTheirProcCoefficient(bool warded, float proc, float kept)
         {
             TestHost.NewRun(2);
-            CharacterBody victim = Hooked.Player(1);
+            CharacterBody victim = TestHost.Player(1);
             if (warded) victim.AddBuff(VF2ContentPackProvider.sanctumWispWard);
-            var hit = new DamageInfo { attacker = Hooked.Player(0).gameObject, damage = 1f, procCoefficient = proc };
+            var hit = new DamageInfo { attacker = TestHost.Player(0).gameObject, damage = 1f, procCoefficient = proc };
             victim.healthComponent.TakeDamage(hit);
             Assert.Equal(kept, hit.procCoefficient);
         }
@@ -138,7 +138,7 @@ namespace PriraTix.Tests
         public void TempStunInterruptsIntoDelayedSpawnAndLosesTwoStacks(bool disabled, int left)
         {
             TestHost.NewRun();
-            CharacterBody body = Hooked.Player(0);
+            CharacterBody body = TestHost.Player(0);
             EntityStateMachine machine = body.gameObject.AddComponent<EntityStateMachine>();
             body.gameObject.AddComponent<NetworkStateMachine>().stateMachines = new[] { machine };
             bool was = VF2ConfigManager.disableBrassMonolith.Value;
@@ -153,7 +153,7 @@ namespace PriraTix.Tests
         public void DeployableSlot1219IsCappedAtFour()
         {
             TestHost.NewRun();
-            CharacterMaster master = Hooked.Player(0).master;
+            CharacterMaster master = TestHost.Player(0).master;
             for (int i = 0; i < 5; i++) master.AddDeployable(new GameObject("Deployable").AddComponent<Deployable>(), (DeployableSlot)1219);
             Assert.Equal(4, master.GetDeployableCount((DeployableSlot)1219));
             Assert.Equal(2, master.GetDeployableSameSlotLimit(DeployableSlot.EngiTurret));
@@ -233,7 +233,6 @@ namespace PriraTix.Tests
     /// <summary>Bodies, seeds and stage population for the hook tests.</summary>
     static class Hooked
     {
-        public static CharacterBody Player(int i) => PlayerCharacterMasterController.instances[i].master.GetBody();
 
         /// <summary>A network prefab (a copy outside the scene) with nothing but its name.</summary>
         public static GameObject Prefab(string name)

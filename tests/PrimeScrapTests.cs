@@ -88,8 +88,8 @@ namespace PriraTix.Tests
         public void GivenScrapTurnsIntoCoinsOfThePlayerWithMoreThanOnePlayer(int players, bool hit, int coins, int scrap)
         {
             TestHost.NewRun(players);
-            Inventory inventory = Hooked.Player(0).inventory;
-            ulong id = Util.LookUpBodyNetworkUser(Hooked.Player(0)).id.value;
+            Inventory inventory = TestHost.Player(0).inventory;
+            ulong id = Util.LookUpBodyNetworkUser(TestHost.Player(0)).id.value;
             RoR2Application.rng = new Xoroshiro128Plus(Hooked.SeedWhere(r => r.RangeInt(0, 10) < 1 == hit));
             inventory.GiveItem(RoR2Content.Items.ScrapWhite, 1);
             Assert.Equal(scrap, inventory.GetItemCount(RoR2Content.Items.ScrapWhite));
@@ -100,7 +100,7 @@ namespace PriraTix.Tests
         public void HudShowsTheCameraTargetsCountOnceItIsPositive()
         {
             TestHost.NewRun();
-            ulong id = Util.LookUpBodyNetworkUser(Hooked.Player(0)).id.value;
+            ulong id = Util.LookUpBodyNetworkUser(TestHost.Player(0)).id.value;
             var template = new GameObject("HUD");
             HUD hudTemplate = template.AddComponent<HUD>();
             var moneyRoot = new GameObject("MoneyRoot");
@@ -114,7 +114,7 @@ namespace PriraTix.Tests
 
             CameraRigController rig = new GameObject("CameraRig").AddComponent<CameraRigController>();
             rig.hudPrefab = hudPrefab;
-            rig.target = Hooked.Player(0).gameObject;
+            rig.target = TestHost.Player(0).gameObject;
             Engine.Frame();
             PrimeScrapUI ui = rig.hud.moneyText.transform.parent.GetComponent<PrimeScrapUI>();
             Assert.Same(rig, ui.cameraRigController);

@@ -68,7 +68,7 @@ namespace PriraTix.Tests
 
             hands.AttemptInteraction(tp.gameObject);
 
-            Assert.Equal(0, BatteryWorld.Player().inventory.GetItemCount(Relic));
+            Assert.Equal(0, TestHost.Player().inventory.GetItemCount(Relic));
             Assert.Equal(Interactability.Disabled, tp.GetInteractability(hands));
             Assert.Equal((int)(900f * Mathf.Sqrt(run.compensatedDifficultyCoefficient)), tp.GetComponent<CombatDirector>().monsterCredit);
             CharacterMaster relic = tp.relicInstance.GetComponent<CharacterMaster>();
@@ -148,7 +148,7 @@ namespace PriraTix.Tests
             GameObject master = ShatteredWorld.Place(VF2ContentPackProvider.bundle.LoadAsset<CharacterSpawnCard>("cscRelicOfVolatility"), new Vector3(5f, 0f, 0f));
             CharacterBody relic = master.GetComponent<CharacterMaster>().GetBody();
             Engine.Frame();
-            HealthComponent player = BatteryWorld.Player().healthComponent;
+            HealthComponent player = TestHost.Player().healthComponent;
             float before = player.health;
             ChildLocator parts = relic.GetComponent<ChildLocator>();
 
@@ -194,8 +194,8 @@ namespace PriraTix.Tests
             hands.AttemptInteraction(loose);
 
             PickupDropletController drop = Assert.Single(PickupDropletController.instances);
-            drop.Land().AttemptGrant(BatteryWorld.Player());
-            Assert.Equal(1, BatteryWorld.Player().inventory.GetItemCount(Relic));
+            drop.Land().AttemptGrant(TestHost.Player());
+            Assert.Equal(1, TestHost.Player().inventory.GetItemCount(Relic));
             Assert.False(loose.transform.Find("Relic").gameObject.activeSelf);
         }
     }

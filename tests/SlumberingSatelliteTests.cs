@@ -22,7 +22,7 @@ namespace PriraTix.Tests
 
             SatelliteHelpers.PayRelics(pedestal);
 
-            Assert.Equal(0, SatelliteHelpers.Body().inventory.GetItemCount(Relic));
+            Assert.Equal(0, TestHost.Player().inventory.GetItemCount(Relic));
             Assert.All(NetworkUser.readOnlyInstancesList, u => Assert.True(u.localUser.userProfile.HasUnlockable(pedestal.unlock)));
             Assert.Equal(1, activated);
             Assert.Equal(Language.GetString("INTERACTIBLE_SLUMBERINGPEDESTAL_FINISHED"), Chat.log.Last());
@@ -118,7 +118,7 @@ namespace PriraTix.Tests
         public void InfuserPedestalsOpenThePickerWhenEmptyDropTheirItemWhenFullAndTheInfuserBeginsWhenAllAreFull()
         {
             TestHost.NewRun();
-            Interactor interactor = SatelliteHelpers.Body().GetComponent<Interactor>();
+            Interactor interactor = TestHost.Player().GetComponent<Interactor>();
             RelicInfuserPedestal empty = SatelliteHelpers.Infuser<RelicInfuserPedestal>(ItemIndex.None);
             RelicInfuserPedestal full = SatelliteHelpers.Infuser<RelicInfuserPedestal>(Relic.itemIndex);
             RelicInfuser infuser = SatelliteHelpers.Infuser<RelicInfuser>(Relic.itemIndex);
@@ -139,7 +139,6 @@ namespace PriraTix.Tests
 
     static class SatelliteHelpers
     {
-        public static CharacterBody Body() => PlayerCharacterMasterController.instances[0].master.GetBody();
 
         static GameObject pedestalPrefab;
         /// <summary>A pedestal prefab as the stage's islands hold it, granting the bundle's unlock.</summary>
@@ -169,7 +168,7 @@ namespace PriraTix.Tests
         /// <summary>The first player pays one relic into each pedestal.</summary>
         public static void PayRelics(params SlumberingPedestalInteraction[] pedestals)
         {
-            CharacterBody body = Body();
+            CharacterBody body = TestHost.Player();
             foreach (SlumberingPedestalInteraction p in pedestals)
             {
                 body.inventory.GiveItem(VF2ContentPackProvider.relicOfVolatilityDef);

@@ -26,6 +26,9 @@ namespace PriraTix.Tests
             Game.Boot();
         }
 
+        /// <summary>The body of the run's i-th player.</summary>
+        public static RoR2.CharacterBody Player(int i = 0) => RoR2.PlayerCharacterMasterController.instances[i].master.GetBody();
+
         /// <summary>A fresh run as the host (the previous one ended), its first stage loaded.</summary>
         public static RoR2.Run NewRun(int players = 1, string firstStage = "golemplains")
         {

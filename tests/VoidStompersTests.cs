@@ -17,7 +17,7 @@ namespace PriraTix.Tests
         static CharacterBody Wearer(int stacks = 1)
         {
             TestHost.NewRun();
-            CharacterBody body = PlayerCharacterMasterController.instances[0].master.GetBody();
+            CharacterBody body = TestHost.Player();
             body.inventory.GiveItem(VF2ContentPackProvider.voidStompersDef, stacks);
             Engine.Frame();
             return body;
@@ -123,7 +123,7 @@ namespace PriraTix.Tests
 
             // In a run, the player's book shows on the thigh.
             TestHost.NewRun();
-            CharacterBody body = PlayerCharacterMasterController.instances[0].master.GetBody();
+            CharacterBody body = TestHost.Player();
             body.inventory.GiveItem(book);
             Transform thigh = body.modelLocator.modelTransform.GetComponent<ChildLocator>().FindChild("ThighL");
             Assert.StartsWith(VF2ContentPackProvider.sagesBookDisplay.name, thigh.GetChild(0).name);
