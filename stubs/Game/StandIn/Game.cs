@@ -37,6 +37,7 @@ namespace StandIn
             foreach (SceneDef scene in AssetDatabase.FindAll<SceneDef>()) ContentManager.baseGameContent.sceneDefs.Add(scene);
             foreach (EquipmentDef equipment in AssetDatabase.FindAll<EquipmentDef>()) ContentManager.baseGameContent.equipmentDefs.Add(equipment);
             foreach (GameObject body in AssetDatabase.FindAll<GameObject>("prefabs/characterbodies")) ContentManager.baseGameContent.bodyPrefabs.Add(body);
+            foreach (GameObject effect in AssetDatabase.FindAll<GameObject>()) if (effect.GetComponent<EffectComponent>()) ContentManager.baseGameContent.effectDefs.Add(new EffectDef(effect));
             ContentManager.LoadContent();
             Language.LoadAll();
             SystemInitializerAttribute.ExecuteAll();
