@@ -52,17 +52,7 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => true;
-        public static string dataPath => Environment.CurrentDirectory;
-        public static string persistentDataPath => Environment.CurrentDirectory;
-        public static string streamingAssetsPath => Environment.CurrentDirectory;
-        public static string version => "1.0";
-        public static int targetFrameRate { get; set; } = 60;
-        public static event Action onBeforeRender;
-        public static event Action quitting;
-        public static void Quit() => quitting?.Invoke();
     }
 
     [Serializable]

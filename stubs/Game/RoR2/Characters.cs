@@ -286,7 +286,6 @@ namespace RoR2
         public event Action<CharacterBody> onBodyStart;
         public UnityEngine.Events.UnityEvent onBodyDeath = new UnityEngine.Events.UnityEvent();
         public event Action<CharacterBody> onBodyDestroyed;
-        public NetworkInstanceId netId => GetComponent<NetworkIdentity>() ? GetComponent<NetworkIdentity>().netId : NetworkInstanceId.Invalid;
         public bool isRemotePlayer => false;
 
         void Awake()

@@ -123,11 +123,11 @@ namespace RoR2
     public class RunArtifactManager : MonoBehaviour
     {
         public static RunArtifactManager instance { get; private set; }
-        readonly HashSet<ArtifactDef> enabled = new HashSet<ArtifactDef>();
+        readonly HashSet<ArtifactDef> enabledArtifacts = new HashSet<ArtifactDef>();
         void Awake() { instance = this; }
         void OnDestroy() { if (instance == this) instance = null; }
-        public bool IsArtifactEnabled(ArtifactDef def) => def && enabled.Contains(def);
-        public void SetArtifactEnabledServer(ArtifactDef def, bool value) { if (value) enabled.Add(def); else enabled.Remove(def); }
+        public bool IsArtifactEnabled(ArtifactDef def) => def && enabledArtifacts.Contains(def);
+        public void SetArtifactEnabledServer(ArtifactDef def, bool value) { if (value) enabledArtifacts.Add(def); else enabledArtifacts.Remove(def); }
     }
 
     public class DifficultyDef
