@@ -8,10 +8,7 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] string textValue = "";
-        [SerializeField] float fontSizeValue = 36f;
         public virtual string text { get => textValue; set => textValue = value ?? ""; }
-        public float fontSize { get => fontSizeValue; set => fontSizeValue = value; }
-        public void SetText(string sourceText) => text = sourceText;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
