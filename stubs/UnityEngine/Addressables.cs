@@ -28,12 +28,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         public TObject Result => result;
-        public AsyncOperationStatus Status => status;
         public bool IsDone => valid;
-        public float PercentComplete => valid ? 1f : 0f;
-        public Exception OperationException => exception;
         public bool IsValid() => valid;
-        public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(result);
         /// <summary>The load has already completed, so a handler runs as it is added.</summary>
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
@@ -94,7 +90,6 @@ namespace UnityEngine.AddressableAssets
         [SerializeField] string m_AssetGUID = "";
         public AssetReference() { }
         public AssetReference(string guid) { m_AssetGUID = guid ?? ""; }
-        public virtual string AssetGUID => m_AssetGUID;
         public virtual object RuntimeKey => m_AssetGUID;
         /// <summary>True when the key is a GUID (the editor writes 32 hex digits).</summary>
         public virtual bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID ?? "", out _);

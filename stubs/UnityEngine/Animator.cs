@@ -12,11 +12,6 @@ namespace UnityEngine
     /// <summary>What an animation event passes to the method it names.</summary>
     public sealed class AnimationEvent
     {
-        public string functionName = "";
-        public string stringParameter = "";
-        public float floatParameter;
-        public int intParameter;
-        public Object objectReferenceParameter;
         public float time;
     }
 
@@ -40,17 +35,12 @@ namespace UnityEngine
 
         static readonly Dictionary<int, string> hashNames = new Dictionary<int, string>();
 
-        [SerializeField] RuntimeAnimatorController controller;
         [SerializeField] float speedValue = 1f;
-        [SerializeField] bool rootMotion;
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         readonly HashSet<int> triggers = new HashSet<int>();
         readonly List<Layer> layers = new List<Layer> { new Layer { name = "Base Layer", weight = 1f } };
 
-        public RuntimeAnimatorController runtimeAnimatorController { get => controller; set => controller = value; }
         public float speed { get => speedValue; set => speedValue = value; }
-        public bool applyRootMotion { get => rootMotion; set => rootMotion = value; }
-        public int layerCount => layers.Count;
 
         public static int StringToHash(string name)
         {
@@ -92,9 +82,6 @@ namespace UnityEngine
             layers.Add(new Layer { name = layerName });
             return layers.Count - 1;
         }
-        public string GetLayerName(int layerIndex) => layers[layerIndex].name;
-        public float GetLayerWeight(int layerIndex) => layerIndex == 0 ? 1f : layers[layerIndex].weight;
-        public void SetLayerWeight(int layerIndex, float weight) => layers[layerIndex].weight = weight;
 
         // States: the state a layer was last told to play.
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => SetState(stateName, StringToHash(stateName), layer);

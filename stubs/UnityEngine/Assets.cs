@@ -71,10 +71,5 @@ namespace UnityEngine
             }
             Engine.DestroyNow(this);
         }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (AssetBundle b in loaded.ToArray()) b.Unload(unloadAllObjects);
-        }
     }
 }

@@ -36,7 +36,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         public abstract int GetPersistentEventCount();
-        public void RemoveAllListeners() => ClearListeners();
         protected abstract void ClearListeners();
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.ParticleSystemModule): a ParticleSystem keeps its
 // module settings (the module structs write through to it) and tracks whether it is playing,
-// emitting, paused or stopped. No particle is simulated or drawn. Not the engine (see README).
+// emitting or stopped. No particle is simulated or drawn. Not the engine (see README).
 using System;
 using System.Collections.Generic;
 
@@ -51,17 +51,14 @@ namespace UnityEngine
         }
 
         [SerializeField] Settings settings = new Settings();
-        bool playing, emitting, paused;
+        bool playing, emitting;
         float playStartTime, emitStart, emitEnd, clearedAt = float.NegativeInfinity;
 
         public MainModule main => new MainModule(this);
-        public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
 
-        public bool isPlaying => playing && !paused;
-        public bool isEmitting => playing && emitting && !paused;
-        public bool isPaused => paused;
-        public bool isStopped => !playing;
+        public bool isPlaying => playing;
+        public bool isEmitting => playing && emitting;
         /// <summary>Seconds since Play.</summary>
         public float time => playing ? Time.time - playStartTime : 0f;
         /// <summary>The particles alive now: emitted at rateOverTime while emitting, each living
@@ -95,7 +92,6 @@ namespace UnityEngine
                 if (!ps.emitting) ps.emitStart = Time.time;
                 ps.playing = true;
                 ps.emitting = true;
-                ps.paused = false;
             }
         }
 
@@ -110,14 +106,8 @@ namespace UnityEngine
                 if (ps.emitting) ps.emitEnd = Time.time;
                 ps.playing = false;
                 ps.emitting = false;
-                ps.paused = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.clearedAt = Time.time;
             }
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Targets(withChildren)) ps.paused = ps.playing;
         }
 
         /// <summary>Removes the live particles.</summary>

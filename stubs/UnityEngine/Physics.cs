@@ -95,38 +95,24 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         public override Bounds bounds => sharedMesh != null ? new Bounds(transform.TransformPoint(sharedMesh.bounds.center), Vector3.Scale(sharedMesh.bounds.size, transform.lossyScale)) : new Bounds(transform.position, transform.lossyScale);
     }
 
     public class TerrainCollider : Collider { }
 
-    public class PhysicMaterial : Object
-    {
-        public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
-        public float bounciness { get; set; }
-    }
+    public class PhysicMaterial : Object { }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; }
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
         public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public Vector3 centerOfMass { get; set; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             switch (mode)
@@ -138,15 +124,6 @@ namespace UnityEngine
             }
         }
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += torque / mass;
-        public void AddExplosionForce(float force, Vector3 position, float radius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
-        {
-            Vector3 d = transform.position - position;
-            if (d.magnitude > radius) return;
-            AddForce((d.normalized + Vector3.up * upwardsModifier).normalized * force * (1f - d.magnitude / radius), mode);
-        }
-        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
     }
 
     public struct RaycastHit
@@ -157,41 +134,19 @@ namespace UnityEngine
         public Collider collider { get; set; }
         public Transform transform => collider ? collider.transform : null;
         public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
-        public int triangleIndex => -1;
-        public Vector2 textureCoord => Vector2.zero;
-    }
-
-    public class Collision
-    {
-        public Collider collider { get; set; }
-        public GameObject gameObject => collider ? collider.gameObject : null;
-        public Transform transform => collider ? collider.transform : null;
-        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
-        public Vector3 relativeVelocity { get; set; }
-        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-        public ContactPoint GetContact(int index) => contacts[index];
-        public int contactCount => contacts.Length;
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
-        public Collider thisCollider { get; set; }
-        public Collider otherCollider { get; set; }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
-        public static void SyncTransforms() { }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
 
         static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
         {
@@ -258,19 +213,11 @@ namespace UnityEngine
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Cast(ray, radius, maxDistance, layerMask, q);
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Colliders(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            Collider[] all = OverlapSphere(position, radius, layerMask, q);
-            int n = Mathf.Min(all.Length, results.Length);
-            System.Array.Copy(all, results, n);
-            return n;
-        }
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
             var box = new Bounds(center, halfExtents * 2f);
             return Colliders(layerMask, q).Where(c => box.Intersects(c.bounds)).ToArray();
         }
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(position, radius, layerMask, q).Length > 0;
 
         /// <summary>One physics step: non-kinematic rigidbodies move by their velocity (no gravity:
         /// there is no ground to stop them).</summary>

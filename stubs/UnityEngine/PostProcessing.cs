@@ -29,13 +29,8 @@ namespace UnityEngine.Rendering.PostProcessing
     }
 
     [Serializable] public sealed class FloatParameter : ParameterOverride<float> { }
-    [Serializable] public sealed class IntParameter : ParameterOverride<int> { }
     [Serializable] public sealed class BoolParameter : ParameterOverride<bool> { }
     [Serializable] public sealed class ColorParameter : ParameterOverride<Color> { }
-    [Serializable] public sealed class Vector2Parameter : ParameterOverride<Vector2> { }
-    [Serializable] public sealed class Vector3Parameter : ParameterOverride<Vector3> { }
-    [Serializable] public sealed class Vector4Parameter : ParameterOverride<Vector4> { }
-    [Serializable] public sealed class TextureParameter : ParameterOverride<Texture> { }
 
     /// <summary>An effect's settings: the parameters are the public fields of the subclass.</summary>
     public class PostProcessEffectSettings : ScriptableObject
@@ -63,22 +58,14 @@ namespace UnityEngine.Rendering.PostProcessing
             settings.Add(effect);
             return effect;
         }
-        public void RemoveSettings<T>() where T : PostProcessEffectSettings => settings.RemoveAll(s => s is T);
         public bool HasSettings<T>() where T : PostProcessEffectSettings => HasSettings(typeof(T));
         public bool HasSettings(Type type) => settings.Exists(s => s != null && s.GetType() == type);
         public T GetSetting<T>() where T : PostProcessEffectSettings => (T)settings.Find(s => s is T);
-        public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
-        {
-            outSetting = GetSetting<T>();
-            return outSetting != null;
-        }
     }
 
     public sealed class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile;
-        public bool isGlobal;
-        public float blendDistance;
         [Range(0f, 1f)] public float weight = 1f;
         public float priority;
         PostProcessProfile instance;

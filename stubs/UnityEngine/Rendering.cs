@@ -8,12 +8,8 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Shader : Object
     {
@@ -72,27 +68,8 @@ namespace UnityEngine
         public Texture GetTexture(string name) => Get<Texture>(name);
         public Texture GetTexture(int id) => GetTexture(N(id));
         public void SetTextureOffset(string name, Vector2 value) => props[name + "_ST_offset"] = value;
-        public Vector2 GetTextureOffset(string name) => Get(name + "_ST_offset", Vector2.zero);
         public void SetTextureScale(string name, Vector2 value) => props[name + "_ST_scale"] = value;
         public Vector2 GetTextureScale(string name) => Get(name + "_ST_scale", Vector2.one);
-    }
-
-    public class MaterialPropertyBlock
-    {
-        readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        public void SetColor(string name, Color v) => props[name] = v;
-        public void SetColor(int id, Color v) => props[Shader.NameOf(id)] = v;
-        public void SetFloat(string name, float v) => props[name] = v;
-        public void SetFloat(int id, float v) => props[Shader.NameOf(id)] = v;
-        public void SetTexture(string name, Texture v) => props[name] = v;
-        public void SetTexture(int id, Texture v) => props[Shader.NameOf(id)] = v;
-        public void SetVector(string name, Vector4 v) => props[name] = v;
-        public void SetVector(int id, Vector4 v) => props[Shader.NameOf(id)] = v;
-        public Color GetColor(string name) => props.TryGetValue(name, out var v) ? (Color)v : default;
-        public float GetFloat(string name) => props.TryGetValue(name, out var v) ? (float)v : 0f;
-        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
-        public void Clear() => props.Clear();
-        public bool isEmpty => props.Count == 0;
     }
 
     public class Texture : Object
@@ -135,7 +112,6 @@ namespace UnityEngine
         [SerializeField] Material[] shared = new Material[0];
         bool instanced;
         [field: SerializeField] public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         public Material[] sharedMaterials { get => (Material[])shared.Clone(); set => shared = value == null ? new Material[0] : (Material[])value.Clone(); }
         public Material sharedMaterial
@@ -168,9 +144,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[2];
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Vector3 GetPosition(int index) => points[index];

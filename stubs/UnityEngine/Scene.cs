@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => data != null && data.loaded;
         public int buildIndex => data?.buildIndex ?? -1;
         public int handle => data?.handle ?? 0;
-        public int rootCount => data?.roots.Count ?? 0;
         public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => g).ToArray();
         public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
@@ -51,8 +50,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
 
-        public static int sceneCount => scenes.Count;
-
         static SceneData Active
         {
             get
@@ -63,16 +60,7 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene() => new Scene(Active);
-        public static Scene GetSceneAt(int index) => new Scene(scenes[index]);
         public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.name == name));
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.data == null) return false;
-            Scene old = GetActiveScene();
-            active = scene.data;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
 
         /// <summary>Every object, roots and children, in the loaded scenes.</summary>
         internal static IEnumerable<GameObject> AllSceneObjects()
@@ -116,11 +104,6 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(new Scene(data), mode);
             activeSceneChanged?.Invoke(old, new Scene(data));
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            LoadScene(sceneName, mode);
-            return AsyncOperation.Completed();
-        }
 
         static void MoveToDontDestroy(GameObject root, SceneData from)
         {
@@ -158,7 +141,6 @@ namespace UnityEngine
     {
         public bool isDone { get; protected set; } = true;
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed
         {

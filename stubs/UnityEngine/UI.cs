@@ -20,20 +20,11 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic { }
 
-    public class Image : MaskableGraphic
-    {
-        [SerializeField] Sprite spriteValue;
-        public Sprite sprite { get => spriteValue; set => spriteValue = value; }
-    }
+    public class Image : MaskableGraphic { }
 
     public class Text : MaskableGraphic
     {
         [SerializeField] string textValue = "";
         public virtual string text { get => textValue; set => textValue = value ?? ""; }
     }
-}
-
-namespace UnityEngine
-{
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 }
