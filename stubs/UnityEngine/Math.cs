@@ -104,7 +104,6 @@ namespace UnityEngine
             if (d < 1e-15f) return 0;
             return Mathf.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;
         }
-        public static Vector3 Project(Vector3 v, Vector3 n) { float s = Dot(n, n); return s < 1e-15f ? zero : n * (Dot(v, n) / s); }
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z));
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z));
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -344,40 +343,6 @@ namespace UnityEngine
         public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
     }
 
-    [Serializable]
-    public struct Matrix4x4
-    {
-        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
-        public static Matrix4x4 TRS(Vector3 t, Quaternion r, Vector3 s)
-        {
-            Vector3 c0 = r * new Vector3(s.x, 0, 0), c1 = r * new Vector3(0, s.y, 0), c2 = r * new Vector3(0, 0, s.z);
-            return new Matrix4x4 { m00 = c0.x, m10 = c0.y, m20 = c0.z, m01 = c1.x, m11 = c1.y, m21 = c1.z, m02 = c2.x, m12 = c2.y, m22 = c2.z, m03 = t.x, m13 = t.y, m23 = t.z, m33 = 1 };
-        }
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-        /// <summary>Inverse of an affine matrix.</summary>
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                float det = m00 * (m11 * m22 - m12 * m21) - m01 * (m10 * m22 - m12 * m20) + m02 * (m10 * m21 - m11 * m20);
-                if (Mathf.Abs(det) < 1e-12f) return identity;
-                float i = 1f / det;
-                var r = new Matrix4x4
-                {
-                    m00 = (m11 * m22 - m12 * m21) * i, m01 = (m02 * m21 - m01 * m22) * i, m02 = (m01 * m12 - m02 * m11) * i,
-                    m10 = (m12 * m20 - m10 * m22) * i, m11 = (m00 * m22 - m02 * m20) * i, m12 = (m02 * m10 - m00 * m12) * i,
-                    m20 = (m10 * m21 - m11 * m20) * i, m21 = (m01 * m20 - m00 * m21) * i, m22 = (m00 * m11 - m01 * m10) * i,
-                    m33 = 1
-                };
-                Vector3 t = r.MultiplyVector(new Vector3(m03, m13, m23));
-                r.m03 = -t.x; r.m13 = -t.y; r.m23 = -t.z;
-                return r;
-            }
-        }
-    }
-
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
@@ -442,7 +407,6 @@ namespace UnityEngine
         public static float value => (Next() & 0xFFFFFF) / (float)0x1000000;
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max <= min ? min : min + (int)(Next() % (uint)(max - min));
-        public static Vector3 insideUnitSphere { get { Vector3 v; do { v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); } while (v.sqrMagnitude > 1f); return v; } }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 
@@ -529,32 +493,6 @@ namespace UnityEngine
             enter = n / a;
             return enter > 0f;
         }
-    }
-
-    [Serializable]
-    public class AnimationCurve
-    {
-        public Keyframe[] keys;
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-        public AnimationCurve() : this(new Keyframe[0]) { }
-        public int length => keys.Length;
-        /// <summary>Linear interpolation between the keys.</summary>
-        public float Evaluate(float time)
-        {
-            if (keys.Length == 0) return 0f;
-            if (time <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (time <= keys[i].time)
-                {
-                    Keyframe a = keys[i - 1], b = keys[i];
-                    return Mathf.Lerp(a.value, b.value, (time - a.time) / (b.time - a.time));
-                }
-            }
-            return keys[keys.Length - 1].value;
-        }
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve Constant(float t0, float t1, float v) => Linear(t0, v, t1, v);
     }
 
     [Serializable]

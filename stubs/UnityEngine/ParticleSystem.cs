@@ -133,14 +133,6 @@ namespace UnityEngine
             public int maxParticles { get => S.maxParticles; set => S.maxParticles = value; }
         }
 
-        public struct EmissionModule
-        {
-            readonly ParticleSystem ps;
-            internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.settings.emissionEnabled; set => ps.settings.emissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => ps.settings.rateOverTime; set => ps.settings.rateOverTime = value; }
-        }
-
         public struct ShapeModule
         {
             readonly ParticleSystem ps;

@@ -11,8 +11,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    [System.Flags] public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 
     public class Collider : Component
     {
@@ -75,23 +73,6 @@ namespace UnityEngine
         public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 size = Vector3.one * radius * 2f;
-                size[direction] = Mathf.Max(height, radius * 2f);
-                return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
-            }
-        }
-    }
-
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
@@ -105,14 +86,12 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public Vector3 centerOfMass { get; set; }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             switch (mode)
@@ -134,12 +113,6 @@ namespace UnityEngine
         public Collider collider { get; set; }
         public Transform transform => collider ? collider.transform : null;
         public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
-    }
-
-    public struct ContactPoint
-    {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
     }
 
     public static class Physics

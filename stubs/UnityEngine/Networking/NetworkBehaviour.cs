@@ -61,10 +61,6 @@ namespace UnityEngine.Networking
         public string hook;
     }
     [AttributeUsage(AttributeTargets.Method)] public class ServerAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ServerCallbackAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class ClientAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientCallbackAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { }
 }

@@ -94,21 +94,10 @@ namespace UnityEngine.Networking
         }
 
         public byte ReadByte() => Take(1)[0];
-        public sbyte ReadSByte() => (sbyte)Take(1)[0];
         public bool ReadBoolean() => Take(1)[0] != 0;
-        public short ReadInt16() => BitConverter.ToInt16(Take(2), 0);
-        public ushort ReadUInt16() => BitConverter.ToUInt16(Take(2), 0);
         public int ReadInt32() => BitConverter.ToInt32(Take(4), 0);
-        public uint ReadUInt32() => BitConverter.ToUInt32(Take(4), 0);
-        public long ReadInt64() => BitConverter.ToInt64(Take(8), 0);
         public ulong ReadUInt64() => BitConverter.ToUInt64(Take(8), 0);
         public float ReadSingle() => BitConverter.ToSingle(Take(4), 0);
-        public double ReadDouble() => BitConverter.ToDouble(Take(8), 0);
-        public string ReadString()
-        {
-            int length = checked((int)ReadPackedUInt32());
-            return Encoding.UTF8.GetString(Take(length));
-        }
 
         public uint ReadPackedUInt32()
         {
@@ -128,14 +117,10 @@ namespace UnityEngine.Networking
             }
         }
 
-        public Vector2 ReadVector2() => new Vector2(ReadSingle(), ReadSingle());
         public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
         public Quaternion ReadQuaternion() => new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        public Color ReadColor() => new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        public Color32 ReadColor32() => new Color32(ReadByte(), ReadByte(), ReadByte(), ReadByte());
 
         public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadPackedUInt32());
-        public NetworkHash128 ReadNetworkHash128() => NetworkHash128.FromParts(ReadUInt64(), ReadUInt64());
 
         public GameObject ReadGameObject()
         {
@@ -156,11 +141,6 @@ namespace UnityEngine.Networking
                 return null;
             }
             return go.transform;
-        }
-        public NetworkIdentity ReadNetworkIdentity()
-        {
-            GameObject go = ReadGameObject();
-            return go ? go.GetComponent<NetworkIdentity>() : null;
         }
     }
 }
