@@ -350,7 +350,6 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / PI;
         public const float Infinity = float.PositiveInfinity;
         public const float NegativeInfinity = float.NegativeInfinity;
-        public static readonly float Epsilon = float.Epsilon;
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Asin(float f) => (float)Math.Asin(f);
@@ -395,7 +394,6 @@ namespace UnityEngine
             if (target - current > 0f == output > target) { output = target; currentVelocity = 0f; }
             return output;
         }
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
     }
 
     /// <summary>The engine's global random generator (xorshift, seeded by InitState).</summary>
@@ -479,27 +477,6 @@ namespace UnityEngine
         public Vector3 origin { get; set; }
         public Vector3 direction { get => dir; set => dir = value.normalized; }
         public Vector3 GetPoint(float distance) => origin + dir * distance;
-    }
-
-    public struct Plane
-    {
-        public Vector3 normal;
-        public float distance;
-        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float a = Vector3.Dot(ray.direction, normal), n = -Vector3.Dot(ray.origin, normal) - distance;
-            if (Mathf.Approximately(a, 0f)) { enter = 0f; return false; }
-            enter = n / a;
-            return enter > 0f;
-        }
-    }
-
-    [Serializable]
-    public struct Keyframe
-    {
-        public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0f; }
     }
 
     [Serializable]

@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 
     public class Collider : Component
     {
@@ -89,7 +88,6 @@ namespace UnityEngine
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)

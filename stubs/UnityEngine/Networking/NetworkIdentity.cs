@@ -39,7 +39,6 @@ namespace UnityEngine.Networking
         internal static NetworkHash128 FromBytes(byte[] b) => new NetworkHash128 { m_High = BitConverter.ToUInt64(b, 0), m_Low = BitConverter.ToUInt64(b, 8) };
         internal ulong High => m_High;
         internal ulong Low => m_Low;
-        internal static NetworkHash128 FromParts(ulong high, ulong low) => new NetworkHash128 { m_High = high, m_Low = low };
 
         public bool Equals(NetworkHash128 other) => m_High == other.m_High && m_Low == other.m_Low;
         public override bool Equals(object obj) => obj is NetworkHash128 o && Equals(o);

@@ -122,14 +122,6 @@ namespace UnityEngine.Networking
 
         public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadPackedUInt32());
 
-        public GameObject ReadGameObject()
-        {
-            NetworkInstanceId id = ReadNetworkId();
-            if (id.IsEmpty()) return null;
-            GameObject go = StandIn.Network.Find(id);
-            if (!go) Debug.LogWarning("ReadGameObject netId:" + id + " not found");
-            return go;
-        }
         public Transform ReadTransform()
         {
             NetworkInstanceId id = ReadNetworkId();
