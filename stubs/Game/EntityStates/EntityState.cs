@@ -64,12 +64,10 @@ namespace EntityStates
         public virtual InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
         public virtual void OnSerialize(NetworkWriter writer) { }
         public virtual void OnDeserialize(NetworkReader reader) { }
-        public virtual void ModifyNextState(EntityState nextState) { }
 
         protected T GetComponent<T>() where T : Component => outer ? outer.GetComponent<T>() : null;
         protected Component GetComponent(Type type) => outer ? outer.GetComponent(type) : null;
         protected Transform GetModelTransform() => modelLocator ? modelLocator.modelTransform : null;
-        protected Transform GetModelBaseTransform() => modelLocator ? modelLocator.modelBaseTransform : null;
         protected Animator GetModelAnimator() { Transform m = GetModelTransform(); return m ? m.GetComponent<Animator>() : null; }
         protected ChildLocator GetModelChildLocator() { Transform m = GetModelTransform(); return m ? m.GetComponent<ChildLocator>() : null; }
         protected Transform FindModelChild(string childName) { ChildLocator c = GetModelChildLocator(); return c ? c.FindChild(childName) : null; }
@@ -135,10 +133,6 @@ namespace EntityStates
             if (!m) return null;
             foreach (HitBoxGroup g in m.GetComponents<HitBoxGroup>()) if (g.groupName == groupName) return g;
             return null;
-        }
-        protected void SmallHop(CharacterMotor motor, float verticalSpeed)
-        {
-            if (motor) motor.velocity = new Vector3(motor.velocity.x, Mathf.Max(motor.velocity.y, verticalSpeed), motor.velocity.z);
         }
     }
 
@@ -264,8 +258,6 @@ namespace RoR2
             SetNextState(newNextState);
             return true;
         }
-        public bool HasPendingState() => nextState != null;
-        public bool IsInMainState() => state != null && state.GetType() == mainStateType.stateType;
 
         void FixedUpdate()
         {

@@ -23,7 +23,6 @@ namespace HG
             array = list.ToArray();
         }
         public static T[] Join<T>(params T[][] arrays) => arrays.Where(a => a != null).SelectMany(a => a).ToArray();
-        public static T GetSafe<T>(T[] array, int index) => array != null && index >= 0 && index < array.Length ? array[index] : default;
     }
 
     public static class StringBuilderPool

@@ -33,7 +33,6 @@ namespace RoR2
     /// target that is available, through the interface as the game does.</summary>
     public class Interactor : NetworkBehaviour
     {
-        public float maxInteractionDistance = 1f;
         public static event Action<Interactor, IInteractable, GameObject> onInteractionBeginGlobal;
 
         public void AttemptInteraction(GameObject interactableObject)
@@ -59,9 +58,6 @@ namespace RoR2
         public bool available = true;
         public int cost;
         public bool automaticallyScaleCostWithDifficulty;
-        public bool setUnavailableOnTeleporterActivated;
-        public bool isShrine;
-        public bool isGoldShrine;
         public InteractorUnityEvent onPurchase = new InteractorUnityEvent();
         public int Networkcost { get => cost; set => SetSyncVar(value, ref cost, 1u); }
         public bool Networkavailable { get => available; set => SetSyncVar(value, ref available, 2u); }
@@ -141,11 +137,9 @@ namespace RoR2
 
         public string contextString;
         public bool available = true;
-        public GameObject panelPrefab;
         public PickupIndexUnityEvent onPickupSelected = new PickupIndexUnityEvent();
         public Option[] options = new Option[0];
         public Interactor networkUIPromptController { get; private set; }
-        public bool isPanelOpen => networkUIPromptController;
 
         public string GetContextString(Interactor activator) => Language.GetString(contextString);
         public Interactability GetInteractability(Interactor activator) => available ? Interactability.Available : Interactability.Disabled;
@@ -156,13 +150,6 @@ namespace RoR2
         public bool ShouldIgnoreSpherecastForInteractibility(Interactor activator) => false;
         public bool ShouldShowOnScanner() => true;
         public bool ShouldProximityHighlight() => true;
-        public void SetOptionsServer(Option[] newOptions) => options = newOptions;
-        public void SubmitChoice(int choiceIndex)
-        {
-            if (choiceIndex < 0 || choiceIndex >= options.Length || !options[choiceIndex].available) return;
-            networkUIPromptController = null;
-            onPickupSelected.Invoke(options[choiceIndex].pickup.pickupIndex.value);
-        }
     }
 
     /// <summary>A pickup flying from a position; it becomes a GenericPickupController where it lands.</summary>
@@ -243,7 +230,6 @@ namespace RoR2
         public enum ExitState { Idle, ExtractExp, TeleportOut, Finished }
         public bool useRunNextStageScene;
         public SceneDef destinationScene;
-        public bool isAlternatePath;
         public ExitState exitState { get; private set; }
         public static event Action<SceneExitController> onBeginExit;
 

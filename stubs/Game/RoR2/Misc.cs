@@ -82,15 +82,11 @@ namespace RoR2
     public class NetworkSoundEventDef : ScriptableObject
     {
         public string eventName;
-        public uint akId;
         public int index = -1;
     }
 
     public class SurfaceDef : ScriptableObject
     {
-        public Color approximateColor;
-        public GameObject impactEffectPrefab;
-        public string impactSoundString;
     }
 
     public class SurfaceDefProvider : MonoBehaviour
@@ -162,7 +158,6 @@ namespace RoR2
     /// <summary>A spawn point placed in a stage from the game's addressable assets.</summary>
     public class AddressableGenericSceneSpawnPoint : MonoBehaviour
     {
-        public string networkedObjectPrefabAddress;
     }
 }
 

@@ -30,7 +30,6 @@ namespace RoR2
         public ItemDisplayRule[] rules;
         public static readonly DisplayRuleGroup empty = new DisplayRuleGroup { rules = new ItemDisplayRule[0] };
         public bool isEmpty => rules == null || rules.Length == 0;
-        public void AddDisplayRule(ItemDisplayRule rule) => rules = (rules ?? new ItemDisplayRule[0]).Concat(new[] { rule }).ToArray();
     }
 
     /// <summary>The display rules of one model, keyed by the item or equipment they show.</summary>
@@ -114,23 +113,17 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays;
-            public bool hideOnDeath;
         }
         [Serializable]
         public struct LightInfo
         {
             public Light light;
-            public Color defaultColor;
         }
 
         public const int maxOverlays = 6;
         public CharacterBody body;
         public ItemDisplayRuleSet itemDisplayRuleSet;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
-        public LightInfo[] baseLightInfos = new LightInfo[0];
-        public bool autoPopulateLightInfos = true;
         public Material[] currentOverlays = new Material[maxOverlays];
         public int activeOverlayCount;
         public bool materialsDirty = true;
@@ -211,9 +204,6 @@ namespace RoR2
     public class AimAnimator : MonoBehaviour
     {
         public float pitchRangeMin = -70f, pitchRangeMax = 70f, yawRangeMin = -135f, yawRangeMax = 135f;
-        public float pitchGiveupRange = 30f, yawGiveupRange = 10f;
-        public float giveupDuration = 3f;
-        public float raisedApproachSpeed = 720f, loweredApproachSpeed = 360f;
         public bool enableAimWeight;
         public InputBankTest inputBank;
         public CharacterDirection directionComponent;
@@ -260,7 +250,6 @@ namespace RoR2
     public class CameraTargetParams : MonoBehaviour
     {
         public CharacterCameraParams cameraParams;
-        public float fovOverride = -1f;
     }
 
     public class CharacterCameraParams : ScriptableObject { }
@@ -285,7 +274,6 @@ namespace RoR2
         public GameObject hudPrefab;
         public GameObject target;
         public UI.HUD hud { get; private set; }
-        public LocalUser localUserViewer { get; set; }
         public CharacterBody targetBody => target ? target.GetComponent<CharacterBody>() : null;
         public static readonly List<CameraRigController> readOnlyInstancesList = new List<CameraRigController>();
 

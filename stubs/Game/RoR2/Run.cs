@@ -46,9 +46,6 @@ namespace RoR2
             }
         }
         public ulong Next() => nextUlong;
-        public uint nextUint => (uint)nextUlong;
-        public int nextInt => (int)nextUlong;
-        public bool nextBool => (nextUlong & 1) != 0;
         public float nextNormalizedFloat => (nextUlong >> 40) / (float)(1UL << 24);
         public float RangeFloat(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * nextNormalizedFloat;
         public int RangeInt(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : minInclusive + (int)(nextUlong % (ulong)(maxExclusive - minInclusive));
@@ -83,7 +80,6 @@ namespace RoR2
         }
         public void Clear() { Count = 0; totalWeight = 0f; }
         public ChoiceInfo GetChoice(int i) => choices[i];
-        public void ModifyChoiceWeight(int i, float weight) { totalWeight += weight - choices[i].weight; choices[i].weight = weight; }
         public int EvaluateToChoiceIndex(float normalizedIndex)
         {
             if (Count == 0) throw new InvalidOperationException("Cannot evaluate an empty selection.");
@@ -104,7 +100,6 @@ namespace RoR2
         public static Xoroshiro128Plus rng = new Xoroshiro128Plus((ulong)DateTime.Now.Ticks);
         public static event Action onLoad;
         public static bool loadFinished { get; private set; }
-        public static bool isInSinglePlayer => NetworkServer.active && PlayerCharacterMasterController.instances.Count <= 1;
         void Awake() { instance = this; }
         /// <summary>Boot is complete (content loaded, catalogs built, initializers run).</summary>
         internal static void FinishLoad()
@@ -117,7 +112,6 @@ namespace RoR2
     public class ArtifactDef : ScriptableObject
     {
         public string nameToken;
-        public int artifactIndex = -1;
     }
 
     public class RunArtifactManager : MonoBehaviour
@@ -130,28 +124,19 @@ namespace RoR2
         public void SetArtifactEnabledServer(ArtifactDef def, bool value) { if (value) enabledArtifacts.Add(def); else enabledArtifacts.Remove(def); }
     }
 
-    public class DifficultyDef
-    {
-        public float scalingValue = 2f;
-        public string nameToken;
-    }
     public enum DifficultyIndex { Invalid = -1, Easy, Normal, Hard }
 
     public class Run : NetworkBehaviour
     {
         public static Run instance { get; private set; }
         public string nameToken = "GAMEMODE_CLASSIC_RUN_NAME";
-        public SceneCollection startingSceneGroup;
-        public DifficultyIndex selectedDifficulty = DifficultyIndex.Normal;
 
         public ulong seed { get; set; }
         public Xoroshiro128Plus runRNG, nextStageRng, stageRngGenerator, stageRng, bossRewardRng, treasureRng, spawnRng, randomSurvivorOnRespawnRng;
         public int stageClearCount { get; set; }
-        public int loopClearCount => stageClearCount / 5;
         public float fixedTime { get; set; }
         public float difficultyCoefficient { get; set; } = 1f;
         public float compensatedDifficultyCoefficient { get; set; } = 1f;
-        public int livingPlayerCount => PlayerCharacterMasterController.instances.Count(p => p.master && !p.master.IsDeadAndOutOfLivesServer());
         public int participatingPlayerCount => PlayerCharacterMasterController.instances.Count;
         public SceneDef nextStageScene { get; set; }
         public bool isGameOverServer { get; private set; }
@@ -272,8 +257,6 @@ namespace RoR2
 
     public class GameEndingDef : ScriptableObject
     {
-        public bool isWin;
-        public string endingTextToken;
     }
 
     /// <summary>The stage that is loaded: loading a stage makes its scene (engine scenes are not
@@ -333,10 +316,8 @@ namespace RoR2
         public static readonly List<PlayerCharacterMasterController> _instances = new List<PlayerCharacterMasterController>();
         public static IReadOnlyList<PlayerCharacterMasterController> instances => _instances;
         public NetworkUser networkUser;
-        public GameObject networkUserObject => networkUser ? networkUser.gameObject : null;
         public CharacterMaster master => GetComponent<CharacterMaster>();
         public CharacterBody body => master ? master.GetBody() : null;
-        public bool isConnected => networkUser;
         /// <summary>The game's own reaction to a player's death (camera, input) is not simulated.</summary>
         public void OnBodyDeath() { }
         void OnEnable() => _instances.Add(this);
@@ -369,7 +350,6 @@ namespace RoR2
         public bool HasUnlockable(UnlockableDef def) => def && unlockables.Contains(def.cachedName);
         public bool HasUnlockable(string name) => unlockables.Contains(name);
         public void GrantUnlockable(UnlockableDef def) { if (def && !unlockables.Contains(def.cachedName)) unlockables.Add(def.cachedName); }
-        public void RevokeUnlockable(UnlockableDef def) { if (def) unlockables.Remove(def.cachedName); }
         internal void AddUnlockableName(string n) { if (!unlockables.Contains(n)) unlockables.Add(n); }
     }
 
@@ -488,12 +468,9 @@ namespace RoR2
         public string commandName;
         public string this[int i] => userArgs[i];
         public int Count => userArgs.Count;
-        public GameObject senderMasterObject => sender ? sender.masterObject : null;
         public CharacterMaster senderMaster => sender ? sender.master : null;
         public CharacterBody senderBody => senderMaster ? senderMaster.GetBody() : null;
         public CharacterMaster GetSenderMaster() => senderMaster;
-        public CharacterBody GetSenderBody() => senderBody;
-        public string GetArgString(int i) => userArgs[i];
     }
 
     /// <summary>The game console: finds [ConCommand] methods in searchable assemblies and runs a
@@ -511,7 +488,6 @@ namespace RoR2
                 commands[a.commandName] = m;
             }
         }
-        public bool HasCommand(string name) => commands.ContainsKey(name);
         public void SubmitCmd(NetworkUser sender, string cmd, bool recordSubmit = false)
         {
             string[] parts = cmd.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -560,7 +536,6 @@ namespace RoR2
         public static event Action<List<string>> collectLanguageRootFolders;
         public static string currentLanguageName = "en";
         static readonly Dictionary<string, string> strings = new Dictionary<string, string>();
-        public static IReadOnlyDictionary<string, string> loadedStrings => strings;
 
         public static void LoadAll()
         {
@@ -580,7 +555,6 @@ namespace RoR2
             string format = GetString(token);
             try { return string.Format(format, args); } catch (FormatException) { return format; }
         }
-        public static bool IsTokenInvalid(string token) => token == null || !strings.ContainsKey(token);
     }
 
     public static class Util
@@ -622,13 +596,6 @@ namespace RoR2
         public static void ShuffleList<T>(List<T> list) => ShuffleList(list, RoR2Application.rng);
         public static NetworkUser LookUpBodyNetworkUser(CharacterBody body) => body && body.master && body.master.playerCharacterMasterController ? body.master.playerCharacterMasterController.networkUser : null;
         public static NetworkUser LookUpBodyNetworkUser(GameObject bodyObject) => bodyObject ? LookUpBodyNetworkUser(bodyObject.GetComponent<CharacterBody>()) : null;
-        public static bool HasEffectiveAuthority(GameObject gameObject)
-        {
-            NetworkIdentity id = gameObject ? gameObject.GetComponent<NetworkIdentity>() : null;
-            return NetworkServer.active || (id && id.hasAuthority);
-        }
-        public static string GetBestBodyName(GameObject bodyObject) { CharacterBody b = bodyObject ? bodyObject.GetComponent<CharacterBody>() : null; return b ? b.GetDisplayName() : "???"; }
-        public static float ConvertAmplificationPercentageIntoReductionPercentage(float amplificationPercentage) => (1f - 100f / (100f + amplificationPercentage)) * 100f;
     }
 
     public static class LegacyResourcesAPI

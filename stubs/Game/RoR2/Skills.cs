@@ -23,17 +23,6 @@ namespace RoR2
             if (skill == special) return SkillSlot.Special;
             return SkillSlot.None;
         }
-        public GenericSkill GetSkill(SkillSlot slot)
-        {
-            switch (slot)
-            {
-                case SkillSlot.Primary: return primary;
-                case SkillSlot.Secondary: return secondary;
-                case SkillSlot.Utility: return utility;
-                case SkillSlot.Special: return special;
-                default: return null;
-            }
-        }
     }
 
     public class GenericSkill : MonoBehaviour
@@ -42,8 +31,6 @@ namespace RoR2
         public Skills.SkillFamily _skillFamily;
         public Skills.SkillDef skillOverride;
         public int stock;
-        public float rechargeStopwatch;
-        public Skills.SkillFamily skillFamily => _skillFamily;
         public Skills.SkillDef skillDef => skillOverride ? skillOverride : _skillFamily ? _skillFamily.defaultSkillDef : null;
         public CharacterBody characterBody => GetComponent<CharacterBody>();
         public int maxStock => skillDef ? skillDef.baseMaxStock : 1;
@@ -69,20 +56,12 @@ namespace RoR2.Skills
     public class SkillDef : ScriptableObject
     {
         public string skillName;
-        public string skillNameToken;
-        public string skillDescriptionToken;
-        public Sprite icon;
         public string activationStateMachineName = "Weapon";
         public SerializableEntityStateType activationState;
         public InterruptPriority interruptPriority = InterruptPriority.Any;
-        public float baseRechargeInterval = 1f;
         public int baseMaxStock = 1;
-        public int rechargeStock = 1;
         public int requiredStock = 1;
         public int stockToConsume = 1;
-        public bool isCombatSkill = true;
-        public bool mustKeyPress;
-        public bool cancelSprintingOnActivation = true;
         public int skillIndex = -1;
     }
 
@@ -93,7 +72,6 @@ namespace RoR2.Skills
         {
             public SkillDef skillDef;
             public UnlockableDef unlockableDef;
-            public string unlockableName;
         }
         public Variant[] variants = new Variant[0];
         public uint defaultVariantIndex;
@@ -107,8 +85,6 @@ namespace RoR2.Skills
         static SkillFamily[] families = new SkillFamily[0];
         public static IEnumerable<SkillDef> allSkillDefs => skills;
         public static IEnumerable<SkillFamily> allSkillFamilies => families;
-        public static SkillDef GetSkillDef(int index) => index >= 0 && index < skills.Length ? skills[index] : null;
-        public static int FindSkillIndexByName(string name) => Array.FindIndex(skills, s => s.skillName == name || s.name == name);
         internal static void Set(IEnumerable<SkillDef> allSkills, IEnumerable<SkillFamily> allFamilies)
         {
             skills = allSkills.Where(s => s).Distinct().ToArray();

@@ -11,11 +11,8 @@ namespace RoR2.UI
     public class HUD : MonoBehaviour
     {
         public MoneyText moneyText;
-        public HealthBar healthBar;
-        public ObjectivePanelController objectivePanelController;
         public CameraRigController cameraRigController { get; set; }
         public GameObject targetBodyObject => cameraRigController ? cameraRigController.target : null;
-        public CharacterMaster targetMaster => targetBodyObject ? targetBodyObject.GetComponent<CharacterBody>()?.master : null;
     }
 
     /// <summary>A number shown on the HUD; it shows its target value.</summary>
@@ -39,7 +36,6 @@ namespace RoR2.UI
         {
             public bool enabled;
             public Color color;
-            public float normalizedXMin;
             public float normalizedXMax;
         }
         public struct BarInfoCollection
@@ -47,13 +43,10 @@ namespace RoR2.UI
             public BarInfo trailingUnderHealthbarInfo;
             public BarInfo instantHealthbarInfo;
             public BarInfo trailingOverHealthbarInfo;
-            public BarInfo shieldBarInfo;
-            public BarInfo barrierBarInfo;
             public BarInfo ospBarInfo;
         }
         public HealthComponent source;
         public BarInfoCollection barInfoCollection;
-        public Color healthColor = new Color(0.36f, 0.8f, 0.28f);
 
         void Update() => ApplyBars();
 

@@ -9,23 +9,17 @@ namespace KinematicCharacterController
     {
         public bool FoundAnyGround;
         public bool IsStableOnGround;
-        public Vector3 GroundNormal;
     }
 
     public class KinematicCharacterMotor : MonoBehaviour
     {
-        float mustUngroundUntil = float.NegativeInfinity;
-
         public CharacterGroundingReport GroundingStatus;
 
-        /// <summary>Leaves the ground now and ignores ground for the given seconds.</summary>
+        /// <summary>Leaves the ground now.</summary>
         public void ForceUnground(float time = 0.1f)
         {
             GroundingStatus.FoundAnyGround = false;
             GroundingStatus.IsStableOnGround = false;
-            mustUngroundUntil = Time.time + time;
         }
-
-        public bool MustUnground() => Time.time < mustUngroundUntil;
     }
 }
