@@ -16,7 +16,6 @@ namespace RoR2
     {
         static readonly List<TeamComponent>[] members = Enumerable.Range(0, (int)TeamIndex.Count).Select(_ => new List<TeamComponent>()).ToArray();
         public TeamIndex _teamIndex = TeamIndex.None;
-        public bool hideAllyCardDisplay;
         public CharacterBody body { get; private set; }
         public TeamIndex teamIndex
         {
@@ -54,15 +53,8 @@ namespace RoR2
         public float baseMaxHealth = 100f, levelMaxHealth, baseRegen, baseMaxShield, baseMoveSpeed = 7f, baseAcceleration = 80f, baseJumpPower = 15f;
         public float baseDamage = 12f, levelDamage, baseAttackSpeed = 1f, baseCrit = 1f, baseArmor;
         public int baseJumpCount = 1;
-        public bool isChampion;
         public HullClassification hullClassification;
-        public Texture portraitIcon;
-        public Color bodyColor = Color.white;
-        public GameObject preferredPodPrefab;
         public Transform aimOriginTransform;
-        public BodyFlags bodyFlags;
-
-        [Flags] public enum BodyFlags { None = 0, IgnoreFallDamage = 1, Mechanical = 2, Masterless = 4, ImmuneToGoo = 8, ImmuneToExecutes = 16, SprintAnyDirection = 32, ResistantToAOE = 64, HasBackstabPassive = 128, ImmuneToVoidDeath = 256, Devotion = 512, IgnoreItemUpdates = 1024, Void = 2048, OverheatImmune = 4096, ImmuneToLava = 8192 }
 
         public static event Action<CharacterBody> onBodyStartGlobal;
         public static event Action<CharacterBody> onBodyDestroyGlobal;
@@ -93,16 +85,11 @@ namespace RoR2
         public Transform coreTransform { get; set; }
         public bool isPlayerControlled => master && master.playerCharacterMasterController;
         public bool isBoss => master && master.isBoss;
-        public bool isElite { get; set; }
         public bool isSprinting { get; set; }
-        public bool outOfCombat { get; set; } = true;
-        public bool outOfDanger { get; set; } = true;
-        public bool hasEffectiveAuthority => NetworkServer.active || hasAuthority;
         public float radius { get; set; } = 1f;
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position;
         public Vector3 footPosition => transform.position + Vector3.down * radius;
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
-        public float bestFitRadius => radius;
         public string GetDisplayName() => Language.GetString(baseNameToken);
         public string GetUserName() { NetworkUser u = Util.LookUpBodyNetworkUser(this); return u ? u.userName : GetDisplayName(); }
 
@@ -120,8 +107,6 @@ namespace RoR2
         public float crit { get; set; }
         public float armor { get; set; }
         public float maxBarrier => maxHealth + maxShield;
-        public float barrierDecayRate => maxBarrier / 30f;
-        public float cursePenalty { get; set; } = 1f;
 
         protected virtual void Awake()
         {
@@ -235,7 +220,6 @@ namespace RoR2
             timedBuffs.Add((b, Time.fixedTime + duration));
         }
         public void AddTimedBuff(BuffDef def, float duration) { if (def) AddTimedBuff(def.buffIndex, duration); }
-        public void AddTimedBuffAuthority(BuffIndex b, float duration) => AddTimedBuff(b, duration);
 
         public bool RollCrit() => Util.CheckRoll(crit, master);
 
@@ -243,15 +227,12 @@ namespace RoR2
         public void SetAimTimer(float duration) => aimTimer = Mathf.Max(aimTimer, duration);
         public float spreadBloomAngle { get; private set; }
         public void SetSpreadBloom(float value, bool canOnlyIncreaseBloom = true) => spreadBloomAngle = canOnlyIncreaseBloom ? Mathf.Max(spreadBloomAngle, value) : value;
-        public void OnSkillActivated(GenericSkill skill) { }
 
         public void OnDeathStart() => StandIn.Hooks.Chain<On.RoR2.CharacterBody.orig_OnDeathStart>("RoR2.CharacterBody::OnDeathStart", b => b.OnDeathStartOrig())(this);
         void OnDeathStartOrig()
         {
             if (NetworkServer.active && master) master.OnBodyDeath(this);
         }
-
-        public void AddHelfireDuration(float duration) { }
     }
 
     public class CharacterMaster : NetworkBehaviour
@@ -285,8 +266,6 @@ namespace RoR2
         public bool godMode { get; set; }
         public event Action<CharacterBody> onBodyStart;
         public UnityEngine.Events.UnityEvent onBodyDeath = new UnityEngine.Events.UnityEvent();
-        public event Action<CharacterBody> onBodyDestroyed;
-        public bool isRemotePlayer => false;
 
         void Awake()
         {
@@ -327,13 +306,6 @@ namespace RoR2
             return body;
         }
 
-        /// <summary>Binds an existing body object to this master.</summary>
-        public void AssignBody(GameObject bodyObject)
-        {
-            bodyInstanceObjectRef = bodyObject;
-            if (bodyObject) bodyObject.GetComponent<CharacterBody>()?.SetMaster(this);
-        }
-
         public void Respawn(Vector3 footPosition, Quaternion rotation, bool wasRevivedMidStage = false)
         {
             if (bodyInstanceObjectRef) UnityEngine.Object.Destroy(bodyInstanceObjectRef);
@@ -350,12 +322,6 @@ namespace RoR2
             if (destroyOnBodyDeath && !playerCharacterMasterController) UnityEngine.Object.Destroy(gameObject, 1f);
         }
 
-        public void OnBodyDestroyed(CharacterBody body)
-        {
-            if (body && body.gameObject == bodyInstanceObjectRef) bodyInstanceObjectRef = null;
-            onBodyDestroyed?.Invoke(body);
-        }
-
         public bool IsDeadAndOutOfLivesServer() => NetworkServer.active && lostBodyToDeath && !(GetBody() && GetBody().healthComponent && GetBody().healthComponent.alive) && (!inventory || inventory.GetItemCountEffective(RoR2Content.Items.ExtraLife) == 0);
 
         public void TrueKill() => TrueKill(null, null, DamageType.Generic);
@@ -369,7 +335,6 @@ namespace RoR2
             UnityEngine.Object.Destroy(gameObject);
         }
 
-        public void GiveMoney(uint amount) => money += amount;
         public void ResetLifeStopwatch() => currentLifeStopwatch = 0f;
         void FixedUpdate() { if (hasBody) currentLifeStopwatch += Time.fixedDeltaTime; }
 
@@ -424,7 +389,6 @@ namespace RoR2
     public class MinionOwnership : NetworkBehaviour
     {
         public CharacterMaster ownerMaster { get; private set; }
-        public NetworkInstanceId ownerMasterId => ownerMaster ? ownerMaster.netId : NetworkInstanceId.Invalid;
         public void SetOwner(CharacterMaster newOwner) => ownerMaster = newOwner;
     }
 
@@ -436,8 +400,6 @@ namespace RoR2
         public static event Action<Inventory, ItemIndex, int> onServerItemGiven;
         public EquipmentIndex currentEquipmentIndex => activeEquipmentLocation.equipmentIndex;
         public EquipmentLocation activeEquipmentLocation { get; private set; } = new EquipmentLocation { equipmentIndex = EquipmentIndex.None };
-        public byte activeEquipmentSlot { get; private set; }
-        public uint infusionBonus { get; set; }
 
         void EnsureSize(ItemIndex i)
         {
@@ -509,7 +471,6 @@ namespace RoR2
             activeEquipmentLocation = location;
             onInventoryChanged?.Invoke();
         }
-        public EquipmentIndex GetEquipmentIndex() => currentEquipmentIndex;
     }
 
     public class HealthComponent : NetworkBehaviour
@@ -517,8 +478,6 @@ namespace RoR2
         public float health;
         public float shield;
         public float barrier;
-        public bool dontShowHealthbar;
-        public float globalDeathEventChanceCoefficient = 1f;
         public CharacterBody body { get; private set; }
         public bool alive => health > 0f && !killed;
         public float fullHealth => body ? body.maxHealth : health;
@@ -638,12 +597,8 @@ namespace RoR2
     {
         public Transform _modelTransform;
         public Transform modelBaseTransform;
-        public bool autoUpdateModelTransform = true;
-        public bool dontDetatchFromParent;
         public bool noCorpse;
         public bool dontReleaseModelOnDeath;
-        public bool preserveModel;
-        public bool normalizeToFloor;
         public Transform modelTransform { get => _modelTransform; set { _modelTransform = value; onModelChanged?.Invoke(value); } }
         public event Action<Transform> onModelChanged;
     }
@@ -662,23 +617,16 @@ namespace RoR2
         public int FindChildIndex(Transform childTransform) => Array.FindIndex(transformPairs, p => p.transform == childTransform);
         public Transform FindChild(string childName) => FindChild(FindChildIndex(childName));
         public Transform FindChild(int childIndex) => childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;
-        public GameObject FindChildGameObject(string childName) { Transform t = FindChild(childName); return t ? t.gameObject : null; }
-        public T FindChildComponent<T>(string childName) { Transform t = FindChild(childName); return t ? t.GetComponent<T>() : default; }
-        public string FindChildName(int childIndex) => childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].name : null;
     }
 
     public class HurtBox : MonoBehaviour
     {
-        public enum DamageModifier { Normal, SniperTarget, Weak, Barrier }
         public HealthComponent healthComponent;
         public bool isBullseye;
-        public bool isSniperTarget;
         public short indexInGroup = -1;
         public HurtBoxGroup hurtBoxGroup;
-        public DamageModifier damageModifier;
         public TeamIndex teamIndex => healthComponent ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
         public Collider collider => GetComponent<Collider>();
-        public Vector3 randomVolumePoint => transform.position;
 
         static readonly List<HurtBox> bullseyes = new List<HurtBox>();
         public static IReadOnlyList<HurtBox> readOnlyBullseyesList => bullseyes;
@@ -688,42 +636,29 @@ namespace RoR2
 
     public class HurtBoxGroup : MonoBehaviour
     {
-        public HurtBox[] hurtBoxes = new HurtBox[0];
         public HurtBox mainHurtBox;
-        public int bullseyeCount;
-        public void SetHurtboxesActive(bool active) { foreach (HurtBox h in hurtBoxes) if (h) h.gameObject.SetActive(active); }
     }
 
     public class CharacterMotor : MonoBehaviour
     {
         public float mass = 100f;
-        public float airControl = 0.25f;
-        public bool disableAirControlUntilCollision;
         public Vector3 velocity;
         public Vector3 moveDirection;
         public float walkSpeedPenaltyCoefficient = 1f;
         public bool isGrounded = true;
         public KinematicCharacterController.KinematicCharacterMotor Motor => GetComponent<KinematicCharacterController.KinematicCharacterMotor>();
-        public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
-        {
-            velocity += force / mass;
-            if (disableAirControlUntilCollision) this.disableAirControlUntilCollision = true;
-        }
         void FixedUpdate() => transform.position += velocity * Time.fixedDeltaTime;
     }
 
     public class RigidbodyMotor : MonoBehaviour
     {
-        public Rigidbody rigid;
         public Vector3 moveVector;
-        public void AddDisplacement(Vector3 displacement) => transform.position += displacement;
     }
 
     public class CharacterDirection : MonoBehaviour
     {
         public Vector3 moveVector;
         public Transform targetTransform;
-        public float turnSpeed = 360f;
         public Vector3 forward { get => transform.forward; set { if (value != Vector3.zero) transform.forward = value; } }
         public float yaw { get => transform.eulerAngles.y; set => transform.eulerAngles = new Vector3(0f, value, 0f); }
     }
@@ -733,13 +668,11 @@ namespace RoR2
         public Vector3 aimDirection { get; set; } = Vector3.forward;
         public Vector3 aimOrigin => GetComponent<CharacterBody>() ? GetComponent<CharacterBody>().aimOrigin : transform.position;
         public Vector3 moveVector { get; set; }
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact, activateEquipment;
+        public ButtonState skill1, skill2, skill3, skill4, jump;
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
         public struct ButtonState
         {
             public bool down;
-            public bool justPressed => down;
-            public bool justReleased => !down;
             public void PushState(bool newState) => down = newState;
         }
     }
@@ -747,29 +680,10 @@ namespace RoR2
     public class SfxLocator : MonoBehaviour
     {
         public string deathSound;
-        public string barkSound;
-        public string openSound;
-        public string landingSound;
-        public string fallDamageSound;
     }
 
     public class EquipmentSlot : NetworkBehaviour
     {
         public EquipmentIndex equipmentIndex => GetComponent<CharacterBody>()?.inventory?.currentEquipmentIndex ?? EquipmentIndex.None;
-    }
-
-    public class SetStateOnHurt : NetworkBehaviour
-    {
-        public EntityStateMachine targetStateMachine;
-        public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public bool canBeHitStunned = true;
-        public bool canBeStunned = true;
-        public bool canBeFrozen = true;
-        public void SetStun(float duration)
-        {
-            if (!canBeStunned || !targetStateMachine) return;
-            targetStateMachine.SetInterruptState(new EntityStates.StunState { stunDuration = duration }, EntityStates.InterruptPriority.Pain);
-            foreach (EntityStateMachine esm in idleStateMachine) if (esm) esm.SetNextState(new EntityStates.Idle());
-        }
     }
 }

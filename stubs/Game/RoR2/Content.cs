@@ -18,7 +18,6 @@ namespace RoR2
     public enum BuffIndex { None = -1 }
     public enum EffectIndex { Invalid = -1 }
     public enum BodyIndex { None = -1 }
-    public enum MasterIndex { None = -1 }
     public enum UnlockableIndex { None = -1 }
     public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier, VoidTier1, VoidTier2, VoidTier3, VoidBoss }
     public enum ItemTag { Any, Damage, Healing, Utility, OnKillEffect, EquipmentRelated, SprintRelated, AIBlacklist, Scrap, WorldUnique, BrotherBlacklist, CannotSteal, CannotCopy, CannotDuplicate, HoldoutZoneRelated, InteractableRelated, ObliterationRelated, OnStageBeginEffect }
@@ -31,13 +30,11 @@ namespace RoR2
         public ItemTag[] tags = new ItemTag[0];
         public GameObject pickupModelPrefab;
         public AssetReferenceGameObject pickupModelReference;
-        public Sprite pickupIconSprite;
         public bool hidden;
         public bool canRemove = true;
         public ExpansionDef requiredExpansion;
         public UnlockableDef unlockableDef;
         public ItemIndex itemIndex { get => _itemIndex; set => _itemIndex = value; }
-        public bool ContainsTag(ItemTag tag) => Array.IndexOf(tags, tag) >= 0;
     }
 
     public class EquipmentDef : ScriptableObject
@@ -53,17 +50,13 @@ namespace RoR2
     public class BuffDef : ScriptableObject
     {
         public BuffIndex buffIndex = BuffIndex.None;
-        public Color buffColor = Color.white;
         public bool canStack;
         public bool isDebuff;
-        public bool isHidden;
         public Sprite iconSprite;
     }
 
     public class EliteDef : ScriptableObject
     {
-        public string modifierToken;
-        public EquipmentDef eliteEquipmentDef;
         public Color32 color;
     }
 
@@ -82,7 +75,6 @@ namespace RoR2
         public PickupIndex(int value) { this.value = value < 0 ? -1 : value; }
         public static readonly PickupIndex none = new PickupIndex(-1);
         public bool isValid => value >= 0 && value < PickupCatalog.pickupCount;
-        public PickupDef pickupDef => PickupCatalog.GetPickupDef(this);
         public static bool operator ==(PickupIndex a, PickupIndex b) => a.value == b.value;
         public static bool operator !=(PickupIndex a, PickupIndex b) => a.value != b.value;
         public bool Equals(PickupIndex o) => value == o.value;
@@ -126,7 +118,6 @@ namespace RoR2
         /// <summary>Lets mods add their own pickups each time the catalog is built.</summary>
         public static event Action<List<PickupDef>> modifyPickups;
         public static int pickupCount => defs.Length;
-        public static IEnumerable<PickupDef> allPickups => defs;
         public static PickupDef GetPickupDef(PickupIndex index) => index.value >= 0 && index.value < defs.Length ? defs[index.value] : null;
         public static PickupIndex FindPickupIndex(ItemIndex i) => byItem.TryGetValue(i, out var p) ? p : PickupIndex.none;
         public static PickupIndex FindPickupIndex(EquipmentIndex i) => byEquipment.TryGetValue(i, out var p) ? p : PickupIndex.none;
@@ -177,7 +168,6 @@ namespace RoR2
             new Color(0.19f, 0.6f, 0.89f), new Color(0.1f, 0.3f, 0.45f)
         };
         public static Color32 GetColor(ColorIndex colorIndex) => colors[(int)colorIndex];
-        public static string GetColorHexString(ColorIndex colorIndex) { Color32 c = GetColor(colorIndex); return $"{c.r:X2}{c.g:X2}{c.b:X2}"; }
     }
 
     public class EffectDef
@@ -192,7 +182,6 @@ namespace RoR2
     public static class EffectCatalog
     {
         static EffectDef[] defs = new EffectDef[0];
-        public static int effectCount => defs.Length;
         public static EffectDef GetEffectDef(EffectIndex i) => (int)i >= 0 && (int)i < defs.Length ? defs[(int)i] : null;
         public static EffectIndex FindEffectIndexFromPrefab(GameObject prefab)
         {
@@ -225,8 +214,6 @@ namespace RoR2
     public static class EquipmentCatalog
     {
         internal static EquipmentDef[] equipmentDefs = new EquipmentDef[0];
-        public static int equipmentCount => equipmentDefs.Length;
-        public static EquipmentDef GetEquipmentDef(EquipmentIndex i) => (int)i >= 0 && (int)i < equipmentDefs.Length ? equipmentDefs[(int)i] : null;
         internal static void Set(IEnumerable<EquipmentDef> all)
         {
             equipmentDefs = all.Where(d => d).ToArray();
@@ -237,7 +224,6 @@ namespace RoR2
     public static class BuffCatalog
     {
         static BuffDef[] defs = new BuffDef[0];
-        public static int buffCount => defs.Length;
         public static BuffDef GetBuffDef(BuffIndex i) => (int)i >= 0 && (int)i < defs.Length ? defs[(int)i] : null;
         internal static void Set(IEnumerable<BuffDef> all)
         {
@@ -249,7 +235,6 @@ namespace RoR2
     public static class UnlockableCatalog
     {
         static UnlockableDef[] defs = new UnlockableDef[0];
-        public static int unlockableCount => defs.Length;
         public static UnlockableDef GetUnlockableDef(string name) => defs.FirstOrDefault(d => d.cachedName == name || d.name == name);
         public static UnlockableDef GetUnlockableDef(UnlockableIndex i) => (int)i >= 0 && (int)i < defs.Length ? defs[(int)i] : null;
         internal static void Set(IEnumerable<UnlockableDef> all)
@@ -286,25 +271,20 @@ namespace RoR2
     public static class MasterCatalog
     {
         static GameObject[] prefabs = new GameObject[0];
-        public static int masterCount => prefabs.Length;
         public static IEnumerable<GameObject> allMasters => prefabs;
-        public static GameObject FindMasterPrefab(string name) => prefabs.FirstOrDefault(p => p.name == name);
         internal static void Set(IEnumerable<GameObject> all) => prefabs = all.Where(p => p).ToArray();
     }
 
     public static class ProjectileCatalog
     {
         static GameObject[] prefabs = new GameObject[0];
-        public static int projectileCount => prefabs.Length;
         public static int FindProjectileIndex(GameObject prefab) => Array.IndexOf(prefabs, prefab);
-        public static GameObject GetProjectilePrefab(int index) => index >= 0 && index < prefabs.Length ? prefabs[index] : null;
         internal static void Set(IEnumerable<GameObject> all) => prefabs = all.Where(p => p).ToArray();
     }
 
     public static class EntityStateCatalog
     {
         static readonly List<Type> types = new List<Type>();
-        public static int stateCount => types.Count;
         public static bool IsRegistered(Type t) => types.Contains(t);
         /// <summary>Creates a state of the given type, as the state machines do.</summary>
         public static EntityStates.EntityState InstantiateState(Type stateType) =>
@@ -312,8 +292,6 @@ namespace RoR2
         public static EntityStates.EntityState InstantiateState(EntityStates.SerializableEntityStateType serializable) => InstantiateState(serializable.stateType);
         internal static void Set(IEnumerable<Type> all) { types.Clear(); types.AddRange(all.Distinct()); }
     }
-
-    public static class SurvivorCatalog { }
 
     /// <summary>Lets code wait until a catalog is built.</summary>
     public class ResourceAvailability
@@ -342,21 +320,12 @@ namespace RoR2
         public string baseSceneNameOverride;
         public string cachedName;
         public SceneType sceneType = SceneType.Stage;
-        public bool isOfflineScene;
         public string nameToken, subtitleNameToken, loreToken;
         public Material portalMaterial;
-        public string portalSelectionMessageString;
         public GameObject dioramaPrefab;
-        public Texture previewTexture;
         public int stageOrder;
-        public bool shouldIncludeInLogbook = true;
-        public UnlockableDef stageLogUnlockable;
         public SceneCollection destinationsGroup;
-        public SceneCollection loopedDestinationsGroup;
         public bool validForRandomSelection = true;
-        public bool blockOrbitalSkills;
-        public bool suppressPlayerEntry;
-        public bool suppressNpcEntry;
         public ExpansionDef requiredExpansion;
         /// <summary>The override, else the cached name (the asset's name, which the game's assets
         /// hold serialized, so it is there before the catalog).</summary>
@@ -399,9 +368,7 @@ namespace RoR2
         public static SceneDef currentSceneDef { get; private set; }
         public static readonly ResourceAvailability availability = new ResourceAvailability();
         public static event Action<SceneDef> onMostRecentSceneDefChanged;
-        public static SceneDef GetSceneDef(int index) => index >= 0 && index < defs.Length ? defs[index] : null;
         public static SceneDef GetSceneDefFromSceneName(string sceneName) => defs.FirstOrDefault(d => d.cachedName == sceneName) ?? defs.FirstOrDefault(d => d.baseSceneName == sceneName);
-        public static SceneDef FindSceneDef(string name) => GetSceneDefFromSceneName(name);
         internal static void Set(IEnumerable<SceneDef> all)
         {
             defs = all.Where(d => d).ToArray();
@@ -441,7 +408,6 @@ namespace RoR2
         public class PayCostResults
         {
             public List<ItemIndex> itemsTaken = new List<ItemIndex>();
-            public List<EquipmentIndex> equipmentTaken = new List<EquipmentIndex>();
         }
 
         /// <summary>Takes the cost from the interactor: money from the master, or that many items
@@ -468,7 +434,6 @@ namespace RoR2
         }
 
         public CostTypeIndex index;
-        public string costStringFormatToken;
         public ColorCatalog.ColorIndex colorIndex;
         /// <summary>Whether the interactor can pay: money against the master's money, items by tier.</summary>
         public bool IsAffordable(int cost, Interactor activator)
@@ -496,7 +461,6 @@ namespace RoR2.ExpansionManagement
         public string nameToken, descriptionToken;
         public Sprite iconSprite;
         public Sprite disabledIconSprite;
-        public UnlockableDef requiredEntitlement;
         public GameObject runBehaviorPrefab;
         public int expansionIndex = -1;
     }
@@ -590,7 +554,6 @@ namespace RoR2.ContentManagement
     public class GetContentPackAsyncArgs : ProgressArgs
     {
         public ContentPack output { get; } = new ContentPack();
-        public int retriesRemaining { get; set; }
     }
     public class FinalizeAsyncArgs : ProgressArgs
     {

@@ -23,7 +23,6 @@ namespace RoR2
         public NodeFlags requiredFlags;
         public NodeFlags forbiddenFlags;
         public int directorCreditCost;
-        public bool occupyPosition;
 
         public struct SpawnResult
         {
@@ -53,8 +52,6 @@ namespace RoR2
 
     public class CharacterSpawnCard : SpawnCard
     {
-        public bool noElites;
-        public bool forbiddenAsBoss;
         public ItemCountPair[] itemsToGrant = new ItemCountPair[0];
 
         /// <summary>Instantiates the master prefab and spawns its body at the position.</summary>
@@ -82,12 +79,6 @@ namespace RoR2
 
     public class InteractableSpawnCard : SpawnCard
     {
-        public bool orientToFloor = true;
-        public bool slightlyRandomizeOrientation = true;
-        public bool skipSpawnWhenSacrificeArtifactEnabled;
-        public bool skipSpawnWhenDevotionArtifactEnabled;
-        public float weightScalarWhenSacrificeArtifactEnabled = 1f;
-        public int maxSpawnsPerStage = -1;
     }
 
     [Serializable]
@@ -150,15 +141,10 @@ namespace RoR2
             HG.ArrayUtils.ArrayAppend(ref categories[categoryIndex].cards, in card);
             return categories[categoryIndex].cards.Length - 1;
         }
-        public int FindCategoryIndexByName(string name) => Array.FindIndex(categories, c => c.name == name);
         public void Clear() => categories = new Category[0];
         public void CopyFrom(DirectorCardCategorySelection src) => categories = src.categories.Select(c => new Category { name = c.name, selectionWeight = c.selectionWeight, cards = (DirectorCard[])c.cards.Clone() }).ToArray();
         public float SumAllWeightsInCategory(Category category) => category.cards.Where(c => c.IsAvailable()).Sum(c => (float)c.selectionWeight);
         public bool IsAvailable() => true;
-        public void RemoveCardsThatFailFilter(Predicate<DirectorCard> predicate)
-        {
-            for (int i = 0; i < categories.Length; i++) categories[i].cards = categories[i].cards.Where(c => predicate(c)).ToArray();
-        }
 
         /// <summary>Each available card weighted by its category's share of the category weights.</summary>
         public virtual WeightedSelection<DirectorCard> GenerateDirectorCardWeightedSelection()
@@ -179,8 +165,6 @@ namespace RoR2
 
     public class FamilyDirectorCardCategorySelection : DirectorCardCategorySelection
     {
-        public int minimumStageCompletion = 1;
-        public int maximumStageCompletion = int.MaxValue;
         public string selectionChatString;
         public override void OnSelected(ClassicStageInfo stageInfo)
         {
@@ -326,7 +310,6 @@ namespace RoR2
         public DirectorCardCategorySelection monsterCategories;
         public DirectorCardCategorySelection interactableCategories;
         public int sceneDirectorInteractibleCredits = 200;
-        public int sceneDirectorMonsterCredits = 20;
         public Xoroshiro128Plus rng;
         public WeightedSelection<DirectorCard> monsterSelection { get; private set; }
         public WeightedSelection<DirectorCard> interactableSelection { get; private set; }
@@ -445,10 +428,6 @@ namespace RoR2
     public class CombatDirector : MonoBehaviour
     {
         public float monsterCredit;
-        public float creditMultiplier = 1f;
-        public float expRewardCoefficient = 0.2f;
-        public float goldRewardCoefficient = 1f;
-        public int maxSquadCount = 20;
         public bool shouldSpawnOneWave;
         public TeamIndex teamIndex = TeamIndex.Monster;
         public DirectorCardCategorySelection monsterCards;
@@ -494,7 +473,6 @@ namespace RoR2
     {
         readonly List<CharacterMaster> members = new List<CharacterMaster>();
         public IReadOnlyList<CharacterMaster> readOnlyMembersList => members;
-        public int memberCount => members.Count;
         public bool defeatedServer { get; private set; }
         public event Action onDefeatedServer;
         public event Action<CharacterMaster> onMemberAddedServer;
@@ -525,9 +503,6 @@ namespace RoR2
     public class BossGroup : MonoBehaviour
     {
         public CombatSquad combatSquad;
-        public Transform dropPosition;
-        public float bossDropChance = 0.15f;
-        public bool shouldDisplayHealthBarOnHud = true;
         public static event Action<BossGroup> onBossGroupDefeatedServer;
         public static event Action<BossGroup> onBossGroupStartServer;
 
@@ -546,11 +521,9 @@ namespace RoR2
         public static SceneInfo instance { get; private set; }
         public NodeGraph groundNodesAsset;
         public NodeGraph airNodesAsset;
-        public NodeGraph railNodesAsset;
         public NodeGraph groundNodes { get; private set; }
         public NodeGraph airNodes { get; private set; }
         public SceneDef sceneDef => SceneCatalog.currentSceneDef;
-        public bool countsAsStage = true;
         protected void Awake()
         {
             groundNodes = groundNodesAsset;
@@ -645,14 +618,12 @@ namespace RoR2.Navigation
         readonly Dictionary<Vector3Int, List<int>> blockMap = new Dictionary<Vector3Int, List<int>>();
         const float blockSize = 15f;
 
-        public int GetNodeCount() => nodes.Length;
         public bool GetNodePosition(NodeIndex nodeIndex, out Vector3 position)
         {
             bool ok = nodeIndex.nodeIndex >= 0 && nodeIndex.nodeIndex < nodes.Length;
             position = ok ? nodes[nodeIndex.nodeIndex].position : Vector3.zero;
             return ok;
         }
-        public NodeFlags GetNodeFlags(NodeIndex nodeIndex) => nodeIndex.nodeIndex >= 0 && nodeIndex.nodeIndex < nodes.Length ? nodes[nodeIndex.nodeIndex].flags : NodeFlags.None;
 
         protected void Clear()
         {

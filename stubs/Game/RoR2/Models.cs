@@ -114,11 +114,6 @@ namespace RoR2
             public Renderer renderer;
             public Material defaultMaterial;
         }
-        [Serializable]
-        public struct LightInfo
-        {
-            public Light light;
-        }
 
         public const int maxOverlays = 6;
         public CharacterBody body;

@@ -124,8 +124,6 @@ namespace RoR2
         public void SetArtifactEnabledServer(ArtifactDef def, bool value) { if (value) enabledArtifacts.Add(def); else enabledArtifacts.Remove(def); }
     }
 
-    public enum DifficultyIndex { Invalid = -1, Easy, Normal, Hard }
-
     public class Run : NetworkBehaviour
     {
         public static Run instance { get; private set; }
@@ -469,7 +467,6 @@ namespace RoR2
         public string this[int i] => userArgs[i];
         public int Count => userArgs.Count;
         public CharacterMaster senderMaster => sender ? sender.master : null;
-        public CharacterBody senderBody => senderMaster ? senderMaster.GetBody() : null;
         public CharacterMaster GetSenderMaster() => senderMaster;
     }
 

@@ -12,7 +12,6 @@ namespace RoR2.UI
     {
         public MoneyText moneyText;
         public CameraRigController cameraRigController { get; set; }
-        public GameObject targetBodyObject => cameraRigController ? cameraRigController.target : null;
     }
 
     /// <summary>A number shown on the HUD; it shows its target value.</summary>
