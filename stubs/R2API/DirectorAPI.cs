@@ -34,7 +34,6 @@ namespace R2API
         {
             public DirectorCard Card { get; set; }
             public MonsterCategory MonsterCategory { get; set; }
-            public InteractableCategory InteractableCategory { get; set; }
         }
 
         /// <summary>The stages the plug-in tells apart; any other stage is Custom (named by

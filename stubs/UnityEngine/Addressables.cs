@@ -27,9 +27,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             this.exception = exception;
         }
 
-        public TObject Result => result;
         public bool IsDone => valid;
-        public bool IsValid() => valid;
         /// <summary>The load has already completed, so a handler runs as it is added.</summary>
         public event Action<AsyncOperationHandle<TObject>> Completed
         {

@@ -61,18 +61,10 @@ namespace UnityEngine
         }
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => parameters.TryGetValue(id, out object v) ? Convert.ToSingle(v) : 0f;
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
-        public void SetInteger(int id, int value) => parameters[id] = value;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => parameters.TryGetValue(id, out object v) ? Convert.ToInt32(v) : 0;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => parameters[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => triggers.Contains(id) || (parameters.TryGetValue(id, out object v) && v is bool b && b);
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => triggers.Add(id);
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => triggers.Remove(id);
 
         // Layers: the base layer is index 0; a layer named by the code is made when first named.
         public int GetLayerIndex(string layerName)
@@ -86,10 +78,6 @@ namespace UnityEngine
         // States: the state a layer was last told to play.
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => SetState(stateName, StringToHash(stateName), layer);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => SetState(null, stateNameHash, layer);
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(stateName, StringToHash(stateName), layer);
-        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(null, stateNameHash, layer);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => SetState(stateName, StringToHash(stateName), layer);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => SetState(null, stateHashName, layer);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => SetState(stateName, StringToHash(stateName), layer);
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => SetState(null, stateHashName, layer);
 

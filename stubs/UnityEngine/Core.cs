@@ -34,7 +34,6 @@ namespace UnityEngine
         public static void LogError(object message) => StandIn.Engine.Log(LogType.Error, message?.ToString() ?? "Null");
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => StandIn.Engine.Log(LogType.Exception, exception.ToString());
-        public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition, object message = null) { if (!condition) StandIn.Engine.Log(LogType.Assert, message?.ToString() ?? "Assertion failed"); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
     }

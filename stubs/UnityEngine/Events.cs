@@ -45,7 +45,6 @@ namespace UnityEngine.Events
         [NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
         public List<PersistentCall> persistentCalls = new List<PersistentCall>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         protected override void ClearListeners() => listeners.Clear();
         public override int GetPersistentEventCount() => persistentCalls.Count;
         public void Invoke()
@@ -61,7 +60,6 @@ namespace UnityEngine.Events
         [NonSerialized] readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public List<PersistentCall> persistentCalls = new List<PersistentCall>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         protected override void ClearListeners() => listeners.Clear();
         public override int GetPersistentEventCount() => persistentCalls.Count;
         public void Invoke(T0 arg0)
@@ -76,7 +74,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
         protected override void ClearListeners() => listeners.Clear();
         public override int GetPersistentEventCount() => 0;
         public void Invoke(T0 arg0, T1 arg1) { foreach (var a in listeners.ToArray()) a(arg0, arg1); }

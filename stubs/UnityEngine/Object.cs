@@ -81,11 +81,6 @@ namespace UnityEngine
             for (int i = 0; i < found.Length; i++) result[i] = (T)found[i];
             return result;
         }
-        public static Object FindObjectOfType(Type type)
-        {
-            var all = FindObjectsOfType(type);
-            return all.Length > 0 ? all[0] : null;
-        }
         /// <summary>Active objects of the type in the loaded scenes.</summary>
         public static Object[] FindObjectsOfType(Type type)
         {

@@ -123,14 +123,9 @@ namespace UnityEngine
             Settings S => ps.settings;
             public float duration { get => S.duration; set => S.duration = value; }
             public bool loop { get => S.loop; set => S.loop = value; }
-            public MinMaxCurve startDelay { get => S.startDelay; set => S.startDelay = value; }
-            public MinMaxCurve startLifetime { get => S.startLifetime; set => S.startLifetime = value; }
-            public MinMaxCurve startSpeed { get => S.startSpeed; set => S.startSpeed = value; }
-            public MinMaxCurve startSize { get => S.startSize; set => S.startSize = value; }
             public MinMaxGradient startColor { get => S.startColor; set => S.startColor = value; }
             public float simulationSpeed { get => S.simulationSpeed; set => S.simulationSpeed = value; }
             public bool playOnAwake { get => S.playOnAwake; set => S.playOnAwake = value; }
-            public int maxParticles { get => S.maxParticles; set => S.maxParticles = value; }
         }
 
         public struct ShapeModule

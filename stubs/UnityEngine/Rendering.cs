@@ -23,7 +23,6 @@ namespace UnityEngine
         static readonly Dictionary<int, string> idNames = new Dictionary<int, string>();
         internal static string NameOf(int id) => idNames.TryGetValue(id, out var n) ? n : id.ToString();
         internal static int Register(string name) { int id = StringId(name); idNames[id] = name; return id; }
-        public int renderQueue { get; set; } = 2000;
     }
 
     public class Material : Object
@@ -45,8 +44,6 @@ namespace UnityEngine
 
         static string N(int id) => Shader.NameOf(id);
         T Get<T>(string name, T fallback = default) => props.TryGetValue(name, out var v) && v is T t ? t : fallback;
-        public bool HasProperty(string name) => props.ContainsKey(name);
-        public bool HasProperty(int id) => HasProperty(N(id));
         public void SetColor(string name, Color value) => props[name] = value;
         public void SetColor(int id, Color value) => SetColor(N(id), value);
         public Color GetColor(string name) => Get(name, Color.white);
@@ -57,12 +54,8 @@ namespace UnityEngine
         public float GetFloat(int id) => GetFloat(N(id));
         public void SetInt(string name, int value) => props[name] = (float)value;
         public void SetInt(int id, int value) => SetInt(N(id), value);
-        public int GetInt(string name) => (int)Get(name, 0f);
-        public int GetInt(int id) => GetInt(N(id));
         public void SetVector(string name, Vector4 value) => props[name] = value;
         public void SetVector(int id, Vector4 value) => SetVector(N(id), value);
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
-        public Vector4 GetVector(int id) => GetVector(N(id));
         public void SetTexture(string name, Texture value) => props[name] = value;
         public void SetTexture(int id, Texture value) => SetTexture(N(id), value);
         public Texture GetTexture(string name) => Get<Texture>(name);
@@ -81,7 +74,6 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public void Apply() { }
     }
     public class Cubemap : Texture { }
     public class RenderTexture : Texture { public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; } }

@@ -15,8 +15,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public string path => data == null ? "" : "Assets/Scenes/" + data.name + ".unity";
         public bool isLoaded => data != null && data.loaded;
-        public int buildIndex => data?.buildIndex ?? -1;
-        public int handle => data?.handle ?? 0;
         public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => g).ToArray();
         public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }

@@ -33,7 +33,6 @@ namespace EntityStates
             }
             set => _typeName = value?.AssemblyQualifiedName ?? "";
         }
-        public string typeName => _typeName;
     }
 
     public class EntityState
@@ -43,7 +42,6 @@ namespace EntityStates
         public float fixedAge { get; set; }
         protected GameObject gameObject => outer ? outer.gameObject : null;
         protected Transform transform => outer ? outer.transform : null;
-        protected bool isLocalPlayer => false;
         /// <summary>The server has authority over its objects; a client over the ones it was given.</summary>
         protected bool isAuthority => outer && (NetworkServer.active || (outer.GetComponent<NetworkIdentity>()?.hasAuthority ?? false));
         protected CharacterBody characterBody => outer ? outer.commonComponents.characterBody : null;
@@ -125,7 +123,6 @@ namespace EntityStates
 
         protected Ray GetAimRay() => inputBank ? inputBank.GetAimRay() : new Ray(transform.position, transform.forward);
         protected void StartAimMode(float duration = 2f, bool snap = false) { if (characterBody) characterBody.SetAimTimer(duration); }
-        protected void StartAimMode(Ray aimRay, float duration = 2f, bool snap = false) => StartAimMode(duration, snap);
         protected bool RollCrit() => characterBody && Util.CheckRoll(critStat, characterBody.master);
         protected HitBoxGroup FindHitBoxGroup(string groupName)
         {

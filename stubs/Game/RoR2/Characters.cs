@@ -49,7 +49,6 @@ namespace RoR2
     public class CharacterBody : NetworkBehaviour
     {
         public string baseNameToken;
-        public string subtitleNameToken;
         public float baseMaxHealth = 100f, levelMaxHealth, baseRegen, baseMaxShield, baseMoveSpeed = 7f, baseAcceleration = 80f, baseJumpPower = 15f;
         public float baseDamage = 12f, levelDamage, baseAttackSpeed = 1f, baseCrit = 1f, baseArmor;
         public int baseJumpCount = 1;
@@ -200,11 +199,6 @@ namespace RoR2
             RecalculateStats();
         }
         public void RemoveBuff(BuffDef def) { if (def) RemoveBuff(def.buffIndex); }
-        public void ClearTimedBuffs(BuffIndex b)
-        {
-            foreach (var t in timedBuffs.Where(t => t.buff == b).ToArray()) { timedBuffs.Remove(t); RemoveBuff(b); }
-        }
-        public void ClearTimedBuffs(BuffDef def) { if (def) ClearTimedBuffs(def.buffIndex); }
         /// <summary>A buff that wears off after duration seconds; a non-stacking buff has its timer refreshed.</summary>
         public void AddTimedBuff(BuffIndex b, float duration)
         {
@@ -263,7 +257,6 @@ namespace RoR2
         public Vector3 deathFootPosition { get; set; }
         public bool killedByUnsafeArea { get; set; }
         public float currentLifeStopwatch { get; private set; }
-        public bool godMode { get; set; }
         public event Action<CharacterBody> onBodyStart;
         public UnityEngine.Events.UnityEvent onBodyDeath = new UnityEngine.Events.UnityEvent();
 
@@ -624,7 +617,6 @@ namespace RoR2
         public HealthComponent healthComponent;
         public bool isBullseye;
         public short indexInGroup = -1;
-        public HurtBoxGroup hurtBoxGroup;
         public TeamIndex teamIndex => healthComponent ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
         public Collider collider => GetComponent<Collider>();
 

@@ -25,7 +25,7 @@ namespace RoR2
     public class ItemDef : ScriptableObject
     {
         public ItemIndex _itemIndex = ItemIndex.None;
-        public string nameToken, pickupToken, descriptionToken, loreToken;
+        public string nameToken, pickupToken, descriptionToken;
         public ItemTier tier = ItemTier.NoTier;
         public ItemTag[] tags = new ItemTag[0];
         public GameObject pickupModelPrefab;
@@ -33,7 +33,6 @@ namespace RoR2
         public bool hidden;
         public bool canRemove = true;
         public ExpansionDef requiredExpansion;
-        public UnlockableDef unlockableDef;
         public ItemIndex itemIndex { get => _itemIndex; set => _itemIndex = value; }
     }
 
@@ -52,7 +51,6 @@ namespace RoR2
         public BuffIndex buffIndex = BuffIndex.None;
         public bool canStack;
         public bool isDebuff;
-        public Sprite iconSprite;
     }
 
     public class EliteDef : ScriptableObject
@@ -320,7 +318,7 @@ namespace RoR2
         public string baseSceneNameOverride;
         public string cachedName;
         public SceneType sceneType = SceneType.Stage;
-        public string nameToken, subtitleNameToken, loreToken;
+        public string nameToken;
         public Material portalMaterial;
         public GameObject dioramaPrefab;
         public int stageOrder;
@@ -434,7 +432,6 @@ namespace RoR2
         }
 
         public CostTypeIndex index;
-        public ColorCatalog.ColorIndex colorIndex;
         /// <summary>Whether the interactor can pay: money against the master's money, items by tier.</summary>
         public bool IsAffordable(int cost, Interactor activator)
         {
@@ -459,7 +456,6 @@ namespace RoR2.ExpansionManagement
     public class ExpansionDef : ScriptableObject
     {
         public string nameToken, descriptionToken;
-        public Sprite iconSprite;
         public Sprite disabledIconSprite;
         public GameObject runBehaviorPrefab;
         public int expansionIndex = -1;

@@ -77,9 +77,7 @@ namespace RoR2
         public int count;
     }
 
-    public class InteractableSpawnCard : SpawnCard
-    {
-    }
+    public class InteractableSpawnCard : SpawnCard { }
 
     [Serializable]
     public class DirectorCard

@@ -85,9 +85,7 @@ namespace RoR2
         public int index = -1;
     }
 
-    public class SurfaceDef : ScriptableObject
-    {
-    }
+    public class SurfaceDef : ScriptableObject { }
 
     public class SurfaceDefProvider : MonoBehaviour
     {
@@ -156,9 +154,7 @@ namespace RoR2
     }
 
     /// <summary>A spawn point placed in a stage from the game's addressable assets.</summary>
-    public class AddressableGenericSceneSpawnPoint : MonoBehaviour
-    {
-    }
+    public class AddressableGenericSceneSpawnPoint : MonoBehaviour { }
 }
 
 /// <summary>The game's renderer helper (in the global namespace, as the game has it).</summary>

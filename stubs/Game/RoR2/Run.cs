@@ -49,8 +49,6 @@ namespace RoR2
         public float nextNormalizedFloat => (nextUlong >> 40) / (float)(1UL << 24);
         public float RangeFloat(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * nextNormalizedFloat;
         public int RangeInt(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : minInclusive + (int)(nextUlong % (ulong)(maxExclusive - minInclusive));
-        public T NextElementUniform<T>(T[] array) => array[RangeInt(0, array.Length)];
-        public T NextElementUniform<T>(IList<T> list) => list[RangeInt(0, list.Count)];
     }
 
     /// <summary>A weighted draw: each choice is picked with probability weight / total.</summary>
@@ -253,9 +251,7 @@ namespace RoR2
         }
     }
 
-    public class GameEndingDef : ScriptableObject
-    {
-    }
+    public class GameEndingDef : ScriptableObject { }
 
     /// <summary>The stage that is loaded: loading a stage makes its scene (engine scenes are not
     /// written, so the scene starts empty) and a Stage object, and tells the scene catalog.</summary>
@@ -380,7 +376,6 @@ namespace RoR2
             public string name;
             public ItemIndex[] itemAcquisitionOrder = new ItemIndex[0];
             public int[] itemStacks = new int[0];
-            public bool isLocalPlayer;
             public CharacterMaster master;
         }
         public ulong seed;
@@ -433,10 +428,7 @@ namespace RoR2
             public string GetSubjectName() => subjectAsNetworkUser ? subjectAsNetworkUser.userName : subjectAsCharacterBody ? subjectAsCharacterBody.GetDisplayName() : "";
             public override string ConstructChatString() => Language.GetStringFormatted(baseToken, GetSubjectName());
         }
-        public class SubjectFormatChatMessage : SubjectChatMessage
-        {
-            public string[] paramTokens;
-        }
+        public class SubjectFormatChatMessage : SubjectChatMessage { }
         public class PlayerDeathChatMessage : SubjectFormatChatMessage { }
 
         public static readonly List<string> log = new List<string>();

@@ -71,7 +71,6 @@ namespace RoR2.Skills
         public struct Variant
         {
             public SkillDef skillDef;
-            public UnlockableDef unlockableDef;
         }
         public Variant[] variants = new Variant[0];
         public uint defaultVariantIndex;

@@ -22,16 +22,12 @@ namespace UnityEngine.Networking
             }
         }
 
-        public bool isServer => Identity && Identity.isServer;
-        public bool isClient => Identity && Identity.isClient;
-        public bool hasAuthority => Identity && Identity.hasAuthority;
         public NetworkInstanceId netId => Identity ? Identity.netId : default;
 
-        /// <summary>One bit per sync variable that changed since the last ClearAllDirtyBits.</summary>
+        /// <summary>One bit per sync variable that changed.</summary>
         protected uint syncVarDirtyBits => m_SyncVarDirtyBits;
 
         public void SetDirtyBit(uint dirtyBit) => m_SyncVarDirtyBits |= dirtyBit;
-        public void ClearAllDirtyBits() => m_SyncVarDirtyBits = 0u;
 
         /// <summary>What the weaver's Network* setters call: a changed value is stored and its
         /// dirty bit set.</summary>

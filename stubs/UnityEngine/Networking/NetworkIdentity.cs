@@ -134,8 +134,6 @@ namespace UnityEngine.Networking
             if (identity) Network.Unregister(identity);
             Object.Destroy(obj);
         }
-
-        public static GameObject FindLocalObject(NetworkInstanceId netId) => Network.Find(netId);
     }
 
     public static class NetworkClient
@@ -172,7 +170,5 @@ namespace UnityEngine.Networking
             }
             registered[identity.assetId] = prefab;
         }
-
-        public static GameObject FindLocalObject(NetworkInstanceId netId) => Network.Find(netId);
     }
 }
