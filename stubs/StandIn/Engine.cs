@@ -228,8 +228,6 @@ namespace StandIn
             return run.handle;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine c) => coroutines.RemoveAll(r => r.owner == owner && r.handle == c);
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator e) => coroutines.RemoveAll(r => r.owner == owner && r.handle.routine == e);
         internal static void StopCoroutines(MonoBehaviour owner) => coroutines.RemoveAll(r => ReferenceEquals(r.owner, owner));
 
         static void StepCoroutines()
@@ -279,7 +277,6 @@ namespace StandIn
         internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat) =>
             invokes.Add(new InvokeTimer { owner = owner, method = method, at = Time.time + delay, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour owner, string method) => invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => invokes.Any(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
 
         static void StepInvokes()
         {

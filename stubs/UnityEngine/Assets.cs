@@ -16,8 +16,6 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         /// <summary>The game asset at the path (case-insensitive), or null.</summary>
         public static Object Load(string path, Type systemTypeInstance) => AssetDatabase.Find(systemTypeInstance, path);
-        /// <summary>The game assets of the type at the path or in the folder under it.</summary>
-        public static Object[] LoadAll(string path, Type systemTypeInstance) => AssetDatabase.FindAll(systemTypeInstance, path);
     }
 
     public sealed class AssetBundle : Object

@@ -36,23 +36,16 @@ namespace UnityEngine
         {
             public float duration = 5f;
             public bool loop = true;
-            public MinMaxCurve startDelay = 0f;
-            public MinMaxCurve startLifetime = 5f;
-            public MinMaxCurve startSpeed = 5f;
-            public MinMaxCurve startSize = 1f;
             public MinMaxGradient startColor = Color.white;
             public float simulationSpeed = 1f;
             public bool playOnAwake = true;
-            public int maxParticles = 1000;
-            public bool emissionEnabled = true;
-            public MinMaxCurve rateOverTime = 10f;
             public bool shapeEnabled = true;
             public float shapeRadius = 1f;
         }
 
         [SerializeField] Settings settings = new Settings();
         bool playing, emitting;
-        float playStartTime, emitStart, emitEnd, clearedAt = float.NegativeInfinity;
+        float playStartTime;
 
         public MainModule main => new MainModule(this);
         public ShapeModule shape => new ShapeModule(this);
@@ -61,19 +54,6 @@ namespace UnityEngine
         public bool isEmitting => playing && emitting;
         /// <summary>Seconds since Play.</summary>
         public float time => playing ? Time.time - playStartTime : 0f;
-        /// <summary>The particles alive now: emitted at rateOverTime while emitting, each living
-        /// startLifetime seconds, none emitted before the last Clear.</summary>
-        public int particleCount
-        {
-            get
-            {
-                float now = Time.time;
-                float from = Mathf.Max(emitStart, Mathf.Max(now - settings.startLifetime.constantMax, clearedAt));
-                float to = emitting ? now : Mathf.Min(emitEnd, now);
-                if (!settings.emissionEnabled || to <= from) return 0;
-                return Mathf.Min(settings.maxParticles, Mathf.CeilToInt((to - from) * settings.rateOverTime.constantMax));
-            }
-        }
 
         void Awake()
         {
@@ -89,7 +69,6 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Targets(withChildren))
             {
                 if (!ps.playing) ps.playStartTime = Time.time;
-                if (!ps.emitting) ps.emitStart = Time.time;
                 ps.playing = true;
                 ps.emitting = true;
             }
@@ -97,23 +76,14 @@ namespace UnityEngine
 
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-        /// <summary>Stops emitting; StopEmitting lets the live particles finish their lifetime,
-        /// StopEmittingAndClear removes them too.</summary>
+        /// <summary>Stops playing and emitting.</summary>
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (ParticleSystem ps in Targets(withChildren))
             {
-                if (ps.emitting) ps.emitEnd = Time.time;
                 ps.playing = false;
                 ps.emitting = false;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.clearedAt = Time.time;
             }
-        }
-
-        /// <summary>Removes the live particles.</summary>
-        public void Clear(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Targets(withChildren)) ps.clearedAt = Time.time;
         }
 
         public struct MainModule

@@ -122,7 +122,6 @@ namespace EntityStates
         }
 
         protected Ray GetAimRay() => inputBank ? inputBank.GetAimRay() : new Ray(transform.position, transform.forward);
-        protected void StartAimMode(float duration = 2f, bool snap = false) { if (characterBody) characterBody.SetAimTimer(duration); }
         protected bool RollCrit() => characterBody && Util.CheckRoll(critStat, characterBody.master);
         protected HitBoxGroup FindHitBoxGroup(string groupName)
         {

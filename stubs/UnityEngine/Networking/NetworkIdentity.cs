@@ -66,8 +66,6 @@ namespace UnityEngine.Networking
 
         /// <summary>Spawned by the server, and the server is running.</summary>
         public bool isServer => m_SpawnedOnServer && NetworkServer.active;
-        /// <summary>Known to clients (spawned), and a client is running.</summary>
-        public bool isClient => !m_NetId.IsEmpty() && NetworkClient.active;
         /// <summary>The server has authority over what it spawned, unless the local client was
         /// given authority (StandIn.Network.SetLocalAuthority), which it then holds in client mode too.</summary>
         public bool hasAuthority => m_LocalClientAuthority ? NetworkClient.active : isServer;
