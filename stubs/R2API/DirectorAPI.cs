@@ -16,19 +16,6 @@ namespace R2API
             Champions,
         }
 
-        /// <summary>The interactable categories of a director card selection.</summary>
-        public enum InteractableCategory
-        {
-            Invalid,
-            Chests,
-            Barrels,
-            Shrines,
-            Drones,
-            Misc,
-            Rare,
-            Duplicator,
-        }
-
         /// <summary>A director card and the category it goes in.</summary>
         public class DirectorCardHolder
         {

@@ -33,7 +33,6 @@ namespace UnityEngine.SceneManagement
         static int nextHandle = 1;
         public readonly int handle = nextHandle++;
         public string name;
-        public int buildIndex = -1;
         public bool loaded = true;
         public readonly List<GameObject> roots = new List<GameObject>();
     }
