@@ -28,12 +28,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         public bool IsDone => valid;
-        /// <summary>The load has already completed, so a handler runs as it is added.</summary>
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add { if (valid) value?.Invoke(this); }
-            remove { }
-        }
         public TObject WaitForCompletion() => result;
 
         object IEnumerator.Current => null;

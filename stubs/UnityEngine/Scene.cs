@@ -43,10 +43,6 @@ namespace UnityEngine.SceneManagement
         static SceneData active;
         static SceneData dontDestroyOnLoadScene;
 
-        public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
-        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
-
         static SceneData Active
         {
             get
@@ -92,14 +88,10 @@ namespace UnityEngine.SceneManagement
                     }
                     s.loaded = false;
                     scenes.Remove(s);
-                    sceneUnloaded?.Invoke(new Scene(s));
                 }
             }
             scenes.Add(data);
-            Scene old = new Scene(active);
             active = data;
-            sceneLoaded?.Invoke(new Scene(data), mode);
-            activeSceneChanged?.Invoke(old, new Scene(data));
         }
 
         static void MoveToDontDestroy(GameObject root, SceneData from)
@@ -117,7 +109,6 @@ namespace UnityEngine.SceneManagement
                 foreach (GameObject root in scene.data.roots.ToArray()) StandIn.Engine.DestroyNow(root);
                 scene.data.loaded = false;
                 if (active == scene.data) active = scenes.FirstOrDefault();
-                sceneUnloaded?.Invoke(scene);
             }
             return AsyncOperation.Completed();
         }

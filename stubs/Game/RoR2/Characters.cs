@@ -55,8 +55,6 @@ namespace RoR2
         public HullClassification hullClassification;
         public Transform aimOriginTransform;
 
-        public static event Action<CharacterBody> onBodyStartGlobal;
-        public static event Action<CharacterBody> onBodyDestroyGlobal;
         public static event Action<CharacterBody> onBodyInventoryChangedGlobal;
         public static readonly List<CharacterBody> instancesList = new List<CharacterBody>();
         public static IReadOnlyList<CharacterBody> readOnlyInstancesList => instancesList;
@@ -129,12 +127,10 @@ namespace RoR2
         {
             RecalculateStats();
             if (healthComponent && NetworkServer.active && healthComponent.health <= 0f && healthComponent.alive) healthComponent.health = maxHealth;
-            onBodyStartGlobal?.Invoke(this);
         }
 
         void OnEnable() { instancesList.Add(this); }
         void OnDisable() { instancesList.Remove(this); }
-        void OnDestroy() { onBodyDestroyGlobal?.Invoke(this); }
 
         void FixedUpdate()
         {
@@ -239,7 +235,6 @@ namespace RoR2
         public uint money;
         public float level = 0f;
 
-        public static event Action<CharacterMaster> onStartGlobal;
         public static readonly List<CharacterMaster> instancesList = new List<CharacterMaster>();
         public static IReadOnlyList<CharacterMaster> readOnlyInstancesList => instancesList;
 
@@ -272,7 +267,6 @@ namespace RoR2
         void OnDisable() => instancesList.Remove(this);
         void Start()
         {
-            onStartGlobal?.Invoke(this);
             if (spawnOnStart && NetworkServer.active && !bodyInstanceObjectRef) SpawnBody(transform.position, transform.rotation);
         }
 
@@ -592,8 +586,7 @@ namespace RoR2
         public Transform modelBaseTransform;
         public bool noCorpse;
         public bool dontReleaseModelOnDeath;
-        public Transform modelTransform { get => _modelTransform; set { _modelTransform = value; onModelChanged?.Invoke(value); } }
-        public event Action<Transform> onModelChanged;
+        public Transform modelTransform { get => _modelTransform; set => _modelTransform = value; }
     }
 
     public class ChildLocator : MonoBehaviour

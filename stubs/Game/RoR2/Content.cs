@@ -365,7 +365,6 @@ namespace RoR2
         public static SceneDef mostRecentSceneDef { get; private set; }
         public static SceneDef currentSceneDef { get; private set; }
         public static readonly ResourceAvailability availability = new ResourceAvailability();
-        public static event Action<SceneDef> onMostRecentSceneDefChanged;
         public static SceneDef GetSceneDefFromSceneName(string sceneName) => defs.FirstOrDefault(d => d.cachedName == sceneName) ?? defs.FirstOrDefault(d => d.baseSceneName == sceneName);
         internal static void Set(IEnumerable<SceneDef> all)
         {
@@ -384,7 +383,6 @@ namespace RoR2
             if (currentSceneDef)
             {
                 mostRecentSceneDef = currentSceneDef;
-                onMostRecentSceneDefChanged?.Invoke(currentSceneDef);
             }
         }
     }

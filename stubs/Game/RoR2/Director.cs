@@ -362,7 +362,6 @@ namespace RoR2
         public int monsterCredit;
         public Xoroshiro128Plus rng;
         public GameObject teleporterInstance { get; private set; }
-        public static event Action<SceneDirector> onPrePopulateSceneServer;
         public static event Action<SceneDirector> onPostPopulateSceneServer;
         public static event Action<SceneDirector, DirectorCardCategorySelection> onGenerateInteractableCardSelection;
 
@@ -377,7 +376,6 @@ namespace RoR2
 
         public void PopulateScene()
         {
-            onPrePopulateSceneServer?.Invoke(this);
             PlaceTeleporter();
             WeightedSelection<DirectorCard> cards = GenerateInteractableCardSelection();
             int guard = 100;
@@ -473,26 +471,20 @@ namespace RoR2
         public IReadOnlyList<CharacterMaster> readOnlyMembersList => members;
         public bool defeatedServer { get; private set; }
         public event Action onDefeatedServer;
-        public event Action<CharacterMaster> onMemberAddedServer;
-        public event Action<CharacterMaster> onMemberDeathServer;
-        public static event Action<CombatSquad> onDefeatedServerGlobal;
 
         public void AddMember(CharacterMaster member)
         {
             if (members.Contains(member)) return;
             members.Add(member);
             member.onBodyDeath.AddListener(() => OnMemberDeath(member));
-            onMemberAddedServer?.Invoke(member);
         }
 
         void OnMemberDeath(CharacterMaster member)
         {
-            onMemberDeathServer?.Invoke(member);
             if (!defeatedServer && members.All(m => !m || m.lostBodyToDeath))
             {
                 defeatedServer = true;
                 onDefeatedServer?.Invoke();
-                onDefeatedServerGlobal?.Invoke(this);
             }
         }
     }
@@ -502,13 +494,11 @@ namespace RoR2
     {
         public CombatSquad combatSquad;
         public static event Action<BossGroup> onBossGroupDefeatedServer;
-        public static event Action<BossGroup> onBossGroupStartServer;
 
         void Awake() { if (!combatSquad) combatSquad = GetComponent<CombatSquad>(); }
         void Start()
         {
             if (combatSquad) combatSquad.onDefeatedServer += OnDefeatedServer;
-            if (NetworkServer.active) onBossGroupStartServer?.Invoke(this);
         }
         void OnDefeatedServer() => onBossGroupDefeatedServer?.Invoke(this);
     }

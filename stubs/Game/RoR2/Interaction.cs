@@ -33,7 +33,6 @@ namespace RoR2
     /// target that is available, through the interface as the game does.</summary>
     public class Interactor : NetworkBehaviour
     {
-        public static event Action<Interactor, IInteractable, GameObject> onInteractionBeginGlobal;
 
         public void AttemptInteraction(GameObject interactableObject)
         {
@@ -42,7 +41,6 @@ namespace RoR2
             {
                 if (i.GetInteractability(this) != Interactability.Available) continue;
                 i.OnInteractionBegin(this);
-                onInteractionBeginGlobal?.Invoke(this, i, interactableObject);
                 return;
             }
         }
@@ -156,7 +154,6 @@ namespace RoR2
     public class PickupDropletController : NetworkBehaviour
     {
         public PickupIndex pickupIndex = PickupIndex.none;
-        public static event Action<PickupDropletController> onDropletCreated;
         public static readonly List<PickupDropletController> instances = new List<PickupDropletController>();
         void OnEnable() => instances.Add(this);
         void OnDisable() => instances.Remove(this);
@@ -173,7 +170,6 @@ namespace RoR2
             PickupDropletController droplet = go.AddComponent<PickupDropletController>();
             droplet.pickupIndex = pickupIndex;
             NetworkServer.Spawn(go);
-            onDropletCreated?.Invoke(droplet);
         }
         public static void CreatePickupDroplet(UniquePickup pickup, Vector3 position, Vector3 velocity, bool isVoidTier) => CreatePickupDroplet(pickup.pickupIndex, position, velocity);
 
@@ -189,7 +185,6 @@ namespace RoR2
     public class GenericPickupController : NetworkBehaviour
     {
         public PickupIndex pickupIndex = PickupIndex.none;
-        public static event Action<CharacterMaster, UniquePickup> onPickupMessage;
 
         public static GenericPickupController CreatePickup(PickupIndex pickupIndex, Vector3 position)
         {
@@ -219,7 +214,6 @@ namespace RoR2
             PickupDef def = PickupCatalog.GetPickupDef(pickup.pickupIndex);
             if (def == null) return;
             Chat.AddMessage((master ? master.name : "?") + " picked up " + Language.GetString(def.nameToken));
-            onPickupMessage?.Invoke(master, pickup);
         }
     }
 
@@ -231,14 +225,12 @@ namespace RoR2
         public bool useRunNextStageScene;
         public SceneDef destinationScene;
         public ExitState exitState { get; private set; }
-        public static event Action<SceneExitController> onBeginExit;
 
         public void Begin() => StandIn.Hooks.Chain<On.RoR2.SceneExitController.orig_Begin>("RoR2.SceneExitController::Begin", s => s.BeginOrig())(this);
         void BeginOrig()
         {
             if (!NetworkServer.active || exitState != ExitState.Idle) return;
             exitState = ExitState.TeleportOut;
-            onBeginExit?.Invoke(this);
             exitState = ExitState.Finished;
             SceneDef next = useRunNextStageScene && Run.instance ? Run.instance.nextStageScene : destinationScene;
             if (Run.instance && next) Run.instance.AdvanceStage(next);

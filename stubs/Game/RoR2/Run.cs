@@ -141,10 +141,6 @@ namespace RoR2
         readonly HashSet<ExpansionDef> disabledExpansions = new HashSet<ExpansionDef>();
         public readonly List<GameObject> runBehaviourInstances = new List<GameObject>();
 
-        public static event Action<Run> onRunStartGlobal;
-        public static event Action<Run> onRunDestroyGlobal;
-        public static event Action<Run, RunReport> onServerGameOver;
-
         void Awake() => StandIn.Hooks.Chain<On.RoR2.Run.orig_Awake>("RoR2.Run::Awake", r => r.AwakeOrig())(this);
         void AwakeOrig()
         {
@@ -168,12 +164,10 @@ namespace RoR2
                 runBehaviourInstances.Add(rb);
                 if (NetworkServer.active) NetworkServer.Spawn(rb);
             }
-            onRunStartGlobal?.Invoke(this);
         }
 
         void OnDestroy()
         {
-            onRunDestroyGlobal?.Invoke(this);
             if (instance == this) instance = null;
         }
 
@@ -245,7 +239,6 @@ namespace RoR2
             if (isGameOverServer) return;
             isGameOverServer = true;
             RunReport report = RunReport.Generate(this, gameEndingDef);
-            onServerGameOver?.Invoke(this, report);
             GameObject go = new GameObject("GameOverController");
             go.AddComponent<GameOverController>().SetRunReport(report);
         }
@@ -259,15 +252,11 @@ namespace RoR2
     {
         public static Stage instance { get; private set; }
         public SceneDef sceneDef;
-        public static event Action<Stage> onStageStartGlobal;
-        public static event Action<Stage> onServerStageBegin;
         void Awake() { instance = this; }
         /// <summary>On the server the run picks the next stage as this one begins.</summary>
         void Start()
         {
             if (NetworkServer.active && Run.instance) Run.instance.PickNextStageSceneFromCurrentSceneDestinations();
-            onStageStartGlobal?.Invoke(this);
-            if (NetworkServer.active) onServerStageBegin?.Invoke(this);
         }
         public static Stage LoadStage(SceneDef sceneDef)
         {
@@ -432,14 +421,12 @@ namespace RoR2
         public class PlayerDeathChatMessage : SubjectFormatChatMessage { }
 
         public static readonly List<string> log = new List<string>();
-        public static event Action onChatChanged;
         public static void SendBroadcastChat(ChatMessageBase message)
         {
             log.Add(message.ConstructChatString());
             Debug.Log("[Chat] " + log[log.Count - 1]);
-            onChatChanged?.Invoke();
         }
-        public static void AddMessage(string message) { log.Add(message); onChatChanged?.Invoke(); }
+        public static void AddMessage(string message) => log.Add(message);
     }
 
     [AttributeUsage(AttributeTargets.Method)]

@@ -15,7 +15,6 @@ namespace RoR2
         /// game it lives on the application object).</summary>
         public static GlobalEventManager instance => current ? current : (current = StandInCombat.Persistent<GlobalEventManager>());
 
-        public static event Action<DamageReport> onCharacterDeathGlobal;
         public static event Action<DamageReport> onServerDamageDealt;
 
         void OnEnable() { if (!current) current = this; }
@@ -26,11 +25,9 @@ namespace RoR2
             StandIn.Hooks.Chain<On.RoR2.GlobalEventManager.orig_OnHitEnemy>("RoR2.GlobalEventManager::OnHitEnemy", (g, d, v) => g.OnHitEnemyOrig(d, v))(this, damageInfo, victim);
         void OnHitEnemyOrig(DamageInfo damageInfo, GameObject victim) { }
 
-        /// <summary>A body died: the death is raised to onCharacterDeathGlobal and, for a player's
-        /// body, the player's death is announced.</summary>
+        /// <summary>A body died: for a player's body, the player's death is announced.</summary>
         public void OnCharacterDeath(DamageReport damageReport)
         {
-            onCharacterDeathGlobal?.Invoke(damageReport);
             CharacterMaster victimMaster = damageReport.victimMaster;
             if (victimMaster && victimMaster.playerCharacterMasterController)
                 OnPlayerCharacterDeath(damageReport, victimMaster.playerCharacterMasterController.networkUser);
