@@ -20,9 +20,7 @@ namespace UnityEngine
             return s;
         }
         internal static int StringId(string name) { unchecked { int h = 17; foreach (char c in name) h = h * 31 + c; return h; } }
-        static readonly Dictionary<int, string> idNames = new Dictionary<int, string>();
-        internal static string NameOf(int id) => idNames.TryGetValue(id, out var n) ? n : id.ToString();
-        internal static int Register(string name) { int id = StringId(name); idNames[id] = name; return id; }
+        internal static string NameOf(int id) => id.ToString();
     }
 
     public class Material : Object
@@ -136,8 +134,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[2];
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public Vector3 GetPosition(int index) => points[index];
         public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
     }

@@ -121,7 +121,6 @@ namespace UnityEngine
             }
             return current;
         }
-        public Transform FindChild(string n) => Find(n);
         public bool IsChildOf(Transform p)
         {
             for (Transform t = this; t != null; t = t.parentRef) if (t == p) return true;

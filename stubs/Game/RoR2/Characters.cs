@@ -65,7 +65,6 @@ namespace RoR2
         GameObject masterObjectRef;
 
         public CharacterMaster master => masterObjectRef ? masterObjectRef.GetComponent<CharacterMaster>() : null;
-        public GameObject masterObject { get => masterObjectRef; set => masterObjectRef = value; }
         public Inventory inventory => master ? master.inventory : null;
         public HealthComponent healthComponent { get; private set; }
         public TeamComponent teamComponent { get; private set; }
@@ -81,7 +80,6 @@ namespace RoR2
         public HurtBoxGroup hurtBoxGroup { get; private set; }
         public Transform coreTransform { get; set; }
         public bool isPlayerControlled => master && master.playerCharacterMasterController;
-        public bool isBoss => master && master.isBoss;
         public bool isSprinting { get; set; }
         public float radius { get; set; } = 1f;
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position;
@@ -643,7 +641,6 @@ namespace RoR2
     public class CharacterDirection : MonoBehaviour
     {
         public Vector3 moveVector;
-        public Transform targetTransform;
         public Vector3 forward { get => transform.forward; set { if (value != Vector3.zero) transform.forward = value; } }
         public float yaw { get => transform.eulerAngles.y; set => transform.eulerAngles = new Vector3(0f, value, 0f); }
     }
@@ -667,8 +664,5 @@ namespace RoR2
         public string deathSound;
     }
 
-    public class EquipmentSlot : NetworkBehaviour
-    {
-        public EquipmentIndex equipmentIndex => GetComponent<CharacterBody>()?.inventory?.currentEquipmentIndex ?? EquipmentIndex.None;
-    }
+    public class EquipmentSlot : NetworkBehaviour { }
 }

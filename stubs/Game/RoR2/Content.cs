@@ -29,10 +29,8 @@ namespace RoR2
         public ItemTier tier = ItemTier.NoTier;
         public ItemTag[] tags = new ItemTag[0];
         public GameObject pickupModelPrefab;
-        public AssetReferenceGameObject pickupModelReference;
         public bool hidden;
         public bool canRemove = true;
-        public ExpansionDef requiredExpansion;
         public ItemIndex itemIndex { get => _itemIndex; set => _itemIndex = value; }
     }
 
@@ -172,7 +170,6 @@ namespace RoR2
     {
         public GameObject prefab;
         public EffectIndex index = EffectIndex.Invalid;
-        public string prefabName => prefab ? prefab.name : null;
         public EffectDef() { }
         public EffectDef(GameObject effectPrefab) { prefab = effectPrefab; }
     }
@@ -324,7 +321,6 @@ namespace RoR2
         public int stageOrder;
         public SceneCollection destinationsGroup;
         public bool validForRandomSelection = true;
-        public ExpansionDef requiredExpansion;
         /// <summary>The override, else the cached name (the asset's name, which the game's assets
         /// hold serialized, so it is there before the catalog).</summary>
         public string baseSceneName => !string.IsNullOrEmpty(baseSceneNameOverride) ? baseSceneNameOverride : !string.IsNullOrEmpty(cachedName) ? cachedName : name;

@@ -236,8 +236,6 @@ namespace RoR2
         public DirectorPlacementRule placementRule;
         public Xoroshiro128Plus rng;
         public TeamIndex? teamIndexOverride;
-        public bool ignoreTeamMemberLimit;
-        public GameObject summonerBodyObject;
         public Action<SpawnCard.SpawnResult> onSpawnedServer;
         public DirectorSpawnRequest(SpawnCard spawnCard, DirectorPlacementRule placementRule, Xoroshiro128Plus rng)
         {
@@ -359,7 +357,6 @@ namespace RoR2
     {
         public SpawnCard teleporterSpawnCard;
         public int interactableCredit;
-        public int monsterCredit;
         public Xoroshiro128Plus rng;
         public GameObject teleporterInstance { get; private set; }
         public static event Action<SceneDirector> onPostPopulateSceneServer;
@@ -594,7 +591,6 @@ namespace RoR2.Navigation
             public NodeIndex nodeIndexA;
             public NodeIndex nodeIndexB;
             public float distanceScore;
-            public float maxSlope;
             public float minJumpHeight;
             public int hullMask;
             public int jumpHullMask;

@@ -58,7 +58,6 @@ namespace RoR2
         public bool automaticallyScaleCostWithDifficulty;
         public InteractorUnityEvent onPurchase = new InteractorUnityEvent();
         public int Networkcost { get => cost; set => SetSyncVar(value, ref cost, 1u); }
-        public bool Networkavailable { get => available; set => SetSyncVar(value, ref available, 2u); }
 
         void Awake()
         {
@@ -83,7 +82,6 @@ namespace RoR2
         public bool ShouldIgnoreSpherecastForInteractibility(Interactor activator) => false;
         public bool ShouldShowOnScanner() => available;
         public bool ShouldProximityHighlight() => true;
-        public void SetAvailable(bool newAvailable) => Networkavailable = newAvailable;
 
         /// <summary>Sends the orb of a taken item from the payer to the object that took it.</summary>
         public static void CreateItemTakenOrb(Vector3 effectOrigin, GameObject targetObject, ItemIndex itemIndex)

@@ -311,7 +311,6 @@ namespace RoR2
     {
         public UserProfile userProfile;
         public NetworkUser currentNetworkUser;
-        public CameraRigController cameraRigController;
     }
 
     public static class LocalUserManager
