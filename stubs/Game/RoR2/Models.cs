@@ -88,8 +88,6 @@ namespace RoR2
             yield break;
         }
 
-        static readonly List<ItemDisplayRuleSet> instances = new List<ItemDisplayRuleSet>();
-
         /// <summary>Run by the game at boot, once the body catalog is built: every body model's
         /// rule set gets its runtime values.</summary>
         public static IEnumerator Init() => StandIn.Hooks.Chain<On.RoR2.ItemDisplayRuleSet.orig_Init>("RoR2.ItemDisplayRuleSet::Init", InitOrig)();
