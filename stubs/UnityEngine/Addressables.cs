@@ -4,7 +4,6 @@
 // (see README).
 using System;
 using System.Collections;
-using System.Threading.Tasks;
 using StandIn;
 using UnityEngine.ResourceManagement.AsyncOperations;
 

@@ -1,9 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.CoreModule rendering types): materials keep their
 // properties in dictionaries, renderers hold materials, lights and cameras hold their settings.
 // Nothing is drawn.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
