@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.AnimationModule): an Animator stores its parameters,
-// the state each layer was last told to play, layer weights and speed. No clip is evaluated.
+// the state each layer was last told to play and its speed. No clip is evaluated.
 // Not the engine (see README).
 using System;
 using System.Collections.Generic;
@@ -29,7 +29,6 @@ namespace UnityEngine
         sealed class Layer
         {
             public string name;
-            public float weight;
             public AnimatorStateInfo state;
         }
 
@@ -37,8 +36,7 @@ namespace UnityEngine
 
         [SerializeField] float speedValue = 1f;
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
-        readonly HashSet<int> triggers = new HashSet<int>();
-        readonly List<Layer> layers = new List<Layer> { new Layer { name = "Base Layer", weight = 1f } };
+        readonly List<Layer> layers = new List<Layer> { new Layer { name = "Base Layer" } };
 
         public float speed { get => speedValue; set => speedValue = value; }
 
@@ -64,7 +62,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => parameters[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => triggers.Contains(id) || (parameters.TryGetValue(id, out object v) && v is bool b && b);
+        public bool GetBool(int id) => parameters.TryGetValue(id, out object v) && v is bool b && b;
 
         // Layers: the base layer is index 0; a layer named by the code is made when first named.
         public int GetLayerIndex(string layerName)

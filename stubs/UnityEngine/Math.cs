@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.CoreModule): vectors, quaternions, matrices, colours,
+// Stand-in for the Unity engine (UnityEngine.CoreModule): vectors, quaternions, colours,
 // Mathf and Random, with the usual arithmetic.
 using System;
 

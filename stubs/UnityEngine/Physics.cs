@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.PhysicsModule): colliders with simple shapes
-// (sphere, box, capsule), rigidbodies moved by their velocity each step, and ray, sphere and
+// (sphere, box), rigidbodies moved by their velocity each step, and ray and
 // overlap queries against the enabled colliders in the loaded scenes. Triggers are not detected:
 // a test or host calls OnTriggerEnter/OnTriggerStay itself, as the engine would.
 using System.Collections.Generic;

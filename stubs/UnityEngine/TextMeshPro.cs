@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro (namespace TMPro): text components store their text and settings.
+// Stand-in for TextMeshPro (namespace TMPro): text components store their text.
 // Nothing is laid out or drawn. Not the library (see README).
 using UnityEngine;
 using UnityEngine.UI;

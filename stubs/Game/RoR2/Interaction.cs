@@ -120,21 +120,11 @@ namespace RoR2
     }
 
     /// <summary>An interactable that offers a choice of pickups: interacting opens the picker for
-    /// the activator, and a submitted choice raises onPickupSelected.</summary>
+    /// the activator.</summary>
     public class PickupPickerController : NetworkBehaviour, IInteractable
     {
-        [Serializable]
-        public struct Option
-        {
-            public UniquePickup pickup;
-            public bool available;
-        }
-        [Serializable] public class PickupIndexUnityEvent : UnityEvent<int> { }
-
         public string contextString;
         public bool available = true;
-        public PickupIndexUnityEvent onPickupSelected = new PickupIndexUnityEvent();
-        public Option[] options = new Option[0];
         public Interactor networkUIPromptController { get; private set; }
 
         public string GetContextString(Interactor activator) => Language.GetString(contextString);

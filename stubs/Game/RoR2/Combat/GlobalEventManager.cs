@@ -1,6 +1,6 @@
 // Stand-in for the game (RoR2.GlobalEventManager): the game-wide hit and death events. A hit on
 // an enemy and a player's death go through hookable methods (the game's item procs and obituary
-// effects are not stood in); a death or damage dealt is raised to the static listeners. Not the
+// effects are not stood in); damage dealt is raised to the static listeners. Not the
 // game (see README).
 using System;
 using UnityEngine;
