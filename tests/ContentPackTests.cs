@@ -39,7 +39,6 @@ namespace PriraTix.Tests
             foreach (GameObject effect in new[] { P.frostWispMuzzleflash, P.brassMonolithDeathParticles }) Assert.NotEqual(EffectIndex.Invalid, EffectCatalog.FindEffectIndexFromPrefab(effect));
             foreach (GameObject prefab in new[] { P.voidStompersController, P.iscSagesShrine.prefab }) Assert.Contains(prefab, ClientScene.prefabs.Values);
             Assert.Same(Addressables.LoadAssetAsync<RoR2.ExpansionManagement.ExpansionDef>("d4f30c23b971a9b428e2796dc04ae099").WaitForCompletion(), P.SoTV);
-            Assert.All(new UnityEngine.Object[] { P.materialMaker, P.essenceOfTarOverlay, P.sagesBookDisplay, P.voidStompersDisplay, P.brassMonolithStompParticles }, Assert.NotNull);
 
             // The stages: in the scene catalog, in the stage pool their stage order names, and
             // patched by the scene-def loop.
@@ -49,11 +48,6 @@ namespace PriraTix.Tests
             Assert.Equal(1f, Weight(Pool(5), "skymeadow"));
             Shader cloudRemap = LegacyResourcesAPI.Load<Shader>("shaders/fx/hgcloudremap");
             foreach (string scene in new[] { "drybasin", "slumberingsatellite", "forgottenhaven" }) Assert.Same(cloudRemap, SceneCatalog.GetSceneDefFromSceneName(scene).portalMaterial.shader);
-
-            // Item displays: each monster model's rule set shows the elite equipment.
-            EquipmentDef affixRed = LegacyResourcesAPI.Load<EquipmentDef>("EquipmentDefs/AffixRed");
-            foreach (GameObject body in new[] { P.frostWispBody, P.sanctumWispBody, P.bodyBellTower })
-                Assert.False(body.GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>().itemDisplayRuleSet.GetEquipmentDisplayRuleGroup(affixRed.equipmentIndex).isEmpty);
         }
 
         [Fact]

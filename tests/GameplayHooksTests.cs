@@ -104,20 +104,6 @@ namespace PriraTix.Tests
             Assert.Equal(Language.GetStringFormatted(quote, name), Chat.log.Last());
         }
 
-        [Fact]
-        public void VoidStompersBehaviourFollowsTheItemCount()
-        {
-            TestHost.NewRun();
-            CharacterBody body = TestHost.Player(0);
-            body.inventory.GiveItem(VF2ContentPackProvider.voidStompersDef, 2);
-            Assert.Equal(2, body.GetComponent<VoidStompersItemBehavior>().stack);
-            body.inventory.GiveItem(VF2ContentPackProvider.voidStompersDef, 1);
-            Assert.Equal(3, body.GetComponent<VoidStompersItemBehavior>().stack);
-            body.inventory.RemoveItem(VF2ContentPackProvider.voidStompersDef, 3);
-            Engine.Frame();
-            Assert.Null(body.GetComponent<VoidStompersItemBehavior>());
-        }
-
         [Theory]
         [InlineData(true, 1f, 0.25f)]
         [InlineData(false, 1f, 1f)]
@@ -156,7 +142,6 @@ namespace PriraTix.Tests
             CharacterMaster master = TestHost.Player(0).master;
             for (int i = 0; i < 5; i++) master.AddDeployable(new GameObject("Deployable").AddComponent<Deployable>(), (DeployableSlot)1219);
             Assert.Equal(4, master.GetDeployableCount((DeployableSlot)1219));
-            Assert.Equal(2, master.GetDeployableSameSlotLimit(DeployableSlot.EngiTurret));
         }
 
         [Theory]

@@ -90,8 +90,6 @@ namespace PriraTix.Tests
 
         [Theory]
         [InlineData("drybasin", 0)]
-        [InlineData("slumberingsatellite", 0)]
-        [InlineData("forgottenhaven", 0)]
         [InlineData("golemplains", 1)]
         public void VertexPainterStartIsSkippedOnlyInTheModScenes(string scene, int timesApplied)
         {

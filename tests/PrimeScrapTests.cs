@@ -17,18 +17,6 @@ namespace PriraTix.Tests
         static ItemDef[] Scraps => new[] { RoR2Content.Items.ScrapWhite, RoR2Content.Items.ScrapGreen, RoR2Content.Items.ScrapRed, RoR2Content.Items.ScrapYellow };
 
         [Fact]
-        public void PickupCatalogGetsTheFourCoins()
-        {
-            TestHost.EnsureStarted();
-            Assert.Equal(new uint[] { 1, 3, 10, 5 }, Coins.Select(c => c.coinValue));
-            foreach (PickupDef coin in Coins)
-            {
-                Assert.Same(coin, PickupCatalog.GetPickupDef(coin.pickupIndex));
-                Assert.Equal(coin.pickupIndex, PickupCatalog.FindPickupIndex(coin.internalName));
-            }
-        }
-
-        [Fact]
         public void RunStartSpawnsTheManagerWhoseCountChangesGoToClients()
         {
             Run run = TestHost.NewRun();

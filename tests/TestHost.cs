@@ -1,6 +1,6 @@
 // The start every test shares, done once per test process as the game does once per session: the
-// game launches, the stand-in loader loads the built plug-in DLL, the first frame runs the
-// plug-ins' Start, and the game boots.
+// game launches, the stand-in loader loads the built plug-in DLL (with the LookingGlass stand-in
+// installed beside it), the first frame runs the plug-ins' Start, and the game boots.
 using System;
 using System.IO;
 using BepInEx.Bootstrap;
@@ -21,7 +21,7 @@ namespace PriraTix.Tests
             if (started) return;
             started = true;
             Game.Launch();
-            Chainloader.Start(ConfigFolder, new[] { typeof(ForgottenRelics.Main).Assembly.Location });
+            Chainloader.Start(ConfigFolder, new[] { typeof(ForgottenRelics.Main).Assembly.Location }, typeof(LookingGlass.LookingGlassPlugin));
             Engine.Frame();
             Game.Boot();
         }

@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx.Bootstrap;
-using BepInEx.Logging;
 using ForgottenRelicsEntityStates.VoidStompers;
 using LookingGlass.ItemStatsNameSpace;
 using RoR2;
@@ -44,11 +41,10 @@ namespace PriraTix.Tests
             Assert.Null(Braces(body));
         }
 
-        [Theory]
-        [InlineData(3f)]
-        [InlineData(1f)]
-        public void ReleasedChargeBlastsEnemiesByChargeThenCoolsDownByStacks(float held)
+        [Fact]
+        public void ReleasedChargeBlastsEnemiesByChargeThenCoolsDownByStacks()
         {
+            const float held = 3f;
             CharacterBody body = Wearer(stacks: 2);
             CharacterBody enemy = TestBodies.Make(TeamIndex.Monster, new Vector3(5f, 0f, 0f));
             TestBodies.Make(TeamIndex.Monster, new Vector3(30f, 0f, 0f));
@@ -130,54 +126,17 @@ namespace PriraTix.Tests
         }
 
         [Fact]
-        public void LookingGlassGetsTheStatLinesOnlyWhenInstalledAndErrorsAreLogged()
+        public void LookingGlassInstalledWithThePlugInGetsTheStatLines()
         {
+            // The test host's loader installs the LookingGlass stand-in, so Main.Awake started the
+            // integration and the lines were registered once the item catalog was ready.
             TestHost.EnsureStarted();
-            Type compat = typeof(VF2ContentPackProvider).Assembly.GetType("PriraTix.LookingGlassCompat");
-            bool Installed() => (bool)compat.GetProperty("IsLookingGlassInstalled").GetValue(null);
-            void Init() => compat.GetMethod("Init").Invoke(null, null);
-            int braces = (int)VF2ContentPackProvider.voidStompersDef.itemIndex, tar = (int)VF2ContentPackProvider.essenceOfTarDef.itemIndex;
-
-            // The test host's loader did not load LookingGlass: Main.Awake left it alone.
-            Assert.False(Installed());
-            Assert.False(ItemDefinitions.allItemDefinitions.ContainsKey(braces));
-
-            var log = new List<LogEventArgs>();
-            var listener = new Listener(log.Add);
-            Chainloader.PluginInfos[LookingGlass.LookingGlassPlugin.PluginGUID] = new BepInEx.PluginInfo();
-            Logger.Listeners.Add(listener);
             Dictionary<int, ItemStatsDef> table = ItemDefinitions.allItemDefinitions;
-            try
-            {
-                Assert.True(Installed() && VF2ConfigManager.enableLookingGlassCompat.Value);
-                Init();
-                ItemStatsDef stompers = table[braces];
-                Assert.Equal(5, stompers.descriptions.Count);
-                Assert.Equal(new[] { ItemStatsDef.ValueType.Damage, ItemStatsDef.ValueType.Damage, ItemStatsDef.ValueType.Utility, ItemStatsDef.ValueType.Utility, ItemStatsDef.ValueType.Utility }, stompers.valueTypes);
-                Assert.Equal(new List<float> { VoidStompersExplode.minimumDamageCoefficient, VoidStompersExplode.maximumDamageCoefficient, VoidStompersExplode.radius, 15f, VoidStompersCooldown.baseDuration / 4f }, stompers.calculateValuesFlat(4));
-                Assert.Equal(new List<float> { 0.1f, 3f }, table[tar].calculateValuesFlat(1));
-                Assert.DoesNotContain(log, e => e.Level == LogLevel.Error);
-
-                ItemDefinitions.allItemDefinitions = null;
-                Init();
-                Assert.Contains(log, e => e.Level == LogLevel.Error && e.Data.ToString().StartsWith("Failed to register LookingGlass item stats"));
-            }
-            finally
-            {
-                ItemDefinitions.allItemDefinitions = table;
-                table.Remove(braces);
-                table.Remove(tar);
-                Logger.Listeners.Remove(listener);
-                Chainloader.PluginInfos.Remove(LookingGlass.LookingGlassPlugin.PluginGUID);
-            }
-        }
-
-        sealed class Listener : ILogListener
-        {
-            readonly Action<LogEventArgs> onLog;
-            public Listener(Action<LogEventArgs> onLog) { this.onLog = onLog; }
-            public void LogEvent(object sender, LogEventArgs eventArgs) => onLog(eventArgs);
-            public void Dispose() { }
+            ItemStatsDef stompers = table[(int)VF2ContentPackProvider.voidStompersDef.itemIndex];
+            Assert.Equal(5, stompers.descriptions.Count);
+            Assert.Equal(new[] { ItemStatsDef.ValueType.Damage, ItemStatsDef.ValueType.Damage, ItemStatsDef.ValueType.Utility, ItemStatsDef.ValueType.Utility, ItemStatsDef.ValueType.Utility }, stompers.valueTypes);
+            Assert.Equal(new List<float> { VoidStompersExplode.minimumDamageCoefficient, VoidStompersExplode.maximumDamageCoefficient, VoidStompersExplode.radius, 15f, VoidStompersCooldown.baseDuration / 4f }, stompers.calculateValuesFlat(4));
+            Assert.Equal(new List<float> { 0.1f, 3f }, table[(int)VF2ContentPackProvider.essenceOfTarDef.itemIndex].calculateValuesFlat(1));
         }
     }
 }

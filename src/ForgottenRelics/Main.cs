@@ -69,7 +69,7 @@ namespace ForgottenRelics
             VF2ContentPackProvider.Init();
             FRDirectorFixes.Init();
             FRItemIDRS.enableSagesBook = VF2ContentPackProvider.sagesBookDef;
-            FRItemIDRS.enableVoidStompers = VF2ContentPackProvider.voidStompersDef && !VF2ConfigManager.disableVoidStompers.Value;
+            FRItemIDRS.enableVoidStompers = VF2ContentPackProvider.voidStompersDef;
             On.RoR2.ItemDisplayRuleSet.Init += FRItemIDRS.ItemDisplayRuleSet_Init;
 
             // The LookingGlass integration starts only when that mod is installed and the config

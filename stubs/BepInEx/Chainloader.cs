@@ -86,7 +86,7 @@ namespace BepInEx.Bootstrap
             }
 
             var loadable = new Dictionary<string, bool>();
-            foreach (PluginInfo info in byGuid.Values) CheckDependencies(info, byGuid, loadable, new HashSet<string>(), log);
+            foreach (PluginInfo info in byGuid.Values) CheckDependencies(info, byGuid, loadable, log);
 
             var order = new List<PluginInfo>();
             var visited = new HashSet<string>();
@@ -146,23 +146,16 @@ namespace BepInEx.Bootstrap
 
         static IEnumerable<BepInDependency> Hard(PluginInfo info) => info.Dependencies.Where(d => (d.Flags & BepInDependency.DependencyFlags.HardDependency) != 0);
 
-        static bool CheckDependencies(PluginInfo info, Dictionary<string, PluginInfo> byGuid, Dictionary<string, bool> loadable, HashSet<string> path, ManualLogSource log)
+        static bool CheckDependencies(PluginInfo info, Dictionary<string, PluginInfo> byGuid, Dictionary<string, bool> loadable, ManualLogSource log)
         {
             string guid = info.Metadata.GUID;
             if (loadable.TryGetValue(guid, out bool known)) return known;
-            if (!path.Add(guid))
-            {
-                log.LogError("Could not load [" + info + "] because its dependencies form a cycle.");
-                return loadable[guid] = false;
-            }
             var missing = new List<string>();
             foreach (BepInDependency dep in Hard(info))
             {
                 if (!byGuid.TryGetValue(dep.DependencyGUID, out PluginInfo target)) missing.Add(dep.DependencyGUID);
-                else if (!CheckDependencies(target, byGuid, loadable, path, log)) missing.Add(dep.DependencyGUID + " (could not be loaded)");
+                else if (!CheckDependencies(target, byGuid, loadable, log)) missing.Add(dep.DependencyGUID + " (could not be loaded)");
             }
-            path.Remove(guid);
-            if (loadable.TryGetValue(guid, out known)) return known;
             if (missing.Count > 0)
             {
                 log.LogError("Could not load [" + info + "] because it has missing dependencies: " + string.Join(", ", missing));
