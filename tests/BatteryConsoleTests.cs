@@ -243,6 +243,10 @@ namespace PriraTix.Tests
                 Assert.Equal(direct ? 0 : 1, raised);
                 Assert.Equal(direct ? 0 : 1, console.required);
                 Assert.Equal(direct, console.activated);
+                // A hand-in after the console is full does not begin it again.
+                BatteryWorld.Hands().AttemptInteraction(source);
+                Assert.Equal(direct ? 0 : 1, console.required);
+                Assert.Equal(direct ? 1 : 0, console.portalTarget.transform.childCount);
             }
             finally { Main.isInstalledShareSuite = false; }
         }
@@ -292,6 +296,21 @@ namespace PriraTix.Tests
                 Assert.Equal((int)expected, console.stageOrderController.progressType);
                 Assert.Equal(flags.Where((f, i) => i + 1 == (int)expected), flags.Where(run.GetEventFlag));
             }
+        }
+
+        // Reversed, the exit maps the current stage's order, not the next stage already picked.
+        [Fact]
+        public void ReversedOrderExitGoesToTheMirroredStage()
+        {
+            TestHost.NewRun(1, "frozenwall");
+            var console = BatteryWorld.NewConsole();
+            for (int i = 0; i < 2; i++) BatteryWorld.Hands().AttemptInteraction(console.stageOrderController.gameObject);
+            BatteryWorld.Give(Fuel, 4);
+            for (int i = 0; i < 4; i++) BatteryWorld.Hands().AttemptInteraction(console.gameObject);
+
+            BatteryWorld.Portal(console).GetComponent<SceneExitController>().Begin();
+
+            Assert.Equal(2, SceneCatalog.currentSceneDef.stageOrder);
         }
 
         [Theory]

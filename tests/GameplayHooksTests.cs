@@ -102,6 +102,7 @@ namespace PriraTix.Tests
 
             body.healthComponent.TakeDamage(new DamageInfo { attacker = TestHost.Player(1).gameObject, damage = 1000f });
             Assert.Equal(Language.GetStringFormatted(quote, name), Chat.log.Last());
+            Assert.StartsWith(name, Chat.log.Last());
         }
 
         [Fact]

@@ -82,17 +82,17 @@ namespace PriraTix.Tests
         }
 
         [Theory]
-        [InlineData(2, true, 1, 0)]
-        [InlineData(2, false, 0, 1)]
-        [InlineData(1, true, 0, 1)]
+        [InlineData(2, true, 20, 0)]
+        [InlineData(2, false, 0, 2)]
+        [InlineData(1, true, 0, 2)]
         public void GivenScrapTurnsIntoCoinsOfThePlayerWithMoreThanOnePlayer(int players, bool hit, int coins, int scrap)
         {
             TestHost.NewRun(players);
             Inventory inventory = TestHost.Player(0).inventory;
             ulong id = Util.LookUpBodyNetworkUser(TestHost.Player(0)).id.value;
             RoR2Application.rng = new Xoroshiro128Plus(Hooked.SeedWhere(r => r.RangeInt(0, 10) < 1 == hit));
-            inventory.GiveItem(RoR2Content.Items.ScrapWhite, 1);
-            Assert.Equal(scrap, inventory.GetItemCount(RoR2Content.Items.ScrapWhite));
+            inventory.GiveItem(RoR2Content.Items.ScrapRed, 2);
+            Assert.Equal(scrap, inventory.GetItemCount(RoR2Content.Items.ScrapRed));
             Assert.Equal(coins, PrimeScrapManager.instance.GetIDCoinCount(id));
         }
 

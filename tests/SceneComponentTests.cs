@@ -340,14 +340,14 @@ namespace PriraTix.Tests
                 var s = go.AddComponent<ForceSyncTransforms>();
                 s.targets.Add(target.transform);
                 s.runOnPostPopulateSceneServer = afterPopulation;
-                s.baseStopwatch = 1f;
+                s.baseStopwatch = 2f;
             }).GetComponent<ForceSyncTransforms>();
 
             int queued = Network.PendingClientMessages;
             Engine.Run(1f);
             Assert.Equal(queued, Network.PendingClientMessages);
             if (afterPopulation) new GameObject("SceneDirector").AddComponent<SceneDirector>();
-            else Engine.Run(4.1f);
+            else Engine.Run(1.1f);
             Engine.Settle();
             Assert.Equal(queued + 1, Network.PendingClientMessages);
             Assert.False(sync.enabled);

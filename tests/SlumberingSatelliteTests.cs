@@ -134,6 +134,7 @@ namespace PriraTix.Tests
             Assert.Equal(PickupCatalog.FindPickupIndex(Relic.itemIndex), droplet.pickupIndex);
             Assert.Equal(Relic.itemIndex, infuser.placedItem);
             Assert.Null(infuser.networkUIPromptController);
+            Assert.Equal("Relic Infuser", infuser.GetComponent<IDisplayNameProvider>().GetDisplayName());
         }
     }
 

@@ -704,7 +704,9 @@ namespace PriraTix
 			skfmBTPrimary = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTPrimary");
 			skfmBTSecondary = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTSecondary");
 			skfmBTUtility = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTUtility");
-			skfmBTSpecial = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTSpecial");
+			// The asset name must match the bundle's spelling exactly, or the load returns null
+			// and the next lines throw.
+			skfmBTSpecial = bundle.LoadAsset<RoR2.Skills.SkillFamily>("skfmBTSpecail");
 
 			skdfBTBallSimple = skfmBTPrimary.variants[0].skillDef;
 			skdfBTSlam = skfmBTSecondary.variants[0].skillDef;

@@ -159,10 +159,10 @@ namespace PriraTix
             else if (self.GetEventFlag("VF2ReversedStageOrder"))
             {
                 SceneCollection scenes;
-                // Reversed order maps the stageOrder of nextStageScene, read before this pick,
-                // onto the mirrored pool. Order 2 draws from stage1 and order 5 from stage4; order
-                // 1 or any value outside 2 to 5 draws from stage5.
-                switch (self.nextStageScene.stageOrder)
+                // Reversed order maps the current stage's stageOrder onto the mirrored pool. Order
+                // 2 draws from stage1 and order 5 from stage4; order 1 or any value outside 2 to 5
+                // draws from stage5.
+                switch (SceneCatalog.currentSceneDef.stageOrder)
                 {
                     case 2: scenes = stage1; break;
                     case 3: scenes = stage2; break;
@@ -311,7 +311,7 @@ namespace PriraTix
                         {
                             GenericPickupController.SendPickupMessage(charMaster, new UniquePickup(VF2ContentPackProvider.primeScrapDefT1.pickupIndex));
                         }
-                        PrimeScrapManager.instance.AddIDCoinCount(networkUser.id.value, count);
+                        PrimeScrapManager.instance.AddIDCoinCount(networkUser.id.value, LocalPrimeCoinValue * count);
                     }
                 }
                 else

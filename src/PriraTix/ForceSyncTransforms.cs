@@ -59,14 +59,14 @@ namespace PriraTix
 
         /// <summary>
         /// The scene event is used only on the server with the flag set. The stopwatch is reset
-        /// from baseStopwatch only in that mode.
+        /// from baseStopwatch on each enable.
         /// </summary>
         public void OnEnable()
         {
+            this.stopwatch = this.baseStopwatch;
             if (NetworkServer.active && runOnPostPopulateSceneServer)
             {
                 SceneDirector.onPostPopulateSceneServer += this.SceneDirector_onPostPopulateSceneServer;
-                this.stopwatch = this.baseStopwatch;
             }
         }
 
@@ -85,8 +85,7 @@ namespace PriraTix
 
         public void FixedUpdate()
         {
-            // Without the event flag, the server sends once the stopwatch runs out. It starts from
-            // its serialized value, not from baseStopwatch.
+            // Without the event flag, the server sends once the stopwatch runs out.
             if (NetworkServer.active && !this.runOnPostPopulateSceneServer)
             {
                 this.stopwatch -= Time.deltaTime;

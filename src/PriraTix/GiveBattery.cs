@@ -12,12 +12,13 @@ namespace PriraTix
 
 		/// <summary>
 		/// With ShareSuite installed and more than one player, each hand-in counts down the target
-		/// directly instead of raising onBegin.
+		/// directly instead of raising onBegin; a full (activated) target takes no more.
 		/// </summary>
 		public void Begin()
 		{
 			if(ForgottenRelics.Main.isInstalledShareSuite && PlayerCharacterMasterController.instances.Count>1)
 			{
+				if (target.activated) return;
 				target.Networkrequired = target.required - 1;
 				// required is read after the decrement. For example, 1 becomes 0 and starts the
 				// target, while 3 becomes 2 and only plays the cycle sound.

@@ -7,7 +7,7 @@ namespace PriraTix;
 /// Main controller for the Relic Infuser.<br/>
 /// Coordinates its pedestals and begins the infusion.<br/>
 /// </summary>
-public class RelicInfuser : RelicInfuserPedestal, IInteractable
+public class RelicInfuser : RelicInfuserPedestal, IInteractable, IDisplayNameProvider
 {
 	public RelicInfuserPedestal[] pedestals = new RelicInfuserPedestal[0];
 	/// <summary>
