@@ -22,6 +22,7 @@ namespace PriraTix.Tests
         const DeployableSlot BellSlot = (DeployableSlot)1219;
 
         static CharacterBody Monolith(Vector3? position = null) => Spawn(VF2ContentPackProvider.masterMonsterBellTower, position ?? At);
+        static CharacterBody Bell(Vector3 position) => Spawn(VF2ContentPackProvider.masterMonsterBellMinion, position);
         static Transform Child(CharacterBody body, string name) => body.modelLocator.modelTransform.GetComponent<ChildLocator>().FindChild(name);
         static Vector3[] Balls() => Live<DelayedProjectileSimple>().Select(b => b.transform.position).ToArray();
 
@@ -46,9 +47,9 @@ namespace PriraTix.Tests
         {
             TestHost.NewRun();
             CharacterBody monolith = Monolith();
-            CharacterBody bell = Target(At + new Vector3(20f, 0f, 0f), TeamIndex.Monster, "BELL_BODY_NAME");
-            Target(At + new Vector3(0f, 0f, 80f), TeamIndex.Monster, "BELL_BODY_NAME");
-            Target(At + new Vector3(10f, 0f, 0f), TeamIndex.Player);
+            CharacterBody bell = Bell(At + new Vector3(20f, 0f, 0f));
+            Bell(At + new Vector3(0f, 0f, 80f));
+            PlayerAt(0, At + new Vector3(10f, 0f, 0f));
             Transform[] muzzles = BTFireBasic.muzzleList.Take(7).Select(m => Child(monolith, m)).ToArray();
             for (int i = 0; i < muzzles.Length; i++) muzzles[i].localPosition = new Vector3(i, 10f, 0f);
 
@@ -67,16 +68,11 @@ namespace PriraTix.Tests
         [Fact]
         public void FireBallChargeDropsABallOverEachEnemyAndBellInRange()
         {
-            TestHost.NewRun();
+            TestHost.NewRun(3);
             CharacterBody monolith = Monolith();
-            CharacterBody[] targets =
-            {
-                Target(At + new Vector3(10f, 0f, 0f), TeamIndex.Player),
-                Target(At + new Vector3(0f, 0f, 50f), TeamIndex.Player),
-                Target(At + new Vector3(-15f, 0f, 0f), TeamIndex.Monster, "BELL_BODY_NAME"),
-            };
-            Target(At + new Vector3(70f, 0f, 0f), TeamIndex.Player);
-            Target(At + new Vector3(5f, 0f, 5f), TeamIndex.Monster);
+            CharacterBody[] targets = { PlayerAt(0, At + new Vector3(10f, 0f, 0f)), PlayerAt(1, At + new Vector3(0f, 0f, 50f)), Bell(At + new Vector3(-15f, 0f, 0f)) };
+            PlayerAt(2, At + new Vector3(70f, 0f, 0f));
+            Spawn(VF2ContentPackProvider.frostWispMaster, At + new Vector3(5f, 0f, 5f));
 
             BTFireBallCharge state = Enter(monolith, new BTFireBallCharge());
             Engine.Run(0.4f);
@@ -92,7 +88,7 @@ namespace PriraTix.Tests
         {
             TestHost.NewRun();
             CharacterBody monolith = Monolith();
-            Target(At + new Vector3(61f, 0f, 0f), TeamIndex.Player);
+            PlayerAt(0, At + new Vector3(61f, 0f, 0f));
 
             Enter(monolith, new BTFireBallCharge());
             Engine.Run(0.4f);
@@ -104,8 +100,8 @@ namespace PriraTix.Tests
         public void BallsHoverTurningToTheNearestEnemyThenLaunch()
         {
             TestHost.NewRun();
-            CharacterBody enemy = Target(new Vector3(0f, 10f, 40f), TeamIndex.Player);
-            Target(new Vector3(0f, 10f, -5f), TeamIndex.Monster);
+            CharacterBody enemy = PlayerAt(0, new Vector3(0f, 10f, 40f));
+            Spawn(VF2ContentPackProvider.frostWispMaster, new Vector3(0f, 10f, -5f));
             Vector3 start = new Vector3(0f, 10f, 0f);
 
             DelayedProjectileSimple.teamIndexGrab = TeamIndex.Monster;
@@ -221,7 +217,7 @@ namespace PriraTix.Tests
             cards.Clear();
             int category = cards.AddCategory("Monsters", 1f);
             cards.AddCard(category, new DirectorCard { spawnCard = VF2ContentPackProvider.cscBellTower });
-            cards.AddCard(category, new DirectorCard { spawnCard = VF2ContentPackProvider.cscBellMinion });
+            cards.AddCard(category, new DirectorCard { spawnCard = VF2ContentPackProvider.cscFrostWisp });
             UnityEngine.Random.InitState(3);
             try
             {
@@ -230,7 +226,7 @@ namespace PriraTix.Tests
                 Transform portal = Child(monolith, "Portal");
                 foreach (var (minion, beam) in new[] { (state.characterMasterLeft, state.beamLeft), (state.characterMasterRight, state.beamRight) })
                 {
-                    Assert.Equal("BELL_BODY_NAME", minion.GetBody().baseNameToken);
+                    Assert.Equal("FROSTWISP_BODY_NAME", minion.GetBody().baseNameToken);
                     Assert.Same(minion.GetBody().mainHurtBox.transform, beam.transform.parent);
                     Assert.Equal(portal.position, beam.GetComponent<BeamController>().endPoint.position);
                 }
@@ -345,15 +341,15 @@ namespace PriraTix.Tests
         [Fact]
         public void AnimationEventsPlayTheSpawnDustAndTheStompBlastsEnemiesOnly()
         {
-            TestHost.NewRun();
+            TestHost.NewRun(2);
             CharacterBody monolith = Monolith();
             GameObject model = monolith.modelLocator.modelTransform.gameObject;
             Transform dust = Child(monolith, "SpawnDust");
             Transform stomp = Child(monolith, "Stomp");
             dust.GetComponent<ParticleSystem>().Stop();
-            CharacterBody enemy = Target(stomp.position + new Vector3(6f, 0f, 0f), TeamIndex.Player);
-            CharacterBody farEnemy = Target(stomp.position + new Vector3(12f, 0f, 0f), TeamIndex.Player);
-            CharacterBody bell = Target(stomp.position + new Vector3(-3f, 0f, 0f), TeamIndex.Monster, "BELL_BODY_NAME");
+            CharacterBody enemy = PlayerAt(0, stomp.position + new Vector3(6f, 0f, 0f));
+            CharacterBody farEnemy = PlayerAt(1, stomp.position + new Vector3(12f, 0f, 0f));
+            CharacterBody bell = Bell(stomp.position + new Vector3(-3f, 0f, 0f));
 
             model.SendMessage("BellTowerSpawnEffectEnable", new AnimationEvent());
             Assert.True(dust.GetComponent<ParticleSystem>().isPlaying);

@@ -138,9 +138,8 @@ namespace PriraTix.Tests
         public void TempStunInterruptsIntoDelayedSpawnAndLosesTwoStacks(bool disabled, int left)
         {
             TestHost.NewRun();
-            CharacterBody body = TestHost.Player(0);
-            EntityStateMachine machine = body.gameObject.AddComponent<EntityStateMachine>();
-            body.gameObject.AddComponent<NetworkStateMachine>().stateMachines = new[] { machine };
+            CharacterBody body = Monsters.Spawn(VF2ContentPackProvider.frostWispMaster, Vector3.zero);
+            EntityStateMachine machine = Monsters.Machine(body);
             bool was = VF2ConfigManager.disableBrassMonolith.Value;
             VF2ConfigManager.disableBrassMonolith.Value = disabled;
             try { body.inventory.GiveItem(VF2ContentPackProvider.itemTempStun, 2); }
@@ -195,7 +194,7 @@ namespace PriraTix.Tests
             TestHost.NewRun().stageRng = new Xoroshiro128Plus(3);
             new GameObject("StageInfo").AddComponent<ClassicStageInfo>();
             var card = ScriptableObject.CreateInstance<InteractableSpawnCard>();
-            card.prefab = Hooked.Prefab("TestHazard");
+            card.prefab = TestBodies.Prefab("TestHazard", typeof(UnityEngine.Networking.NetworkIdentity));
             card.directorCreditCost = 10;
             DirectorCardCategorySelection hazards = VF2ContentPackProvider.dccsHazards;
             DirectorCard[] before = hazards.categories[0].cards;
@@ -234,16 +233,6 @@ namespace PriraTix.Tests
     static class Hooked
     {
 
-        /// <summary>A network prefab (a copy outside the scene) with nothing but its name.</summary>
-        public static GameObject Prefab(string name)
-        {
-            var template = new GameObject(name);
-            template.AddComponent<UnityEngine.Networking.NetworkIdentity>();
-            GameObject prefab = R2API.PrefabAPI.InstantiateClone(template, name, false);
-            UnityEngine.Object.DestroyImmediate(template);
-            return prefab;
-        }
-
         public static ulong SeedWhere(Func<Xoroshiro128Plus, bool> rolls)
         {
             for (ulong seed = 1; ; seed++) if (rolls(new Xoroshiro128Plus(seed))) return seed;
@@ -257,7 +246,7 @@ namespace PriraTix.Tests
             if (teleporterCard)
             {
                 var card = ScriptableObject.CreateInstance<InteractableSpawnCard>();
-                card.prefab = Hooked.Prefab("Teleporter");
+                card.prefab = TestBodies.Prefab("Teleporter", typeof(UnityEngine.Networking.NetworkIdentity));
                 director.teleporterSpawnCard = card;
             }
             Engine.Frame();

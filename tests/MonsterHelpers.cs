@@ -1,6 +1,6 @@
 // Helpers for the monster tests (brass monolith, wisps, coil golem): spawning a monster from its
-// master prefab as the game does, entering a state on its body state machine, and targets and
-// ground made for a test.
+// master prefab as the game does, entering a state on its body state machine, the run's players
+// as targets and ground made for a test.
 using System.Linq;
 using EntityStates;
 using RoR2;
@@ -33,24 +33,12 @@ namespace PriraTix.Tests
             return state;
         }
 
-        /// <summary>A body of a team with a bullseye hurt box (what aims and targeting look for).</summary>
-        public static CharacterBody Target(Vector3 position, TeamIndex team, string nameToken = "TARGET_BODY_NAME")
+        /// <summary>The run's i-th player (a survivor body, its hurt box a bullseye) moved to the position.</summary>
+        public static CharacterBody PlayerAt(int i, Vector3 position)
         {
-            var go = new GameObject("Target");
-            go.SetActive(false);
-            go.transform.position = position;
-            CharacterBody body = go.AddComponent<CharacterBody>();
-            body.baseNameToken = nameToken;
-            body.baseMaxHealth = 1000f;
-            HealthComponent health = go.AddComponent<HealthComponent>();
-            go.AddComponent<TeamComponent>()._teamIndex = team;
-            var hurtBox = new GameObject("HurtBox").AddComponent<HurtBox>();
-            hurtBox.transform.SetParent(go.transform, false);
-            hurtBox.healthComponent = health;
-            hurtBox.isBullseye = true;
-            go.SetActive(true);
-            Engine.Settle();
-            return body;
+            CharacterBody player = TestHost.Player(i);
+            player.transform.position = position;
+            return player;
         }
 
         /// <summary>A world-layer floor whose top is at y = 0.</summary>

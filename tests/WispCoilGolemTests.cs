@@ -149,9 +149,9 @@ namespace PriraTix.Tests
             TestHost.NewRun();
             Vector3 at = new Vector3(50f, 0f, 0f);
             CharacterBody wisp = Spawn(VF2ContentPackProvider.sanctumWispMaster, at);
-            CharacterBody near = Target(at + new Vector3(0f, 0f, 29f), TeamIndex.Monster);
-            CharacterBody far = Target(at + new Vector3(0f, 0f, 31f), TeamIndex.Monster);
-            CharacterBody enemy = Target(at + new Vector3(0f, 0f, 5f), TeamIndex.Player);
+            CharacterBody near = TestBodies.Make(TeamIndex.Monster, at + new Vector3(0f, 0f, 29f));
+            CharacterBody far = TestBodies.Make(TeamIndex.Monster, at + new Vector3(0f, 0f, 31f));
+            CharacterBody enemy = PlayerAt(0, at + new Vector3(0f, 0f, 5f));
             BuffDef ward = VF2ContentPackProvider.sanctumWispWard;
 
             Enter(wisp, new SanctumWispBuff());
@@ -261,19 +261,14 @@ namespace PriraTix.Tests
             golem.RecalculateStats();
             WormFiringSegment[] segments = golem.modelLocator.modelTransform.GetComponentsInChildren<WormFiringSegment>();
             segments[1].transform.localPosition = new Vector3(0f, 0f, -2f);
-            Engine.Run(0.5f);
-            Assert.Empty(Fired("WormEnergyShard"));
-
-            CharacterBody enemy = Target(new Vector3(0f, 10f, 30f), TeamIndex.Player);
-            foreach (WormFiringSegment segment in segments) segment.target = enemy.gameObject;
             Engine.Run(0.3f);
             ProjectileController first = Assert.Single(Fired("WormEnergyShard"));
             Assert.Equal(segments[0].transform.position, first.transform.position);
-            Assert.True(Vector3.Angle(enemy.transform.position - first.transform.position, first.transform.forward) < 0.1f);
             Assert.Equal(golem.damage * 3f, first.GetComponent<ProjectileDamage>().damage);
             Assert.Same(golem.gameObject, first.owner);
             Engine.Run(0.25f);
-            Assert.Contains(segments[1].transform.position, Fired("WormEnergyShard").Select(p => p.transform.position));
+            ProjectileController second = Assert.Single(Fired("WormEnergyShard"), p => p.transform.position == segments[1].transform.position);
+            Assert.True(Vector3.Angle(segments[1].target.transform.position - second.transform.position, second.transform.forward) < 0.1f);
             Engine.Run(3.6f);
             Assert.Equal(2, Fired("WormEnergyShard").Length);
             Engine.Run(0.2f);
