@@ -215,10 +215,9 @@ namespace PriraTix.Tests
         }
     }
 
-    /// <summary>Bodies, seeds and stage population for the hook tests.</summary>
+    /// <summary>Seeds and stage population for the hook tests.</summary>
     static class Hooked
     {
-
         public static ulong SeedWhere(Func<Xoroshiro128Plus, bool> rolls)
         {
             for (ulong seed = 1; ; seed++) if (rolls(new Xoroshiro128Plus(seed))) return seed;
