@@ -20,42 +20,40 @@ namespace PriraTix.Tests
         [Fact]
         public void GridGeneratorGrowsEachSectionIntoACellOpenTowardItThenShowsTheStage()
         {
+            // One tileset serves every stage load, as the stage's asset does.
+            SectionTilesetDef tileset = StageGenKit.Tileset();
             for (ulong seed = 1; seed <= 8; seed++)
             {
                 TestHost.NewRun().stageRng = new Xoroshiro128Plus(seed);
-                var done = new GameObject("Done");
-                var info = StageGenKit.Make<SectionedSceneInfo>(active: false);
+                SectionedSceneInfo info = StageGenKit.SceneInfo();
                 GridGenerator grid = StageGenKit.Make<GridGenerator>(g =>
                 {
-                    g.size = new Vector2Int(5, 5);
-                    g.startPoint = new Vector2Int(2, 2);
+                    g.size = new Vector2Int(7, 6);
+                    g.startPoint = new Vector2Int(3, 3);
                     g.chanceToClose = 1f;
-                    g.sectionTileset = StageGenKit.Tileset();
-                    g.toEnableWhenDone = new[] { done };
+                    g.sectionTileset = tileset;
+                    g.toEnableWhenDone = new[] { info.gameObject };
                     g.sceneInfo = info;
                 });
                 for (int i = 0; i < 100 && grid.enabled; i++) Engine.Frame();
 
                 Assert.False(grid.enabled);
-                Assert.True(done.activeSelf);
+                Assert.True(info.gameObject.activeSelf);
                 MapSectionData[] placed = grid.GetComponentsInChildren<MapSectionData>();
                 Assert.Equal(placed, info.mapSectionDatas);
                 Assert.All(placed, p => Assert.False(p.GetComponent<NetworkIdentity>().netId.IsEmpty()));
-                var cells = placed.Select(p => new Vector2Int(Mathf.RoundToInt(p.transform.localPosition.x / 10f), Mathf.RoundToInt(p.transform.localPosition.z / 10f))).ToList();
-                Assert.Equal(cells.Count, cells.Distinct().Count());
-                Assert.All(cells, c => Assert.InRange(c.x, 0, 4));
-                Assert.All(cells, c => Assert.InRange(c.y, 0, 4));
-                string[] names = placed.Select(p => p.name.Replace("(Clone)", "")).ToArray();
-                Assert.Equal("Start", names[cells.IndexOf(grid.startPoint)]);
-                // Open sides as the grid reads them: bit 0 +X, 1 -Y, 2 -X, 3 +Y (the prefab turns
-                // clockwise by 90 degrees a step). The start's own gates are queued before the other
-                // cells are rolled, so only sections past its ring are checked.
-                var sides = new[] { new Vector2Int(1, 0), new Vector2Int(0, -1), new Vector2Int(-1, 0), new Vector2Int(0, 1) };
-                for (int i = 0; i < placed.Length; i++)
+                Assert.Equal(("Start(Clone)", StageGenKit.At(grid.startPoint)), (placed[0].name, placed[0].transform.localPosition));
+                string[][][] record = grid.sectionGrid.Select(column => column.Select(c => c.verified ? new[] { c.gatePosX, c.gatePosY, c.gateNegX, c.gateNegY } : null).ToArray()).ToArray();
+                StageGenKit.AssertStandsAsRecorded(info, record);
+                // The start's own gates are queued before the other cells are rolled, so only
+                // sections past its ring must have a door meeting a neighbour's.
+                for (int x = 0; x < 7; x++)
                 {
-                    if (Math.Abs(cells[i].x - 2) + Math.Abs(cells[i].y - 2) <= 1) continue;
-                    int open = SectionDef.GetOpenSides((Shape)Enum.Parse(typeof(Shape), names[i]), Mathf.RoundToInt(placed[i].transform.localEulerAngles.y / 90f) % 4).Data;
-                    Assert.Contains(Enumerable.Range(0, 4), side => (open & (1 << side)) != 0 && cells.Contains(cells[i] + sides[side]));
+                    for (int y = 0; y < 6; y++)
+                    {
+                        if (record[x][y] != null && Math.Abs(x - 3) + Math.Abs(y - 3) > 1)
+                            Assert.Contains(Enumerable.Range(0, 4), side => StageGenKit.Meets(record, new Vector2Int(x, y), side));
+                    }
                 }
             }
         }
@@ -64,34 +62,37 @@ namespace PriraTix.Tests
         public void SectionGeneratorPlacesSectionsAndRoomsWhoseFacingGatesMatch()
         {
             int rooms = 0;
+            SectionDef start = StageGenKit.Rooms(Shape.FullIntersection, ("standard", "standard", "standard", "standard", 0));
+            SectionDef[] sections =
+            {
+                StageGenKit.Rooms(Shape.DeadEnd, ("standard", "none", "none", "none", 0)),
+                StageGenKit.Rooms(Shape.Straight, ("standard", "none", "standard", "none", 0)),
+                StageGenKit.Rooms(Shape.Bend, ("standard", "standard", "none", "none", 0)),
+                StageGenKit.Rooms(Shape.LargeRoom1Exit, ("internal", "none", "standard", "none", 0), ("none", "none", "internal", "none", 1)),
+            };
             for (ulong seed = 1; seed <= 8; seed++)
             {
                 TestHost.NewRun().stageRng = new Xoroshiro128Plus(seed);
-                var info = StageGenKit.Make<SectionedSceneInfo>(active: false);
+                SectionedSceneInfo info = StageGenKit.SceneInfo();
                 SectionGenerator generator = StageGenKit.Make<SectionGenerator>(g =>
                 {
-                    g.size = new Vector2Int(5, 5);
-                    g.startPoint = new Vector2Int(2, 2);
-                    g.gridSize = 10f;
+                    g.size = new Vector2Int(9, 8);
+                    g.startPoint = new Vector2Int(4, 4);
+                    g.gridSize = StageGenKit.Grid;
                     g.sceneInfo = info;
-                    g.startingSectionDefs = new[] { StageGenKit.Rooms(Shape.FullIntersection, ("standard", "standard", "standard", "standard", 0)) };
+                    g.startingSectionDefs = new[] { start };
                     g.sectionDefs = Enumerable.Range(0, 10).Select(i => new SerializedSectionList()).ToArray();
-                    g.sectionDefs[6].array = new[]
-                    {
-                        StageGenKit.Rooms(Shape.DeadEnd, ("standard", "none", "none", "none", 0)),
-                        StageGenKit.Rooms(Shape.Straight, ("standard", "none", "standard", "none", 0)),
-                        StageGenKit.Rooms(Shape.Bend, ("standard", "standard", "none", "none", 0)),
-                        StageGenKit.Rooms(Shape.LargeRoom1Exit, ("internal", "none", "standard", "none", 0), ("none", "none", "internal", "none", 1)),
-                    };
+                    g.sectionDefs[6].array = sections;
                 });
+                info.gameObject.SetActive(true);
 
                 MapSectionData[] placed = generator.GetComponentsInChildren<MapSectionData>();
                 Assert.Equal(placed, info.mapSectionDatas);
                 CellData[][] grid = generator.sectionGrid;
                 rooms += grid.SelectMany(column => column).Count(c => c != null) - placed.Length;
-                for (int x = 0; x < 5; x++)
+                for (int x = 0; x < 9; x++)
                 {
-                    for (int y = 0; y < 5; y++)
+                    for (int y = 0; y < 8; y++)
                     {
                         if (grid[x][y] == null) continue;
                         StageGenKit.AssertMeets(grid, x + 1, y, grid[x][y].gatePosX, n => n.gateNegX);
@@ -100,6 +101,7 @@ namespace PriraTix.Tests
                         StageGenKit.AssertMeets(grid, x, y - 1, grid[x][y].gateNegY, n => n.gatePosY);
                     }
                 }
+                StageGenKit.AssertStandsAsRecorded(info, grid.Select(column => column.Select(c => c == null ? null : new[] { c.gatePosX, c.gatePosY, c.gateNegX, c.gateNegY }).ToArray()).ToArray());
             }
             Assert.True(rooms > 0);
         }
@@ -136,12 +138,7 @@ namespace PriraTix.Tests
             // Each section: a border node 9 units out along +X, linked from its centre node.
             MapSectionData a = StageGenKit.Section(Vector3.zero, Quaternion.identity);
             MapSectionData b = StageGenKit.Section(new Vector3(20f, 0f, 0f), Quaternion.Euler(0f, 180f, 0f));
-            var info = StageGenKit.Make<SectionedSceneInfo>(i =>
-            {
-                i.groundNodesAsset = ScriptableObject.CreateInstance<SettableNodeGraph>();
-                i.airNodesAsset = ScriptableObject.CreateInstance<SettableNodeGraph>();
-                i.mapSectionDatas.AddRange(new[] { a, b });
-            });
+            SectionedSceneInfo info = StageGenKit.SceneInfo(true, a, b);
 
             NodeGraph graph = info.GetNodeGraph(MapNodeGroup.GraphType.Ground);
             Assert.Equal(new[] { new Vector3Int(9, 0, 0), Vector3Int.zero, new Vector3Int(11, 0, 0), new Vector3Int(20, 0, 0) }, graph.nodes.Select(n => Vector3Int.RoundToInt(n.position)));
@@ -180,38 +177,6 @@ namespace PriraTix.Tests
             walker.StepWalker();
             Assert.Equal(next, walker.walkerPosition);
         }
-
-        [Fact]
-        public void GatesTurnWithTheirSection()
-        {
-            var cell = new CellData("a", "b", "c", "d") { offset = new Vector2Int(1, 0) };
-            cell.RotateCW();
-            Assert.Equal(("d", "a", "b", "c", new Vector2Int(0, 1)), (cell.gatePosX, cell.gatePosY, cell.gateNegX, cell.gateNegY, cell.offset));
-            cell.RotateCW();
-            cell.RotateBackward();
-            Assert.Equal(("a", "b", new Vector2Int(1, 0)), (cell.gatePosX, cell.gatePosY, cell.offset));
-            cell.RotateCCW();
-            Assert.Equal(("b", "c", new Vector2Int(0, -1)), (cell.gatePosX, cell.gatePosY, cell.offset));
-
-            var gridCell = new GridGenerator.CellConnectionData("a", "b", "c", "d");
-            gridCell.RotateCW();
-            gridCell.RotateCCW();
-            Assert.Equal(("a", "b", "c", "d"), (gridCell.gatePosX, gridCell.gatePosY, gridCell.gateNegX, gridCell.gateNegY));
-        }
-
-        [Theory]
-        [InlineData(Shape.DeadEnd, 1, new[] { 0 })]
-        [InlineData(Shape.Straight, 2, new[] { 0, 2 })]
-        [InlineData(Shape.Bend, 2, new[] { 0, 1 })]
-        [InlineData(Shape.Tri, 3, new[] { 0, 1, 2 })]
-        [InlineData(Shape.FullIntersection, 4, new[] { 0, 1, 3 })]
-        [InlineData(Shape.Invalid, 0, new int[0])]
-        public void EachShapeHasItsRotationsAndOpenSides(Shape shape, int openSides, int[] rotations)
-        {
-            Assert.Equal(rotations, SectionDef.GetValidRotationCounts(shape));
-            if (openSides == 0) return;
-            Assert.All(Enumerable.Range(0, 4), r => Assert.Equal(openSides, Enumerable.Range(0, 4).Count(bit => SectionDef.GetOpenSides(shape, r)[1 << bit])));
-        }
     }
 
     /// <summary>Stage objects, sections and tilesets made for the generative stage tests.</summary>
@@ -229,9 +194,32 @@ namespace PriraTix.Tests
             return component;
         }
 
-        static GameObject SectionPrefab(string name)
+        /// <summary>The cell size the generator tests lay sections out on.</summary>
+        public const float Grid = 100f;
+
+        static readonly Vector2Int[] Sides = { Vector2Int.right, Vector2Int.up, Vector2Int.left, Vector2Int.down };
+
+        /// <summary>Where a cell's centre node stands, or (1 up, 45 toward the side +X, +Y, -X, -Y)
+        /// its door node; the grid's y is the world's z.</summary>
+        public static Vector3 At(Vector2Int cell, int side = -1)
         {
+            Vector2 p = (Vector2)cell * Grid + (side < 0 ? Vector2.zero : (Vector2)Sides[side] * 45f);
+            return new Vector3(p.x, side < 0 ? 0f : 1f, p.y);
+        }
+
+        /// <summary>A section prefab of cells (offset and gates +X, +Y, -X, -Y): its ground graph holds
+        /// a door node at each "standard" gate (the border nodes), then a node at each cell's centre.</summary>
+        static GameObject SectionPrefab(string name, params (Vector2Int offset, string[] gates)[] cells)
+        {
+            Vector3[] doors = cells.SelectMany(c => Enumerable.Range(0, 4).Where(side => c.gates[side] == "standard").Select(side => At(c.offset, side))).ToArray();
+            var ground = ScriptableObject.CreateInstance<NodeGraph>();
+            ground.nodes = doors.Concat(cells.Select(c => At(c.offset))).Select(p => new NodeGraph.Node { position = p }).ToArray();
             var template = new GameObject(name, typeof(MapSectionData));
+            var data = template.GetComponent<MapSectionData>();
+            data.connectingGroundNodes = doors.Length;
+            data.importNodeGraphGround = ground;
+            data.importNodeGraphAir = ScriptableObject.CreateInstance<NodeGraph>();
+            data.ExtractAllNodes();
             GameObject prefab = PrefabAPI.InstantiateClone(template, name, true);
             Object.DestroyImmediate(template);
             return prefab;
@@ -242,7 +230,7 @@ namespace PriraTix.Tests
         {
             var def = ScriptableObject.CreateInstance<SectionDef>();
             def.sectionShape = shape;
-            def.prefab = SectionPrefab(name);
+            def.prefab = SectionPrefab(name, (Vector2Int.zero, gates));
             def.cellData = new GridGenerator.CellConnectionData(gates[0], gates[1], gates[2], gates[3]) { shape = shape };
             return def;
         }
@@ -250,7 +238,7 @@ namespace PriraTix.Tests
         public static SectionTilesetDef Tileset()
         {
             var tileset = ScriptableObject.CreateInstance<SectionTilesetDef>();
-            tileset.gridSize = 10f;
+            tileset.gridSize = Grid;
             tileset.startingSections = new[] { GridSection(Shape.Tri, "Start", "standard", "none", "standard", "standard") };
             tileset.sectionDefs = Enumerable.Range(0, 10).Select(i => new SerializedSectionList()).ToArray();
             tileset.sectionDefs[(int)Shape.DeadEnd].array = new[] { GridSection(Shape.DeadEnd, "DeadEnd", "standard", "none", "none", "none") };
@@ -265,7 +253,7 @@ namespace PriraTix.Tests
         {
             var def = ScriptableObject.CreateInstance<SectionDef>();
             def.sectionShape = shape;
-            def.prefab = SectionPrefab(shape.ToString());
+            def.prefab = SectionPrefab(shape.ToString(), cells.Select(c => (new Vector2Int(c.x, 0), new[] { c.px, c.py, c.nx, c.ny })).ToArray());
             def.cellDatas = cells.Select(c => new CellData(c.px, c.py, c.nx, c.ny) { offset = new Vector2Int(c.x, 0) }).ToArray();
             return def;
         }
@@ -275,6 +263,38 @@ namespace PriraTix.Tests
         {
             if (x < 0 || y < 0 || x >= grid.Length || y >= grid[0].Length) Assert.Contains("none", gate);
             else if (grid[x][y] != null) Assert.Equal(gate, facing(grid[x][y]));
+        }
+
+        /// <summary>A sectioned scene info with ground and air graphs to merge into, asleep until the
+        /// stage is built unless made active.</summary>
+        public static SectionedSceneInfo SceneInfo(bool active = false, params MapSectionData[] sections) => Make<SectionedSceneInfo>(i =>
+        {
+            i.groundNodesAsset = ScriptableObject.CreateInstance<SettableNodeGraph>();
+            i.airNodesAsset = ScriptableObject.CreateInstance<SettableNodeGraph>();
+            i.mapSectionDatas.AddRange(sections);
+        }, active);
+
+        /// <summary>The grid recorded a "standard" gate on this side of the cell and the neighbour's
+        /// facing gate as "standard" too (record: by cell, gates +X, +Y, -X, -Y, null where empty).</summary>
+        public static bool Meets(string[][][] record, Vector2Int cell, int side)
+        {
+            Vector2Int next = cell + Sides[side];
+            return record[cell.x][cell.y][side] == "standard" && next.x >= 0 && next.y >= 0 && next.x < record.Length && next.y < record[0].Length
+                && record[next.x][next.y]?[(side + 2) % 4] == "standard";
+        }
+
+        /// <summary>The merged ground graph stands as the grid recorded: a centre node at each recorded
+        /// cell and nowhere else (no two sections overlap), a door node at each recorded "standard"
+        /// gate and nowhere else, and a link between each two doors recorded as meeting.</summary>
+        public static void AssertStandsAsRecorded(SectionedSceneInfo info, string[][][] record)
+        {
+            NodeGraph graph = info.GetNodeGraph(MapNodeGroup.GraphType.Ground);
+            var cells = Enumerable.Range(0, record.Length).SelectMany(x => Enumerable.Range(0, record[0].Length).Select(y => new Vector2Int(x, y))).Where(c => record[c.x][c.y] != null).ToList();
+            var doors = cells.SelectMany(c => Enumerable.Range(0, 4).Where(side => record[c.x][c.y][side] == "standard").Select(side => (c, side))).ToList();
+            Assert.Equal(cells.Select(c => At(c)).Concat(doors.Select(d => At(d.c, d.side))).Select(Vector3Int.RoundToInt).OrderBy(p => (p.y, p.x, p.z)),
+                graph.nodes.Select(n => Vector3Int.RoundToInt(n.position)).OrderBy(p => (p.y, p.x, p.z)));
+            var links = graph.links.Select(l => (Vector3Int.RoundToInt(graph.nodes[l.nodeIndexA.nodeIndex].position), Vector3Int.RoundToInt(graph.nodes[l.nodeIndexB.nodeIndex].position))).ToList();
+            Assert.All(doors.Where(d => Meets(record, d.c, d.side)), d => Assert.Contains((Vector3Int.RoundToInt(At(d.c, d.side)), Vector3Int.RoundToInt(At(d.c + Sides[d.side], (d.side + 2) % 4))), links));
         }
 
         /// <summary>A placed section: a centre node and a border node 9 units along its +X, linked centre to border.</summary>

@@ -215,30 +215,31 @@ namespace PriraTix.GenerativeStage
 		}
 
 		/// <summary>
-		/// Rotates the section's cell data, queues gates toward neighbours, records the cell and
-		/// spawns the prefab. It writes into the SectionDef's own cellData, so every cell placed
-		/// from one SectionDef refers to that same object.
+		/// Rotates a copy of the section's cell data, queues gates toward neighbours, records the
+		/// copy and spawns the prefab. Each placement turns its own copy, so the SectionDef and
+		/// earlier placements keep their gates.
 		/// </summary>
 		public bool PlaceSection(SectionDef newSection, Vector2Int pos, int rotations = 0)
 		{
+			CellConnectionData cellData = new CellConnectionData(newSection.cellData.gatePosX, newSection.cellData.gatePosY, newSection.cellData.gateNegX, newSection.cellData.gateNegY) { shape = newSection.cellData.shape };
 			switch (rotations % 4)
 			{
 				case 0:
 					break;
 				case 1:
-					newSection.cellData.RotateCW();
+					cellData.RotateCCW();
 					break;
 				case 2:
-					newSection.cellData.RotateBackward();
+					cellData.RotateBackward();
 					break;
 				case 3:
-					newSection.cellData.RotateCCW();
+					cellData.RotateCW();
 					break;
 			}
 			// This overwrites the counter that the Rotate methods just changed.
-			newSection.cellData.rotations = rotations;
+			cellData.rotations = rotations;
 
-			newSection.cellData.gates = SectionDef.GetOpenSides(newSection.cellData.shape, newSection.cellData.rotations);
+			cellData.gates = SectionDef.GetOpenSides(cellData.shape, cellData.rotations);
 
 			// A side queues a gate only if the neighbour is empty, or is an unverified placeholder
 			// whose opposing gate bit is set. Even then it queues only with probability
@@ -248,44 +249,44 @@ namespace PriraTix.GenerativeStage
 				if (sectionGrid[pos.x + 1][pos.y] == null)
 				{
 					// A type2 of "null" records that the neighbour had no cell data at all.
-					openGates.Add(new GateInfo(newSection.cellData.gatePosX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
+					openGates.Add(new GateInfo(cellData.gatePosX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
 				}
 				else
 				{
-					openGates.Add(new GateInfo(newSection.cellData.gatePosX, sectionGrid[pos.x + 1][pos.y].gateNegX, new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
+					openGates.Add(new GateInfo(cellData.gatePosX, sectionGrid[pos.x + 1][pos.y].gateNegX, new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
 				}
 			}
 			if (0 <= pos.x - 1 && (sectionGrid[pos.x - 1][pos.y] == null || (sectionGrid[pos.x - 1][pos.y].gates[1 << 0] && !sectionGrid[pos.x - 1][pos.y].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
 			{
 				if (sectionGrid[pos.x - 1][pos.y] == null)
 				{
-					openGates.Add(new GateInfo(newSection.cellData.gateNegX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
+					openGates.Add(new GateInfo(cellData.gateNegX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
 				}
 				else
 				{
-					openGates.Add(new GateInfo(newSection.cellData.gateNegX, sectionGrid[pos.x - 1][pos.y].gatePosX, new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
+					openGates.Add(new GateInfo(cellData.gateNegX, sectionGrid[pos.x - 1][pos.y].gatePosX, new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
 				}
 			}
 			if (sectionGrid[0].Length > pos.y + 1 && (sectionGrid[pos.x][pos.y + 1] == null || (sectionGrid[pos.x][pos.y + 1].gates[1 << 1] && !sectionGrid[pos.x][pos.y + 1].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
 			{
 				if (sectionGrid[pos.x][pos.y + 1] == null)
 				{
-					openGates.Add(new GateInfo(newSection.cellData.gatePosY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
+					openGates.Add(new GateInfo(cellData.gatePosY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
 				}
 				else
 				{
-					openGates.Add(new GateInfo(newSection.cellData.gatePosY, sectionGrid[pos.x][pos.y + 1].gateNegY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
+					openGates.Add(new GateInfo(cellData.gatePosY, sectionGrid[pos.x][pos.y + 1].gateNegY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
 				}
 			}
 			if (0 <= pos.y - 1 && (sectionGrid[pos.x][pos.y - 1] == null || (sectionGrid[pos.x][pos.y - 1].gates[1 << 3] && !sectionGrid[pos.x][pos.y - 1].verified)) && localStageRng.RangeFloat(0, 1) < chanceToClose)
 			{
 				if (sectionGrid[pos.x][pos.y - 1] == null)
 				{
-					openGates.Add(new GateInfo(newSection.cellData.gateNegY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
+					openGates.Add(new GateInfo(cellData.gateNegY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
 				}
 				else
 				{
-					openGates.Add(new GateInfo(newSection.cellData.gateNegY, sectionGrid[pos.x][pos.y - 1].gatePosY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
+					openGates.Add(new GateInfo(cellData.gateNegY, sectionGrid[pos.x][pos.y - 1].gatePosY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
 				}
 			}
 
@@ -294,8 +295,8 @@ namespace PriraTix.GenerativeStage
 				PlasmaLog.LogWarn("celldata is invalid?");
 			}
 			// verified marks a real section, so neighbours stop queuing gates into this cell.
-			newSection.cellData.verified = true;
-			sectionGrid[pos.x][pos.y] = newSection.cellData;
+			cellData.verified = true;
+			sectionGrid[pos.x][pos.y] = cellData;
 
 			GameObject inst = Instantiate<GameObject>(newSection.prefab, transform);
 			// The offset is grid index times gridSize; for example, cell (7,7) with gridSize 50

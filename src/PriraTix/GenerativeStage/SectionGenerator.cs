@@ -185,13 +185,13 @@ namespace PriraTix.GenerativeStage
             foreach (CellConnectionData data in cellDatas) {
                 switch (rotations % 4) {
                     case 1:
-                        data.RotateCW();
+                        data.RotateCCW();
                         break;
                     case 2:
                         data.RotateBackward();
                         break;
                     case 3:
-                        data.RotateCCW();
+                        data.RotateCW();
                         break;
                 }
 
