@@ -6,8 +6,9 @@ namespace AddressablesHelper
 {
     /// <summary>
     /// Loads the addressable Key synchronously and parents a copy under this object. Each refresh
-    /// destroys the previous copy first, so at most one exists. DestroyImmediate also works in edit
-    /// mode.
+    /// destroys the previous copy first, so at most one exists, and the copy is never saved with
+    /// the scene. DestroyImmediate also works in edit mode, but not during OnValidate, so a
+    /// change there refreshes on the next Update.
     /// </summary>
     [ExecuteAlways]
     public class InjectRoR2Asset : MonoBehaviour
@@ -28,9 +29,20 @@ namespace AddressablesHelper
             }
         }
 
+        private bool refreshPending;
+
         private void OnValidate()
         {
-            Refresh();
+            refreshPending = true;
+        }
+
+        private void Update()
+        {
+            if (refreshPending)
+            {
+                refreshPending = false;
+                Refresh();
+            }
         }
 
         private void Refresh()
@@ -41,18 +53,20 @@ namespace AddressablesHelper
             }
 
             instance = Instantiate(Addressables.LoadAssetAsync<GameObject>(Key).WaitForCompletion(), this.gameObject.transform);
+            instance.hideFlags = HideFlags.DontSaveInEditor;
         }
     }
 
     /// <summary>
-    /// Adds a game camera copy on every Awake, including in the editor.
+    /// Adds a game camera copy on every Awake, including in the editor; the copy is never saved
+    /// with the scene.
     /// </summary>
     [ExecuteAlways]
     public class InjectRoR2Camera : MonoBehaviour
     {
         private void Awake()
         {
-            Instantiate(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Core/Main Camera.prefab").WaitForCompletion(), this.gameObject.transform);
+            Instantiate(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Core/Main Camera.prefab").WaitForCompletion(), this.gameObject.transform).hideFlags = HideFlags.DontSaveInEditor;
         }
     }
 }

@@ -31,14 +31,28 @@ namespace AddressablesHelper
             }
         }
 
+        private bool refreshPending;
+
         private void OnValidate()
         {
-            this.Refresh();
+            // Destroying immediately is not permitted during OnValidate, so the refresh waits for
+            // the next Update.
+            this.refreshPending = true;
+        }
+
+        private void Update()
+        {
+            if (this.refreshPending)
+            {
+                this.refreshPending = false;
+                this.Refresh();
+            }
         }
 
         /// <summary>
-        /// The previous copy is removed first so OnEnable and OnValidate don't stack copies.
-        /// WaitForCompletion blocks until the asset loads.
+        /// The previous copy is removed first so OnEnable and OnValidate don't stack copies, and the
+        /// copy is never saved with the scene, so reopening it doesn't add another. WaitForCompletion
+        /// blocks until the asset loads.
         /// </summary>
         private void Refresh()
         {
@@ -47,6 +61,7 @@ namespace AddressablesHelper
                 UnityEngine.Object.DestroyImmediate(this.instance);
             }
             this.instance = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>(this.Key).WaitForCompletion(), base.gameObject.transform);
+            this.instance.hideFlags = HideFlags.DontSaveInEditor;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.CoreModule): Object, ScriptableObject and the
+// Stand-in for the Unity engine (UnityEngine.CoreModule): Object, HideFlags, ScriptableObject and the
 // cloning that Instantiate does. Not the engine: it only lets the plug-in's code run (see README).
 using System;
 using System.Collections;
@@ -8,6 +8,9 @@ using StandIn;
 
 namespace UnityEngine
 {
+    [Flags]
+    public enum HideFlags { DontSaveInEditor = 4 }
+
     public class Object
     {
         static int nextInstanceId = 1;
@@ -17,6 +20,8 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value ?? ""; }
         public int GetInstanceID() => instanceId;
+        /// <summary>Read only by the editor's scene saving, which this stand-in has not.</summary>
+        public HideFlags hideFlags { get; set; }
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static implicit operator bool(Object o) => !IsNull(o);
