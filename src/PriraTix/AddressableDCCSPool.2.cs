@@ -141,9 +141,9 @@ namespace PriraTix
             {
                 SpawnCard successModel = handles[i].WaitForCompletion();
                 dccs.categories[iCat[i]].cards[iCard[i]].spawnCard = successModel;
-                // If two cards in one table share an uncached address, both are queued, and the
-                // second Add throws on the duplicate key.
-                AddressableSpawnCard.toSpawnCards.Add(addresses[i], successModel);
+                // Two cards in one table may share an uncached address and both be queued, so the
+                // indexer is used rather than Add; the last load wins.
+                AddressableSpawnCard.toSpawnCards[addresses[i]] = successModel;
             }
         }
     }

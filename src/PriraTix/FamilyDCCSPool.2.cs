@@ -6,8 +6,8 @@ using UnityEngine;
 namespace PriraTix
 {
     /// <summary>
-    /// A pool that merges every applicable card selection into a single builder and always offers
-    /// that builder as its only choice.
+    /// A pool that merges every applicable card selection into a copy of its builder and always
+    /// offers that copy as its only choice.
     /// </summary>
     [CreateAssetMenu(menuName = "PlasmaCore/DCCS/FamilyDCCS/FamilyDCCSPool", order = 0)]
     public class FamilyDCCSPool : DccsPool
@@ -47,11 +47,12 @@ namespace PriraTix
                     }
                 }
             }
-            // Merges into the builder asset itself, so its categories keep growing each time this
-            // is called.
-            CombineDCCSs(ref DCCSBuilder, dccs);
+            // Merges into a copy, so the builder asset does not gain the cards again each time
+            // this is called.
+            var builder = UnityEngine.Object.Instantiate(DCCSBuilder);
+            CombineDCCSs(ref builder, dccs);
             var ret = new WeightedSelection<DirectorCardCategorySelection>(1);
-            ret.AddChoice(DCCSBuilder, 1f);
+            ret.AddChoice(builder, 1f);
             return ret;
         }
 
@@ -82,8 +83,8 @@ namespace PriraTix
         }
 
         /// <summary>
-        /// Same merge as above, but typed for the builder so the ref parameter can take
-        /// DCCSBuilder.
+        /// Same merge as above, but typed for the builder so the ref parameter can take the
+        /// builder copy.
         /// </summary>
         public void CombineDCCSs(ref FamilyCategorySelectionBuilder dccsA, DirectorCardCategorySelection dccsB)
         {

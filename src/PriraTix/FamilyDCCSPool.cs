@@ -13,8 +13,8 @@ namespace PriraTix
         public FamilyCategorySelectionBuilder DCCSBuilder;
 
         /// <summary>
-        /// Merges every qualifying pool entry into DCCSBuilder and returns it as the only choice,
-        /// with weight 1.
+        /// Merges every qualifying pool entry into a copy of DCCSBuilder and returns the copy as the
+        /// only choice, with weight 1.
         /// </summary>
         public WeightedSelection<DirectorCardCategorySelection> GenerateWeightedSelection()
         {
@@ -55,11 +55,12 @@ namespace PriraTix
                     }
                 }
             }
-            // Merges into the DCCSBuilder asset itself, so its categories keep growing with each
+            // Merges into a copy, so the DCCSBuilder asset does not gain the cards again with each
             // call.
-            this.CombineDCCSs(ref DCCSBuilder, newDCCS);
+            FamilyCategorySelectionBuilder builder = UnityEngine.Object.Instantiate<FamilyCategorySelectionBuilder>(DCCSBuilder);
+            this.CombineDCCSs(ref builder, newDCCS);
             WeightedSelection<DirectorCardCategorySelection> weightedSelection = new WeightedSelection<DirectorCardCategorySelection>(1);
-            weightedSelection.AddChoice(DCCSBuilder, 1f);
+            weightedSelection.AddChoice(builder, 1f);
             return weightedSelection;
         }
 
@@ -92,7 +93,7 @@ namespace PriraTix
         }
 
         /// <summary>
-        /// Same merge as above, typed for the builder so DCCSBuilder can be passed by ref.
+        /// Same merge as above, typed for the builder so the builder copy can be passed by ref.
         /// </summary>
         public void CombineDCCSs(ref FamilyCategorySelectionBuilder dccsA, DirectorCardCategorySelection dccsB)
         {

@@ -86,10 +86,11 @@ namespace PriraTix
         {
             if (spawnOnTimer)
             {
-                spawnTime += Time.fixedDeltaTime;
+                spawnStopwatch -= Time.fixedDeltaTime;
                 if (spawnStopwatch <= 0f)
                 {
                     spawnStopwatch = spawnTime;
+                    Begin();
                 }
             }
         }

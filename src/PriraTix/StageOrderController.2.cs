@@ -56,9 +56,11 @@ namespace PriraTix
         public void SceneExitController_Begin(On.RoR2.SceneExitController.orig_Begin orig, SceneExitController self)
         {
             // Normal keeps the original next-stage choice. Every other mode re-picks from the
-            // destinations, so the scene set for Lunar or Void may be replaced.
+            // destinations, then Lunar or Void replaces that pick with its own scene.
             if(progressType != (int)StageProgressType.Normal)
             {
+                Run.instance.PickNextStageSceneFromCurrentSceneDestinations();
+
                 if (progressType == (int)StageProgressType.Lunar)
                 {
                     Run.instance.nextStageScene = SceneCatalog.GetSceneDefFromSceneName("moon2");
@@ -67,8 +69,6 @@ namespace PriraTix
                 {
                     Run.instance.nextStageScene = SceneCatalog.GetSceneDefFromSceneName("voidstage");
                 }
-
-                Run.instance.PickNextStageSceneFromCurrentSceneDestinations();
             }
             orig(self);
         }
