@@ -119,6 +119,27 @@ namespace PriraTix.Tests
             Assert.True(ball.transform.position.z > 1f);
         }
 
+        [Fact]
+        public void LaserBallAimedAtNothingBlastsAtTheEndOfItsAimNotTheWorldOrigin()
+        {
+            TestHost.NewRun();
+            CharacterBody player = PlayerAt(0, Vector3.zero);
+            DelayedProjectileSimple prefab = VF2ContentPackProvider.projectileBTBallSimple.GetComponent<DelayedProjectileSimple>();
+            prefab.laserMode = true;
+            try
+            {
+                DelayedProjectileSimple.teamIndexGrab = TeamIndex.Player;
+                DelayedProjectileSimple.ownerGrab = player;
+                ProjectileManager.instance.FireProjectile(VF2ContentPackProvider.projectileBTBallSimple, new Vector3(0f, 10f, 50f), Quaternion.identity, null, 10f, 0f, false);
+                Engine.Run(3.1f);
+                Assert.Equal(player.healthComponent.fullCombinedHealth, player.healthComponent.combinedHealth);
+            }
+            finally
+            {
+                prefab.laserMode = false;
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -125,6 +125,25 @@ namespace PriraTix.Tests
         }
 
         [Fact]
+        public void IncineratorOnAClientKeepsChargingWithoutTheAuthoritysBarrier()
+        {
+            TestHost.NewRun();
+            CharacterBody wisp = Spawn(VF2ContentPackProvider.sanctumWispMaster, new Vector3(0f, 5f, 0f));
+            Network.StartClientOnly();
+            try
+            {
+                Enter(wisp, new IncineratorWispChargeCannons());
+                Engine.Frame();
+                Assert.Equal(0f, wisp.healthComponent.barrier);
+                Assert.IsType<IncineratorWispChargeCannons>(Machine(wisp).state);
+            }
+            finally
+            {
+                Network.StartHost();
+            }
+        }
+
+        [Fact]
         public void IncineratorChargesTheInfernoThenFiresItFromTheMainMuzzle()
         {
             TestHost.NewRun();

@@ -116,7 +116,7 @@ namespace BellTowerCSharp
                     {
                         float range = 1000f;
                         Vector3 forward = base.transform.forward;
-                        Vector3 aimOriginPoint = Vector3.zero;
+                        Vector3 aimOriginPoint = transform.position + forward * range;
                         RaycastHit raycastHit;
                         // The ray reaches up to 1000 units against world, default and precise
                         // entity layers.

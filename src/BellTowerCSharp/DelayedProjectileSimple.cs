@@ -102,7 +102,7 @@ namespace BellTowerCSharp
                     } else {
                         float maxDistance = 1000f;
                         Vector3 direction = this.transform.forward;
-                        Vector3 endPoint = Vector3.zero;
+                        Vector3 endPoint = base.transform.position + direction * maxDistance;
 
                         RaycastHit raycastHit;
                         // Checks world, default and precise-entity layers, up to 1000 units.

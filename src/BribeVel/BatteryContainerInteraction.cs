@@ -183,9 +183,9 @@ namespace BribeVel
 					if (activator.gameObject.GetComponent<CharacterBody>().inventory.currentEquipmentIndex == RoR2Content.Equipment.QuestVolatileBattery.equipmentIndex)
 					{
 						activator.gameObject.GetComponent<CharacterBody>().inventory.SetEquipmentIndex(EquipmentIndex.None);
-						// The volatile battery fills every missing unit at once, and each unit it
-						// covers drops one pickup from CreatePickupDroplet. Example: required 3 of
-						// 4 drops 3.
+						// The volatile battery fills every missing unit at once, and each unit
+						// already inserted drops back as one pickup from CreatePickupDroplet.
+						// Example: required 3 of 4 drops 1.
 						while (required < maxRequired)
 						{
 							required++;

@@ -61,7 +61,7 @@ namespace BribeVel
                     }
                 },
             });
-            // Both rules use the same prefab at different offsets and sizes, so two copies of it
+            // Both rules use the same prefab at different offsets and angles, so two copies of it
             // show on the head.
             list.Add(new ItemDisplayRuleSet.KeyAssetRuleGroup{
                 keyAsset = LegacyResourcesAPI.Load<EquipmentDef>("EquipmentDefs/AffixBlue"),
@@ -84,9 +84,9 @@ namespace BribeVel
                             ruleType = ItemDisplayRuleType.ParentedPrefab, 
                             followerPrefab = Addressables.LoadAssetAsync<GameObject>("01c99be16781ea64cb7c24f1ff1354d4").WaitForCompletion(), 
                             childName = "Head", 
-                            localPos = new Vector3(0.46917f,0.57269f,-0f), 
+                            localPos = new Vector3(0.0046917f,0.0057269f,-0f), 
                             localAngles = new Vector3(39.23663f,90f,180f), 
-                            localScale = new Vector3(0.5f,0.5f,0.5f), 
+                            localScale = new Vector3(0.005f,0.005f,0.005f), 
                             limbMask = 0
                         }
                     }

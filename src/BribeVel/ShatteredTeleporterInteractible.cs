@@ -71,8 +71,8 @@ namespace BribeVel
             director.monsterCredit += (int)num;
             director.currentSpawnTarget = base.gameObject;
             director.SetNextSpawnAsBoss();
-            // The handler subscribes to every boss group defeat on the server, not only this
-            // teleporter's, and is removed again only in End.
+            // The handler hears every boss group defeat on the server; End ignores other
+            // objects' groups, and End or OnDestroy removes it again.
             BossGroup.onBossGroupDefeatedServer += this.End;
             this.targetRelic.SetActive(true);
             // UseAmbientLevel makes the relic body scale with the run's ambient level.
@@ -99,10 +99,20 @@ namespace BribeVel
             broken = true;
         }
 
+        public void OnDestroy()
+        {
+            BossGroup.onBossGroupDefeatedServer -= this.End;
+        }
+
         public void End(BossGroup bossGroup)
         {
+            if ((bool)bossGroup && bossGroup.gameObject != this.gameObject)
+            {
+                return;
+            }
             PlasmaLog.Log("Relic Of Volatility event was completed successfully.");
-            // A broken relic never completes, and in that case the End handler stays subscribed.
+            // A broken relic never completes, and in that case the End handler stays subscribed
+            // until OnDestroy.
             if (!this.broken)
             {
                 this.complete = true;
@@ -132,8 +142,8 @@ namespace BribeVel
         }
 
         /// <summary>
-        /// Players already holding the relic see it as disabled, not available; complete and locked
-        /// take precedence over that check.
+        /// Players without the relic see it as conditions not met; complete and locked take
+        /// precedence over that check.
         /// </summary>
         public Interactability GetInteractability([NotNull] Interactor activator)
         {
@@ -147,9 +157,9 @@ namespace BribeVel
             }
             if ((bool)activator.gameObject.GetComponent<CharacterBody>() && activator.gameObject.GetComponent<CharacterBody>().inventory)
             {
-                if (activator.gameObject.GetComponent<CharacterBody>().inventory.GetItemCount(VF2ContentPackProvider.relicOfVolatilityDef) >= 1)
+                if (activator.gameObject.GetComponent<CharacterBody>().inventory.GetItemCount(VF2ContentPackProvider.relicOfVolatilityDef) < 1)
                 {
-                    return Interactability.Disabled;
+                    return Interactability.ConditionsNotMet;
                 }
                 return Interactability.Available;
             }

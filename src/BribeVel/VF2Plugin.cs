@@ -167,9 +167,7 @@ Listen. If anyone actually reads this log, please. Save yourself. There is nothi
             // The {0} placeholder is filled with the player's name by the death message formatter.
             LanguageAPI.Add("PLAYER_TARCORRUPTION_QUOTE", "{0} was lost to the tar.");
             LanguageAPI.Add("PLAYER_TARCORRUPTION_QUOTE_2P", "You are lost to the tar.");
-            // Unlike the line above, this placeholder is written "{ 0}", so it may not be
-            // substituted like "{0}".
-            LanguageAPI.Add("PLAYER_TARDEATH_QUOTE", "{ 0}'s tar-corrupted body was laid to rest.");
+            LanguageAPI.Add("PLAYER_TARDEATH_QUOTE", "{0}'s tar-corrupted body was laid to rest.");
             LanguageAPI.Add("PLAYER_TARDEATH_QUOTE_2P", "Your tar-corrupted body was laid to rest.");
 
             //Interactibles

@@ -102,9 +102,9 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            // This runs on every peer, including the first tick if the barrier was never granted.
-            // Breaking the barrier mid-charge interrupts the attack with a 3 second stun.
-            if (base.healthComponent.barrier <= 0f)
+            // Only the authority, which granted the barrier, checks it. Breaking the barrier
+            // mid-charge interrupts the attack with a 3 second stun.
+            if (base.isAuthority && base.healthComponent.barrier <= 0f)
             {
                 this.outer.SetNextState(new StunState
                 {
