@@ -197,6 +197,10 @@ namespace PriraTix.Tests
                 Engine.Settle();
                 Assert.Same(builder, info.monsterCategories);
                 Assert.Same(AssetDatabase.Find<SpawnCard>("iscChest1"), builder.categories.Single(c => c.name == "Basic Monsters").cards.Single().spawnCard);
+
+                DirectorKit.Make<ClassicStageInfo>(i => i.monsterDccsPool = pool);
+                Engine.Settle();
+                Assert.Single(builder.categories.Single(c => c.name == "Basic Monsters").cards);
             }
             finally
             {

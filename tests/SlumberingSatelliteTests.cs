@@ -79,6 +79,15 @@ namespace PriraTix.Tests
             SlumberingPedestalInteraction pedestal = Assert.Single(eventController.pedestals);
             Assert.Equal(spawnTarget.transform.position, pedestal.transform.position);
             Assert.False(pedestal.netId.IsEmpty());
+
+            var state = new NetworkWriter();
+            island.OnSerialize(state, true);
+            Network.StartClientOnly();
+            var clientIsland = new GameObject("Island").AddComponent<RandomIslandController>();
+            clientIsland.OnDeserialize(new NetworkReader(state.ToArray()), true);
+            Engine.Frame();
+            Network.StartHost();
+            Assert.Equal(island.transform.localEulerAngles.z, clientIsland.transform.localEulerAngles.z, 3);
         }
 
         [Theory]
@@ -135,6 +144,12 @@ namespace PriraTix.Tests
             Assert.Equal(Relic.itemIndex, infuser.placedItem);
             Assert.Null(infuser.networkUIPromptController);
             Assert.Equal("Relic Infuser", infuser.GetComponent<IDisplayNameProvider>().GetDisplayName());
+
+            RelicInfuser emptyInfuser = SatelliteHelpers.Infuser<RelicInfuser>(ItemIndex.None);
+            emptyInfuser.pedestals = new[] { SatelliteHelpers.Infuser<RelicInfuserPedestal>(Relic.itemIndex) };
+            Engine.Frame();
+            interactor.AttemptInteraction(emptyInfuser.gameObject);
+            Assert.Same(interactor, emptyInfuser.networkUIPromptController);
         }
     }
 

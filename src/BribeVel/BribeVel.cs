@@ -211,8 +211,8 @@ namespace BribeVel
 						GenericPickupController.SendPickupMessage(component, VF2ContentPackProvider.primeScrapDefT1.pickupIndex);
 					}
 					// On a successful roll the item itself is not granted; coins are credited by
-					// network user id using the incoming count, not the tier amount.
-					PrimeScrapManager.instance.AddIDCoinCount(networkUser.id.value, count);
+					// network user id: the tier amount for each item given.
+					PrimeScrapManager.instance.AddIDCoinCount(networkUser.id.value, amount * count);
 				}
 			}
 			else

@@ -507,7 +507,7 @@ namespace PriraTix
 						{
 							GenericPickupController.SendPickupMessage(characterMaster, new UniquePickup(VF2ContentPackProvider.primeScrapDefT1.pickupIndex));
 						}
-						PrimeScrapManager.instance.AddIDCoinCount(user.id.value, count);
+						PrimeScrapManager.instance.AddIDCoinCount(user.id.value, upgradeItemRarity * count);
 					}
 				}
 				else

@@ -49,13 +49,17 @@ namespace PriraTix
         [SerializeField]
         public FamilyCategorySelection voidFamily;
 
+        private DirectorCardCategorySelection.Category[] ownCategories;
 
         /// <summary>
         /// Runs when the stage picks this selection. Families are drawn without replacement and
-        /// their categories merged into this asset.
+        /// their categories merged into this asset's own ones; those of an earlier stage are
+        /// dropped.
         /// </summary>
         public override void OnSelected(ClassicStageInfo stageInfo)
         {
+            if (ownCategories == null) ownCategories = categories;
+            categories = (DirectorCardCategorySelection.Category[])ownCategories.Clone();
             int famCount = familiesToSelect;
             var chooser = new WeightedSelection<FamilyCategorySelection>(families.Count);
             for (int i = 0; i < families.Count; i++)

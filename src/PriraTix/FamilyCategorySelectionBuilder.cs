@@ -40,13 +40,17 @@ namespace PriraTix
         public List<FamilyWeightPair> families = new List<FamilyWeightPair>();
         [SerializeField]
         public FamilyCategorySelection voidFamily;
+        private Category[] ownCategories;
 
         /// <summary>
-        /// Picks families by weight, merges their categories into this asset, then replaces
-        /// addressable placeholder cards with loaded spawn cards.
+        /// Picks families by weight, merges their categories into this asset's own ones (those
+        /// merged on an earlier stage are dropped), then replaces addressable placeholder cards
+        /// with loaded spawn cards.
         /// </summary>
         public override void OnSelected(ClassicStageInfo stageInfo)
         {
+            if (ownCategories == null) ownCategories = this.categories;
+            this.categories = (Category[])ownCategories.Clone();
             int num = familiesToSelect;
             WeightedSelection<FamilyCategorySelection> weightedSelection = new WeightedSelection<FamilyCategorySelection>(families.Count);
             for (int i = 0; i < families.Count; i++)

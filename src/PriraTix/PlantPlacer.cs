@@ -110,13 +110,9 @@ namespace PriraTix
 				// than maxSlope, get a prefab, so fewer than toPlace may be placed.
 				if (Physics.Raycast(new Vector3(transform.position.x + Mathf.Sin(angle) * radius * pos, transform.position.y, transform.position.z + Mathf.Cos(angle) * radius * pos), Vector3.down, out RaycastHit hit,maxCastRange, -1, QueryTriggerInteraction.Ignore) && Vector3.Angle(hit.normal, Vector3.up) < maxSlope)
 				{
-					GameObject go = null;
-					if (!Application.isEditor)
-					{
-						// Aligned to the surface normal and sunk by placementDepth so the base is
-						// not left floating.
-						go = Instantiate(plantPrefab, new Vector3(hit.point.x, hit.point.y - placementDepth, hit.point.z), Quaternion.FromToRotation(Vector3.up, hit.normal));
-					}
+					// Aligned to the surface normal and sunk by placementDepth so the base is
+					// not left floating.
+					GameObject go = Instantiate(plantPrefab, new Vector3(hit.point.x, hit.point.y - placementDepth, hit.point.z), Quaternion.FromToRotation(Vector3.up, hit.normal));
 					// Random yaw over the whole circle plus a small tilt of up to maxPrefabAngle
 					// on x and z, applied after the normal alignment.
 					go.transform.Rotate(new Vector3(anglex, angley, angleZ));

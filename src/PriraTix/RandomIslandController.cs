@@ -18,7 +18,7 @@ public class RandomIslandController : NetworkBehaviour
 	
 	public GameObject spawnTarget;
 
-	[SyncVar]
+	[SyncVar(hook = "OnSetRotationClient")]
 	public float rotation;
 
 	/// <summary>
@@ -78,6 +78,38 @@ public class RandomIslandController : NetworkBehaviour
 		{
 			// Dirty bit 1 marks this as the first sync variable.
 			SetSyncVar<float>(value, ref rotation, 1U);
+		}
+	}
+
+	/// <summary>
+	/// A full send writes only the angle. A delta send writes the dirty mask, then the angle if
+	/// bit 1 is set. This layout must match OnDeserialize.
+	/// </summary>
+	public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+	{
+		if (forceAll)
+		{
+			writer.Write(rotation);
+			return true;
+		}
+		writer.WritePackedUInt32(base.syncVarDirtyBits);
+		if ((base.syncVarDirtyBits & 1U) != 0U)
+		{
+			writer.Write(rotation);
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Clients apply every angle they read, the first one included, since Start leaves the
+	/// island alone on clients.
+	/// </summary>
+	public override void OnDeserialize(NetworkReader reader, bool initialState)
+	{
+		if (initialState || (reader.ReadPackedUInt32() & 1U) != 0U)
+		{
+			OnSetRotationClient(reader.ReadSingle());
 		}
 	}
 }

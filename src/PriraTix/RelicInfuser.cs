@@ -11,8 +11,8 @@ public class RelicInfuser : RelicInfuserPedestal, IInteractable, IDisplayNamePro
 {
 	public RelicInfuserPedestal[] pedestals = new RelicInfuserPedestal[0];
 	/// <summary>
-	/// If any linked pedestal is empty, this behaves like an ordinary pedestal; infusion starts
-	/// only when every pedestal, including this one, holds an item.
+	/// If any linked pedestal or this one is empty, this behaves like an ordinary pedestal;
+	/// infusion starts only when every pedestal, including this one, holds an item.
 	/// </summary>
 	public new void OnInteractionBegin(Interactor activator)
 	{
@@ -24,7 +24,11 @@ public class RelicInfuser : RelicInfuserPedestal, IInteractable, IDisplayNamePro
 				return;
 			}
 		}
-		if (placedItem == ItemIndex.None) return;
+		if (placedItem == ItemIndex.None)
+		{
+			base.OnInteractionBegin(activator);
+			return;
+		}
 		
 		BeginInfusion();
 	}

@@ -11,9 +11,11 @@ namespace PriraTix.AddressableComponents
 
         private void Awake()
         {
-            // Renderer.materials returns a copy of the array, so assigning into that copy's
-            // element does not change the renderer.
-            target.materials[materialIndex] = Addressables.LoadAssetAsync<Material>(address).WaitForCompletion();
+            // Renderer.materials returns a copy of the array, so the copy is edited and then
+            // assigned back.
+            Material[] materials = target.materials;
+            materials[materialIndex] = Addressables.LoadAssetAsync<Material>(address).WaitForCompletion();
+            target.materials = materials;
         }
     }
 }
