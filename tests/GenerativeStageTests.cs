@@ -59,6 +59,25 @@ namespace PriraTix.Tests
         }
 
         [Fact]
+        public void GridGeneratorDropsAGateThatThrowsAndStillShowsTheStage()
+        {
+            // No Tri list: a gate into a cell planned as a Tri throws.
+            SectionTilesetDef tileset = StageGenKit.Tileset();
+            tileset.sectionDefs[(int)Shape.Tri] = null;
+            TestHost.NewRun().stageRng = new Xoroshiro128Plus(1);
+            var stage = new GameObject("Stage");
+            GridGenerator grid = StageGenKit.Make<GridGenerator>(g =>
+            {
+                g.sectionTileset = tileset;
+                g.toEnableWhenDone = new[] { stage };
+            });
+            for (int i = 0; i < 100 && grid.enabled; i++) Engine.Frame();
+
+            Assert.False(grid.enabled);
+            Assert.True(stage.activeSelf);
+        }
+
+        [Fact]
         public void SectionGeneratorPlacesSectionsAndRoomsWhoseFacingGatesMatch()
         {
             int rooms = 0;
@@ -104,6 +123,29 @@ namespace PriraTix.Tests
                 StageGenKit.AssertStandsAsRecorded(info, grid.Select(column => column.Select(c => c == null ? null : new[] { c.gatePosX, c.gatePosY, c.gateNegX, c.gateNegY }).ToArray()).ToArray());
             }
             Assert.True(rooms > 0);
+        }
+
+        [Fact]
+        public void SectionGeneratorDropsAGateThatThrowsAndGoesOn()
+        {
+            // The start's "door" side needs the Tri list, left unset: the gate there throws. The
+            // cell on its "standard" side still gets its dead end, whichever way the start turned.
+            SectionDef start = StageGenKit.Rooms(Shape.Straight, ("door", "none", "standard", "none", 0));
+            SectionDef[] ends = { StageGenKit.Rooms(Shape.DeadEnd, ("standard", "none", "none", "none", 0)), StageGenKit.Rooms(Shape.DeadEnd, ("none", "none", "standard", "none", 0)) };
+            for (ulong seed = 1; seed <= 8; seed++)
+            {
+                TestHost.NewRun().stageRng = new Xoroshiro128Plus(seed);
+                SectionGenerator generator = StageGenKit.Make<SectionGenerator>(g =>
+                {
+                    g.size = new Vector2Int(3, 1);
+                    g.startPoint = new Vector2Int(1, 0);
+                    g.startingSectionDefs = new[] { start };
+                    g.sectionDefs = Enumerable.Range(0, 10).Select(i => i == (int)Shape.Tri ? null : new SerializedSectionList()).ToArray();
+                    g.sectionDefs[6].array = ends;
+                });
+
+                Assert.Equal(2, generator.GetComponentsInChildren<MapSectionData>().Length);
+            }
         }
 
         [Fact]
@@ -176,6 +218,54 @@ namespace PriraTix.Tests
             // The next cell that way is off the grid: the walker stays.
             walker.StepWalker();
             Assert.Equal(next, walker.walkerPosition);
+        }
+
+        [Theory]
+        [InlineData(0, 0f, 2, 3)]
+        [InlineData(1, 0f, 2, 3)]
+        [InlineData(2, 0f, 0, 1)]
+        [InlineData(3, 0f, 0, 1)]
+        [InlineData(4, 0f, 0, 3)]
+        [InlineData(5, 0f, 0, 3)]
+        [InlineData(0, 1f, 4, 5)]
+        [InlineData(2, 1f, 4, 5)]
+        public void WalkerTurnsOffTheGridOntoAnotherAxisAndBranchesShorter(byte direction, float verticalChance, int lowest, int highest)
+        {
+            TestHost.NewRun();
+            WalkerGenerator walker = StageGenKit.Make<WalkerGenerator>(w =>
+            {
+                w.gridSizeX = w.gridSizeY = w.gridSizeZ = 3;
+                w.turnchance = 0f;
+                w.turnVerticalChance = verticalChance;
+                w.branchChance = 1f;
+            });
+            walker.walkerPosition = Vector3Int.one;
+            walker.walkerDirectionIndex = direction;
+            walker.walkerRemainingLength = 5;
+
+            walker.StepWalker();
+            walker.StepWalker();
+            Assert.InRange(walker.walkerDirectionIndex, lowest, highest);
+            // The branch takes at most branchMaxLength (0.8) of the 4 cells left.
+            Assert.InRange(walker.cuedWalkers.Single().walkerRemainingLength, 0, 3);
+        }
+
+        [Fact]
+        public void WalkerWalksItsWalkerThenEachBranch()
+        {
+            TestHost.NewRun().stageRng = new Xoroshiro128Plus(1);
+            WalkerGenerator walker = StageGenKit.Make<WalkerGenerator>(w =>
+            {
+                w.gridSizeX = w.gridSizeY = w.gridSizeZ = 7;
+                w.walkerPosition = new Vector3Int(3, 3, 3);
+                w.walkerRemainingLength = 12;
+                w.branchChance = 0.5f;
+            });
+
+            Assert.Empty(walker.cuedWalkers);
+            Assert.True(walker.coordsToGenerate.Count >= 12);
+            // Each walk ends on a point of interest: the walker's and at least one branch's.
+            Assert.True(walker.poisToGenerate.Count > 1);
         }
     }
 

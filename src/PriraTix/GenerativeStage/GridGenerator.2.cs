@@ -158,12 +158,13 @@ namespace PriraTix.GenerativeStage
 
         /// <summary>
         /// Generation runs only on the server; clients receive sections through
-        /// NetworkServer.Spawn.
+        /// NetworkServer.Spawn, and the component turns itself off there.
         /// </summary>
         public void Awake()
         {
             if (!NetworkServer.active)
             {
+                base.enabled = false;
                 return;
             }
             PlasmaLog.Log("Generating terrain.");
@@ -248,8 +249,6 @@ namespace PriraTix.GenerativeStage
                     else {
                         PlasmaLog.Log("Successfully placed section.");
                     }
-                    // The gate is dequeued only on success or on a normal failure; a gate that
-                    // throws stays at the head and is retried.
                     openGates.RemoveAt(0);
                 }
                 catch (Exception e)
@@ -257,6 +256,8 @@ namespace PriraTix.GenerativeStage
                     PlasmaLog.LogError(e.ToString());
                     PlasmaLog.LogWarn("Failed to generate section due to error. Resuming generation.");
                     num--;
+                    // A gate that throws is dropped too, so it cannot stall generation.
+                    openGates.RemoveAt(0);
                 }
             }
             if (openGates.Count <= 0)
@@ -273,13 +274,14 @@ namespace PriraTix.GenerativeStage
 
         /// <summary>
         /// Fills the neighbour cell a gate points into, using sections of that cell's planned shape
-        /// and rotation; gates of type "none" or "internal", or pointing off the grid, are dropped.
+        /// and rotation; gates of type "none" or "internal", pointing off the grid or into a filled
+        /// cell, are dropped.
         /// </summary>
         public bool ResolveOpenGate(GateInfo target)
         {
             PlasmaLog.LogWarn("Resolving gate " + target.position + " to " + target.direction);
             Vector2Int vector2Int = target.direction + target.position;
-            if (target.type1 != "none" && target.type1 != "internal" && -1 < vector2Int.x && vector2Int.x < sectionGrid.Length && -1 < vector2Int.y && vector2Int.y < sectionGrid[0].Length)
+            if (target.type1 != "none" && target.type1 != "internal" && -1 < vector2Int.x && vector2Int.x < sectionGrid.Length && -1 < vector2Int.y && vector2Int.y < sectionGrid[0].Length && !sectionGrid[vector2Int.x][vector2Int.y].verified)
             {
                 CellConnectionData cellConnectionData = sectionGrid[target.position.x + target.direction.x][target.position.y + target.direction.y];
                 SectionDef[] array = sectionTileset.sectionDefs[(int)cellConnectionData.shape].array;
@@ -322,77 +324,77 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public bool PlaceSection(SectionDef newSection, Vector2Int pos, int rotations = 0)
         {
-            // Rotates the shared cellData on the SectionDef asset itself, so the rotation adds up
-            // over every reuse of the same section.
+            // Rotates a copy of the SectionDef's cellData, so the asset and earlier placements keep
+            // their gates; rotation 1 turns +X to -Y as the prefab's turn about Y does.
+            CellConnectionData cellData = new CellConnectionData(newSection.cellData.gatePosX, newSection.cellData.gatePosY, newSection.cellData.gateNegX, newSection.cellData.gateNegY) { shape = newSection.cellData.shape };
             switch (rotations % 4)
             {
                 case 1:
-                    newSection.cellData.RotateCW();
+                    cellData.RotateCCW();
                     break;
                 case 2:
-                    newSection.cellData.RotateBackward();
+                    cellData.RotateBackward();
                     break;
                 case 3:
-                    newSection.cellData.RotateCCW();
+                    cellData.RotateCW();
                     break;
             }
-            newSection.cellData.rotations = rotations;
-            newSection.cellData.gates = SectionDef.GetOpenSides(newSection.cellData.shape, newSection.cellData.rotations);
+            cellData.rotations = rotations;
+            cellData.gates = SectionDef.GetOpenSides(cellData.shape, cellData.rotations);
             // Each side queues a gate only if the neighbour is in range, either empty or planned
             // open toward this cell but not yet placed, and a roll falls below chanceToClose; so a
             // higher chanceToClose queues more gates.
-            if (sectionGrid.Length > pos.x + 1 && (sectionGrid[pos.x + 1][pos.y] == null || (sectionGrid[pos.x + 1][pos.y].gates[2] && !sectionGrid[pos.x + 1][pos.y].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
+            if (sectionGrid.Length > pos.x + 1 && (sectionGrid[pos.x + 1][pos.y] == null || (sectionGrid[pos.x + 1][pos.y].gates[1 << 2] && !sectionGrid[pos.x + 1][pos.y].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
             {
                 if (sectionGrid[pos.x + 1][pos.y] == null)
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gatePosX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
+                    openGates.Add(new GateInfo(cellData.gatePosX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
                 }
                 else
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gatePosX, sectionGrid[pos.x + 1][pos.y].gateNegX, new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
+                    openGates.Add(new GateInfo(cellData.gatePosX, sectionGrid[pos.x + 1][pos.y].gateNegX, new Vector2Int(pos.x, pos.y), new Vector2Int(1, 0)));
                 }
             }
-            if (0 <= pos.x - 1 && (sectionGrid[pos.x - 1][pos.y] == null || (sectionGrid[pos.x - 1][pos.y].gates[0] && !sectionGrid[pos.x - 1][pos.y].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
+            if (0 <= pos.x - 1 && (sectionGrid[pos.x - 1][pos.y] == null || (sectionGrid[pos.x - 1][pos.y].gates[1 << 0] && !sectionGrid[pos.x - 1][pos.y].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
             {
                 if (sectionGrid[pos.x - 1][pos.y] == null)
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gateNegX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
+                    openGates.Add(new GateInfo(cellData.gateNegX, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
                 }
                 else
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gateNegX, sectionGrid[pos.x - 1][pos.y].gatePosX, new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
+                    openGates.Add(new GateInfo(cellData.gateNegX, sectionGrid[pos.x - 1][pos.y].gatePosX, new Vector2Int(pos.x, pos.y), new Vector2Int(-1, 0)));
                 }
             }
-            if (sectionGrid[0].Length > pos.y + 1 && (sectionGrid[pos.x][pos.y + 1] == null || (sectionGrid[pos.x][pos.y + 1].gates[1] && !sectionGrid[pos.x][pos.y + 1].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
+            if (sectionGrid[0].Length > pos.y + 1 && (sectionGrid[pos.x][pos.y + 1] == null || (sectionGrid[pos.x][pos.y + 1].gates[1 << 1] && !sectionGrid[pos.x][pos.y + 1].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
             {
                 if (sectionGrid[pos.x][pos.y + 1] == null)
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gatePosY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
+                    openGates.Add(new GateInfo(cellData.gatePosY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
                 }
                 else
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gatePosY, sectionGrid[pos.x][pos.y + 1].gateNegY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
+                    openGates.Add(new GateInfo(cellData.gatePosY, sectionGrid[pos.x][pos.y + 1].gateNegY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, 1)));
                 }
             }
-            if (0 <= pos.y - 1 && (sectionGrid[pos.x][pos.y - 1] == null || (sectionGrid[pos.x][pos.y - 1].gates[3] && !sectionGrid[pos.x][pos.y - 1].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
+            if (0 <= pos.y - 1 && (sectionGrid[pos.x][pos.y - 1] == null || (sectionGrid[pos.x][pos.y - 1].gates[1 << 3] && !sectionGrid[pos.x][pos.y - 1].verified)) && localStageRng.RangeFloat(0f, 1f) < chanceToClose)
             {
                 if (sectionGrid[pos.x][pos.y - 1] == null)
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gateNegY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
+                    openGates.Add(new GateInfo(cellData.gateNegY, "null", new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
                 }
                 else
                 {
-                    openGates.Add(new GateInfo(newSection.cellData.gateNegY, sectionGrid[pos.x][pos.y - 1].gatePosY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
+                    openGates.Add(new GateInfo(cellData.gateNegY, sectionGrid[pos.x][pos.y - 1].gatePosY, new Vector2Int(pos.x, pos.y), new Vector2Int(0, -1)));
                 }
             }
             if (newSection.cellData == null)
             {
                 PlasmaLog.LogWarn("celldata is invalid?");
             }
-            // The stored cell is the SectionDef's own cellData object, shared by every cell that
-            // uses the same section.
-            newSection.cellData.verified = true;
-            sectionGrid[pos.x][pos.y] = newSection.cellData;
+            // The stored cell is this placement's own copy.
+            cellData.verified = true;
+            sectionGrid[pos.x][pos.y] = cellData;
             GameObject gameObject = Instantiate(newSection.prefab, base.transform);
             gameObject.transform.localPosition = new Vector3((float)pos.x * sectionTileset.gridSize, 0f, (float)pos.y * sectionTileset.gridSize);
             // Rotates about Y by 90 degrees per step, around the prefab's pivot placed at pos

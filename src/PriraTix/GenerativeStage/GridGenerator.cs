@@ -142,8 +142,6 @@ namespace PriraTix.GenerativeStage
 					{
 						PlasmaLog.LogWarn("Failed to generate section. Resuming generation.");
 					}
-					// This is skipped when ResolveOpenGate throws, so that gate stays at the front
-					// and is tried again.
 					this.openGates.RemoveAt(0);
 				}
 				catch (Exception e)
@@ -151,6 +149,8 @@ namespace PriraTix.GenerativeStage
 					PlasmaLog.LogError(e.ToString());
 					PlasmaLog.LogWarn("Failed to generate section due to error. Resuming generation.");
 					safetyNet--;
+					// A gate that throws is dropped too, so it cannot stall generation.
+					this.openGates.RemoveAt(0);
 				}
 			}
 			if (this.openGates.Count > 0)

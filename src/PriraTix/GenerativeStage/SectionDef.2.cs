@@ -23,8 +23,9 @@ namespace PriraTix.GenerativeStage
         }
 
         /// <summary>
-        /// Open-side masks by shape, then by rotation; bit 1 is +X, 2 is +Y, 4 is -X, 8 is -Y,
-        /// matching gates[0..3] in GridGenerator. Shapes above FullIntersection have no row here.
+        /// Open-side masks by shape, then by rotation; bit 1 is +X, 2 is -Y, 4 is -X, 8 is +Y,
+        /// the masks GridGenerator reads with gates[1 << n]. Shapes above FullIntersection have no
+        /// row here.
         /// </summary>
         public static readonly BitVector32[][] openSidesTable = new BitVector32[7][]
         {

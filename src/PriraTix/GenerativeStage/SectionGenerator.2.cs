@@ -199,8 +199,7 @@ namespace PriraTix.GenerativeStage
                         PlasmaLog.Log("successfully placed section.");
                     }
                     // The gate is removed whether or not it was resolved, so a failed gate is
-                    // never retried. If an exception is thrown this line is skipped, the same gate
-                    // is tried again, and each retry costs one failure.
+                    // never retried.
                     openGates.RemoveAt(0);
                 }
                 catch (Exception e)
@@ -208,6 +207,8 @@ namespace PriraTix.GenerativeStage
                     PlasmaLog.LogError(e.ToString());
                     PlasmaLog.LogWarn("Failed to generate section due to error. Resuming generation.");
                     failsleft--;
+                    // A gate that throws is dropped too, not retried.
+                    openGates.RemoveAt(0);
                 }
             }
             PlasmaLog.Log("Built full stage in " + sw.ElapsedMilliseconds + "ms.");
@@ -338,53 +339,55 @@ namespace PriraTix.GenerativeStage
         }
 
         /// <summary>
-        /// The first loop only checks. For every cell it rotates the data in place, then requires
-        /// that sides at the grid edge are "none" and that each side equals the neighbour's facing
-        /// gate. The grid is written only after all cells pass.
+        /// The first loop only checks. For every cell it rotates a copy of the data, then requires
+        /// that the cell at anchor plus offset is on the grid and empty, that sides at the grid
+        /// edge are "none" and that each side equals the neighbour's facing gate. The grid is
+        /// written only after all cells pass.
         /// </summary>
         public bool PlaceSection(SectionDef newSection, Vector2Int pos, int rotations = 0)
         {
-            
-            // The rotation changes the shared SectionDef data itself. A failed try leaves the
-            // cells rotated, and the next rotation is added on top of that state.
-            foreach (CellConnectionData cellData in newSection.cellDatas)
+            // Each placement rotates its own copy, so the SectionDef and earlier placements keep
+            // their gates; rotation 1 turns +X to -Y as the prefab's turn about Y does.
+            CellConnectionData[] cellDatas = Array.ConvertAll(newSection.cellDatas, d => new CellConnectionData(d.gatePosX, d.gatePosY, d.gateNegX, d.gateNegY, d.subroom) { offset = d.offset });
+            foreach (CellConnectionData cellData in cellDatas)
             {
                 switch (rotations % 4)
                 {
                     case 1:
-                        cellData.RotateCW();
+                        cellData.RotateCCW();
                         break;
                     case 2:
                         cellData.RotateBackward();
                         break;
                     case 3:
-                        cellData.RotateCCW();
+                        cellData.RotateCW();
                         break;
                 }
                 //position in array is free
-                if (sectionGrid[pos.x][pos.y] != null)
+                Vector2Int cell = pos + cellData.offset;
+                if (!GetCell(out CellConnectionData centre, cell) || centre != null)
                 {
                     PlasmaLog.LogWarn("Failed to generate section: center is not null");
                     return false;
                 }
                 //externals aren't at the edges
-                if ((sectionGrid.Length <= pos.x + 1 && !cellData.gatePosX.Contains("none")) ||
-                    (sectionGrid.Length > pos.x + 1 && sectionGrid[pos.x + 1][pos.y] != null && sectionGrid[pos.x + 1][pos.y].gateNegX != cellData.gatePosX))
+                if ((sectionGrid.Length <= cell.x + 1 && !cellData.gatePosX.Contains("none")) ||
+                    (sectionGrid.Length > cell.x + 1 && sectionGrid[cell.x + 1][cell.y] != null && sectionGrid[cell.x + 1][cell.y].gateNegX != cellData.gatePosX))
                 {
                     return false;
                 }
-                if ((-1 >= pos.x - 1 && !cellData.gateNegX.Contains("none")) ||
-                    (-1 < pos.x - 1 && sectionGrid[pos.x - 1][pos.y] != null && sectionGrid[pos.x - 1][pos.y].gatePosX != cellData.gateNegX))
+                if ((-1 >= cell.x - 1 && !cellData.gateNegX.Contains("none")) ||
+                    (-1 < cell.x - 1 && sectionGrid[cell.x - 1][cell.y] != null && sectionGrid[cell.x - 1][cell.y].gatePosX != cellData.gateNegX))
                 {
                     return false;
                 }
-                if ((sectionGrid[0].Length <= pos.y + 1 && !cellData.gatePosY.Contains("none")) ||
-                    (sectionGrid[0].Length > pos.y + 1 && sectionGrid[pos.x][pos.y + 1] != null && sectionGrid[pos.x][pos.y + 1].gateNegY != cellData.gatePosY))
+                if ((sectionGrid[0].Length <= cell.y + 1 && !cellData.gatePosY.Contains("none")) ||
+                    (sectionGrid[0].Length > cell.y + 1 && sectionGrid[cell.x][cell.y + 1] != null && sectionGrid[cell.x][cell.y + 1].gateNegY != cellData.gatePosY))
                 {
                     return false;
                 }
-                if ((-1 >= pos.y - 1 && !cellData.gateNegY.Contains("none")) ||
-                    (-1 < pos.y - 1 && sectionGrid[pos.x][pos.y - 1] != null && sectionGrid[pos.x][pos.y - 1].gatePosY != cellData.gateNegY))
+                if ((-1 >= cell.y - 1 && !cellData.gateNegY.Contains("none")) ||
+                    (-1 < cell.y - 1 && sectionGrid[cell.x][cell.y - 1] != null && sectionGrid[cell.x][cell.y - 1].gatePosY != cellData.gateNegY))
                 {
                     return false;
                 }
@@ -398,7 +401,7 @@ namespace PriraTix.GenerativeStage
                 PlasmaLog.LogWarn("celldata 0 is invalid?");
             }
             //looks like we can place them. Let's place em and spawn the actual object.
-            foreach (var cellData in newSection.cellDatas)
+            foreach (var cellData in cellDatas)
             {
                 // Each cell goes into the grid at anchor plus offset.
                 sectionGrid[cellData.offset.x + pos.x][cellData.offset.y + pos.y] = cellData;
@@ -416,7 +419,7 @@ namespace PriraTix.GenerativeStage
                 sceneInfo.mapSectionDatas.Add(newSectionObject.GetComponent<MapSectionData>());
             }
             //unopened gates next to empty cells are stored in the list of open gates, to be explored in order.
-            foreach (var cellData in newSection.cellDatas)
+            foreach (var cellData in cellDatas)
             {
                 if (sectionGrid.Length > pos.x + cellData.offset.x + 1 && sectionGrid[pos.x + cellData.offset.x + 1][pos.y + cellData.offset.y] == null)
                 {

@@ -74,6 +74,8 @@ namespace PriraTix.GenerativeStage
                     PlasmaLog.LogError(e.ToString());
                     PlasmaLog.LogWarn("Failed to generate section due to error. Resuming generation.");
                     resfactor--;
+                    // A gate that throws is dropped too, not retried.
+                    openGates.RemoveAt(0);
                 }
             }
 

@@ -192,13 +192,12 @@ namespace PriraTix.GenerativeStage
         }
 
         /// <summary>
-        /// Sets only bit (int)hull, and only when hull is above 0; hull 0 returns 0, and hull 2
-        /// returns 4.
+        /// Sets only bit (int)hull: hull 0 returns 1, and hull 2 returns 4.
         /// </summary>
         public static int ConvertHullClassToMaskBit(HullClassification hull)
         {
             int num = 0;
-            for (int i = 0; i < (int)hull; i++)
+            for (int i = 0; i <= (int)hull; i++)
             {
                 num |= 1 << (int)hull;
             }

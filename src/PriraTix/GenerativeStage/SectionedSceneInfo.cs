@@ -198,7 +198,7 @@ namespace PriraTix.GenerativeStage
 		public static int ConvertHullClassToMaskBit(HullClassification hull)
 		{
 			int result = 0;
-			for (int i = 0; i < (int)hull; i++)
+			for (int i = 0; i <= (int)hull; i++)
 			{
 				result |= 1 << (int)hull;
 			}

@@ -96,11 +96,13 @@ namespace PriraTix.GenerativeStage
                     }
                 }
             }
-            // Runs only while the queue has walkers. No walker is taken off the queue in this
-            // loop.
+            // The walker set on the component walks first, then each queued branch in turn, each
+            // until its walk ends.
+            while (this.StepWalker()) ;
             while (this.cuedWalkers.Count > 0)
             {
-                while (!this.StepWalker()) ;
+                this.ReplaceWalkerWithNext();
+                while (this.StepWalker()) ;
             }
             
         }
@@ -166,32 +168,32 @@ namespace PriraTix.GenerativeStage
                 {
                     if (this.rng.nextNormalizedFloat <= branchChance)
                     {
-                        cuedWalkers.Add(new StoredWalker(this.walkerDirectionIndex, this.walkerPosition, rng.RangeInt(this.walkerRemainingLength, (int)(this.walkerRemainingLength * this.branchMaxLength))));
+                        cuedWalkers.Add(new StoredWalker(this.walkerDirectionIndex, this.walkerPosition, rng.RangeInt(0, (int)(this.walkerRemainingLength * this.branchMaxLength) + 1)));
                     }
-                    // RangeInt's upper bound is exclusive, so this picks 5 or 6.
-                    this.walkerDirectionIndex = (byte)this.rng.RangeInt(5, 7);
+                    // RangeInt's upper bound is exclusive, so this picks 4 or 5 (+z or -z).
+                    this.walkerDirectionIndex = (byte)this.rng.RangeInt(4, 6);
                 }
                 else
                 {
                     if (this.rng.nextNormalizedFloat <= branchChance)
                     {
-                        cuedWalkers.Add(new StoredWalker(this.walkerDirectionIndex, this.walkerPosition, rng.RangeInt(this.walkerRemainingLength, (int)(this.walkerRemainingLength * this.branchMaxLength))));
+                        cuedWalkers.Add(new StoredWalker(this.walkerDirectionIndex, this.walkerPosition, rng.RangeInt(0, (int)(this.walkerRemainingLength * this.branchMaxLength) + 1)));
                     }
-                    // Direction 0 is not listed, so a walker heading +x keeps its direction on a
-                    // horizontal turn.
+                    // An x direction turns to a y one, a y direction to an x one, and a z direction
+                    // to any x or y one.
                     switch (this.walkerDirectionIndex)
                     {
+                        case (byte)0:
                         case (byte)1:
+                            this.walkerDirectionIndex = (byte)this.rng.RangeInt(2, 4);
+                            break;
                         case (byte)2:
-                            this.walkerDirectionIndex = (byte)this.rng.RangeInt(3, 5);
-                            break;
                         case (byte)3:
-                        case (byte)4:
-                            this.walkerDirectionIndex = (byte)this.rng.RangeInt(1, 3);
+                            this.walkerDirectionIndex = (byte)this.rng.RangeInt(0, 2);
                             break;
+                        case (byte)4:
                         case (byte)5:
-                        case (byte)6:
-                            this.walkerDirectionIndex = (byte)this.rng.RangeInt(1, 5);
+                            this.walkerDirectionIndex = (byte)this.rng.RangeInt(0, 4);
                             break;
                     }
                 }

@@ -112,8 +112,12 @@ namespace PriraTix.GenerativeStage
                 }
             }
 
+            // The walker set on the component walks first, then each queued branch in turn, each
+            // until its walk ends.
+            for (bool stepping = true; stepping; stepping = StepWalker()) { }
             while (cuedWalkers.Count > 0) {
-                for (bool stepping = false; stepping; stepping = !StepWalker()) { }
+                ReplaceWalkerWithNext();
+                for (bool stepping = true; stepping; stepping = StepWalker()) { }
             }
         }
 
@@ -166,32 +170,34 @@ namespace PriraTix.GenerativeStage
                 shouldTurn = true;
             }
 
-            // A turn is first rolled as vertical or horizontal. Either kind may first queue a
-            // branch that starts from the current position and direction.
+            // A turn is first rolled as vertical (to +z or -z) or horizontal (from an x direction to
+            // a y one, from y to x, from z to x or y). Either kind may first queue a branch that
+            // starts from the current position and direction, with up to branchMaxLength of the
+            // remaining length.
             if (shouldTurn || rng.nextNormalizedFloat <= turnchance) {
                 if (rng.nextNormalizedFloat <= turnVerticalChance) {
                     if (rng.nextNormalizedFloat <= branchChance) {
-                        cuedWalkers.Add(new StoredWalker(walkerDirectionIndex, walkerPosition, rng.RangeInt(walkerRemainingLength, (int)(walkerRemainingLength * branchMaxLength))));
+                        cuedWalkers.Add(new StoredWalker(walkerDirectionIndex, walkerPosition, rng.RangeInt(0, (int)(walkerRemainingLength * branchMaxLength) + 1)));
                     }
-                    walkerDirectionIndex = (byte)rng.RangeInt(5, 7);
+                    walkerDirectionIndex = (byte)rng.RangeInt(4, 6);
                     return true;
                 }
                 else {
                     if (rng.nextNormalizedFloat <= branchChance) {
-                        cuedWalkers.Add(new StoredWalker(walkerDirectionIndex, walkerPosition, rng.RangeInt(walkerRemainingLength, (int)(walkerRemainingLength * branchMaxLength))));
+                        cuedWalkers.Add(new StoredWalker(walkerDirectionIndex, walkerPosition, rng.RangeInt(0, (int)(walkerRemainingLength * branchMaxLength) + 1)));
                     }
                     switch (walkerDirectionIndex) {
+                        case 0:
                         case 1:
+                            walkerDirectionIndex = (byte)rng.RangeInt(2, 4);
+                            break;
                         case 2:
-                            walkerDirectionIndex = (byte)rng.RangeInt(3, 5);
-                            break;
                         case 3:
-                        case 4:
-                            walkerDirectionIndex = (byte)rng.RangeInt(1, 3);
+                            walkerDirectionIndex = (byte)rng.RangeInt(0, 2);
                             break;
+                        case 4:
                         case 5:
-                        case 6:
-                            walkerDirectionIndex = (byte)rng.RangeInt(1, 5);
+                            walkerDirectionIndex = (byte)rng.RangeInt(0, 4);
                             break;
                     }
                     return true;
