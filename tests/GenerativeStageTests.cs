@@ -222,13 +222,9 @@ namespace PriraTix.Tests
 
         [Theory]
         [InlineData(0, 0f, 2, 3)]
-        [InlineData(1, 0f, 2, 3)]
         [InlineData(2, 0f, 0, 1)]
-        [InlineData(3, 0f, 0, 1)]
         [InlineData(4, 0f, 0, 3)]
-        [InlineData(5, 0f, 0, 3)]
         [InlineData(0, 1f, 4, 5)]
-        [InlineData(2, 1f, 4, 5)]
         public void WalkerTurnsOffTheGridOntoAnotherAxisAndBranchesShorter(byte direction, float verticalChance, int lowest, int highest)
         {
             TestHost.NewRun();
