@@ -80,25 +80,25 @@ namespace PriraTix
 		{
 			//Void Stompers PURL addition
 			int itemCount = characterBody.inventory.GetItemCountEffective(VF2ContentPackProvider.voidStompersDef);
-			VoidStompersItemBehavior component = characterBody.gameObject.GetComponent<VoidStompersItemBehavior>();
+			VoidStompersItemBehavior behavior = characterBody.gameObject.GetComponent<VoidStompersItemBehavior>();
 			// The behavior's stack always follows the effective item count; it is added on first
 			// gain and destroyed when the count drops to zero.
 			if (itemCount > 0)
 			{
-				if (component)
+				if (behavior)
 				{
-					component.stack = itemCount;
+					behavior.stack = itemCount;
 					return;
 				}
-				component = characterBody.gameObject.AddComponent<VoidStompersItemBehavior>();
-				component.body = characterBody;
-				component.enabled = true;
-				component.stack = itemCount;
+				behavior = characterBody.gameObject.AddComponent<VoidStompersItemBehavior>();
+				behavior.body = characterBody;
+				behavior.enabled = true;
+				behavior.stack = itemCount;
 			}
-			else if (component)
+			else if (behavior)
 			{
-				component.stack = 0;
-				Destroy(component);
+				behavior.stack = 0;
+				Destroy(behavior);
 			}
 		}
 
@@ -138,16 +138,16 @@ namespace PriraTix
 		{
 			if (self.GetEventFlag("VF2RandomRandomOrder"))
 			{
-				WeightedSelection<SceneDef> cs = new WeightedSelection<SceneDef>(8);
+				WeightedSelection<SceneDef> selection = new WeightedSelection<SceneDef>(8);
 				// Every stage scene that has destinations and is valid for random selection is
 				// equally likely, ignoring the normal stage order.
 				foreach (SceneDef stageSceneDef in SceneCatalog.allStageSceneDefs.Where(
 						(SceneDef sceneDef) => sceneDef.hasAnyDestinations && sceneDef.validForRandomSelection && sceneDef.sceneType == SceneType.Stage
 						))
 				{
-					cs.AddChoice(stageSceneDef, 1f);
+					selection.AddChoice(stageSceneDef, 1f);
 				}
-				self.PickNextStageScene(cs);
+				self.PickNextStageScene(selection);
 				return;
 			}
 			if (self.GetEventFlag("VF2ReversedStageOrder"))
@@ -155,7 +155,7 @@ namespace PriraTix
 				// The stage order of the upcoming scene is mapped onto the collection from the
 				// opposite end, so the second stage draws from the fourth-stage pool, the fifth
 				// from the first, and any other order from the final pool.
-				SceneCollection cs = self.nextStageScene.stageOrder switch 
+				SceneCollection scenes = self.nextStageScene.stageOrder switch 
 				{
 					2 => stage1,
 					3 => stage2,
@@ -163,21 +163,21 @@ namespace PriraTix
 					5 => stage4,
 					_ => stage5
 				};
-				WeightedSelection<SceneDef> cs2 = new WeightedSelection<SceneDef>(8);
-				foreach (SceneCollection.SceneEntry sceneEntry in cs._sceneEntries) 
+				WeightedSelection<SceneDef> selection = new WeightedSelection<SceneDef>(8);
+				foreach (SceneCollection.SceneEntry sceneEntry in scenes._sceneEntries) 
 				{
-					cs2.AddChoice(sceneEntry.sceneDef, sceneEntry.weight);
+					selection.AddChoice(sceneEntry.sceneDef, sceneEntry.weight);
 				}
-				self.PickNextStageScene(cs2);
+				self.PickNextStageScene(selection);
 				return;
 			}
 			// Repeating is limited to Stage scenes so that leaving a non-stage area, such as an
 			// intermission, still uses the normal pick.
 			if (self.GetEventFlag("VF2RepeatingStageOrder") && SceneCatalog.currentSceneDef.sceneType == SceneType.Stage)
 			{
-				WeightedSelection<SceneDef> cs = new WeightedSelection<SceneDef>(8);
-                cs.AddChoice(SceneCatalog.currentSceneDef, 1f);
-				self.PickNextStageScene(cs);
+				WeightedSelection<SceneDef> selection = new WeightedSelection<SceneDef>(8);
+                selection.AddChoice(SceneCatalog.currentSceneDef, 1f);
+				self.PickNextStageScene(selection);
 				return;
 			}
 			orig(self);
@@ -188,16 +188,16 @@ namespace PriraTix
 			if (self.gameObject.name != "mdlCommandoDualies")
 			{
 				//Override the values with our new ones.
-				float num = 1f;
+				float aimWeight = 1f;
 				if (self.enableAimWeight)
 				{
-					num = self.animatorComponent.GetFloat(AimAnimator.aimWeightHash);
+					aimWeight = self.animatorComponent.GetFloat(AimAnimator.aimWeightHash);
 				}
-				float @float = AimAnimator.Remap(self.currentLocalAngles.pitch * num, pitchRangeMin, pitchRangeMax, self.pitchClipCycleEnd, 0f);
-				float float2 = AimAnimator.Remap(self.currentLocalAngles.yaw * num, yawRangeMin, yawRangeMax, 0f, self.yawClipCycleEnd);
-				PlasmaLog.Log("AimAnimator for " + self.gameObject.name + " pitch:" + pitchRangeMin + "/" + @float + "/" + pitchRangeMax + " yaw:" + yawRangeMin + "/" + float2 + "/" + yawRangeMax);
-				animator.SetFloat(AimAnimator.aimPitchCycleHash, @float);
-				animator.SetFloat(AimAnimator.aimYawCycleHash, float2);
+				float pitchCycle = AimAnimator.Remap(self.currentLocalAngles.pitch * aimWeight, pitchRangeMin, pitchRangeMax, self.pitchClipCycleEnd, 0f);
+				float yawCycle = AimAnimator.Remap(self.currentLocalAngles.yaw * aimWeight, yawRangeMin, yawRangeMax, 0f, self.yawClipCycleEnd);
+				PlasmaLog.Log("AimAnimator for " + self.gameObject.name + " pitch:" + pitchRangeMin + "/" + pitchCycle + "/" + pitchRangeMax + " yaw:" + yawRangeMin + "/" + yawCycle + "/" + yawRangeMax);
+				animator.SetFloat(AimAnimator.aimPitchCycleHash, pitchCycle);
+				animator.SetFloat(AimAnimator.aimYawCycleHash, yawCycle);
 			}
 			else
 			{
@@ -219,21 +219,21 @@ namespace PriraTix
 			{
 				if (body.inventory.GetItemCountPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef) > 0) //overdose death
                 {
-					Chat.PlayerDeathChatMessage subject = new Chat.PlayerDeathChatMessage
+					Chat.PlayerDeathChatMessage deathMessage = new Chat.PlayerDeathChatMessage
 					{
 						subjectAsNetworkUser = victimNetworkUser
 					};
-					subject.baseToken = "PLAYER_TARCORRUPTION_QUOTE";
-					SendBroadcastChat(subject);
+					deathMessage.baseToken = "PLAYER_TARCORRUPTION_QUOTE";
+					SendBroadcastChat(deathMessage);
 				}
 				else //normal tar scream
                 {
-					Chat.PlayerDeathChatMessage subject = new Chat.PlayerDeathChatMessage
+					Chat.PlayerDeathChatMessage deathMessage = new Chat.PlayerDeathChatMessage
 					{
 						subjectAsNetworkUser = victimNetworkUser
 					};
-					subject.baseToken = "PLAYER_TARDEATH_QUOTE";
-					SendBroadcastChat(subject);
+					deathMessage.baseToken = "PLAYER_TARDEATH_QUOTE";
+					SendBroadcastChat(deathMessage);
                 }
 			}
 			else
@@ -280,13 +280,13 @@ namespace PriraTix
 		public void CharacterModel_UpdateOverlays(On.RoR2.CharacterModel.orig_UpdateOverlays orig, CharacterModel self)
 		{
 			orig(self);
-			bool flag = self.body && self.body.inventory && self.body.inventory.GetItemCountEffective(VF2ContentPackProvider.essenceOfTarDef) > 0;
+			bool hasTar = self.body && self.body.inventory && self.body.inventory.GetItemCountEffective(VF2ContentPackProvider.essenceOfTarDef) > 0;
 			// The search is limited to the active slots, since entries past activeOverlayCount are
 			// stale or null.
-			int num = Array.IndexOf<Material>(self.currentOverlays, VF2ContentPackProvider.essenceOfTarOverlay, 0, self.activeOverlayCount);
+			int index = Array.IndexOf<Material>(self.currentOverlays, VF2ContentPackProvider.essenceOfTarOverlay, 0, self.activeOverlayCount);
 			// The overlay is added only when absent and a free slot remains, so it never overflows
 			// the fixed overlay array or appears twice.
-			if (flag && num < 0 && self.activeOverlayCount < CharacterModel.maxOverlays)
+			if (hasTar && index < 0 && self.activeOverlayCount < CharacterModel.maxOverlays)
 			{
 				self.currentOverlays[self.activeOverlayCount] = VF2ContentPackProvider.essenceOfTarOverlay;
 				self.activeOverlayCount++;
@@ -295,11 +295,11 @@ namespace PriraTix
 				self.materialsDirty = true;
 				return;
 			}
-			if (!flag && num >= 0)
+			if (!hasTar && index >= 0)
 			{
 				// Removal shifts later overlays down one slot to keep the active ones contiguous,
 				// then clears the freed last slot.
-				for (int i = num; i < self.activeOverlayCount - 1; i++)
+				for (int i = index; i < self.activeOverlayCount - 1; i++)
 				{
 					self.currentOverlays[i] = self.currentOverlays[i + 1];
 				}
@@ -377,11 +377,11 @@ namespace PriraTix
 						}, self.rng));
 						if (sagesShrine)
                         {
-							PurchaseInteraction pi = sagesShrine.GetComponent<PurchaseInteraction>();
+							PurchaseInteraction purchaseInteraction = sagesShrine.GetComponent<PurchaseInteraction>();
 							// Only money costs are rescaled, because difficulty scaling applies to
 							// gold prices.
-							if (pi && pi.costType == CostTypeIndex.Money)
-								pi.Networkcost = Run.instance.GetDifficultyScaledCost(pi.cost);
+							if (purchaseInteraction && purchaseInteraction.costType == CostTypeIndex.Money)
+								purchaseInteraction.Networkcost = Run.instance.GetDifficultyScaledCost(purchaseInteraction.cost);
 						}
 
 					}
@@ -412,14 +412,14 @@ namespace PriraTix
 					Destroy(cardCategorySelection);
 					// The hazard budget is a random share of the stage's interactable credits,
 					// from zero up to one less than the total.
-					int num = self.rng.RangeInt(0, ClassicStageInfo.instance.sceneDirectorInteractibleCredits);
-					PlasmaLog.Log("Attempting to place hazards with " + num + " credits.");
-					int num2 = 0;
+					int credits = self.rng.RangeInt(0, ClassicStageInfo.instance.sceneDirectorInteractibleCredits);
+					PlasmaLog.Log("Attempting to place hazards with " + credits + " credits.");
+					int attempts = 0;
 					// The loop stops when credits run out, no affordable card remains, or after
 					// 100 picks, so it always ends.
-					while (num > 0 && num2++ < 100)
+					while (credits > 0 && attempts++ < 100)
 					{
-						DirectorCard directorCard = self.SelectCard(weightedSelection, num);
+						DirectorCard directorCard = self.SelectCard(weightedSelection, credits);
 						if (directorCard == null)
 						{
 							break;
@@ -428,11 +428,11 @@ namespace PriraTix
 						{
 							// An unavailable card still costs at least one credit, so repeated
 							// picks of it cannot loop without spending.
-							num -= Mathf.Max(directorCard.cost, 1);
+							credits -= Mathf.Max(directorCard.cost, 1);
 						}
 						else
 						{
-							num -= directorCard.cost;
+							credits -= directorCard.cost;
 							// Each chosen hazard gets up to ten random placement attempts; if all
 							// fail its credits are still spent.
 							for (int i = 0; i < 10; i++)
@@ -463,13 +463,13 @@ namespace PriraTix
 			if (NetworkServer.active && PlayerCharacterMasterController.instances.Count > 1)
 			{
 				//Upgrade Item
-				int upgradeItemRarity = 0;
+				int primeCoinValue = 0;
 				if (itemIndex == RoR2Content.Items.ScrapWhite.itemIndex)
 				{
 					//Convert from base tier
 					if (RoR2Application.rng.RangeInt(0, 10) < 1)
                     {
-						upgradeItemRarity = 1;
+						primeCoinValue = 1;
 					}
 				}
 				else if (itemIndex == RoR2Content.Items.ScrapGreen.itemIndex)
@@ -477,7 +477,7 @@ namespace PriraTix
 					//Convert to tier 2
 					if (RoR2Application.rng.RangeInt(0, 10) < 1)
 					{
-						upgradeItemRarity = 3;
+						primeCoinValue = 3;
 					}
 				}
 				else if (itemIndex == RoR2Content.Items.ScrapRed.itemIndex)
@@ -485,19 +485,19 @@ namespace PriraTix
 					//Convert to tier 3
 					if (RoR2Application.rng.RangeInt(0, 10) < 1)
 					{
-						upgradeItemRarity = 10;
+						primeCoinValue = 10;
 					}
 				}
 				else if (itemIndex == RoR2Content.Items.ScrapYellow.itemIndex)
 				{
 					if (RoR2Application.rng.RangeInt(0, 10) < 1)
 					{
-						upgradeItemRarity = 5;
+						primeCoinValue = 5;
 					}
 				}
 
 				//Give upgrade if exists
-				if (upgradeItemRarity > 0 && self.GetComponent<CharacterMaster>() && self.GetComponent<CharacterMaster>().GetBody() && PlayerCharacterMasterController.instances.Count > 1)
+				if (primeCoinValue > 0 && self.GetComponent<CharacterMaster>() && self.GetComponent<CharacterMaster>().GetBody() && PlayerCharacterMasterController.instances.Count > 1)
 				{
 					CharacterMaster characterMaster = self.GetComponent<CharacterMaster>();
 					NetworkUser user = Util.LookUpBodyNetworkUser(characterMaster.GetBody());
@@ -507,7 +507,7 @@ namespace PriraTix
 						{
 							GenericPickupController.SendPickupMessage(characterMaster, new UniquePickup(VF2ContentPackProvider.primeScrapDefT1.pickupIndex));
 						}
-						PrimeScrapManager.instance.AddIDCoinCount(user.id.value, upgradeItemRarity * count);
+						PrimeScrapManager.instance.AddIDCoinCount(user.id.value, primeCoinValue * count);
 					}
 				}
 				else
@@ -572,8 +572,8 @@ namespace PriraTix
 			orig(self);
 			if (self.createHud && self.hud && self.hud.moneyText && self.hud.moneyText.gameObject.transform.parent && VF2ContentPackProvider.uiPrimeScrap)
 			{
-				PrimeScrapUI componentPT = self.hud.moneyText.gameObject.transform.parent.gameObject.AddComponent<PrimeScrapUI>();
-				componentPT.cameraRigController = self;
+				PrimeScrapUI primeScrapUI = self.hud.moneyText.gameObject.transform.parent.gameObject.AddComponent<PrimeScrapUI>();
+				primeScrapUI.cameraRigController = self;
 			}
 		}
 

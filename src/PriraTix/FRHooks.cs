@@ -81,25 +81,25 @@ namespace PriraTix
         private void CharacterBody_onBodyInventoryChangedGlobal(CharacterBody characterBody)
         {
             int stack = characterBody.inventory.GetItemCountEffective(VF2ContentPackProvider.voidStompersDef);
-            BaseItemBodyBehavior body = characterBody.gameObject.GetComponent<VoidStompersItemBehavior>();
+            BaseItemBodyBehavior behavior = characterBody.gameObject.GetComponent<VoidStompersItemBehavior>();
             if (stack > 0)
             {
-                if (!body)
+                if (!behavior)
                 {
-                    body = characterBody.gameObject.AddComponent<VoidStompersItemBehavior>();
-                    body.body = characterBody;
-                    body.enabled = true;
+                    behavior = characterBody.gameObject.AddComponent<VoidStompersItemBehavior>();
+                    behavior.body = characterBody;
+                    behavior.enabled = true;
                 }
-                body.stack = stack;
+                behavior.stack = stack;
             }
             else
             {
-                if (body)
+                if (behavior)
                 {
                     // The count is zeroed before Destroy because Unity defers destruction to the
                     // end of the frame. Until then the behaviour still runs, now with no stacks.
-                    body.stack = 0;
-                    GameObject.Destroy(body);
+                    behavior.stack = 0;
+                    GameObject.Destroy(behavior);
                 }
             }
         }
@@ -197,19 +197,19 @@ namespace PriraTix
         {
             if (self.gameObject.name != "mdlCommandoDualies")
             {
-                float num = 1f;
+                float aimWeight = 1f;
                 if (self.enableAimWeight)
                 {
-                    num = self.animatorComponent.GetFloat(AimAnimator.aimWeightHash);
+                    aimWeight = self.animatorComponent.GetFloat(AimAnimator.aimWeightHash);
                 }
                 // The aim weight scales both angles before remapping. Pitch maps onto the clip
                 // cycle in reverse, from the cycle end down to zero, while yaw maps from zero up
                 // to its cycle end.
-                float value = AimAnimator.Remap(self.currentLocalAngles.pitch * num, pitchRangeMin, pitchRangeMax, self.pitchClipCycleEnd, 0f);
-                float value2 = AimAnimator.Remap(self.currentLocalAngles.yaw * num, yawRangeMin, yawRangeMax, 0f, self.yawClipCycleEnd);
-                PlasmaLog.Log("AimAnimator for " + self.gameObject.name + " pitch:" + pitchRangeMin.ToString() + "/" + value.ToString() + "/" + pitchRangeMax.ToString() + " yaw:" + yawRangeMin.ToString() + "/" + value2.ToString() + "/" + yawRangeMax.ToString());
-                animator.SetFloat(AimAnimator.aimPitchCycleHash, value);
-                animator.SetFloat(AimAnimator.aimYawCycleHash, value2);
+                float pitchCycle = AimAnimator.Remap(self.currentLocalAngles.pitch * aimWeight, pitchRangeMin, pitchRangeMax, self.pitchClipCycleEnd, 0f);
+                float yawCycle = AimAnimator.Remap(self.currentLocalAngles.yaw * aimWeight, yawRangeMin, yawRangeMax, 0f, self.yawClipCycleEnd);
+                PlasmaLog.Log("AimAnimator for " + self.gameObject.name + " pitch:" + pitchRangeMin.ToString() + "/" + pitchCycle.ToString() + "/" + pitchRangeMax.ToString() + " yaw:" + yawRangeMin.ToString() + "/" + yawCycle.ToString() + "/" + yawRangeMax.ToString());
+                animator.SetFloat(AimAnimator.aimPitchCycleHash, pitchCycle);
+                animator.SetFloat(AimAnimator.aimYawCycleHash, yawCycle);
             }
             else
             {
@@ -234,17 +234,17 @@ namespace PriraTix
             {
                 if (victimBody.inventory.GetItemCountPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef) > 0)
                 {
-                    Chat.PlayerDeathChatMessage playerDeathChatMessage1 = new Chat.PlayerDeathChatMessage();
-                    playerDeathChatMessage1.subjectAsNetworkUser = victimNetworkUser;
-                    playerDeathChatMessage1.baseToken = "PLAYER_TARCORRUPTION_QUOTE";
-                    Chat.SendBroadcastChat(playerDeathChatMessage1);
+                    Chat.PlayerDeathChatMessage deathMessage = new Chat.PlayerDeathChatMessage();
+                    deathMessage.subjectAsNetworkUser = victimNetworkUser;
+                    deathMessage.baseToken = "PLAYER_TARCORRUPTION_QUOTE";
+                    Chat.SendBroadcastChat(deathMessage);
                 }
                 else
                 {
-                    Chat.PlayerDeathChatMessage playerDeathChatMessage1 = new Chat.PlayerDeathChatMessage();
-                    playerDeathChatMessage1.subjectAsNetworkUser = victimNetworkUser;
-                    playerDeathChatMessage1.baseToken = "PLAYER_TARDEATH_QUOTE";
-                    Chat.SendBroadcastChat(playerDeathChatMessage1);
+                    Chat.PlayerDeathChatMessage deathMessage = new Chat.PlayerDeathChatMessage();
+                    deathMessage.subjectAsNetworkUser = victimNetworkUser;
+                    deathMessage.baseToken = "PLAYER_TARDEATH_QUOTE";
+                    Chat.SendBroadcastChat(deathMessage);
                 }
             }
             else
@@ -424,23 +424,23 @@ namespace PriraTix
             // Orig runs first so the vanilla overlay list is rebuilt before the tar overlay is
             // added or removed.
             orig(self);
-            bool flag = self.body && self.body.inventory && self.body.inventory.GetItemCountEffective(VF2ContentPackProvider.essenceOfTarDef) > 0;
+            bool hasTar = self.body && self.body.inventory && self.body.inventory.GetItemCountEffective(VF2ContentPackProvider.essenceOfTarDef) > 0;
             int index = Array.IndexOf(self.currentOverlays, VF2ContentPackProvider.essenceOfTarOverlay, 0, self.activeOverlayCount);
             // The overlay is appended only while there is room below maxOverlays, so a full list
             // drops it.
-            if (flag && index < 0 && self.activeOverlayCount < CharacterModel.maxOverlays)
+            if (hasTar && index < 0 && self.activeOverlayCount < CharacterModel.maxOverlays)
             {
                 self.currentOverlays[self.activeOverlayCount] = VF2ContentPackProvider.essenceOfTarOverlay;
                 ++self.activeOverlayCount;
                 // Marking the materials dirty makes the model apply the changed overlay list.
                 self.materialsDirty = true;
             }
-            else if (!flag && index >= 0)
+            else if (!hasTar && index >= 0)
             {
                 // Later entries shift left to keep the active overlays packed at the front of the
                 // array. The freed last slot is then set to null.
-                for (int index2 = index; index2 < self.activeOverlayCount - 1; ++index2)
-                    self.currentOverlays[index2] = self.currentOverlays[index2 + 1];
+                for (int i = index; i < self.activeOverlayCount - 1; ++i)
+                    self.currentOverlays[i] = self.currentOverlays[i + 1];
                 --self.activeOverlayCount;
                 self.currentOverlays[self.activeOverlayCount] = null;
                 self.materialsDirty = true;
@@ -524,12 +524,12 @@ namespace PriraTix
                         }, self.rng));
                         if (sagesShrine)
                         {
-                            PurchaseInteraction component = sagesShrine.GetComponent<PurchaseInteraction>();
-                            if (component && component.costType == CostTypeIndex.Money)//set the cost to the difficulty scaled stage cost
+                            PurchaseInteraction purchaseInteraction = sagesShrine.GetComponent<PurchaseInteraction>();
+                            if (purchaseInteraction && purchaseInteraction.costType == CostTypeIndex.Money)//set the cost to the difficulty scaled stage cost
                             {
                                 // Money costs are rescaled to the run's difficulty. Other cost
                                 // types keep their set cost.
-                                component.Networkcost = Run.instance.GetDifficultyScaledCost(component.cost);
+                                purchaseInteraction.Networkcost = Run.instance.GetDifficultyScaledCost(purchaseInteraction.cost);
                             }
                         }
                     }
