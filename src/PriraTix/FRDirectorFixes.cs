@@ -446,10 +446,10 @@ namespace PriraTix
                     {
                         // The category is edited in place through a ref. Null card arrays stay
                         // null, and only cards with no spawn card are removed.
-                        ref var card = ref entry.dccs.categories[index];
-                        if (card.cards != null)
+                        ref var dccsCategory = ref entry.dccs.categories[index];
+                        if (dccsCategory.cards != null)
                         {
-                            card.cards = card.cards.Where(HasSpawnCard).ToArray();
+                            dccsCategory.cards = dccsCategory.cards.Where(HasSpawnCard).ToArray();
                         }
                     }
                 }

@@ -61,7 +61,7 @@ namespace PriraTix
         {
             // Holds only the sets that were actually written to, so each one is regenerated once
             // however many rules touched it.
-            HashSet<ItemDisplayRuleSet> hashSet = new HashSet<ItemDisplayRuleSet>();
+            HashSet<ItemDisplayRuleSet> changedRuleSets = new HashSet<ItemDisplayRuleSet>();
             if(enableSagesBook)
             {
                 AddIDRsSagesBook();
@@ -71,22 +71,22 @@ namespace PriraTix
                 AddIDRsVoidStompers();
             }
 
-            PlasmaLog.Log("Setting up IDRS| Original:" + originalIDRS.Count + " Duplicators:" + duplicatorIDRS.Count + " to Bodies: " + BodyCatalog.allBodyPrefabs.ToList().ToList().Count(), true);
+            PlasmaLog.Log("Setting up IDRS| Original:" + originalIDRS.Count + " Duplicators:" + duplicatorIDRS.Count + " to Bodies: " + BodyCatalog.allBodyPrefabs.ToList().Count(), true);
             foreach (GameObject bodyPrefab in BodyCatalog.allBodyPrefabs)
             {
-                ModelLocator component = bodyPrefab.GetComponent<ModelLocator>();
+                ModelLocator modelLocator = bodyPrefab.GetComponent<ModelLocator>();
                 // Bodies without a model, a CharacterModel or a rule set are skipped and receive
                 // nothing.
-                if (!(component) || !(component.modelTransform))
+                if (!(modelLocator) || !(modelLocator.modelTransform))
                 {
                     continue;
                 }
-                CharacterModel component2 = component.modelTransform.GetComponent<CharacterModel>();
-                if (!(component2))
+                CharacterModel characterModel = modelLocator.modelTransform.GetComponent<CharacterModel>();
+                if (!(characterModel))
                 {
                     continue;
                 }
-                ItemDisplayRuleSet itemDisplayRuleSet = component2.itemDisplayRuleSet;
+                ItemDisplayRuleSet itemDisplayRuleSet = characterModel.itemDisplayRuleSet;
                 if (!(itemDisplayRuleSet))
                 {
                     continue;
@@ -94,11 +94,11 @@ namespace PriraTix
 
                 // Entries are applied in list order, one SetDisplayRuleGroup call per registered
                 // item.
-                if(originalIDRS.TryGetValue(component2.gameObject.name, out List<FRIDRData> fridrdatas))
+                if(originalIDRS.TryGetValue(characterModel.gameObject.name, out List<FRIDRData> fridrdatas))
                 {
                     foreach(FRIDRData fridrdata in fridrdatas)
                     {
-                        hashSet.Add(itemDisplayRuleSet);
+                        changedRuleSets.Add(itemDisplayRuleSet);
                         itemDisplayRuleSet.SetDisplayRuleGroup(fridrdata.item, new DisplayRuleGroup
                         {
                             rules = fridrdata.rules.ToArray()
@@ -156,7 +156,7 @@ namespace PriraTix
                             displayRule.rules[k].localScale = ogdisplayRule.rules[k].localScale;
                             displayRule.rules[k].limbMask = ogdisplayRule.rules[k].limbMask;
                         }
-                        hashSet.Add(itemDisplayRuleSet);
+                        changedRuleSets.Add(itemDisplayRuleSet);
                         itemDisplayRuleSet.SetDisplayRuleGroup(fridrdupe.newItem, displayRule);
                     }
                 }
@@ -165,9 +165,9 @@ namespace PriraTix
             // RoR2Application.instance.
             if (regenerateRuntimeValues)
             {
-                foreach (ItemDisplayRuleSet item in hashSet)
+                foreach (ItemDisplayRuleSet ruleSet in changedRuleSets)
                 {
-                    RoR2Application.instance.StartCoroutine(item.GenerateRuntimeValuesAsync());
+                    RoR2Application.instance.StartCoroutine(ruleSet.GenerateRuntimeValuesAsync());
                 }
             }
         }
