@@ -24,10 +24,10 @@ namespace PriraTix
                 {
                     this.poolCategories[categoryIndex].includedIfConditionsMet[0].requiredExpansions = new RoR2.ExpansionManagement.ExpansionDef[] { VF2ContentPackProvider.SoTV };
                 }
-            DccsPool.Category[] ocategories = this.poolCategories;
-            for (int i = 0; i < ocategories.Length; i++)
+            DccsPool.Category[] categories = this.poolCategories;
+            for (int i = 0; i < categories.Length; i++)
             {
-                DccsPool.Category category = ocategories[i];
+                DccsPool.Category category = categories[i];
                 for (int j = 0; j < category.alwaysIncluded.Length; j++)
                 {
                     // Non-placeholder tables are kept, but their cards are still resolved below.
@@ -110,8 +110,8 @@ namespace PriraTix
         /// </summary>
         public void LoadAddressablesInDCCS(ref DirectorCardCategorySelection dccs)
         {
-            List<int> iCat = new List<int>();
-            List<int> iCard = new List<int>();
+            List<int> categoryIndex = new List<int>();
+            List<int> cardIndex = new List<int>();
             List<string> addresses = new List<string>();
             List<AsyncOperationHandle<SpawnCard>> handles = new List<AsyncOperationHandle<SpawnCard>>();
             for (int i = 0; i < dccs.categories.Length; i++)
@@ -121,16 +121,16 @@ namespace PriraTix
                     if (dccs.categories[i].cards[j].spawnCard is AddressableSpawnCard)
                     {
                         string key = (dccs.categories[i].cards[j].spawnCard as AddressableSpawnCard).address;
-                        SpawnCard val = null;
-                        if (AddressableSpawnCard.toSpawnCards.TryGetValue(key, out val))
+                        SpawnCard alreadyLoaded = null;
+                        if (AddressableSpawnCard.toSpawnCards.TryGetValue(key, out alreadyLoaded))
                         {
                             // Cached spawn cards are swapped straight away and never queued.
-                            dccs.categories[i].cards[j].spawnCard = val;
+                            dccs.categories[i].cards[j].spawnCard = alreadyLoaded;
                         }
                         else
                         {
-                            iCat.Add(i);
-                            iCard.Add(j);
+                            categoryIndex.Add(i);
+                            cardIndex.Add(j);
                             addresses.Add(key);
                             handles.Add(Addressables.LoadAssetAsync<SpawnCard>(key));
                         }
@@ -139,11 +139,11 @@ namespace PriraTix
             }
             for (int i = 0; i < handles.Count; i++)
             {
-                SpawnCard successModel = handles[i].WaitForCompletion();
-                dccs.categories[iCat[i]].cards[iCard[i]].spawnCard = successModel;
+                SpawnCard spawnCard = handles[i].WaitForCompletion();
+                dccs.categories[categoryIndex[i]].cards[cardIndex[i]].spawnCard = spawnCard;
                 // Two cards in one table may share an uncached address and both be queued, so the
                 // indexer is used rather than Add; the last load wins.
-                AddressableSpawnCard.toSpawnCards[addresses[i]] = successModel;
+                AddressableSpawnCard.toSpawnCards[addresses[i]] = spawnCard;
             }
         }
     }

@@ -26,8 +26,7 @@ namespace PriraTix
                 }
             }
 
-            DccsPool.Category[] array = this.poolCategories;
-            foreach (DccsPool.Category category in array)
+            foreach (DccsPool.Category category in this.poolCategories)
             {
                 for(int i = 0; i < category.alwaysIncluded.Length; i++)
                 {

@@ -96,9 +96,9 @@ namespace PriraTix
                 }
                 // Only when exactly one family is used does its own family-type selection get its
                 // OnSelected hook.
-                if (famCount == 1 && selected.dccs is FamilyDirectorCardCategorySelection voidDccs)
+                if (famCount == 1 && selected.dccs is FamilyDirectorCardCategorySelection familyDccs)
                 {
-                    voidDccs.OnSelected(stageInfo);
+                    familyDccs.OnSelected(stageInfo);
                 }
                 AddFamilyToSelection(selected.dccs);
             }

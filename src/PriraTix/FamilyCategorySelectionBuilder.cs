@@ -51,7 +51,7 @@ namespace PriraTix
         {
             if (ownCategories == null) ownCategories = this.categories;
             this.categories = (Category[])ownCategories.Clone();
-            int num = familiesToSelect;
+            int famCount = familiesToSelect;
             WeightedSelection<FamilyCategorySelection> weightedSelection = new WeightedSelection<FamilyCategorySelection>(families.Count);
             for (int i = 0; i < families.Count; i++)
             {
@@ -61,10 +61,10 @@ namespace PriraTix
             // family's own OnSelected run.
             if (stageInfo.rng.nextNormalizedFloat < this.familyEventChance)
             {
-                num = 1;
+                famCount = 1;
             }
             // The void event replaces the whole pool with voidFamily alone, so at most one family
-            // is picked even when num is larger.
+            // is picked even when famCount is larger.
             if (stageInfo.rng.nextNormalizedFloat < this.voidFamilyEventChance && Run.instance.IsExpansionEnabled(VF2ContentPackProvider.SoTV))
             {
                 WeightedSelection<FamilyCategorySelection> voidFamilyWS = new WeightedSelection<FamilyCategorySelection>(1);
@@ -73,24 +73,24 @@ namespace PriraTix
             }
             // Each pick is removed from the pool, so no family is picked twice. The loop stops
             // early once the pool is empty.
-            for (int j = 0; j < num && weightedSelection.Count > 0; j++)
+            for (int j = 0; j < famCount && weightedSelection.Count > 0; j++)
             {
-                int num2 = weightedSelection.EvaluateToChoiceIndex(stageInfo.rng.nextNormalizedFloat);
-                FamilyCategorySelection value = weightedSelection.GetChoice(num2).value;
-                weightedSelection.RemoveChoice(num2);
-                value.Init();
-                if (value.expansionDef && !Run.instance.IsExpansionEnabled(value.expansionDef))
+                int selectedChoice = weightedSelection.EvaluateToChoiceIndex(stageInfo.rng.nextNormalizedFloat);
+                FamilyCategorySelection selected = weightedSelection.GetChoice(selectedChoice).value;
+                weightedSelection.RemoveChoice(selectedChoice);
+                selected.Init();
+                if (selected.expansionDef && !Run.instance.IsExpansionEnabled(selected.expansionDef))
                 {
-                    // A family from a disabled expansion does not count toward num. It has already
+                    // A family from a disabled expansion does not count toward famCount. It has already
                     // been removed, so the loop still ends.
                     j--;
                     continue;
                 }
-                if (num == 1 && value.dccs is FamilyDirectorCardCategorySelection)
+                if (famCount == 1 && selected.dccs is FamilyDirectorCardCategorySelection)
                 {
-                    (value.dccs as FamilyDirectorCardCategorySelection).OnSelected(stageInfo);
+                    (selected.dccs as FamilyDirectorCardCategorySelection).OnSelected(stageInfo);
                 }
-                AddFamilyToSelection(value.dccs);
+                AddFamilyToSelection(selected.dccs);
             }
             // Placeholder cards are resolved through a static cache keyed by address, so each
             // address is loaded at most once across stages.
@@ -125,16 +125,16 @@ namespace PriraTix
         {
             foreach (Category category in family.categories)
             {
-                bool flag = false;
+                bool found = false;
                 for (int i = 0; i < this.categories.Length; i++)
                 {
                     if (this.categories[i].name == category.name)
                     {
-                        flag = true;
+                        found = true;
                         this.categories[i].cards = HG.ArrayUtils.Join(this.categories[i].cards, category.cards);
                     }
                 }
-                if (!flag)
+                if (!found)
                 {
                     HG.ArrayUtils.ArrayAppend(ref this.categories, new Category
                     {

@@ -27,7 +27,7 @@ namespace PriraTix
                     if (always.dccs != blankDCCS)
                         CombineDCCSs(ref dccs, always.dccs);
                 }
-                bool flag = false;
+                bool anyConditionMet = false;
                 foreach (var condEntry in cat.includedIfConditionsMet)
                 {
                     // Conditional entries are merged only when they are both available and meet
@@ -36,10 +36,10 @@ namespace PriraTix
                     {
                         if (condEntry.dccs != blankDCCS)
                             CombineDCCSs(ref dccs, condEntry.dccs);
-                        flag = true;
+                        anyConditionMet = true;
                     }
                 }
-                if (!flag)
+                if (!anyConditionMet)
                 {
                     foreach (var nonCondition in cat.includedIfNoConditionsMet)
                     {
@@ -51,9 +51,9 @@ namespace PriraTix
             // this is called.
             var builder = UnityEngine.Object.Instantiate(DCCSBuilder);
             CombineDCCSs(ref builder, dccs);
-            var ret = new WeightedSelection<DirectorCardCategorySelection>(1);
-            ret.AddChoice(builder, 1f);
-            return ret;
+            var weightedSelection = new WeightedSelection<DirectorCardCategorySelection>(1);
+            weightedSelection.AddChoice(builder, 1f);
+            return weightedSelection;
         }
 
         /// <summary>

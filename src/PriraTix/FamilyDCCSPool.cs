@@ -32,7 +32,7 @@ namespace PriraTix
                         CombineDCCSs(ref newDCCS, poolEntry.dccs);
                     }
                 }
-                bool flag = false;
+                bool anyConditionMet = false;
                 foreach (DccsPool.ConditionalPoolEntry conditionalPoolEntry in category.includedIfConditionsMet)
                 {
                     if (conditionalPoolEntry.dccs.IsAvailable() && AreConditionsMet(conditionalPoolEntry))
@@ -43,15 +43,15 @@ namespace PriraTix
                         }
                         // The flag is set even for a blank entry, so a qualifying blank still
                         // suppresses the fallback entries.
-                        flag = true;
+                        anyConditionMet = true;
                     }
                 }
                 // Fallback entries are used only when no conditional entry qualified.
-                if (!flag)
+                if (!anyConditionMet)
                 {
-                    foreach (DccsPool.PoolEntry poolEntry2 in category.includedIfNoConditionsMet)
+                    foreach (DccsPool.PoolEntry fallbackEntry in category.includedIfNoConditionsMet)
                     {
-                        CombineDCCSs(ref newDCCS, poolEntry2.dccs);
+                        CombineDCCSs(ref newDCCS, fallbackEntry.dccs);
                     }
                 }
             }
@@ -72,22 +72,22 @@ namespace PriraTix
         {
             foreach (DirectorCardCategorySelection.Category category in dccsB.categories)
             {
-                bool flag = false;
+                bool found = false;
                 for (int i = 0; i < dccsA.categories.Length; i++)
                 {
                     if (dccsA.categories[i].name == category.name)
                     {
                         dccsA.categories[i].cards = HG.ArrayUtils.Join(dccsA.categories[i].cards, category.cards);
-                        flag = true;
+                        found = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!found)
                 {
                     // AddCategory returns the new category's index, and its cards are then filled
                     // from the source.
-                    int num = dccsA.AddCategory(category.name, category.selectionWeight);
-                    dccsA.categories[num].cards = HG.ArrayUtils.Join(dccsA.categories[num].cards, category.cards);
+                    int index = dccsA.AddCategory(category.name, category.selectionWeight);
+                    dccsA.categories[index].cards = HG.ArrayUtils.Join(dccsA.categories[index].cards, category.cards);
                 }
             }
         }
@@ -99,20 +99,20 @@ namespace PriraTix
         {
             foreach (DirectorCardCategorySelection.Category category in dccsB.categories)
             {
-                bool flag = false;
+                bool found = false;
                 for (int i = 0; i < dccsA.categories.Length; i++)
                 {
                     if (dccsA.categories[i].name == category.name)
                     {
                         dccsA.categories[i].cards = HG.ArrayUtils.Join(dccsA.categories[i].cards, category.cards);
-                        flag = true;
+                        found = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!found)
                 {
-                    int num = dccsA.AddCategory(category.name, category.selectionWeight);
-                    dccsA.categories[num].cards = HG.ArrayUtils.Join(dccsA.categories[num].cards, category.cards);
+                    int index = dccsA.AddCategory(category.name, category.selectionWeight);
+                    dccsA.categories[index].cards = HG.ArrayUtils.Join(dccsA.categories[index].cards, category.cards);
                 }
             }
         }
