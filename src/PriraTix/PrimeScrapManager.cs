@@ -24,11 +24,11 @@ namespace PriraTix
 		/// </summary>
 		public int GetIDCoinCount(ulong id)
 		{
-			foreach (PrimeScrapNetworkUser j in userLookup)
+			foreach (PrimeScrapNetworkUser user in userLookup)
 			{
-				if (j.netInstanceID == id)
+				if (user.netInstanceID == id)
 				{
-					return j.coinCount;
+					return user.coinCount;
 				}
 			}
 			AddUser(id, 0);

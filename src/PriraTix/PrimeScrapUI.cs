@@ -51,8 +51,7 @@ namespace PriraTix
 				if (PrimeScrapManager.instance.GetIDCoinCount(id) > 0)
 				{
 					PrimeScrapManager.instance.hasDiscovered = true;
-					var go = Instantiate(VF2ContentPackProvider.uiPrimeScrap, transform);
-					target = go.GetComponent<MoneyText>();
+					target = Instantiate(VF2ContentPackProvider.uiPrimeScrap, transform).GetComponent<MoneyText>();
 					((RectTransform)transform).sizeDelta = new Vector2(((RectTransform)transform).sizeDelta.x, ((RectTransform)transform).sizeDelta.y * 1.5f);
 				}
 			}

@@ -36,7 +36,7 @@ namespace PriraTix
             }
             Vector3 spawnPosition;
             Quaternion spawnRotation;
-            if ((bool)spawnPoint)
+            if (spawnPoint)
             {
                 spawnPosition = spawnPoint.position;
                 spawnRotation = spawnPoint.rotation;

@@ -50,8 +50,8 @@ namespace PriraTix
                 syncProgressType = (int)reader.ReadPackedUInt32();
                 return;
             }
-            int num = (int)reader.ReadPackedUInt32();
-            if ((num & 1) != 0)
+            int dirtyBits = (int)reader.ReadPackedUInt32();
+            if ((dirtyBits & 1) != 0)
             {
                 syncProgressType = (int)reader.ReadPackedUInt32();
             }
@@ -178,7 +178,7 @@ namespace PriraTix
                 case StageProgressType.Count:
                     PlasmaLog.Log("Changing stage order mode to normal");
                     normalStageOrderEffect.GetComponent<ParticleSystem>().Play(true);
-                    progressType = 0;
+                    progressType = (int)StageProgressType.Normal;
                     break;
                 case StageProgressType.Random:
                     PlasmaLog.Log("Changing stage order mode to random");
