@@ -15,44 +15,44 @@ namespace PriraTix
 	{
 		public void BellTowerSpawnEffectEnable(AnimationEvent animationEvent)
 		{
-			ChildLocator component = base.GetComponent<ChildLocator>();
-			if (component)
+			ChildLocator childLocator = base.GetComponent<ChildLocator>();
+			if (childLocator)
 			{
-				Transform transform = component.FindChild("SpawnDust");
-				if (transform)
+				Transform spawnDust = childLocator.FindChild("SpawnDust");
+				if (spawnDust)
 				{
 					// Assumes the SpawnDust child carries both a ParticleSystem and a
 					// ShakeEmitter; either one missing throws here.
-					transform.GetComponent<ParticleSystem>().Play(true);
-					transform.GetComponent<ShakeEmitter>().StartShake();
+					spawnDust.GetComponent<ParticleSystem>().Play(true);
+					spawnDust.GetComponent<ShakeEmitter>().StartShake();
 				}
 			}
 		}
 
 		public void BellTowerSpawnEffectDisable(AnimationEvent animationEvent)
 		{
-			ChildLocator component = base.GetComponent<ChildLocator>();
-			if (component)
+			ChildLocator childLocator = base.GetComponent<ChildLocator>();
+			if (childLocator)
 			{
-				Transform transform = component.FindChild("SpawnDust");
-				if (transform)
+				Transform spawnDust = childLocator.FindChild("SpawnDust");
+				if (spawnDust)
 				{
 					// StopEmitting lets the particles already spawned finish instead of clearing
 					// them at once.
-					transform.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
+					spawnDust.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
 				}
 			}
 		}
 
 		public void BellTowerStomp(AnimationEvent animationEvent)
 		{
-			ChildLocator component = base.GetComponent<ChildLocator>();
-			if (!component)
+			ChildLocator childLocator = base.GetComponent<ChildLocator>();
+			if (!childLocator)
 			{
 				return;
 			}
-			Transform transform = component.FindChild("Stomp");
-			if (transform)
+			Transform stomp = childLocator.FindChild("Stomp");
+			if (stomp)
 			{
 				CharacterBody body = base.GetComponent<CharacterModel>().body;
 				// Damage only runs on the server, while the particle effect below still spawns on
@@ -65,7 +65,7 @@ namespace PriraTix
 						// times BTStomp.damageCoef, and crit rolls against the body's crit chance.
 						radius = 10f,
 						procCoefficient = 1.5f,
-						position = transform.position,
+						position = stomp.position,
 						attacker = base.gameObject,
 						crit = Util.CheckRoll(body.crit, body.master),
 						baseDamage = body.damage * BTStomp.damageCoef,
@@ -77,24 +77,24 @@ namespace PriraTix
 					}.Fire();
 				}
 				// Parented to the Stomp child so the particles follow it.
-				UnityEngine.Object.Instantiate<GameObject>(VF2ContentPackProvider.brassMonolithStompParticles, transform);
+				UnityEngine.Object.Instantiate<GameObject>(VF2ContentPackProvider.brassMonolithStompParticles, stomp);
 			}
 		}
 
 		public void SanctumWispDeath(AnimationEvent animationEvent)
 		{
-			ChildLocator component = base.GetComponent<ChildLocator>();
-			if (component)
+			ChildLocator childLocator = base.GetComponent<ChildLocator>();
+			if (childLocator)
 			{
 				// FindChild's result is used before any null check, so a missing DeathFire child
 				// throws rather than being skipped.
-				ParticleSystem component2 = component.FindChild("DeathFire").GetComponent<ParticleSystem>();
-				if (component2)
+				ParticleSystem deathFire = childLocator.FindChild("DeathFire").GetComponent<ParticleSystem>();
+				if (deathFire)
 				{
 					// Stopping first restarts the effect from the beginning if it is already
 					// playing.
-					component2.Stop(true, ParticleSystemStopBehavior.StopEmitting);
-					component2.Play(true);
+					deathFire.Stop(true, ParticleSystemStopBehavior.StopEmitting);
+					deathFire.Play(true);
 				}
 			}
 		}
@@ -109,27 +109,27 @@ namespace PriraTix
 
 		public void SanctumWispChannel(AnimationEvent animationEvent)
 		{
-			ChildLocator component = base.GetComponent<ChildLocator>();
-			if (!component)
+			ChildLocator childLocator = base.GetComponent<ChildLocator>();
+			if (!childLocator)
 			{
 				return;
 			}
-			GameObject gameObject = component.FindChild("MuzzleLeft").gameObject;
-			GameObject gameObject2 = component.FindChild("MuzzleRight").gameObject;
-			if (gameObject && gameObject2)
+			GameObject muzzleLeft = childLocator.FindChild("MuzzleLeft").gameObject;
+			GameObject muzzleRight = childLocator.FindChild("MuzzleRight").gameObject;
+			if (muzzleLeft && muzzleRight)
 			{
-				gameObject.GetComponent<ParticleSystem>().Play(false);
-				gameObject2.GetComponent<ParticleSystem>().Play(false);
+				muzzleLeft.GetComponent<ParticleSystem>().Play(false);
+				muzzleRight.GetComponent<ParticleSystem>().Play(false);
 				// Both muzzles fire their DelayedEvent 0.1 seconds after their particles start.
-				gameObject.GetComponent<DelayedEvent>().CallDelayed(0.1f);
-				gameObject2.GetComponent<DelayedEvent>().CallDelayed(0.1f);
+				muzzleLeft.GetComponent<DelayedEvent>().CallDelayed(0.1f);
+				muzzleRight.GetComponent<DelayedEvent>().CallDelayed(0.1f);
 			}
-			GameObject gameObject3 = component.FindChild("ChannelEffect").gameObject;
-			if (!gameObject3)
+			GameObject channelEffect = childLocator.FindChild("ChannelEffect").gameObject;
+			if (!channelEffect)
 			{
 				return;
 			}
-			foreach (ParticleSystem particleSystem in gameObject3.GetComponentsInChildren<ParticleSystem>())
+			foreach (ParticleSystem particleSystem in channelEffect.GetComponentsInChildren<ParticleSystem>())
 			{
 				particleSystem.Stop(true, ParticleSystemStopBehavior.StopEmitting);
 				particleSystem.Play(true);
