@@ -74,9 +74,9 @@ namespace PriraTix
 
             if (pickupModel)
             {
-                GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(pickupModel, batteryTarget, false);
-                gameObject.transform.localPosition = Vector3.zero;
-                gameObject.transform.localRotation = Quaternion.identity;
+                GameObject batteryModel = UnityEngine.Object.Instantiate<GameObject>(pickupModel, batteryTarget, false);
+                batteryModel.transform.localPosition = Vector3.zero;
+                batteryModel.transform.localRotation = Quaternion.identity;
             }
 
             // Each instance hooks every character death; OnDestroy removes the hook, so a missed
@@ -242,7 +242,7 @@ namespace PriraTix
         public void OnInteractionBegin([NotNull] Interactor activator)
         {
             CharacterBody characterBody = activator.gameObject.GetComponent<CharacterBody>();
-            if (activated || !(bool)characterBody || !(bool)characterBody.inventory)
+            if (activated || !characterBody || !characterBody.inventory)
             {
                 return;
             }
@@ -308,7 +308,7 @@ namespace PriraTix
                 {
                     // The void magazine and the lunar item cycle the stage order with different
                     // arguments, 6 and 5.
-                    stageOrderController.Cycle(6);
+                    stageOrderController.Cycle((int)StageOrderController.StageProgressType.Void);
                 }
 
                 characterBody.inventory.RemoveItemPermanent(DLC1Content.Items.EquipmentMagazineVoid, 1);
@@ -328,7 +328,7 @@ namespace PriraTix
             {
                 if (stageOrderController)
                 {
-                    stageOrderController.Cycle(5);
+                    stageOrderController.Cycle((int)StageOrderController.StageProgressType.Lunar);
                 }
 
                 characterBody.inventory.RemoveItemPermanent(DLC1Content.Items.LunarSun, 1);
@@ -359,14 +359,14 @@ namespace PriraTix
 
             base.gameObject.GetComponentInChildren<Animator>().SetBool("Triggered", true);
 
-            if ((bool)ForgottenRelics.Main.staticPortalPrefab && NetworkServer.active)
+            if (ForgottenRelics.Main.staticPortalPrefab && NetworkServer.active)
             {
-                GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(ForgottenRelics.Main.staticPortalPrefab, portalTarget.transform, false);
-                gameObject.transform.SetParent(portalTarget.transform);
-                gameObject.transform.localPosition = Vector3.zero;
-                gameObject.transform.localRotation = Quaternion.identity;
-                gameObject.GetComponent<SceneExitController>().useRunNextStageScene = true;
-                NetworkServer.Spawn(gameObject);
+                GameObject portal = UnityEngine.Object.Instantiate<GameObject>(ForgottenRelics.Main.staticPortalPrefab, portalTarget.transform, false);
+                portal.transform.SetParent(portalTarget.transform);
+                portal.transform.localPosition = Vector3.zero;
+                portal.transform.localRotation = Quaternion.identity;
+                portal.GetComponent<SceneExitController>().useRunNextStageScene = true;
+                NetworkServer.Spawn(portal);
 
             }
             else

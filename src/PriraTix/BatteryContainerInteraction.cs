@@ -23,7 +23,7 @@ namespace PriraTix
 		/// bit is set and clients receive the value.
 		/// </summary>
 		[SyncVar]
-		public int required = 4;
+		public int required = maxRequired;
 		public static int maxRequired = 4;
 
 		public GameObject exitEffect;
@@ -48,20 +48,20 @@ namespace PriraTix
 			}
 
 			EquipmentDef equipmentDef = RoR2Content.Equipment.QuestVolatileBattery;
-			GameObject asset = equipmentDef.pickupModelPrefab;
+			GameObject pickupModel = equipmentDef.pickupModelPrefab;
 			// Falls back to loading the addressable model synchronously when no prefab is
 			// assigned.
-			if (!asset && (equipmentDef.pickupModelReference != null && equipmentDef.pickupModelReference.RuntimeKeyIsValid()))
+			if (!pickupModel && (equipmentDef.pickupModelReference != null && equipmentDef.pickupModelReference.RuntimeKeyIsValid()))
 			{
-				asset = Addressables.LoadAssetAsync<GameObject>(equipmentDef.pickupModelReference.RuntimeKey).WaitForCompletion();
+				pickupModel = Addressables.LoadAssetAsync<GameObject>(equipmentDef.pickupModelReference.RuntimeKey).WaitForCompletion();
 			}			
-			if (asset)
+			if (pickupModel)
 			{
 				// batteryTarget must be assigned on the prefab, since the model is parented to it
 				// here in Awake.
-				GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(asset, this.batteryTarget, false);
-				gameObject2.transform.localPosition = Vector3.zero;
-				gameObject2.transform.localRotation = Quaternion.identity;
+				GameObject batteryModel = UnityEngine.Object.Instantiate<GameObject>(pickupModel, this.batteryTarget, false);
+				batteryModel.transform.localPosition = Vector3.zero;
+				batteryModel.transform.localRotation = Quaternion.identity;
 			}
 
 			// This is a static hook added once per console. OnDestroy removes it so a destroyed
@@ -177,12 +177,12 @@ namespace PriraTix
 
 		public Interactability GetInteractability([NotNull] Interactor activator)
 		{
-			CharacterBody component = activator.gameObject.GetComponent<CharacterBody>();
+			CharacterBody characterBody = activator.gameObject.GetComponent<CharacterBody>();
 			if (activated)
 			{
 				return Interactability.Disabled;
 			}
-			else if(component && component.inventory)
+			else if(characterBody && characterBody.inventory)
 			{
 				// Under Command, each slot costs two green items instead of a battery item.
 				if (RoR2.RunArtifactManager.instance.IsArtifactEnabled(RoR2.RoR2Content.Artifacts.commandArtifactDef))
@@ -200,7 +200,7 @@ namespace PriraTix
 				{
 					// Accepts the same items OnInteractionBegin consumes, plus the volatile
 					// battery.
-					if (component.inventory.GetItemCountPermanent(RoR2Content.Items.EquipmentMagazine) >= 1 || component.inventory.GetItemCountPermanent(DLC1Content.Items.EquipmentMagazineVoid) >= 1 || component.inventory.GetItemCountPermanent(DLC1Content.Items.LunarSun) >= 1 || component.inventory.currentEquipmentIndex == RoR2Content.Equipment.QuestVolatileBattery.equipmentIndex)
+					if (characterBody.inventory.GetItemCountPermanent(RoR2Content.Items.EquipmentMagazine) >= 1 || characterBody.inventory.GetItemCountPermanent(DLC1Content.Items.EquipmentMagazineVoid) >= 1 || characterBody.inventory.GetItemCountPermanent(DLC1Content.Items.LunarSun) >= 1 || characterBody.inventory.currentEquipmentIndex == RoR2Content.Equipment.QuestVolatileBattery.equipmentIndex)
 					{
 						return Interactability.Available;
 					}
@@ -218,8 +218,8 @@ namespace PriraTix
 
 		public void OnInteractionBegin([NotNull] Interactor activator)
 		{
-			CharacterBody component = activator.gameObject.GetComponent<CharacterBody>();
-			if (!this.activated && component && component.inventory)
+			CharacterBody characterBody = activator.gameObject.GetComponent<CharacterBody>();
+			if (!this.activated && characterBody && characterBody.inventory)
 			{
 				if (RoR2.RunArtifactManager.instance.IsArtifactEnabled(RoR2.RoR2Content.Artifacts.commandArtifactDef))
 				{
@@ -230,7 +230,7 @@ namespace PriraTix
 
 					foreach (ItemIndex itemIndex in CostTypeCatalog.GetCostTypeDef(CostTypeIndex.GreenItem).PayCost(2, activator, base.gameObject, rng).itemsTaken)
 					{
-						PurchaseInteraction.CreateItemTakenOrb(component.corePosition, this.gameObject, itemIndex);
+						PurchaseInteraction.CreateItemTakenOrb(characterBody.corePosition, this.gameObject, itemIndex);
 					}
 					Networkrequired = required - 1;
 					if (!(required > 0))
@@ -247,10 +247,10 @@ namespace PriraTix
 					// The volatile battery fills every slot at once. The loop drops one pickup per
 					// slot already filled, so with required at 1 it drops three, before Begin sets
 					// required to 0.
-					if (component.inventory.currentEquipmentIndex == RoR2Content.Equipment.QuestVolatileBattery.equipmentIndex)
+					if (characterBody.inventory.currentEquipmentIndex == RoR2Content.Equipment.QuestVolatileBattery.equipmentIndex)
 					{
-						EquipmentLocation equipmentLocation = component.inventory.activeEquipmentLocation;
-						component.inventory.SetEquipmentIndex(EquipmentIndex.None, ref equipmentLocation);
+						EquipmentLocation equipmentLocation = characterBody.inventory.activeEquipmentLocation;
+						characterBody.inventory.SetEquipmentIndex(EquipmentIndex.None, ref equipmentLocation);
 						while (required < maxRequired)
 						{
 							Networkrequired = required + 1;
@@ -262,11 +262,11 @@ namespace PriraTix
 					{
 						// Only one item is consumed per interaction, in the order magazine, void
 						// magazine, LunarSun.
-						if (component.inventory.GetItemCountPermanent(RoR2Content.Items.EquipmentMagazine) < 1)
+						if (characterBody.inventory.GetItemCountPermanent(RoR2Content.Items.EquipmentMagazine) < 1)
 						{
-							if (component.inventory.GetItemCountPermanent(DLC1Content.Items.EquipmentMagazineVoid) < 1)
+							if (characterBody.inventory.GetItemCountPermanent(DLC1Content.Items.EquipmentMagazineVoid) < 1)
 							{
-								if (component.inventory.GetItemCountPermanent(DLC1Content.Items.LunarSun) < 1)
+								if (characterBody.inventory.GetItemCountPermanent(DLC1Content.Items.LunarSun) < 1)
 								{
 									return;
 								}
@@ -276,9 +276,9 @@ namespace PriraTix
 									// controller; the plain magazine does not.
 									if (stageOrderController)
 									{
-										stageOrderController.Cycle(5);
+										stageOrderController.Cycle((int)StageOrderController.StageProgressType.Lunar);
                                     }
-									component.inventory.RemoveItemPermanent(DLC1Content.Items.LunarSun, 1);
+									characterBody.inventory.RemoveItemPermanent(DLC1Content.Items.LunarSun, 1);
 									Networkrequired = required - 1;
 									if (!(required > 0))
 									{
@@ -288,16 +288,16 @@ namespace PriraTix
 									{
 										Util.PlaySound("Play_env_hiddenLab_laptop_button_cycle", base.gameObject);
 									}
-									PurchaseInteraction.CreateItemTakenOrb(component.corePosition, this.gameObject, DLC1Content.Items.LunarSun.itemIndex);
+									PurchaseInteraction.CreateItemTakenOrb(characterBody.corePosition, this.gameObject, DLC1Content.Items.LunarSun.itemIndex);
 								}
 							}
 							else
 							{
 								if (stageOrderController)
 								{
-									stageOrderController.Cycle(6);
+									stageOrderController.Cycle((int)StageOrderController.StageProgressType.Void);
 								}
-								component.inventory.RemoveItemPermanent(DLC1Content.Items.EquipmentMagazineVoid, 1);
+								characterBody.inventory.RemoveItemPermanent(DLC1Content.Items.EquipmentMagazineVoid, 1);
 								Networkrequired = required - 1;
 								if (!(required > 0))
 								{
@@ -307,12 +307,12 @@ namespace PriraTix
 								{
 									Util.PlaySound("Play_env_hiddenLab_laptop_button_cycle", base.gameObject);
 								}
-								PurchaseInteraction.CreateItemTakenOrb(component.corePosition, this.gameObject, DLC1Content.Items.EquipmentMagazineVoid.itemIndex);
+								PurchaseInteraction.CreateItemTakenOrb(characterBody.corePosition, this.gameObject, DLC1Content.Items.EquipmentMagazineVoid.itemIndex);
 							}
 						}
 						else
 						{
-							component.inventory.RemoveItemPermanent(RoR2Content.Items.EquipmentMagazine, 1);
+							characterBody.inventory.RemoveItemPermanent(RoR2Content.Items.EquipmentMagazine, 1);
 							Networkrequired = required - 1;
 							if (!(required > 0))
 							{
@@ -322,7 +322,7 @@ namespace PriraTix
 							{
 								Util.PlaySound("Play_env_hiddenLab_laptop_button_cycle", base.gameObject);
 							}
-							PurchaseInteraction.CreateItemTakenOrb(component.corePosition, this.gameObject, RoR2Content.Items.EquipmentMagazine.itemIndex);
+							PurchaseInteraction.CreateItemTakenOrb(characterBody.corePosition, this.gameObject, RoR2Content.Items.EquipmentMagazine.itemIndex);
 						}
 					}
 				}
@@ -344,13 +344,13 @@ namespace PriraTix
 			// to clients.
 			if (ForgottenRelics.Main.staticPortalPrefab && NetworkServer.active)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(ForgottenRelics.Main.staticPortalPrefab, portalTarget.transform, false);
-				gameObject.transform.SetParent(portalTarget.transform);
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localRotation = Quaternion.identity;
+				GameObject portal = UnityEngine.Object.Instantiate<GameObject>(ForgottenRelics.Main.staticPortalPrefab, portalTarget.transform, false);
+				portal.transform.SetParent(portalTarget.transform);
+				portal.transform.localPosition = Vector3.zero;
+				portal.transform.localRotation = Quaternion.identity;
 				// The exit sends players to the run's next stage scene.
-				gameObject.GetComponent<SceneExitController>().useRunNextStageScene = true;
-				NetworkServer.Spawn(gameObject);
+				portal.GetComponent<SceneExitController>().useRunNextStageScene = true;
+				NetworkServer.Spawn(portal);
 			}
 			else
 			{
