@@ -39,7 +39,7 @@ namespace PriraTix
 			{
 				if (onBegin == null)
 				{
-					Debug.LogWarning((object)"[VF2Plugin]: GiveBattery.Begin(): onBegin event is null!");
+					Debug.LogWarning("[VF2Plugin]: GiveBattery.Begin(): onBegin event is null!");
 					return;
 				}
 				onBegin.Invoke();

@@ -7,13 +7,13 @@ namespace PriraTix
 	{
 		private void OnTriggerStay(Collider other)
 		{
-			CharacterBody component = other.GetComponent<CharacterBody>();
-			if ((bool)component)
+			CharacterBody body = other.GetComponent<CharacterBody>();
+			if (body)
 			{
 				// Refreshed on every physics step while inside, with a 1-second duration, so the
 				// slow lasts about a second after leaving. Only colliders on the same object as
 				// the CharacterBody are affected.
-				component.AddTimedBuff(RoR2Content.Buffs.ClayGoo, 1f);
+				body.AddTimedBuff(RoR2Content.Buffs.ClayGoo, 1f);
 			}
 		}
 	}

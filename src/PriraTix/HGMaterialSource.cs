@@ -69,11 +69,11 @@ namespace PriraTix
 			}
 			if (material != null)
 			{
-				if ((bool)rendererTarget)
+				if (rendererTarget)
 				{
 					rendererTarget.SetMaterials(new Material[1] { material }, 1);
 				}
-				if ((bool)decalTarget)
+				if (decalTarget)
 				{
 					decalTarget.Material = material;
 				}

@@ -76,10 +76,10 @@ namespace PriraTix
 				directorPlacementRule.maxDistance = 0f;
 				directorPlacementRule.spawnOnTarget = relicPosition.transform;
 
-                DirectorCore instance = DirectorCore.instance;
-				if (instance)
+                DirectorCore directorCore = DirectorCore.instance;
+				if (directorCore)
 				{
-                    relicInstance = instance.TrySpawnObject(new DirectorSpawnRequest(relicSpawnCard, directorPlacementRule, RoR2Application.rng)
+                    relicInstance = directorCore.TrySpawnObject(new DirectorSpawnRequest(relicSpawnCard, directorPlacementRule, RoR2Application.rng)
 					{
 						teamIndexOverride = TeamIndex.Player
 					});

@@ -93,14 +93,14 @@ namespace PriraTix
                 BossGroup.onBossGroupDefeatedServer += End;
 
                 DirectorCore directorCore = DirectorCore.instance;
-                if((bool)directorCore)
+                if(directorCore)
                 {
                     Xoroshiro128Plus relicRng = RoR2Application.rng;
                     DirectorPlacementRule relicPlacementRule = new DirectorPlacementRule { placementMode = DirectorPlacementRule.PlacementMode.Direct, position = relicPosition.transform.position, minDistance = 0, maxDistance = 0, spawnOnTarget = relicPosition.transform};
                     // The relic spawns on the player team, and its death fails the event through
                     // Break.
                     relicInstance = directorCore.TrySpawnObject(new DirectorSpawnRequest(relicSpawnCard, relicPlacementRule, relicRng) { teamIndexOverride = TeamIndex.Player });
-                    if((bool)relicInstance && (bool)relicInstance.GetComponent<CharacterMaster>())
+                    if(relicInstance && relicInstance.GetComponent<CharacterMaster>())
                     {
                         relicInstance.GetComponent<CharacterMaster>().onBodyDeath.AddListener(Break);
                     }
@@ -150,7 +150,7 @@ namespace PriraTix
         {
             // Boss groups from other objects are ignored. A null group falls through and is
             // handled as this event's own.
-            if((bool)bossGroup && bossGroup.gameObject != gameObject)
+            if(bossGroup && bossGroup.gameObject != gameObject)
             {
             }
             else
@@ -165,11 +165,11 @@ namespace PriraTix
                     endEffect.SetActive(true);
                     Util.PlaySound("Play_UI_teleporter_event_complete", gameObject);
                     CreatePickupDroplet createPickupDroplet = gameObject.GetComponent<CreatePickupDroplet>();
-                    if ((bool)createPickupDroplet)
+                    if (createPickupDroplet)
                     {
                         createPickupDroplet.Begin(true);
                     }
-                    if ((bool)relicInstance && (bool)relicInstance.GetComponent<CharacterMaster>())
+                    if (relicInstance && relicInstance.GetComponent<CharacterMaster>())
                     {
                         relicInstance.GetComponent<CharacterMaster>().TrueKill();
                         // Cleared only when a relic was found. Otherwise locked stays true, but
@@ -208,7 +208,7 @@ namespace PriraTix
             }
             // An activator without a body or inventory cannot pay, so it is disabled rather than
             // told conditions are unmet.
-            if ((bool)activator.gameObject.GetComponent<CharacterBody>() && (bool)activator.gameObject.GetComponent<CharacterBody>().inventory)
+            if (activator.gameObject.GetComponent<CharacterBody>() && activator.gameObject.GetComponent<CharacterBody>().inventory)
             {
                 if (activator.gameObject.GetComponent<CharacterBody>().inventory.GetItemCountPermanent(VF2ContentPackProvider.relicOfVolatilityDef) < 1)
                 {
@@ -234,7 +234,7 @@ namespace PriraTix
             {
                 PlasmaLog.Log("ShatteredTeleporter: locked");
             }
-            else if ((bool)activator.gameObject.GetComponent<CharacterBody>() && (bool)activator.gameObject.GetComponent<CharacterBody>().inventory && activator.gameObject.GetComponent<CharacterBody>().inventory.GetItemCountPermanent(VF2ContentPackProvider.relicOfVolatilityDef) >= 1)
+            else if (activator.gameObject.GetComponent<CharacterBody>() && activator.gameObject.GetComponent<CharacterBody>().inventory && activator.gameObject.GetComponent<CharacterBody>().inventory.GetItemCountPermanent(VF2ContentPackProvider.relicOfVolatilityDef) >= 1)
             {
                 PlasmaLog.Log("ShatteredTeleporter: purchasing");
                 // Exactly one relic is consumed per activation. Begin then acts only on the

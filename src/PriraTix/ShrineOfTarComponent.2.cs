@@ -48,11 +48,11 @@ namespace PriraTix
                     }
 
                     {
-                        EssenceOfTarController component2 = self.gameObject.GetComponent<EssenceOfTarController>();
-                        if (component2)
+                        EssenceOfTarController essenceOfTarController = self.gameObject.GetComponent<EssenceOfTarController>();
+                        if (essenceOfTarController)
                         {
-                            component2.doRespawn = true;
-                            component2.respawnTimer = 2f;
+                            essenceOfTarController.doRespawn = true;
+                            essenceOfTarController.respawnTimer = 2f;
                         }
 
                         self.ResetLifeStopwatch();

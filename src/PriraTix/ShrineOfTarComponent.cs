@@ -26,24 +26,23 @@ namespace PriraTix
         {
             // A carrier of the hidden item skips normal death handling once. The whole stack is
             // removed, so the next death is ordinary.
-            if((bool)self.inventory && self.inventory.GetItemCountPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef) > 0)
+            if(self.inventory && self.inventory.GetItemCountPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef) > 0)
             {
                 self.inventory.ResetItemPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef);
                 if (NetworkServer.active)
                 {
                     self.lostBodyToDeath = true;
                     self.deathFootPosition = body.footPosition;
-                    RoR2.CharacterAI.BaseAI[] array = self.aiComponents;
-                    foreach (RoR2.CharacterAI.BaseAI obj in array)
+                    foreach (RoR2.CharacterAI.BaseAI baseAI in self.aiComponents)
                     {
-                        obj.OnBodyDeath(body);
+                        baseAI.OnBodyDeath(body);
                     }
-                    if ((bool)self.playerCharacterMasterController)
+                    if (self.playerCharacterMasterController)
                     {
                         self.playerCharacterMasterController.OnBodyDeath();
                     }
                     EssenceOfTarController essenceOfTarController = self.gameObject.GetComponent<EssenceOfTarController>();
-                    if ((bool)essenceOfTarController)
+                    if (essenceOfTarController)
                     {
                         essenceOfTarController.doRespawn = true;
                         // Respawn is left to EssenceOfTarController, two seconds after death.
@@ -63,12 +62,12 @@ namespace PriraTix
 
         public void Begin(Interactor i)
         {
-            if ((bool)i)
+            if (i)
             {
                 CharacterBody cBody = i.gameObject.GetComponent<CharacterBody>();
                 // Orbs go only to bodies without the hidden item, one orb per start position. An
                 // empty array sends none.
-                if((bool)cBody && (bool)cBody.mainHurtBox && (bool)cBody.inventory && cBody.inventory.GetItemCountPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef) <= 0)
+                if(cBody && cBody.mainHurtBox && cBody.inventory && cBody.inventory.GetItemCountPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef) <= 0)
                 {
                     foreach(Transform t in orbStartPosistions)
                     {

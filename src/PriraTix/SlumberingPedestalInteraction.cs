@@ -105,7 +105,7 @@ namespace PriraTix
             CharacterBody cBody = activator.gameObject.GetComponent<CharacterBody>();
             // Clients evaluate this too. OnInteractionBegin repeats the same check on the server
             // before taking anything.
-            if ((bool)cBody && (bool)(cBody.inventory) && cBody.inventory.GetItemCountPermanent(VF2ContentPackProvider.relicOfVolatilityDef.itemIndex) >= 1 && available)
+            if (cBody && cBody.inventory && cBody.inventory.GetItemCountPermanent(VF2ContentPackProvider.relicOfVolatilityDef.itemIndex) >= 1 && available)
             {
                 return Interactability.Available;
             }
@@ -119,14 +119,14 @@ namespace PriraTix
                 return;
             }
             CharacterBody cBody = activator.gameObject.GetComponent<CharacterBody>();
-            if ((bool)cBody && (bool)(cBody.inventory) && cBody.inventory.GetItemCountPermanent(VF2ContentPackProvider.relicOfVolatilityDef.itemIndex) >= 1 && available)
+            if (cBody && cBody.inventory && cBody.inventory.GetItemCountPermanent(VF2ContentPackProvider.relicOfVolatilityDef.itemIndex) >= 1 && available)
             {
                 // The relic is taken whenever the check passes, even if no unlock is granted
                 // below.
                 cBody.inventory.RemoveItemPermanent(VF2ContentPackProvider.relicOfVolatilityDef, 1);
                 // Only a player-controlled activator with a player master triggers the grant, and
                 // only if an unlock is assigned.
-                if (cBody.isPlayerControlled && (bool)(cBody.master) && (bool)(cBody.master.playerCharacterMasterController) && (bool)unlock)
+                if (cBody.isPlayerControlled && cBody.master && cBody.master.playerCharacterMasterController && unlock)
                 {
                     PlasmaLog.Log("Pedestal: granting unlock " + unlock.nameToken);
                     Run.instance.GrantUnlockToAllParticipatingPlayers(unlock);
