@@ -63,9 +63,7 @@ namespace PriraTix
         /// </summary>
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool result = false;
-            bool flag = base.OnSerialize(writer, forceAll);
-            return result | flag;
+            return base.OnSerialize(writer, forceAll);
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)
