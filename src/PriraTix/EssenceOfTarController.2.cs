@@ -54,28 +54,28 @@ namespace PriraTix
             {
                 target.inventory.ResetItemPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef);
             }
-            Vector3 pos = target.deathFootPosition;
+            Vector3 position = target.deathFootPosition;
 
             // After a death in an unsafe area, look for a safe spot near the death position and
             // fall back to the death position if none is found.
             if (target.killedByUnsafeArea)
             {
-                pos = TeleportHelper.FindSafeTeleportDestination(target.deathFootPosition, target.bodyPrefab.GetComponent<CharacterBody>(), RoR2Application.rng) ?? target.deathFootPosition;
+                position = TeleportHelper.FindSafeTeleportDestination(target.deathFootPosition, target.bodyPrefab.GetComponent<CharacterBody>(), RoR2Application.rng) ?? target.deathFootPosition;
             }
-            target.Respawn(pos, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f));
+            target.Respawn(position, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f));
 
             if (target.bodyInstanceObject)
             {
-                var esr = Resources.Load<GameObject>("prefabs/effects/ClayBruiserSpawnEffect");
+                var clayBruiserSpawnEffect = Resources.Load<GameObject>("prefabs/effects/ClayBruiserSpawnEffect");
                 Util.PlaySound("Play_clayBruiser_spawn", target.bodyInstanceObject);
-                var sms = target.bodyInstanceObject.GetComponents<EntityStateMachine>();
-                foreach (var sm in sms)
+                var stateMachines = target.bodyInstanceObject.GetComponents<EntityStateMachine>();
+                foreach (var stateMachine in stateMachines)
                 {
                     // Starting each state machine in its main state skips the normal spawn state;
                     // the clay spawn effect and sound stand in for it.
-                    sm.initialStateType = sm.mainStateType;
+                    stateMachine.initialStateType = stateMachine.mainStateType;
                 }
-                if (esr) EffectManager.SpawnEffect(esr, new EffectData { origin = pos, rotation = target.bodyInstanceObject.transform.rotation }, true);
+                if (clayBruiserSpawnEffect) EffectManager.SpawnEffect(clayBruiserSpawnEffect, new EffectData { origin = position, rotation = target.bodyInstanceObject.transform.rotation }, true);
             }
         }
     }

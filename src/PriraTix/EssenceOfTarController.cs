@@ -67,8 +67,7 @@ namespace PriraTix
             // found, the death position is used as is.
             if (target.killedByUnsafeArea)
             {
-                Vector3? pos = TeleportHelper.FindSafeTeleportDestination(target.deathFootPosition, target.bodyPrefab.GetComponent<CharacterBody>(), RoR2Application.rng);
-                position = pos ?? target.deathFootPosition;
+                position = TeleportHelper.FindSafeTeleportDestination(target.deathFootPosition, target.bodyPrefab.GetComponent<CharacterBody>(), RoR2Application.rng) ?? target.deathFootPosition;
             }
 
             target.Respawn(position, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), false);

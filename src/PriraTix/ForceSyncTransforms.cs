@@ -98,14 +98,14 @@ namespace PriraTix
 
         public void Begin()
         {
-            foreach (Transform i in this.targets)
+            foreach (Transform target in this.targets)
             {
                 new ForceSyncTransformNetMessage
                 {
-                    targetTransform = i,
-                    pos = i.position,
-                    rot = i.rotation,
-                    scl = i.localScale
+                    targetTransform = target,
+                    pos = target.position,
+                    rot = target.rotation,
+                    scl = target.localScale
                 }.Send(R2API.Networking.NetworkDestination.Clients);
             }
             // Disabling after one send makes this one-shot, and OnDisable removes the scene-event

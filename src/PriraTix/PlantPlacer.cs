@@ -112,19 +112,19 @@ namespace PriraTix
 				{
 					// Aligned to the surface normal and sunk by placementDepth so the base is
 					// not left floating.
-					GameObject go = Instantiate(plantPrefab, new Vector3(hit.point.x, hit.point.y - placementDepth, hit.point.z), Quaternion.FromToRotation(Vector3.up, hit.normal));
+					GameObject plant = Instantiate(plantPrefab, new Vector3(hit.point.x, hit.point.y - placementDepth, hit.point.z), Quaternion.FromToRotation(Vector3.up, hit.normal));
 					// Random yaw over the whole circle plus a small tilt of up to maxPrefabAngle
 					// on x and z, applied after the normal alignment.
-					go.transform.Rotate(new Vector3(anglex, angley, angleZ));
+					plant.transform.Rotate(new Vector3(anglex, angley, angleZ));
 					if (anchorToDestination && hit.collider)
 					{
-						go.transform.SetParent(hit.collider.transform);
+						plant.transform.SetParent(hit.collider.transform);
 					}
 					else
 					{
-						go.transform.SetParent(transform, true);
+						plant.transform.SetParent(transform, true);
 					}
-					placedObjects.Add(go);
+					placedObjects.Add(plant);
 				}
 			}
 		}
@@ -135,9 +135,9 @@ namespace PriraTix
 			// in 32 segments (0.19634 is about 2π/32), joined by vertical lines.
 			for (float angle = 0; angle <= 6.28318f; angle += 0.19634f)
 			{
-				var inter = angle - 0.19634f;
-				Gizmos.DrawLine(new Vector3(transform.position.x + Mathf.Sin(inter) * radius, transform.position.y, transform.position.z + Mathf.Cos(inter) * radius), new Vector3(transform.position.x + Mathf.Sin(angle) * radius, transform.position.y, transform.position.z + Mathf.Cos(angle) * radius));
-				Gizmos.DrawLine(new Vector3(transform.position.x + Mathf.Sin(inter) * radius,transform.position.y - maxCastRange, transform.position.z + Mathf.Cos(inter) * radius), new Vector3(transform.position.x + Mathf.Sin(angle) * radius, transform.position.y - maxCastRange, transform.position.z + Mathf.Cos(angle) * radius));
+				var previousAngle = angle - 0.19634f;
+				Gizmos.DrawLine(new Vector3(transform.position.x + Mathf.Sin(previousAngle) * radius, transform.position.y, transform.position.z + Mathf.Cos(previousAngle) * radius), new Vector3(transform.position.x + Mathf.Sin(angle) * radius, transform.position.y, transform.position.z + Mathf.Cos(angle) * radius));
+				Gizmos.DrawLine(new Vector3(transform.position.x + Mathf.Sin(previousAngle) * radius,transform.position.y - maxCastRange, transform.position.z + Mathf.Cos(previousAngle) * radius), new Vector3(transform.position.x + Mathf.Sin(angle) * radius, transform.position.y - maxCastRange, transform.position.z + Mathf.Cos(angle) * radius));
 				Gizmos.DrawLine(new Vector3(transform.position.x + Mathf.Sin(angle) * radius, transform.position.y , transform.position.z + Mathf.Cos(angle) * radius), new Vector3(transform.position.x + Mathf.Sin(angle) * radius, transform.position.y - maxCastRange, transform.position.z + Mathf.Cos(angle) * radius));
 			}
 		}

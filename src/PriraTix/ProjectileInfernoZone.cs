@@ -13,10 +13,10 @@ namespace PriraTix
 	{
 		public void Start()
 		{
-			var owner = GetComponent<ProjectileController>();
+			var controller = GetComponent<ProjectileController>();
 			var damage = GetComponent<ProjectileDamage>();
 			blastAttack = new BlastAttack();
-			blastAttack.attacker = owner.owner;
+			blastAttack.attacker = controller.owner;
 			blastAttack.inflictor = gameObject;
 			blastAttack.losType = BlastAttack.LoSType.None;
 			blastAttack.crit = damage.crit;
@@ -27,9 +27,9 @@ namespace PriraTix
 			// The position is taken once, so the blast stays where the projectile began even if it
 			// moves.
 			blastAttack.position = transform.position;
-			blastAttack.procChainMask = owner.procChainMask;
+			blastAttack.procChainMask = controller.procChainMask;
 			blastAttack.radius = radius;
-			blastAttack.teamIndex = owner.teamFilter.teamIndex;
+			blastAttack.teamIndex = controller.teamFilter.teamIndex;
 		}
 		public void FixedUpdate()
 		{

@@ -51,13 +51,13 @@ public class RandomIslandController : NetworkBehaviour
 		
 		if (pedestalPrefab && spawnTarget)
 		{
-			GameObject make = UnityEngine.Object.Instantiate(pedestalPrefab, spawnTarget.transform.position, spawnTarget.transform.rotation);
+			GameObject pedestal = UnityEngine.Object.Instantiate(pedestalPrefab, spawnTarget.transform.position, spawnTarget.transform.rotation);
 			// The pedestal has to be spawned on the network to exist on clients, and is then
 			// registered with the event controller.
-			NetworkServer.Spawn(make);
-			if (eventController && make.GetComponent<SlumberingPedestalInteraction>())
+			NetworkServer.Spawn(pedestal);
+			if (eventController && pedestal.GetComponent<SlumberingPedestalInteraction>())
 			{
-				eventController.pedestals.Add(make.GetComponent<SlumberingPedestalInteraction>());
+				eventController.pedestals.Add(pedestal.GetComponent<SlumberingPedestalInteraction>());
 				return;
 			}
 			PlasmaLog.LogWarn("RandomIslandController: eventController is missing, or prefab does not have SlumberingPedestalInteraction!");

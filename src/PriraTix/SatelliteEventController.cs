@@ -26,17 +26,17 @@ public class SatelliteEventController : NetworkBehaviour
 			return;
 		}
 		
-		int num = 0;
+		int activatedCount = 0;
 		// Counts the activated pedestals.
 		foreach (SlumberingPedestalInteraction slumberingPedestalInteraction in pedestals)
 		{
 			if (slumberingPedestalInteraction.syncActivated)
 			{
-				num++;
+				activatedCount++;
 			}
 		}
 		// Sends the broadcast once and then disables this component, ending the checks.
-		if (num >= 4)
+		if (activatedCount >= 4)
 		{
 			Chat.SendBroadcastChat(new Chat.SimpleChatMessage
 			{

@@ -12,13 +12,13 @@ namespace PriraTix
         void Awake()
         {
             // Get Refs
-            var vf2 = Object.Instantiate(Resources.Load<GameObject>(prefabBody).GetComponent<ModelLocator>().modelTransform.gameObject, modelBaseTransform);
+            var model = Object.Instantiate(Resources.Load<GameObject>(prefabBody).GetComponent<ModelLocator>().modelTransform.gameObject, modelBaseTransform);
             
             // Only the default lizard path gets the blue tint; any other prefabBody keeps its
             // model's own materials untouched.
             if (prefabBody == "prefabs/characterbodies/LemurianBody")
             {
-                CharacterModel modelBase = vf2.GetComponent<CharacterModel>();
+                CharacterModel modelBase = model.GetComponent<CharacterModel>();
                 var mat = modelBase.baseRendererInfos[0].defaultMaterial;
                 // The material is copied before recoloring because defaultMaterial is shared with
                 // the source prefab, so setting its color directly would tint every creature using
@@ -29,24 +29,24 @@ namespace PriraTix
                 
             }
             
-            vf2.GetComponent<AimAnimator>().inputBank = GetComponent<InputBankTest>();
-            vf2.GetComponent<AimAnimator>().directionComponent = GetComponent<CharacterDirection>();
+            model.GetComponent<AimAnimator>().inputBank = GetComponent<InputBankTest>();
+            model.GetComponent<AimAnimator>().directionComponent = GetComponent<CharacterDirection>();
 
-            vf2.GetComponent<CharacterModel>().body = GetComponent<CharacterBody>();
+            model.GetComponent<CharacterModel>().body = GetComponent<CharacterBody>();
 
-            foreach (HurtBox hurtBox in vf2.GetComponentsInChildren<HurtBox>())
+            foreach (HurtBox hurtBox in model.GetComponentsInChildren<HurtBox>())
             {
                 // Each hurtbox reports damage to this creature's health, not the source prefab's.
                 hurtBox.healthComponent = GetComponent<HealthComponent>();
             }
 
-            vf2.transform.SetParent(modelBaseTransform);
-            vf2.transform.localPosition = Vector3.zero;
-            vf2.transform.localRotation = Quaternion.identity;
+            model.transform.SetParent(modelBaseTransform);
+            model.transform.localPosition = Vector3.zero;
+            model.transform.localRotation = Quaternion.identity;
 
             // Setting modelTransform last makes the locator hand out the copy only once it is
             // fully wired.
-            modelTransform = vf2.transform;
+            modelTransform = model.transform;
         }
     }
 }

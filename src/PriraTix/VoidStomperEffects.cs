@@ -32,9 +32,9 @@ namespace PriraTix
             // isActive makes each switch happen once per transition instead of every frame.
             if (this.sourceStateMachine.state is VoidStompersCooldown && this.isActive)
             {
-                foreach (GameObject obj in this.gameObjects)
+                foreach (GameObject effectObject in this.gameObjects)
                 {
-                    obj.SetActive(false);
+                    effectObject.SetActive(false);
                 }
                 foreach (ParticleSystem particleSystem in this.particles)
                 {
@@ -45,13 +45,13 @@ namespace PriraTix
             }
             else if (!(this.sourceStateMachine.state is VoidStompersCooldown) && !this.isActive)
             {
-                foreach (GameObject obj2 in this.gameObjects)
+                foreach (GameObject effectObject in this.gameObjects)
                 {
-                    obj2.SetActive(true);
+                    effectObject.SetActive(true);
                 }
-                foreach (ParticleSystem particleSystem2 in this.particles)
+                foreach (ParticleSystem particleSystem in this.particles)
                 {
-                    particleSystem2.Play(false);
+                    particleSystem.Play(false);
                 }
                 this.isActive = true;
             }
@@ -64,9 +64,9 @@ namespace PriraTix
                 {
                     this.isFullyCharged = true;
 
-                    foreach (ParticleSystem particleSystem3 in this.particlesCharged)
+                    foreach (ParticleSystem particleSystem in this.particlesCharged)
                     {
-                        particleSystem3.Play(false);
+                        particleSystem.Play(false);
                     }
                 }
             }
@@ -75,9 +75,9 @@ namespace PriraTix
                                              VoidStompersCharge.maxChargeDuration))
             {
                 this.isFullyCharged = false;
-                foreach (ParticleSystem particleSystem4 in this.particlesCharged)
+                foreach (ParticleSystem particleSystem in this.particlesCharged)
                 {
-                    particleSystem4.Stop(false, ParticleSystemStopBehavior.StopEmitting);
+                    particleSystem.Stop(false, ParticleSystemStopBehavior.StopEmitting);
                 }
             }
         }

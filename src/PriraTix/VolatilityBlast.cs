@@ -17,21 +17,21 @@ namespace PriraTix
         {
             base.OnEnter();
             // Each child is looked up separately and may be absent; missing ones are skipped.
-            ChildLocator child = outer.gameObject.GetComponent<ChildLocator>();
-            if (child && child.FindChild("ExplosionEffect"))
+            ChildLocator childLocator = outer.gameObject.GetComponent<ChildLocator>();
+            if (childLocator && childLocator.FindChild("ExplosionEffect"))
             {
-                child.FindChild("ExplosionEffect").gameObject.SetActive(true);
+                childLocator.FindChild("ExplosionEffect").gameObject.SetActive(true);
             }
 
-            if (child && child.FindChild("MainEffect"))
+            if (childLocator && childLocator.FindChild("MainEffect"))
             {
-                child.FindChild("MainEffect").GetComponent<ParticleSystem>()
+                childLocator.FindChild("MainEffect").GetComponent<ParticleSystem>()
                     .Stop(true, ParticleSystemStopBehavior.StopEmitting);
             }
 
-            if (child && child.FindChild("Model"))
+            if (childLocator && childLocator.FindChild("Model"))
             {
-                Object.Destroy(child.FindChild("Model").gameObject);
+                Object.Destroy(childLocator.FindChild("Model").gameObject);
             }
 
             // AlwaysHit lets the blast damage its own attacker as well. With damageCoificient 3

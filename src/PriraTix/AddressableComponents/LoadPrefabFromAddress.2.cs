@@ -12,27 +12,27 @@ namespace PriraTix.AddressableComponents
         public string address = "";
         void Awake()
         {
-            GameObject g;
+            GameObject prefab;
             // A cached entry that was destroyed is reloaded, but Add on a key that already exists
             // throws.
-            if (alreadyLoaded.TryGetValue(address, out g))
+            if (alreadyLoaded.TryGetValue(address, out prefab))
             {
-                if (g)
+                if (prefab)
                 {
-                    GameObject.Instantiate<GameObject>(g, this.transform);
+                    GameObject.Instantiate<GameObject>(prefab, this.transform);
                 }
                 else
                 {
-                    g = Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
-                    alreadyLoaded.Add(address, g);
-                    GameObject.Instantiate<GameObject>(g, this.transform);
+                    prefab = Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
+                    alreadyLoaded.Add(address, prefab);
+                    GameObject.Instantiate<GameObject>(prefab, this.transform);
                 }
             }
             else
             {
-                g = Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
-                alreadyLoaded.Add(address, g);
-                GameObject.Instantiate<GameObject>(g, this.transform);
+                prefab = Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
+                alreadyLoaded.Add(address, prefab);
+                GameObject.Instantiate<GameObject>(prefab, this.transform);
             }
         }
     }

@@ -9,17 +9,17 @@ namespace PriraTix.AddressableComponents
         public Dictionary<string, GameObject> alreadyLoaded = new Dictionary<string, GameObject>();
         public string address = "";
         /// <summary>
-        /// Loads synchronously in Awake. The !obj check treats a destroyed cached object as
+        /// Loads synchronously in Awake. The !prefab check treats a destroyed cached object as
         /// missing.
         /// </summary>
         private void Awake() {
-            if (!alreadyLoaded.TryGetValue(address, out GameObject obj) || !obj) {
-                obj = Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
-                alreadyLoaded.Add(address, obj);
+            if (!alreadyLoaded.TryGetValue(address, out GameObject prefab) || !prefab) {
+                prefab = Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
+                alreadyLoaded.Add(address, prefab);
             }
 
             // The instance is created as a child of this object.
-            Object.Instantiate(obj, transform);
+            Object.Instantiate(prefab, transform);
         }
     }
 }

@@ -11,22 +11,22 @@ namespace PriraTix.AddressableComponents
         public Dictionary<string, GameObject> alreadyLoaded = new Dictionary<string, GameObject>();
         void Awake()
         {
-            if (alreadyLoaded.TryGetValue(address + "/" + prefabPath, out GameObject b))
+            if (alreadyLoaded.TryGetValue(address + "/" + prefabPath, out GameObject cachedChild))
             {
 
-                GameObject.Instantiate<GameObject>(b, this.transform).SetActive(true);
+                GameObject.Instantiate<GameObject>(cachedChild, this.transform).SetActive(true);
             }
             else
             {
                 // Finds the child at prefabPath inside the loaded prefab. Throws if the path does
                 // not exist.
-                GameObject a = (Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion()).transform.Find(prefabPath).gameObject;
-                GameObject g = GameObject.Instantiate<GameObject>(a, Vector3.zero, Quaternion.identity);
+                GameObject prefabChild = (Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion()).transform.Find(prefabPath).gameObject;
+                GameObject child = GameObject.Instantiate<GameObject>(prefabChild, Vector3.zero, Quaternion.identity);
                 // The inactive copy kept in the cache is a scene object; each instance made from
                 // it is switched on.
-                g.SetActive(false);
-                alreadyLoaded.Add(address + "/" + prefabPath, g);
-                GameObject.Instantiate<GameObject>(g, this.transform).SetActive(true);
+                child.SetActive(false);
+                alreadyLoaded.Add(address + "/" + prefabPath, child);
+                GameObject.Instantiate<GameObject>(child, this.transform).SetActive(true);
             }
         }
     }

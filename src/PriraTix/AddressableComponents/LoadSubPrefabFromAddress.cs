@@ -11,8 +11,8 @@ namespace PriraTix.AddressableComponents
         public Dictionary<string, GameObject> alreadyLoaded = new Dictionary<string, GameObject>();
         private void Awake() {
             // The cache key joins both strings. Example: "a" and "b/c" give "a/b/c".
-            if (alreadyLoaded.TryGetValue(address + "/" + prefabPath, out GameObject obj)) {
-                Object.Instantiate(obj, transform).SetActive(true);
+            if (alreadyLoaded.TryGetValue(address + "/" + prefabPath, out GameObject cachedChild)) {
+                Object.Instantiate(cachedChild, transform).SetActive(true);
                 return;
             }
 

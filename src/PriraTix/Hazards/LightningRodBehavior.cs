@@ -102,10 +102,10 @@ namespace PriraTix.Hazards
             // discharge.
             if (NetworkServer.active && this.readyToFire)
             {
-                CharacterBody component = other.GetComponent<CharacterBody>();
-                if (component && component.mainHurtBox)
+                CharacterBody body = other.GetComponent<CharacterBody>();
+                if (body && body.mainHurtBox)
                 {
-                    Trigger(component.mainHurtBox);
+                    Trigger(body.mainHurtBox);
                 }
             }
         }

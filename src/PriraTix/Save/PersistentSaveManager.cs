@@ -26,12 +26,12 @@ namespace PriraTix.Save
         {
             // One rented builder is reused for every unlockable and returned before the original
             // serializer runs.
-            StringBuilder str = StringBuilderPool.RentStringBuilder();
+            StringBuilder stringBuilder = StringBuilderPool.RentStringBuilder();
             foreach (UnlockableDef toSaveUnlockable in toSaveUnlockables)
             {
-                AddOrUpdateUnlockableAchievement(userProfile,toSaveUnlockable,str);
+                AddOrUpdateUnlockableAchievement(userProfile,toSaveUnlockable,stringBuilder);
             }
-            StringBuilderPool.ReturnStringBuilder(str);
+            StringBuilderPool.ReturnStringBuilder(stringBuilder);
             // The entries are written before orig so they end up in the saved XML.
             return orig(userProfile);
         }
