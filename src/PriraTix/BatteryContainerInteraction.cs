@@ -433,9 +433,9 @@ namespace PriraTix
 				this.required = (int)reader.ReadPackedUInt32();
 				return;
 			}
-			int num = (int)reader.ReadPackedUInt32();
+			int dirtyBits = (int)reader.ReadPackedUInt32();
 			// Reads the value only when bit 1 of the mask is set.
-			if ((num & 1) != 0)
+			if ((dirtyBits & 1) != 0)
 			{
 				this.required = (int)reader.ReadPackedUInt32();
 			}

@@ -309,16 +309,16 @@ namespace PriraTix
 				broken = reader.ReadBoolean();
 				return;
 			}
-			int num = (int)reader.ReadPackedUInt32();
-			if ((num & 1) != 0)
+			int dirtyBits = (int)reader.ReadPackedUInt32();
+			if ((dirtyBits & 1) != 0)
 			{
 				locked = reader.ReadBoolean();
 			}
-			if ((num & 2) != 0)
+			if ((dirtyBits & 2) != 0)
 			{
 				complete = reader.ReadBoolean();
 			}
-			if ((num & 4) != 0)
+			if ((dirtyBits & 4) != 0)
 			{
 				broken = reader.ReadBoolean();
 			}

@@ -203,12 +203,12 @@ namespace PriraTix
                 syncPreActivated = reader.ReadBoolean();
                 return;
             }
-            int num = (int)reader.ReadPackedUInt32();
-            if ((num & 1) != 0)
+            int dirtyBits = (int)reader.ReadPackedUInt32();
+            if ((dirtyBits & 1) != 0)
             {
                 syncActivated = reader.ReadBoolean();
             }
-            if ((num & 2) != 0)
+            if ((dirtyBits & 2) != 0)
             {
                 syncPreActivated = reader.ReadBoolean();
             }
