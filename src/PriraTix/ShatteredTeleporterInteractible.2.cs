@@ -76,10 +76,10 @@ namespace PriraTix
 				directorPlacementRule.maxDistance = 0f;
 				directorPlacementRule.spawnOnTarget = relicPosition.transform;
 
-                DirectorCore instance = DirectorCore.instance;
-				if (instance)
+                DirectorCore directorCore = DirectorCore.instance;
+				if (directorCore)
 				{
-                    relicInstance = instance.TrySpawnObject(new DirectorSpawnRequest(relicSpawnCard, directorPlacementRule, RoR2Application.rng)
+                    relicInstance = directorCore.TrySpawnObject(new DirectorSpawnRequest(relicSpawnCard, directorPlacementRule, RoR2Application.rng)
 					{
 						teamIndexOverride = TeamIndex.Player
 					});
@@ -309,16 +309,16 @@ namespace PriraTix
 				broken = reader.ReadBoolean();
 				return;
 			}
-			int num = (int)reader.ReadPackedUInt32();
-			if ((num & 1) != 0)
+			int dirtyBits = (int)reader.ReadPackedUInt32();
+			if ((dirtyBits & 1) != 0)
 			{
 				locked = reader.ReadBoolean();
 			}
-			if ((num & 2) != 0)
+			if ((dirtyBits & 2) != 0)
 			{
 				complete = reader.ReadBoolean();
 			}
-			if ((num & 4) != 0)
+			if ((dirtyBits & 4) != 0)
 			{
 				broken = reader.ReadBoolean();
 			}
