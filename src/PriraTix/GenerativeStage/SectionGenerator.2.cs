@@ -184,14 +184,14 @@ namespace PriraTix.GenerativeStage
             }
             // At most 11 failures are allowed (the count runs from 10 down to 0) before generation
             // stops, even if gates remain.
-            int failsleft = 10;
-            while (failsleft >= 0 && this.openGates.Count > 0)
+            int failuresLeft = 10;
+            while (failuresLeft >= 0 && this.openGates.Count > 0)
             {
                 try
                 {
                     if (!ResolveOpenGate(openGates[0]))
                     {
-                        failsleft--;
+                        failuresLeft--;
                         PlasmaLog.LogWarn("Failed to generate section. Resuming generation.");
                     }
                     else
@@ -206,7 +206,7 @@ namespace PriraTix.GenerativeStage
                 {
                     PlasmaLog.LogError(e.ToString());
                     PlasmaLog.LogWarn("Failed to generate section due to error. Resuming generation.");
-                    failsleft--;
+                    failuresLeft--;
                     // A gate that throws is dropped too, not retried.
                     openGates.RemoveAt(0);
                 }
@@ -228,94 +228,94 @@ namespace PriraTix.GenerativeStage
                 && -1 < nextPos.y && nextPos.y < sectionGrid[0].Length
                 && sectionGrid[nextPos.x][nextPos.y] == null)
             {
-                // neighborOpenings counts empty or off-grid sides of the target cell. alignValue
-                // also counts neighbours whose facing gate contains "standard".
-                int neighborOpenings = 0;
-                int alignValue = 0;
-                CellConnectionData[] near = GetBorderingCells(nextPos);
+                // openNeighbourCount counts empty or off-grid sides of the target cell.
+                // standardGateCount also counts neighbours whose facing gate contains "standard".
+                int openNeighbourCount = 0;
+                int standardGateCount = 0;
+                CellConnectionData[] bordering = GetBorderingCells(nextPos);
                 int index;
-                for (index = 0; index < near.Length; index++)
+                for (index = 0; index < bordering.Length; index++)
                 {
                     // The index order matches GetBorderingCells: 0 is +x, 1 is +y, 2 is -x, 3 is
                     // -y. Each neighbour is checked on the side that faces back toward the target.
-                    CellConnectionData d = near[index];
-                    if (d == null)
+                    CellConnectionData neighbour = bordering[index];
+                    if (neighbour == null)
                     {
-                        neighborOpenings++;
-                        alignValue++;
+                        openNeighbourCount++;
+                        standardGateCount++;
                     }
                     else
                     {
                         switch (index)
                         {
                             case 0:
-                                if (d.gateNegX.Contains("standard"))
+                                if (neighbour.gateNegX.Contains("standard"))
                                 {
-                                    alignValue++;
+                                    standardGateCount++;
                                 }
                                 break;
                             case 1:
-                                if (d.gateNegY.Contains("standard"))
+                                if (neighbour.gateNegY.Contains("standard"))
                                 {
-                                    alignValue++;
+                                    standardGateCount++;
                                 }
                                 break;
                             case 2:
-                                if (d.gatePosX.Contains("standard"))
+                                if (neighbour.gatePosX.Contains("standard"))
                                 {
-                                    alignValue++;
+                                    standardGateCount++;
                                 }
                                 break;
                             case 3:
-                                if (d.gatePosY.Contains("standard"))
+                                if (neighbour.gatePosY.Contains("standard"))
                                 {
-                                    alignValue++;
+                                    standardGateCount++;
                                 }
                                 break;
                         }
                     }
                 }
-                // Shape lists below index bm are skipped. Lists at 7, 8 and 9 are used only when
+                // Shape lists below index roomMin are skipped. Lists at 7, 8 and 9 are used only when
                 // there are exactly 1, 2 or 3 open neighbours.
-                int bm = SectionDef.GetValidMinimumSectionShapes(alignValue);
-                List<SectionDef[]> list = new List<SectionDef[]>();
-                for (int i = bm; i < sectionDefs.Length; i++)
+                int roomMin = SectionDef.GetValidMinimumSectionShapes(standardGateCount);
+                List<SectionDef[]> sectionLists = new List<SectionDef[]>();
+                for (int i = roomMin; i < sectionDefs.Length; i++)
                 {
                     if (i >= 7)
                     {
-                        if (7 == i && neighborOpenings == 1)
+                        if (7 == i && openNeighbourCount == 1)
                         {
-                            list.Add(sectionDefs[i].array);
+                            sectionLists.Add(sectionDefs[i].array);
                         }
-                        else if (8 == i && neighborOpenings == 2)
+                        else if (8 == i && openNeighbourCount == 2)
                         {
-                            list.Add(sectionDefs[i].array);
+                            sectionLists.Add(sectionDefs[i].array);
                         }
-                        else if (9 == i && neighborOpenings == 3)
+                        else if (9 == i && openNeighbourCount == 3)
                         {
-                            list.Add(sectionDefs[i].array);
+                            sectionLists.Add(sectionDefs[i].array);
                         }
                     }
                     else
                     {
-                        list.Add(sectionDefs[i].array);
+                        sectionLists.Add(sectionDefs[i].array);
                     }
                 }
                 // Both the list order and the order within each list come from the stage RNG, so
                 // the choice stays reproducible.
-                Util.ShuffleList<SectionDef[]>(list, localStageRng);
-                foreach (SectionDef[] sda in list)
+                Util.ShuffleList<SectionDef[]>(sectionLists, localStageRng);
+                foreach (SectionDef[] sectionList in sectionLists)
                 {
-                    Util.ShuffleArray(sda, localStageRng);
-                    foreach (SectionDef sd in sda)
+                    Util.ShuffleArray(sectionList, localStageRng);
+                    foreach (SectionDef def in sectionList)
                     {
-                        if (AttemptPlaceSections(sd, target.position + target.direction))
+                        if (AttemptPlaceSections(def, target.position + target.direction))
                         {
                             return true;
                         }
                         else
                         {
-                            PlasmaLog.LogWarn("Could not fit prefab " + sd.name + ". Retrying with next in list.");
+                            PlasmaLog.LogWarn("Could not fit prefab " + def.name + ". Retrying with next in list.");
                         }
                     }
                 }
@@ -447,40 +447,40 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public CellConnectionData[] GetBorderingCells(Vector2Int pos)
         {
-            CellConnectionData[] o = new CellConnectionData[4];
-            if (GetCell(out CellConnectionData temp, pos + new Vector2Int(1, 0)))
+            CellConnectionData[] cells = new CellConnectionData[4];
+            if (GetCell(out CellConnectionData cell, pos + new Vector2Int(1, 0)))
             {
-                o[0] = temp;
+                cells[0] = cell;
             }
             else
             {
-                o[0] = null;
+                cells[0] = null;
             }
-            if (GetCell(out temp, pos + new Vector2Int(0, 1)))
+            if (GetCell(out cell, pos + new Vector2Int(0, 1)))
             {
-                o[1] = temp;
+                cells[1] = cell;
             }
             else
             {
-                o[1] = null;
+                cells[1] = null;
             }
-            if (GetCell(out temp, pos + new Vector2Int(-1, 0)))
+            if (GetCell(out cell, pos + new Vector2Int(-1, 0)))
             {
-                o[2] = temp;
+                cells[2] = cell;
             }
             else
             {
-                o[2] = null;
+                cells[2] = null;
             }
-            if (GetCell(out temp, pos + new Vector2Int(0, -1)))
+            if (GetCell(out cell, pos + new Vector2Int(0, -1)))
             {
-                o[3] = temp;
+                cells[3] = cell;
             }
             else
             {
-                o[3] = null;
+                cells[3] = null;
             }
-            return o;
+            return cells;
         }
 
         /// <summary>

@@ -58,13 +58,13 @@ namespace PriraTix.GenerativeStage
 
             // This is a failure budget. The loop runs while it is at least 0, so starting from 10
             // it ends after 11 failed or throwing gates.
-            int resfactor = 10;
-            while (resfactor >= 0 && openGates.Count > 0) {
+            int failuresLeft = 10;
+            while (failuresLeft >= 0 && openGates.Count > 0) {
                 try {
                     // Gates are taken from the front while PlaceSection appends new ones at the
                     // back, so the layout grows outward in order of discovery.
                     if (!ResolveOpenGate(openGates[0])) {
-                        resfactor--;
+                        failuresLeft--;
                         PlasmaLog.LogWarn("Failed to generate section. Resuming generation.");
                     } else {
                         PlasmaLog.Log("successfully placed section.");
@@ -73,7 +73,7 @@ namespace PriraTix.GenerativeStage
                 } catch (System.Exception e) {
                     PlasmaLog.LogError(e.ToString());
                     PlasmaLog.LogWarn("Failed to generate section due to error. Resuming generation.");
-                    resfactor--;
+                    failuresLeft--;
                     // A gate that throws is dropped too, not retried.
                     openGates.RemoveAt(0);
                 }
@@ -94,7 +94,7 @@ namespace PriraTix.GenerativeStage
             if (openGates[0].type == "none" || openGates[0].type == "internal" || -1 >= sectionPosition.x || sectionPosition.x >= sectionGrid.Length || -1 >= sectionPosition.y || sectionPosition.y >= sectionGrid[0].Length || sectionGrid[sectionPosition.x][sectionPosition.y] != null)
                 return false;
 
-            int nonNullCellCount = 0;
+            int openNeighbourCount = 0;
             int standardGateCount = 0;
 
             // Neighbours come in the order +X, +Y, -X, -Y. An empty or off-grid neighbour raises
@@ -104,7 +104,7 @@ namespace PriraTix.GenerativeStage
             CellConnectionData[] bordering = GetBorderingCells(sectionPosition);
             for (int i = 0; i < bordering.Length; i++) {
                 if (bordering[i] == null) {
-                    nonNullCellCount++;
+                    openNeighbourCount++;
                     standardGateCount++;
                 }
                 else {
@@ -132,28 +132,28 @@ namespace PriraTix.GenerativeStage
             // Lists at indexes below roomMin are never offered for this gate.
             int roomMin = SectionDef.GetValidMinimumSectionShapes(standardGateCount);
 
-            List<SectionDef[]> sectionlistArray = new List<SectionDef[]>();
+            List<SectionDef[]> sectionLists = new List<SectionDef[]>();
             for (int i = roomMin; i < sectionDefs.Length; i++) {
                 // Lists 7, 8 and 9 are offered only when exactly 1, 2 or 3 neighbours are empty or
                 // off the grid. Lists below 7 are always offered.
                 if (i >= 7) {
-                    if (7 == i && nonNullCellCount == 1)
-                        sectionlistArray.Add(sectionDefs[i].array);
-                    else if (8 == i && nonNullCellCount == 2)
-                        sectionlistArray.Add(sectionDefs[i].array);
-                    else if (9 == i && nonNullCellCount == 3)
-                        sectionlistArray.Add(sectionDefs[i].array);
+                    if (7 == i && openNeighbourCount == 1)
+                        sectionLists.Add(sectionDefs[i].array);
+                    else if (8 == i && openNeighbourCount == 2)
+                        sectionLists.Add(sectionDefs[i].array);
+                    else if (9 == i && openNeighbourCount == 3)
+                        sectionLists.Add(sectionDefs[i].array);
                 } else {
-                    sectionlistArray.Add(sectionDefs[i].array);
+                    sectionLists.Add(sectionDefs[i].array);
                 }
             }
             // The order of the lists is shuffled, and then the order of the sections inside each
             // list.
-            Util.ShuffleList(sectionlistArray, localStageRng);
+            Util.ShuffleList(sectionLists, localStageRng);
 
-            foreach (SectionDef[] sectionlist in sectionlistArray) {
-                Util.ShuffleArray(sectionlist, localStageRng);
-                foreach (SectionDef def in sectionlist) {
+            foreach (SectionDef[] sectionList in sectionLists) {
+                Util.ShuffleArray(sectionList, localStageRng);
+                foreach (SectionDef def in sectionList) {
                     if (AttemptPlaceSections(def, target.position + target.direction))
                         return true;
                     PlasmaLog.LogWarn("Could not fit prefab " + def.name + ". Retrying with next in list.");
