@@ -169,9 +169,9 @@ namespace PriraTix.GenerativeStage
             }
             PlasmaLog.Log("Generating terrain.");
             // Hidden until generation completes, then re-enabled in Awake or FixedUpdate.
-            foreach (var item in toEnableWhenDone)
+            foreach (var go in toEnableWhenDone)
             {
-                item.SetActive(false);
+                go.SetActive(false);
             }
             
             generationStopwatch = Stopwatch.StartNew();
@@ -204,10 +204,10 @@ namespace PriraTix.GenerativeStage
                 }
             }
             Stopwatch stopwatch = Stopwatch.StartNew();
-            int num = 10;
+            int safetyNet = 10;
             // Work per frame is capped at half a fixed timestep; whatever remains is continued by
             // FixedUpdate.
-            while (num > 0 && openGates.Count > 0 && stopwatch.Elapsed.TotalSeconds < (double)(Time.fixedDeltaTime / 2f))
+            while (safetyNet > 0 && openGates.Count > 0 && stopwatch.Elapsed.TotalSeconds < Time.fixedDeltaTime / 2f)
             {
                 if (!ResolveOpenGate(openGates[0]))
                 {
@@ -222,23 +222,23 @@ namespace PriraTix.GenerativeStage
             {
                 generationStopwatch.Stop();
                 PlasmaLog.Log("Built stage over " + generationStopwatch.ElapsedMilliseconds + "ms in Awake().");
-                foreach (var item in toEnableWhenDone)
+                foreach (var go in toEnableWhenDone)
                 {
-                    item.SetActive(value: true);
+                    go.SetActive(value: true);
                 }
                 base.enabled = false;
             }
         }
 
         /// <summary>
-        /// Continues the gate queue in time slices; num only drops on exceptions, so ten thrown
+        /// Continues the gate queue in time slices; safetyNet only drops on exceptions, so ten thrown
         /// errors in one frame end that frame's work.
         /// </summary>
         public void FixedUpdate()
         {
             Stopwatch stopwatch = Stopwatch.StartNew();
-            int num = 10;
-            while (num > 0 && openGates.Count > 0 && stopwatch.Elapsed.TotalSeconds < (double)(Time.fixedDeltaTime / 2f))
+            int safetyNet = 10;
+            while (safetyNet > 0 && openGates.Count > 0 && stopwatch.Elapsed.TotalSeconds < Time.fixedDeltaTime / 2f)
             {
                 try
                 {
@@ -255,7 +255,7 @@ namespace PriraTix.GenerativeStage
                 {
                     PlasmaLog.LogError(e.ToString());
                     PlasmaLog.LogWarn("Failed to generate section due to error. Resuming generation.");
-                    num--;
+                    safetyNet--;
                     // A gate that throws is dropped too, so it cannot stall generation.
                     openGates.RemoveAt(0);
                 }
@@ -264,9 +264,9 @@ namespace PriraTix.GenerativeStage
             {
                 generationStopwatch.Stop();
                 PlasmaLog.Log("Built stage over " + generationStopwatch.ElapsedMilliseconds + "ms in FixedUpdate()");
-                foreach (var item in toEnableWhenDone)
+                foreach (var go in toEnableWhenDone)
                 {
-                    item.SetActive(value: true);
+                    go.SetActive(value: true);
                 }
                 base.enabled = false;
             }
@@ -280,21 +280,21 @@ namespace PriraTix.GenerativeStage
         public bool ResolveOpenGate(GateInfo target)
         {
             PlasmaLog.LogWarn("Resolving gate " + target.position + " to " + target.direction);
-            Vector2Int vector2Int = target.direction + target.position;
-            if (target.type1 != "none" && target.type1 != "internal" && -1 < vector2Int.x && vector2Int.x < sectionGrid.Length && -1 < vector2Int.y && vector2Int.y < sectionGrid[0].Length && !sectionGrid[vector2Int.x][vector2Int.y].verified)
+            Vector2Int dest = target.direction + target.position;
+            if (target.type1 != "none" && target.type1 != "internal" && -1 < dest.x && dest.x < sectionGrid.Length && -1 < dest.y && dest.y < sectionGrid[0].Length && !sectionGrid[dest.x][dest.y].verified)
             {
-                CellConnectionData cellConnectionData = sectionGrid[target.position.x + target.direction.x][target.position.y + target.direction.y];
-                SectionDef[] array = sectionTileset.sectionDefs[(int)cellConnectionData.shape].array;
+                CellConnectionData connectionData = sectionGrid[target.position.x + target.direction.x][target.position.y + target.direction.y];
+                SectionDef[] shapeSections = sectionTileset.sectionDefs[(int)connectionData.shape].array;
                 // Shuffles the tileset's own array in place, so its order changes between calls.
-                Util.ShuffleArray(array, localStageRng);
-                for (int i = 0; i < array.Length; i++)
+                Util.ShuffleArray(shapeSections, localStageRng);
+                for (int i = 0; i < shapeSections.Length; i++)
                 {
-                    SectionDef sectionPrefab = array[i];
-                    if (PlaceSection(sectionPrefab, target.position + target.direction, cellConnectionData.rotations))
+                    SectionDef section = shapeSections[i];
+                    if (PlaceSection(section, target.position + target.direction, connectionData.rotations))
                     {
                         return true;
                     }
-                    PlasmaLog.LogWarn("Could not place section prefab " + sectionPrefab.name + " at " + vector2Int + ".");
+                    PlasmaLog.LogWarn("Could not place section prefab " + section.name + " at " + dest + ".");
                 }
             }
             return false;
@@ -306,11 +306,11 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public bool PlaceSectionRandomRot(SectionDef newSection, Vector2Int targetPos)
         {
-            int[] array = SectionDef.GetValidRotationCounts(newSection.sectionShape);
-            Util.ShuffleArray(array, localStageRng);
-            for (int i = 0; i < array.Length; i++)
+            int[] validCounts = SectionDef.GetValidRotationCounts(newSection.sectionShape);
+            Util.ShuffleArray(validCounts, localStageRng);
+            for (int i = 0; i < validCounts.Length; i++)
             {
-                if (PlaceSection(newSection, targetPos, array[i]))
+                if (PlaceSection(newSection, targetPos, validCounts[i]))
                 {
                     return true;
                 }
@@ -395,18 +395,18 @@ namespace PriraTix.GenerativeStage
             // The stored cell is this placement's own copy.
             cellData.verified = true;
             sectionGrid[pos.x][pos.y] = cellData;
-            GameObject gameObject = Instantiate(newSection.prefab, base.transform);
-            gameObject.transform.localPosition = new Vector3((float)pos.x * sectionTileset.gridSize, 0f, (float)pos.y * sectionTileset.gridSize);
+            GameObject inst = Instantiate(newSection.prefab, base.transform);
+            inst.transform.localPosition = new Vector3(pos.x * sectionTileset.gridSize, 0f, pos.y * sectionTileset.gridSize);
             // Rotates about Y by 90 degrees per step, around the prefab's pivot placed at pos
             // times gridSize.
-            gameObject.transform.Rotate(Vector3.up, rotations * 90);
-            gameObject.transform.localScale = Vector3.one;
-            NetworkServer.Spawn(gameObject);
+            inst.transform.Rotate(Vector3.up, rotations * 90);
+            inst.transform.localScale = Vector3.one;
+            NetworkServer.Spawn(inst);
             
             // Registers the section so SectionedSceneInfo can merge its node graphs.
             if (sceneInfo)
             {
-                sceneInfo.mapSectionDatas.Add(gameObject.GetComponent<MapSectionData>());
+                sceneInfo.mapSectionDatas.Add(inst.GetComponent<MapSectionData>());
             }
             return true;
         }

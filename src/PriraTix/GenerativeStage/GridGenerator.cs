@@ -181,10 +181,10 @@ namespace PriraTix.GenerativeStage
 				var connectionData = sectionGrid[target.position.x + target.direction.x][target.position.y + target.direction.y];
 				// This is indexed by the placeholder's shape value, so sectionDefs needs an entry
 				// at every shape index a placeholder can hold.
-				SectionDef[] sectionDefs2 = sectionTileset.sectionDefs[(int)connectionData.shape].array;
-				Util.ShuffleArray(sectionDefs2, localStageRng);
+				SectionDef[] shapeSections = sectionTileset.sectionDefs[(int)connectionData.shape].array;
+				Util.ShuffleArray(shapeSections, localStageRng);
 
-				foreach (SectionDef section in sectionDefs2)
+				foreach (SectionDef section in shapeSections)
 				{
 					// As shown, PlaceSection always returns true, so the first shuffled section of
 					// the shape is the one used.
