@@ -50,7 +50,7 @@ namespace PriraTix.GenerativeStage
                 workingMapNodeData.position = node.position;
                 workingMapNodeData.flags = node.flags;
                 workingMapNodeData.forbiddenHulls = node.forbiddenHulls;
-                workingMapNodeData.gate = nodeGraph.gateNames[(int)node.gateIndex];
+                workingMapNodeData.gate = nodeGraph.gateNames[node.gateIndex];
                 workingMapNodeData.links = new List<WorkingMapNodeData.MapNodeLinkData>();
                 array[i] = workingMapNodeData;
             }
@@ -87,7 +87,7 @@ namespace PriraTix.GenerativeStage
                 storedMapNodeData.position = node.position;
                 storedMapNodeData.flags = node.flags;
                 storedMapNodeData.forbiddenHulls = node.forbiddenHulls;
-                storedMapNodeData.gate = nodeGraph.gateNames[(int)node.gateIndex];
+                storedMapNodeData.gate = nodeGraph.gateNames[node.gateIndex];
                 storedMapNodeData.links = new List<StoredMapNodeData.MapNodeLinkData>();
                 storedMapNodeData.name = "Node" + i;
                 array[i] = storedMapNodeData;

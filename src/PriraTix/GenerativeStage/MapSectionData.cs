@@ -40,13 +40,13 @@ namespace PriraTix.GenerativeStage
 			for (int i = 0; i < nodeGraph.nodes.Length; i++)
 			{
 				NodeGraph.Node node = nodeGraph.nodes[i];
-				var val = new WorkingMapNodeData();
-				val.position = node.position;
-				val.flags = node.flags;
-				val.forbiddenHulls = node.forbiddenHulls;
-				val.gate = nodeGraph.gateNames[(int)node.gateIndex];
-				val.links = new List<WorkingMapNodeData.MapNodeLinkData>();
-				array[i] = val;
+				var workingMapNodeData = new WorkingMapNodeData();
+				workingMapNodeData.position = node.position;
+				workingMapNodeData.flags = node.flags;
+				workingMapNodeData.forbiddenHulls = node.forbiddenHulls;
+				workingMapNodeData.gate = nodeGraph.gateNames[node.gateIndex];
+				workingMapNodeData.links = new List<WorkingMapNodeData.MapNodeLinkData>();
+				array[i] = workingMapNodeData;
 			}
 
 			for (int j = 0; j < nodeGraph.links.Length; j++)
@@ -55,7 +55,7 @@ namespace PriraTix.GenerativeStage
 				WorkingMapNodeData.MapNodeLinkData item = new WorkingMapNodeData.MapNodeLinkData
 				{
 					distanceScore = link.distanceScore,
-					gateName = nodeGraph.gateNames[(int)link.gateIndex],
+					gateName = nodeGraph.gateNames[link.gateIndex],
 					hullMask = link.hullMask,
 					jumpHullMask = 0,
 					minJumpHeight = link.minJumpHeight,
@@ -81,7 +81,7 @@ namespace PriraTix.GenerativeStage
 				storedMapNodeData.position = node.position;
 				storedMapNodeData.flags = node.flags;
 				storedMapNodeData.forbiddenHulls = node.forbiddenHulls;
-				storedMapNodeData.gate = nodeGraph.gateNames[(int)node.gateIndex];
+				storedMapNodeData.gate = nodeGraph.gateNames[node.gateIndex];
 				storedMapNodeData.links = new List<StoredMapNodeData.MapNodeLinkData>();
 
 				storedMapNodeData.name = "Node" + i;
@@ -94,7 +94,7 @@ namespace PriraTix.GenerativeStage
 				var item = new StoredMapNodeData.MapNodeLinkData
 				{
 					distanceScore = link.distanceScore,
-					gateName = nodeGraph.gateNames[(int)link.gateIndex],
+					gateName = nodeGraph.gateNames[link.gateIndex],
 					hullMask = link.hullMask,
 					jumpHullMask = link.jumpHullMask,
 					minJumpHeight = link.minJumpHeight,
