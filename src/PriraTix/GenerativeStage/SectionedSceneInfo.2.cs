@@ -42,32 +42,32 @@ namespace PriraTix.GenerativeStage
         public void BuildGraphs()
         {
             Stopwatch stopwatch = Stopwatch.StartNew();
-            List<WorkingMapNodeData[]> list = new List<WorkingMapNodeData[]>();
-            List<int> list2 = new List<int>();
-            List<Vector3> list3 = new List<Vector3>();
-            List<Quaternion> list4 = new List<Quaternion>();
+            List<WorkingMapNodeData[]> nodeDataSets = new List<WorkingMapNodeData[]>();
+            List<int> connectionCounts = new List<int>();
+            List<Vector3> positions = new List<Vector3>();
+            List<Quaternion> rotations = new List<Quaternion>();
             foreach (MapSectionData mapSectionData in mapSectionDatas)
             {
-                list.Add(mapSectionData.localGroundNodeData);
-                list2.Add(mapSectionData.connectingGroundNodes);
-                list3.Add(mapSectionData.transform.position);
-                list4.Add(mapSectionData.transform.rotation);
+                nodeDataSets.Add(mapSectionData.localGroundNodeData);
+                connectionCounts.Add(mapSectionData.connectingGroundNodes);
+                positions.Add(mapSectionData.transform.position);
+                rotations.Add(mapSectionData.transform.rotation);
             }
-            groundNodeData = BuildFromSmallerNodegraphs(list, list3, list4, list2);
+            groundNodeData = BuildFromSmallerNodegraphs(nodeDataSets, positions, rotations, connectionCounts);
             PlasmaLog.Log("Built sectioned ground nodegraph with " + groundNodeData.Length + " nodes.");
             (groundNodesAsset as SettableNodeGraph).SetNodes(groundNodeData);
-            list = new List<WorkingMapNodeData[]>();
-            list2 = new List<int>();
-            list3 = new List<Vector3>();
-            list4 = new List<Quaternion>();
-            foreach (MapSectionData mapSectionData2 in mapSectionDatas)
+            nodeDataSets = new List<WorkingMapNodeData[]>();
+            connectionCounts = new List<int>();
+            positions = new List<Vector3>();
+            rotations = new List<Quaternion>();
+            foreach (MapSectionData mapSectionData in mapSectionDatas)
             {
-                list.Add(mapSectionData2.localAirNodeData);
-                list2.Add(mapSectionData2.connectingAirNodes);
-                list3.Add(mapSectionData2.transform.position);
-                list4.Add(mapSectionData2.transform.rotation);
+                nodeDataSets.Add(mapSectionData.localAirNodeData);
+                connectionCounts.Add(mapSectionData.connectingAirNodes);
+                positions.Add(mapSectionData.transform.position);
+                rotations.Add(mapSectionData.transform.rotation);
             }
-            airNodeData = BuildFromSmallerNodegraphs(list, list3, list4, list2);
+            airNodeData = BuildFromSmallerNodegraphs(nodeDataSets, positions, rotations, connectionCounts);
             PlasmaLog.Log("Built sectioned air nodegraph with " + airNodeData.Length + " nodes.");
             (airNodesAsset as SettableNodeGraph).SetNodes(airNodeData);
             PlasmaLog.Log("Built full nodegraph in " + stopwatch.ElapsedMilliseconds + "ms.");
@@ -79,116 +79,116 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public WorkingMapNodeData[] BuildFromSmallerNodegraphs(List<WorkingMapNodeData[]> nodeDataSets, List<Vector3> sectionPositions, List<Quaternion> sectionRotations, List<int> borderNodes)
         {
-            int num = 0;
+            int totalNodeCount = 0;
             foreach (WorkingMapNodeData[] nodeDataSet in nodeDataSets)
             {
-                num += nodeDataSet.Length;
+                totalNodeCount += nodeDataSet.Length;
             }
-            WorkingMapNodeData[] array = new WorkingMapNodeData[num];
-            List<int> list = new List<int>();
-            int num2 = 0;
-            int num3 = 0;
+            WorkingMapNodeData[] exportNodeData = new WorkingMapNodeData[totalNodeCount];
+            List<int> borderNodeIndices = new List<int>();
+            int index = 0;
+            int offset = 0;
             for (int i = 0; i < nodeDataSets.Count; i++)
             {
                 for (int j = 0; j < nodeDataSets[i].Length; j++)
                 {
-                    array[num2] = nodeDataSets[i][j];
+                    exportNodeData[index] = nodeDataSets[i][j];
                     // Rotates before translating, so node positions follow the transform of the
                     // section that owns them.
-                    array[num2].position = sectionRotations[i] * array[num2].position;
-                    array[num2].position += sectionPositions[i];
+                    exportNodeData[index].position = sectionRotations[i] * exportNodeData[index].position;
+                    exportNodeData[index].position += sectionPositions[i];
                     // The section's node objects are changed in place, so calling this twice on
                     // the same data shifts them again.
-                    array[num2].localIndex = num2;
-                    for (int k = 0; k < array[num2].links.Count; k++)
+                    exportNodeData[index].localIndex = index;
+                    for (int k = 0; k < exportNodeData[index].links.Count; k++)
                     {
                         // Example: if earlier sections hold 40 nodes, local target 3 becomes 43.
-                        array[num2].links[k].mapNodeDataIndex += num3;
+                        exportNodeData[index].links[k].mapNodeDataIndex += offset;
                     }
-                    num2++;
+                    index++;
                     // The border nodes are the first borderNodes[i] of each section; if the value
                     // is larger than the section, all its nodes count.
                     if (j < borderNodes[i])
                     {
-                        list.Add(num2 - 1);
+                        borderNodeIndices.Add(index - 1);
                     }
                 }
-                num3 += nodeDataSets[i].Length;
+                offset += nodeDataSets[i].Length;
             }
-            string text = "New links added between nodes: ";
+            string linkLog = "New links added between nodes: ";
             // Compares every pair of border nodes, so the cost grows with the square of their
             // count; identical positions are skipped, which also skips self-pairs.
-            foreach (int item in list)
+            foreach (int i in borderNodeIndices)
             {
-                foreach (int item2 in list)
+                foreach (int j in borderNodeIndices)
                 {
-                    if (array[item].position == array[item2].position)
+                    if (exportNodeData[i].position == exportNodeData[j].position)
                     {
                         continue;
                     }
-                    if (!((array[item].position - array[item2].position).sqrMagnitude < connectionSqrDistance))
+                    if (!((exportNodeData[i].position - exportNodeData[j].position).sqrMagnitude < connectionSqrDistance))
                     {
                         continue;
                     }
-                    bool flag = false;
-                    foreach (WorkingMapNodeData.MapNodeLinkData link in array[item2].links)
+                    bool alreadyLinked = false;
+                    foreach (WorkingMapNodeData.MapNodeLinkData link in exportNodeData[j].links)
                     {
-                        if (link.mapNodeDataIndex == array[item].localIndex)
+                        if (link.mapNodeDataIndex == exportNodeData[i].localIndex)
                         {
-                            flag = true;
+                            alreadyLinked = true;
                             break;
                         }
                     }
-                    if (flag)
+                    if (alreadyLinked)
                     {
                         continue;
                     }
-                    foreach (WorkingMapNodeData.MapNodeLinkData link2 in array[item].links)
+                    foreach (WorkingMapNodeData.MapNodeLinkData link in exportNodeData[i].links)
                     {
-                        if (link2.mapNodeDataIndex == array[item2].localIndex)
+                        if (link.mapNodeDataIndex == exportNodeData[j].localIndex)
                         {
-                            flag = true;
+                            alreadyLinked = true;
                             break;
                         }
                     }
-                    if (flag)
+                    if (alreadyLinked)
                     {
                         continue;
                     }
-                    text = text + ", " + array[item2].localIndex + "-" + array[item].localIndex;
+                    linkLog = linkLog + ", " + exportNodeData[j].localIndex + "-" + exportNodeData[i].localIndex;
                     // The new link allows only hulls forbidden at neither end.
-                    int num4 = ~(int)array[item].forbiddenHulls & ~(int)array[item2].forbiddenHulls;
-                    string gate = "";
-                    if (array[item].gate != "")
+                    int hullMask = ~(int)exportNodeData[i].forbiddenHulls & ~(int)exportNodeData[j].forbiddenHulls;
+                    string linkGate = "";
+                    if (exportNodeData[i].gate != "")
                     {
-                        gate = array[item].gate;
+                        linkGate = exportNodeData[i].gate;
                     }
-                    else if (array[item2].gate != "")
+                    else if (exportNodeData[j].gate != "")
                     {
-                        gate = array[item2].gate;
+                        linkGate = exportNodeData[j].gate;
                     }
-                    array[item].links.Add(new WorkingMapNodeData.MapNodeLinkData
+                    exportNodeData[i].links.Add(new WorkingMapNodeData.MapNodeLinkData
                     {
-                        distanceScore = (array[item].position - array[item2].position).magnitude,
-                        mapNodeDataIndex = array[item2].localIndex,
-                        hullMask = num4,
+                        distanceScore = (exportNodeData[i].position - exportNodeData[j].position).magnitude,
+                        mapNodeDataIndex = exportNodeData[j].localIndex,
+                        hullMask = hullMask,
                         jumpHullMask = 0,
-                        gateName = gate,
+                        gateName = linkGate,
                         minJumpHeight = 0f
                     });
-                    array[item2].links.Add(new WorkingMapNodeData.MapNodeLinkData
+                    exportNodeData[j].links.Add(new WorkingMapNodeData.MapNodeLinkData
                     {
-                        distanceScore = (array[item].position - array[item2].position).magnitude,
-                        mapNodeDataIndex = array[item].localIndex,
-                        hullMask = num4,
+                        distanceScore = (exportNodeData[i].position - exportNodeData[j].position).magnitude,
+                        mapNodeDataIndex = exportNodeData[i].localIndex,
+                        hullMask = hullMask,
                         jumpHullMask = 0,
-                        gateName = gate,
+                        gateName = linkGate,
                         minJumpHeight = 0f
                     });
                 }
             }
-            PlasmaLog.Log(text, true);
-            return array;
+            PlasmaLog.Log(linkLog, true);
+            return exportNodeData;
         }
 
         /// <summary>
@@ -196,12 +196,12 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public static int ConvertHullClassToMaskBit(HullClassification hull)
         {
-            int num = 0;
+            int result = 0;
             for (int i = 0; i <= (int)hull; i++)
             {
-                num |= 1 << (int)hull;
+                result |= 1 << (int)hull;
             }
-            return num;
+            return result;
         }
     }
 }

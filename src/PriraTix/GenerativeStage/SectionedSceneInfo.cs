@@ -76,14 +76,14 @@ namespace PriraTix.GenerativeStage
 		/// </summary>
 		public WorkingMapNodeData[] BuildFromSmallerNodegraphs(List<WorkingMapNodeData[]> nodeDataSets, List<Vector3> sectionPositions, List<Quaternion> sectionRotations, List<int> borderNodes)
 		{
-			int tN = 0;
+			int totalNodeCount = 0;
 			foreach (var nodeDataSet in nodeDataSets)
 			{
-				tN += nodeDataSet.Length;
+				totalNodeCount += nodeDataSet.Length;
 			}
-			WorkingMapNodeData[] exportNodeData = new WorkingMapNodeData[tN];
+			WorkingMapNodeData[] exportNodeData = new WorkingMapNodeData[totalNodeCount];
 
-			List<int> tBorderNodes = new List<int>();
+			List<int> borderNodeIndices = new List<int>();
 			int index = 0;
 			int offset = 0;
 			for (int i = 0; i < nodeDataSets.Count; i++)
@@ -107,19 +107,19 @@ namespace PriraTix.GenerativeStage
 					// so border nodes must come first in a section's graph.
 					if (j < borderNodes[i])
 					{
-						tBorderNodes.Add(index - 1);
+						borderNodeIndices.Add(index - 1);
 					}
 				}
 				offset += nodeDataSets[i].Length;
 			}
 
-			string t = "New links added between nodes: ";
+			string linkLog = "New links added between nodes: ";
 			
 			// Every ordered pair is visited, including pairs from the same section. The
 			// existing-link checks keep the reverse visit from adding duplicate links.
-			foreach (int i in tBorderNodes)
+			foreach (int i in borderNodeIndices)
 			{
-				foreach (int j in tBorderNodes)
+				foreach (int j in borderNodeIndices)
 				{
 					// Skips a node paired with itself, and any two nodes at exactly the same
 					// position.
@@ -128,28 +128,28 @@ namespace PriraTix.GenerativeStage
 						// With the default of 225, nodes closer than 15 units are linked.
 						if ((exportNodeData[i].position - exportNodeData[j].position).sqrMagnitude < connectionSqrDistance)
 						{
-							bool flag = false;
+							bool alreadyLinked = false;
 							//primitively check if they have an existing connection already, could be unoptimal, but given small quantity of border nodes shouldn't be issue
 							foreach (var link in exportNodeData[j].links)
 							{
 								if (link.mapNodeDataIndex == exportNodeData[i].localIndex)
 								{
-									flag = true;
+									alreadyLinked = true;
 									break;
 								}
 							}
-							if (flag) continue;
+							if (alreadyLinked) continue;
 							foreach (var link in exportNodeData[i].links)
 							{
 								if (link.mapNodeDataIndex == exportNodeData[j].localIndex)
 								{
-									flag = true; 
+									alreadyLinked = true; 
 									break;
 								}
 							}
-							if (flag)continue;
+							if (alreadyLinked)continue;
 
-							t += ", " + exportNodeData[j].localIndex + "-" + exportNodeData[i].localIndex;
+							linkLog += ", " + exportNodeData[j].localIndex + "-" + exportNodeData[i].localIndex;
 
 							//calculate hull bits
 							int hullMask = ~(int)exportNodeData[i].forbiddenHulls & ~(int)exportNodeData[j].forbiddenHulls;
@@ -191,7 +191,7 @@ namespace PriraTix.GenerativeStage
 
 				}
 			}
-			PlasmaLog.Log(t, true);
+			PlasmaLog.Log(linkLog, true);
 			return exportNodeData;
 		}
 
