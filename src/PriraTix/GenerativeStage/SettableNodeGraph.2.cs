@@ -16,31 +16,31 @@ namespace PriraTix.GenerativeStage
         public void SetNodes(WorkingMapNodeData[] mapNodes)
         {
             Clear();
-            List<NodeGraph.Node> list = new List<NodeGraph.Node>();
-            List<NodeGraph.Link> list2 = new List<NodeGraph.Link>();
+            List<NodeGraph.Node> nodelist = new List<NodeGraph.Node>();
+            List<NodeGraph.Link> linklist = new List<NodeGraph.Link>();
             foreach (WorkingMapNodeData workingMapNodeData in mapNodes)
             {
-                int count = list2.Count;
+                int linkIndex = linklist.Count;
                 for (int j = 0; j < workingMapNodeData.links.Count; j++)
                 {
-                    WorkingMapNodeData.MapNodeLinkData i = workingMapNodeData.links[j];
-                    list2.Add(new NodeGraph.Link
+                    WorkingMapNodeData.MapNodeLinkData link = workingMapNodeData.links[j];
+                    linklist.Add(new NodeGraph.Link
                     {
                         nodeIndexA = new NodeGraph.NodeIndex(workingMapNodeData.localIndex),
-                        nodeIndexB = new NodeGraph.NodeIndex(i.mapNodeDataIndex),
-                        distanceScore = i.distanceScore,
-                        minJumpHeight = i.minJumpHeight,
-                        hullMask = i.hullMask,
-                        jumpHullMask = i.jumpHullMask,
-                        gateIndex = this.RegisterGateName(i.gateName)
+                        nodeIndexB = new NodeGraph.NodeIndex(link.mapNodeDataIndex),
+                        distanceScore = link.distanceScore,
+                        minJumpHeight = link.minJumpHeight,
+                        hullMask = link.hullMask,
+                        jumpHullMask = link.jumpHullMask,
+                        gateIndex = this.RegisterGateName(link.gateName)
                     });
                 }
-                list.Add(new NodeGraph.Node
+                nodelist.Add(new NodeGraph.Node
                 {
                     position = workingMapNodeData.position,
                     linkListIndex = new NodeGraph.LinkListIndex
                     {
-                        index = count,
+                        index = linkIndex,
                         size = (uint)workingMapNodeData.links.Count
                     },
                     forbiddenHulls = workingMapNodeData.forbiddenHulls,
@@ -48,8 +48,8 @@ namespace PriraTix.GenerativeStage
                     gateIndex = this.RegisterGateName(workingMapNodeData.gate)
                 });
             }
-            this.nodes = list.ToArray();
-            this.links = list2.ToArray();
+            this.nodes = nodelist.ToArray();
+            this.links = linklist.ToArray();
             PlasmaLog.Log("Stored nodegraph with " + this.nodes.Length + " nodes, and " + this.links.Length + " links.");
             // The node count and block map are rebuilt after nodes and links are replaced, so
             // lookups use the new data.
