@@ -82,15 +82,15 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public static int GetValidMinimumSectionShapes(string[] entranceTypes)
         {
-            int num = 0;
+            int entrances = 0;
             for (int i = 0; i < entranceTypes.Length; i++)
             {
                 if (entranceTypes[i] == null || entranceTypes[i].StartsWith("none"))
                 {
-                    num++;
+                    entrances++;
                 }
             }
-            return GetValidMinimumSectionShapes(num);
+            return GetValidMinimumSectionShapes(entrances);
         }
 
         public static int GetValidMinimumSectionShapes(int entrances)
