@@ -114,32 +114,32 @@ namespace PriraTix.GenerativeStage
         /// </summary>
         public bool StepWalker()
         {
-            Vector3Int d = this.walkerPosition;
+            Vector3Int newPosition = this.walkerPosition;
             switch (this.walkerDirectionIndex)
             {
-                case (byte)0:
-                    d.x++;
+                case 0:
+                    newPosition.x++;
                     break;
-                case (byte)1:
-                    d.x--;
+                case 1:
+                    newPosition.x--;
                     break;
-                case (byte)2:
-                    d.y++;
+                case 2:
+                    newPosition.y++;
                     break;
-                case (byte)3:
-                    d.y--;
+                case 3:
+                    newPosition.y--;
                     break;
-                case (byte)4:
-                    d.z++;
+                case 4:
+                    newPosition.z++;
                     break;
-                case (byte)5:
-                    d.z--;
+                case 5:
+                    newPosition.z--;
                     break;
             }
-            bool f = false;
-            if (this.IsInBounds(d))
+            bool shouldTurn = false;
+            if (this.IsInBounds(newPosition))
             {
-                this.walkerPosition = d;        // update walker position
+                this.walkerPosition = newPosition;        // update walker position
                 if (!this.toggleGrid[this.walkerPosition.x][this.walkerPosition.y][this.walkerPosition.z])       // if it's a new position, make that new position a piece.
                 {
                     this.toggleGrid[this.walkerPosition.x][this.walkerPosition.y][this.walkerPosition.z] = true;
@@ -159,10 +159,10 @@ namespace PriraTix.GenerativeStage
             }
             else
             {
-                f = true;
+                shouldTurn = true;
             }
             // Leaving the grid always forces a turn, and the walker stays where it was.
-            if (f || this.rng.nextNormalizedFloat <= this.turnchance)
+            if (shouldTurn || this.rng.nextNormalizedFloat <= this.turnchance)
             {
                 if (this.rng.nextNormalizedFloat <= turnVerticalChance)
                 {
@@ -183,16 +183,16 @@ namespace PriraTix.GenerativeStage
                     // to any x or y one.
                     switch (this.walkerDirectionIndex)
                     {
-                        case (byte)0:
-                        case (byte)1:
+                        case 0:
+                        case 1:
                             this.walkerDirectionIndex = (byte)this.rng.RangeInt(2, 4);
                             break;
-                        case (byte)2:
-                        case (byte)3:
+                        case 2:
+                        case 3:
                             this.walkerDirectionIndex = (byte)this.rng.RangeInt(0, 2);
                             break;
-                        case (byte)4:
-                        case (byte)5:
+                        case 4:
+                        case 5:
                             this.walkerDirectionIndex = (byte)this.rng.RangeInt(0, 4);
                             break;
                     }
