@@ -403,11 +403,11 @@ namespace PriraTix
 
 			// This assumes the body has a ModelLocator with a model transform; a missing one
 			// throws here, unlike the Bell Tower path below, which checks both.
-			CharacterModel c = sanctumWispBody.GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
+			CharacterModel sanctumWispModel = sanctumWispBody.GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
 
-			if (c)
+			if (sanctumWispModel)
             {
-				SanctumWispItemDisplays.RegisterDisplays(c);
+				SanctumWispItemDisplays.RegisterDisplays(sanctumWispModel);
             }
 
 			sanctumWispFireRamp = bundle.LoadAsset<Texture>("texRampSanctumWisp");
@@ -480,11 +480,11 @@ namespace PriraTix
 
 			PlasmaLog.Log("Registered body FrostWispBody");
 
-			CharacterModel c2 = frostWispBody.GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
+			CharacterModel frostWispModel = frostWispBody.GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
 
-			if (c2)
+			if (frostWispModel)
 			{
-				FrostWispItemDisplays.RegisterDisplays(c2);
+				FrostWispItemDisplays.RegisterDisplays(frostWispModel);
 			}
 
 			contentPack.entityStateTypes.Add(typeof(ForgottenRelicsEntityStates.FrostWisp.FrostPillarCharge));
@@ -666,13 +666,13 @@ namespace PriraTix
 
 			// Unlike the wisps, the model lookup is checked step by step so a missing part only
 			// logs a warning instead of throwing.
-			ModelLocator component = bodyBellTower.GetComponent<ModelLocator>();
-			if (component != null && component.modelTransform != null)
+			ModelLocator modelLocator = bodyBellTower.GetComponent<ModelLocator>();
+			if (modelLocator != null && modelLocator.modelTransform != null)
 			{
-				CharacterModel component2 = component.modelTransform.GetComponent<CharacterModel>();
-				if (component2 != null)
+				CharacterModel characterModel = modelLocator.modelTransform.GetComponent<CharacterModel>();
+				if (characterModel != null)
 				{
-					BellTowerItemDisplays.RegisterDisplays(component2);
+					BellTowerItemDisplays.RegisterDisplays(characterModel);
 				}
 				else
 				{
@@ -895,7 +895,7 @@ namespace PriraTix
 		/// when the card is not already present, so repeated calls for one list do not add
 		/// duplicates.
 		/// </summary>
-		private static void DirectorAPI_MonsterActions(RoR2.DccsPool arg1, List<R2API.DirectorAPI.DirectorCardHolder> list, R2API.DirectorAPI.StageInfo stage)
+		private static void DirectorAPI_MonsterActions(RoR2.DccsPool dccsPool, List<R2API.DirectorAPI.DirectorCardHolder> list, R2API.DirectorAPI.StageInfo stage)
 		{
 			PlasmaLog.Log("checking for spawncard...");
 
@@ -908,14 +908,14 @@ namespace PriraTix
 
 			// Stock spawn cards are compared by reference with the cards in the list, so only the
 			// exact loaded assets count as a match.
-			CharacterSpawnCard csc = RoR2.LegacyResourcesAPI.Load<RoR2.CharacterSpawnCard>("spawncards/characterspawncards/cscBell");
-            CharacterSpawnCard csc2 = RoR2.LegacyResourcesAPI.Load<RoR2.CharacterSpawnCard>("spawncards/characterspawncards/cscgolem");
+			CharacterSpawnCard cscBell = RoR2.LegacyResourcesAPI.Load<RoR2.CharacterSpawnCard>("spawncards/characterspawncards/cscBell");
+            CharacterSpawnCard cscGolem = RoR2.LegacyResourcesAPI.Load<RoR2.CharacterSpawnCard>("spawncards/characterspawncards/cscgolem");
 
             foreach (R2API.DirectorAPI.DirectorCardHolder dir in list)
             {
 				if (dir.Card != null)
                 {
-					if (dir.Card.spawnCard == csc)
+					if (dir.Card.spawnCard == cscBell)
 					{
 						foundBell = true;
 						PlasmaLog.Log("has bell = true");
@@ -925,7 +925,7 @@ namespace PriraTix
 						foundTower = true;
 						PlasmaLog.Log("has bellTower = true");
 					}
-                    else if (dir.Card.spawnCard == csc2)
+                    else if (dir.Card.spawnCard == cscGolem)
                     {
                         foundGolem = true;
                         PlasmaLog.Log("has golem = true");
