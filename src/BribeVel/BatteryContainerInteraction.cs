@@ -221,12 +221,12 @@ namespace BribeVel
 			// and log the error.
 			if (VF2Plugin.staticPortalPrefab && NetworkServer.active)
 			{
-				GameObject component = Object.Instantiate<GameObject>(VF2Plugin.staticPortalPrefab, this.portalTarget.transform, false);
-				component.transform.SetParent(portalTarget.transform);
-				component.transform.localPosition = Vector3.zero;
-				component.transform.localRotation = Quaternion.identity;
-				component.GetComponent<SceneExitController>().useRunNextStageScene = true;
-				NetworkServer.Spawn(component);
+				GameObject portal = Object.Instantiate<GameObject>(VF2Plugin.staticPortalPrefab, this.portalTarget.transform, false);
+				portal.transform.SetParent(portalTarget.transform);
+				portal.transform.localPosition = Vector3.zero;
+				portal.transform.localRotation = Quaternion.identity;
+				portal.GetComponent<SceneExitController>().useRunNextStageScene = true;
+				NetworkServer.Spawn(portal);
 			}
 			else
 			{

@@ -70,18 +70,18 @@ namespace BribeVel
 			{
 				// With aim weighting disabled the weight stays 1, so the raw pitch and yaw are
 				// remapped unscaled.
-				float num = 1f;
+				float aimWeight = 1f;
 				if (self.enableAimWeight)
 				{
-					num = self.animatorComponent.GetFloat(AimAnimator.aimWeightHash);
+					aimWeight = self.animatorComponent.GetFloat(AimAnimator.aimWeightHash);
 				}
 				// Pitch maps onto the clip cycle reversed (minimum range to cycle end, maximum to
 				// 0), while yaw maps forward from 0 to its cycle end.
-				float num2 = AimAnimator.Remap(self.currentLocalAngles.pitch * num, pitchRangeMin, pitchRangeMax, self.pitchClipCycleEnd, 0f);
-				float num3 = AimAnimator.Remap(self.currentLocalAngles.yaw * num, yawRangeMin, yawRangeMax, 0f, self.yawClipCycleEnd);
-				PlasmaLog.Log("AimAnimator for " + self.gameObject.name + " pitch:" + pitchRangeMin + "/" + num2 + "/" + pitchRangeMax + " yaw:" + yawRangeMin + "/" + num3 + "/" + yawRangeMax, false);
-				animator.SetFloat(AimAnimator.aimPitchCycleHash, num2);
-				animator.SetFloat(AimAnimator.aimYawCycleHash, num3);
+				float pitchCycle = AimAnimator.Remap(self.currentLocalAngles.pitch * aimWeight, pitchRangeMin, pitchRangeMax, self.pitchClipCycleEnd, 0f);
+				float yawCycle = AimAnimator.Remap(self.currentLocalAngles.yaw * aimWeight, yawRangeMin, yawRangeMax, 0f, self.yawClipCycleEnd);
+				PlasmaLog.Log("AimAnimator for " + self.gameObject.name + " pitch:" + pitchRangeMin + "/" + pitchCycle + "/" + pitchRangeMax + " yaw:" + yawRangeMin + "/" + yawCycle + "/" + yawRangeMax, false);
+				animator.SetFloat(AimAnimator.aimPitchCycleHash, pitchCycle);
+				animator.SetFloat(AimAnimator.aimYawCycleHash, yawCycle);
 			}
 			else
 			{
@@ -108,16 +108,16 @@ namespace BribeVel
 				// generic cursed death token is used.
 				if (victimBody.inventory.GetItemCount(VF2ContentPackProvider.tarCorruptionHiddenDef) > 0)
 				{
-					Chat.PlayerDeathChatMessage playerDeathChatMessage = new Chat.PlayerDeathChatMessage();
-					playerDeathChatMessage.subjectAsNetworkUser = victimNetworkUser;
-					playerDeathChatMessage.baseToken = "PLAYER_TARCORRUPTION_QUOTE";
-					Chat.SendBroadcastChat(playerDeathChatMessage);
+					Chat.PlayerDeathChatMessage tarCorruptionMessage = new Chat.PlayerDeathChatMessage();
+					tarCorruptionMessage.subjectAsNetworkUser = victimNetworkUser;
+					tarCorruptionMessage.baseToken = "PLAYER_TARCORRUPTION_QUOTE";
+					Chat.SendBroadcastChat(tarCorruptionMessage);
 					return;
 				}
-				Chat.PlayerDeathChatMessage playerDeathChatMessage2 = new Chat.PlayerDeathChatMessage();
-				playerDeathChatMessage2.subjectAsNetworkUser = victimNetworkUser;
-				playerDeathChatMessage2.baseToken = "PLAYER_TARDEATH_QUOTE";
-				Chat.SendBroadcastChat(playerDeathChatMessage2);
+				Chat.PlayerDeathChatMessage tarDeathMessage = new Chat.PlayerDeathChatMessage();
+				tarDeathMessage.subjectAsNetworkUser = victimNetworkUser;
+				tarDeathMessage.baseToken = "PLAYER_TARDEATH_QUOTE";
+				Chat.SendBroadcastChat(tarDeathMessage);
 				return;
 			}
 			orig(self, damageReport, victimNetworkUser);
@@ -202,13 +202,13 @@ namespace BribeVel
 			}
 			if (amount > 0 && self.GetComponent<CharacterMaster>() && self.GetComponent<CharacterMaster>().GetBody() && PlayerCharacterMasterController.instances.Count > 1)
 			{
-				CharacterMaster component = self.GetComponent<CharacterMaster>();
-				NetworkUser networkUser = Util.LookUpBodyNetworkUser(component.GetBody());
+				CharacterMaster master = self.GetComponent<CharacterMaster>();
+				NetworkUser networkUser = Util.LookUpBodyNetworkUser(master.GetBody());
 				if (networkUser)
 				{
-					if (component)
+					if (master)
 					{
-						GenericPickupController.SendPickupMessage(component, VF2ContentPackProvider.primeScrapDefT1.pickupIndex);
+						GenericPickupController.SendPickupMessage(master, VF2ContentPackProvider.primeScrapDefT1.pickupIndex);
 					}
 					// On a successful roll the item itself is not granted; coins are credited by
 					// network user id: the tier amount for each item given.

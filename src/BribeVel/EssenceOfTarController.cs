@@ -55,23 +55,23 @@ namespace BribeVel
 			// none is found.
 			if (this.target.killedByUnsafeArea)
 			{
-				Vector3? vector = TeleportHelper.FindSafeTeleportDestination(this.target.deathFootPosition, this.target.bodyPrefab.GetComponent<CharacterBody>(), RoR2Application.rng);
-				position = ((vector == null) ? this.target.deathFootPosition : vector.Value);
+				Vector3? pos = TeleportHelper.FindSafeTeleportDestination(this.target.deathFootPosition, this.target.bodyPrefab.GetComponent<CharacterBody>(), RoR2Application.rng);
+				position = ((pos == null) ? this.target.deathFootPosition : pos.Value);
 			}
 			this.target.Respawn(position, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f));
 			if (this.target.bodyInstanceObject)
 			{
-				GameObject original = Resources.Load<GameObject>("prefabs/effects/ClayBruiserSpawnEffect");
+				GameObject clayBruiserSpawnEffect = Resources.Load<GameObject>("prefabs/effects/ClayBruiserSpawnEffect");
 				Util.PlaySound("Play_clayBruiser_spawn", this.target.bodyInstanceObject);
-				EntityStateMachine[] components = this.target.bodyInstanceObject.GetComponents<EntityStateMachine>();
-				for (int i = 0; i < components.Length; i++)
+				EntityStateMachine[] stateMachines = this.target.bodyInstanceObject.GetComponents<EntityStateMachine>();
+				for (int i = 0; i < stateMachines.Length; i++)
 				{
 					// Setting initial to main skips the spawn state on the respawned body.
-					components[i].initialStateType = components[i].mainStateType;
+					stateMachines[i].initialStateType = stateMachines[i].mainStateType;
 				}
-				if (original)
+				if (clayBruiserSpawnEffect)
 				{
-					EffectManager.SpawnEffect(original, new EffectData
+					EffectManager.SpawnEffect(clayBruiserSpawnEffect, new EffectData
 					{
 						origin = position,
 						rotation = this.target.bodyInstanceObject.transform.rotation

@@ -14,28 +14,27 @@ namespace BribeVel
 	{
 		private void Awake()
 		{
-			List<Material> list = new List<Material>();
+			List<Material> materialList = new List<Material>();
 			for (int i = 0; i < this.modifications.Length; i++)
 			{
-				list.Add(this.modifications[i].CreateMaterial());
+				materialList.Add(this.modifications[i].CreateMaterial());
 			}
 			if (this.targetTrail)
 			{
-				this.targetTrail.SetMaterials(list);
+				this.targetTrail.SetMaterials(materialList);
 			}
 			if (this.targetCharacterModel)
 			{
 				// Pairs materials with renderer infos by index; any extras on either side are
 				// ignored.
-				for (int j = 0; j < list.Count && j < this.targetCharacterModel.baseRendererInfos.Length; j++)
+				for (int j = 0; j < materialList.Count && j < this.targetCharacterModel.baseRendererInfos.Length; j++)
 				{
-					this.targetCharacterModel.baseRendererInfos[j].defaultMaterial = list[j];
+					this.targetCharacterModel.baseRendererInfos[j].defaultMaterial = materialList[j];
 				}
 			}
-			Renderer[] array = this.targetRenderers;
-			for (int j = 0; j < array.Length; j++)
+			for (int j = 0; j < this.targetRenderers.Length; j++)
 			{
-				array[j].SetMaterials(list);
+				this.targetRenderers[j].SetMaterials(materialList);
 			}
 			// action must be assigned, since it is invoked without a null check.
 			this.action.Invoke();

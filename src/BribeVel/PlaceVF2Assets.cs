@@ -14,8 +14,7 @@ namespace BribeVel
 	{
 		private void Start()
 		{
-			PlaceVF2Assets.VF2AssetPlaceMode vf2AssetPlaceMode = this.placemode;
-			if (vf2AssetPlaceMode == PlaceVF2Assets.VF2AssetPlaceMode.skyMeadowSkybox)
+			if (this.placemode == PlaceVF2Assets.VF2AssetPlaceMode.skyMeadowSkybox)
 			{
 				UnityEngine.Object.Instantiate<GameObject>(VF2ContentPackProvider.SMSkyboxClose);
 				UnityEngine.Object.Instantiate<GameObject>(VF2ContentPackProvider.SMSkyboxMain);

@@ -49,11 +49,11 @@ namespace BribeVel
             {
                 endEffect.SetActive(true);
                 completeClient = true;
-                var shiny0 = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("prefabs/networkedobjects/teleporters/LunarTeleporter Variant").transform.GetChild(0).GetChild(6).GetChild(8).gameObject);
-                shiny0.transform.SetParent(endEffect.transform.parent);
-                shiny0.transform.localPosition = Vector3.zero;
-                shiny0.transform.localRotation = Quaternion.identity;
-                shiny0.SetActive(true);
+                var chargeEffect = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("prefabs/networkedobjects/teleporters/LunarTeleporter Variant").transform.GetChild(0).GetChild(6).GetChild(8).gameObject);
+                chargeEffect.transform.SetParent(endEffect.transform.parent);
+                chargeEffect.transform.localPosition = Vector3.zero;
+                chargeEffect.transform.localRotation = Quaternion.identity;
+                chargeEffect.SetActive(true);
             }
         }
 
@@ -67,8 +67,7 @@ namespace BribeVel
             director.hasStartedWave = false;
             // The credit scales with the square root of difficulty, for example a coefficient of 4
             // gives 900 × 2 = 1800 credits.
-            float num = (float)(900) * Mathf.Pow(Run.instance.compensatedDifficultyCoefficient, 0.5f);
-            director.monsterCredit += (int)num;
+            director.monsterCredit += (int)(900f * Mathf.Pow(Run.instance.compensatedDifficultyCoefficient, 0.5f));
             director.currentSpawnTarget = base.gameObject;
             director.SetNextSpawnAsBoss();
             // The handler hears every boss group defeat on the server; End ignores other
@@ -119,11 +118,11 @@ namespace BribeVel
                 this.locked = true;
                 BossGroup.onBossGroupDefeatedServer -= this.End;
                 this.endEffect.SetActive(true);
-                var shiny0 = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("prefabs/networkedobjects/teleporters/LunarTeleporter Variant").transform.GetChild(0).GetChild(6).GetChild(8).gameObject);
-                shiny0.transform.SetParent(endEffect.transform.parent);
-                shiny0.transform.localPosition = Vector3.zero;
-                shiny0.transform.localRotation = Quaternion.identity;
-                shiny0.SetActive(true);
+                var chargeEffect = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("prefabs/networkedobjects/teleporters/LunarTeleporter Variant").transform.GetChild(0).GetChild(6).GetChild(8).gameObject);
+                chargeEffect.transform.SetParent(endEffect.transform.parent);
+                chargeEffect.transform.localPosition = Vector3.zero;
+                chargeEffect.transform.localRotation = Quaternion.identity;
+                chargeEffect.SetActive(true);
             }
         }
 

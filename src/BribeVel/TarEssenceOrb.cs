@@ -60,21 +60,21 @@ namespace BribeVel
             healthComponent.body.inventory.GiveItemPermanent(VF2ContentPackProvider.essenceOfTarDef, 1);
             healthComponent.body.inventory.GiveItemPermanent(VF2ContentPackProvider.tarCorruptionHiddenDef, 1);
 
-            DamageInfo fearInstakillDamageInfo = new DamageInfo();
+            DamageInfo instakillDamageInfo = new DamageInfo();
             // Damage equals health plus shield. Suicide follows, so the body dies even if the hit
             // does not finish it.
-            fearInstakillDamageInfo.damage = healthComponent.combinedHealth;
-            fearInstakillDamageInfo.attacker = null;
-            fearInstakillDamageInfo.inflictor = null;
-            fearInstakillDamageInfo.force = Vector3.zero;
-            fearInstakillDamageInfo.crit = false;
-            fearInstakillDamageInfo.procChainMask = procChainMask;
-            fearInstakillDamageInfo.procCoefficient = 10f;
-            fearInstakillDamageInfo.position = this.target.transform.position;
-            fearInstakillDamageInfo.damageColorIndex = DamageColorIndex.Default;
-            fearInstakillDamageInfo.damageType = (DamageType.BleedOnHit | DamageType.CrippleOnHit | DamageType.BypassArmor);
+            instakillDamageInfo.damage = healthComponent.combinedHealth;
+            instakillDamageInfo.attacker = null;
+            instakillDamageInfo.inflictor = null;
+            instakillDamageInfo.force = Vector3.zero;
+            instakillDamageInfo.crit = false;
+            instakillDamageInfo.procChainMask = procChainMask;
+            instakillDamageInfo.procCoefficient = 10f;
+            instakillDamageInfo.position = this.target.transform.position;
+            instakillDamageInfo.damageColorIndex = DamageColorIndex.Default;
+            instakillDamageInfo.damageType = (DamageType.BleedOnHit | DamageType.CrippleOnHit | DamageType.BypassArmor);
 
-            healthComponent.TakeDamage(fearInstakillDamageInfo);
+            healthComponent.TakeDamage(instakillDamageInfo);
             healthComponent.Suicide();
 
             // Attached to the master, which outlives the dead body.
