@@ -23,15 +23,15 @@ namespace BellTowerCSharp
                 Vector3 position = bodyObject ? bodyObject.transform.position : base.transform.position;
                 // Compares squared distances, which avoids square roots. If no boss qualifies,
                 // ownerMaster is left as it was.
-                float num = float.PositiveInfinity;
+                float bestDistanceSqr = float.PositiveInfinity;
                 foreach (TeamComponent teamComponent in TeamComponent.GetTeamMembers(characterMaster.teamIndex))
                 {
-                    if ((bool)teamComponent.body && teamComponent.body.baseNameToken == "BRASSMONOLITH_BODY_NAME" && (bool)teamComponent.body.master && !teamComponent.body.master.IsDeadAndOutOfLivesServer())
+                    if (teamComponent.body && teamComponent.body.baseNameToken == "BRASSMONOLITH_BODY_NAME" && teamComponent.body.master && !teamComponent.body.master.IsDeadAndOutOfLivesServer())
                     {
-                        float num2 = Vector3.SqrMagnitude(teamComponent.gameObject.transform.position - position);
-                        if (num2 < num)
+                        float distanceSqr = Vector3.SqrMagnitude(teamComponent.gameObject.transform.position - position);
+                        if (distanceSqr < bestDistanceSqr)
                         {
-                            num = num2;
+                            bestDistanceSqr = distanceSqr;
                             ownerMaster = teamComponent.body.master;
                         }
                     }

@@ -11,7 +11,7 @@ public class CopyTransform : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		if ((bool)target)
+		if (target)
 		{
 			base.transform.position = this.target.transform.position;
 			base.transform.rotation = this.target.transform.rotation;

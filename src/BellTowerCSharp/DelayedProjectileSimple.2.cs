@@ -162,12 +162,12 @@ namespace BellTowerCSharp
         {
             TeamMask teamMask = TeamMask.all;
             teamMask.RemoveTeam(teamIndex);
-            float num = 999999f;
+            float minimumDistance = 999999f;
             foreach (HurtBox victim in HurtBox.readOnlyBullseyesList)
             {
-                if (teamMask.HasTeam(victim.teamIndex) && num > (victim.transform.position - transform.position).sqrMagnitude)
+                if (teamMask.HasTeam(victim.teamIndex) && minimumDistance > (victim.transform.position - transform.position).sqrMagnitude)
                 {
-                    num = (victim.transform.position - transform.position).sqrMagnitude;
+                    minimumDistance = (victim.transform.position - transform.position).sqrMagnitude;
                     targetHurtbox = (victim);
                 }
             }

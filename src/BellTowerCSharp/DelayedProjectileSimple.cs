@@ -126,7 +126,7 @@ namespace BellTowerCSharp
                         blastAttack.Fire();
 
                         RagdollController ragdoll = GetComponent<RagdollController>();
-                        if ((bool)ragdoll)
+                        if (ragdoll)
                         {
                             ragdoll.BeginRagdoll(Vector3.zero);
                         }
