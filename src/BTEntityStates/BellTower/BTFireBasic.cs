@@ -62,7 +62,7 @@ namespace BTEntityStates.BellTower
                 if (targets.Count > 0)
                 {
                     DelayedProjectileSimple.teamIndexGrab = teamComponent.teamIndex;
-                    FireProjectileInfo shiv = new FireProjectileInfo
+                    FireProjectileInfo fireProjectileInfo = new FireProjectileInfo
                     {
                         projectilePrefab = projectilePrefab,
                         position = targets[0].transform.position + new Vector3(0, 5, 0),
@@ -73,7 +73,7 @@ namespace BTEntityStates.BellTower
                         crit = Util.CheckRoll(this.critStat, base.characterBody.master),
                         damageColorIndex = DamageColorIndex.Default
                     };
-                    ProjectileManager.instance.FireProjectile(shiv);
+                    ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                     targets.RemoveAt(0);
                 }
 
@@ -92,7 +92,7 @@ namespace BTEntityStates.BellTower
                 if (modelChildLocator.FindChild(muzzleLabel))
                 {
                     DelayedProjectileSimple.teamIndexGrab = teamComponent.teamIndex;
-                    FireProjectileInfo shiv = new FireProjectileInfo
+                    FireProjectileInfo fireProjectileInfo = new FireProjectileInfo
                     {
                         projectilePrefab = projectilePrefab,
                         position = modelChildLocator.FindChild(muzzleLabel).position,
@@ -103,7 +103,7 @@ namespace BTEntityStates.BellTower
                         crit = Util.CheckRoll(this.critStat, base.characterBody.master),
                         damageColorIndex = DamageColorIndex.Default
                     };
-                    ProjectileManager.instance.FireProjectile(shiv);
+                    ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                 }
                 else
                     Debug.LogError("[BTPlugin]: BTFireBasic - Failed to find child in ChildLocator");

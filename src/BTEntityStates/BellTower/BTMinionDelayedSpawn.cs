@@ -29,18 +29,18 @@ namespace BTEntityStates.BellTower
 			this.owner = base.characterBody.master.minionOwnership.ownerMaster;
 			if (this.owner)
 			{
-				CharacterBody component = this.owner.GetBody();
-				if (component && component.modelLocator)
+				CharacterBody ownerBody = this.owner.GetBody();
+				if (ownerBody && ownerBody.modelLocator)
 				{
-					ChildLocator component2 = component.modelLocator.modelBaseTransform.GetComponent<ChildLocator>();
-					if (component2)
+					ChildLocator childLocator = ownerBody.modelLocator.modelBaseTransform.GetComponent<ChildLocator>();
+					if (childLocator)
 					{
-						Transform transform = component2.FindChild("Portal");
-						if (transform)
+						Transform portal = childLocator.FindChild("Portal");
+						if (portal)
                         {
 							beamEffect = GameObject.Instantiate(VF2ContentPackProvider.beamEffect, base.characterBody.mainHurtBox.transform);
 							// The beam end follows the portal on the owner's model.
-							beamEffect.GetComponentInChildren<BeamController>().endPoint.GetComponent<CopyTransform>().target = transform.gameObject;
+							beamEffect.GetComponentInChildren<BeamController>().endPoint.GetComponent<CopyTransform>().target = portal.gameObject;
 
 						}
 					}

@@ -23,13 +23,13 @@ namespace BTEntityStates.BellTower
 			ChildLocator modelChildLocator = base.GetModelChildLocator();
 			if (modelChildLocator)
 			{
-				Transform transform = modelChildLocator.FindChild("SpawnDust");
-				if (transform)
+				Transform spawnDust = modelChildLocator.FindChild("SpawnDust");
+				if (spawnDust)
 				{
 					// Play(true) includes child particle systems. This expects a ShakeEmitter on
 					// the same object.
-					transform.GetComponent<ParticleSystem>().Play(true);
-					transform.GetComponent<ShakeEmitter>().StartShake();
+					spawnDust.GetComponent<ParticleSystem>().Play(true);
+					spawnDust.GetComponent<ShakeEmitter>().StartShake();
 				}
 				else
 				{

@@ -53,8 +53,8 @@ namespace BTEntityStates.BellTower
             ChildLocator modelChildLocator = GetModelChildLocator();
             if(modelChildLocator)
             {
-                Transform t = modelChildLocator.FindChild("Stomp");
-                if(t)
+                Transform child = modelChildLocator.FindChild("Stomp");
+                if(child)
                 {
                     CharacterBody body = characterBody;
                     // Only the server spawns the projectile. The particle effect below is outside
@@ -76,7 +76,7 @@ namespace BTEntityStates.BellTower
                         };
                         ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                     }
-                    UnityEngine.Object.Instantiate(PriraTix.VF2ContentPackProvider.brassMonolithStompParticles, t);
+                    UnityEngine.Object.Instantiate(PriraTix.VF2ContentPackProvider.brassMonolithStompParticles, child);
                 }
                 else Debug.LogWarning("[BTPlugin]: Couldn't find Stomp child!");
             }

@@ -32,16 +32,16 @@ namespace BTEntityStates.BellTower {
 
         public override void OnExit() {
             base.OnExit();
-            ChildLocator component = base.GetModelChildLocator();
+            ChildLocator modelChildLocator = base.GetModelChildLocator();
 
-            if ((bool)component) {
-                Transform child = component.FindChild("Stomp");
-                if ((bool)child) {
-                    CharacterBody cb = base.characterBody;
+            if (modelChildLocator) {
+                Transform child = modelChildLocator.FindChild("Stomp");
+                if (child) {
+                    CharacterBody body = base.characterBody;
 
                     // Only the server spawns the damaging projectile. The particles below are made
                     // on every peer.
-                    if (NetworkServer.active && (bool)cb) {
+                    if (NetworkServer.active && body) {
                         HitBoxGroup stomp = base.FindHitBoxGroup("Stomp");
                         // Force scales with the coefficient: 6.5 × 100 = 650.
                         FireProjectileInfo fireProjectileInfo = new FireProjectileInfo {

@@ -24,12 +24,12 @@ namespace BTEntityStates.BellTower {
 
             base.PlayAnimation("Gesture", "Summon", "attackspeed", 1f);
 
-            ChildLocator component = base.GetModelChildLocator();
+            ChildLocator modelChildLocator = base.GetModelChildLocator();
 
-            if ((bool)component) {
-                this.center = component.FindChild("Portal");
+            if (modelChildLocator) {
+                this.center = modelChildLocator.FindChild("Portal");
                 this.center.GetComponent<ParticleSystem>().Play();
-                component.FindChild("PortalLight").gameObject.SetActive(true);
+                modelChildLocator.FindChild("PortalLight").gameObject.SetActive(true);
             } else {
                 Debug.LogWarning("[BTPlugin]: Couldn't find ChildLocator!");
             }
@@ -67,21 +67,21 @@ namespace BTEntityStates.BellTower {
                 inventoryToCopy = base.characterBody.master.inventory
             }.Perform();
 
-            Deployable deployable2 = this.characterMasterRight.gameObject.AddComponent<Deployable>();
-            deployable2.onUndeploy = new UnityEvent();
-            deployable2.onUndeploy.AddListener(this.characterMasterRight.TrueKill);
-            base.characterBody.master.AddDeployable(deployable2, (DeployableSlot)1219);
+            Deployable deployableRight = this.characterMasterRight.gameObject.AddComponent<Deployable>();
+            deployableRight.onUndeploy = new UnityEvent();
+            deployableRight.onUndeploy.AddListener(this.characterMasterRight.TrueKill);
+            base.characterBody.master.AddDeployable(deployableRight, (DeployableSlot)1219);
 
             this.characterMasterRight.inventory.GiveItemPermanent(VF2ContentPackProvider.itemTempStun, 1);
         }
 
         public override void OnExit() {
             base.OnExit();
-            ChildLocator component = base.GetModelChildLocator();
+            ChildLocator modelChildLocator = base.GetModelChildLocator();
 
-            if ((bool)component) {
+            if (modelChildLocator) {
                 this.center.GetComponent<ParticleSystem>().Stop(withChildren: true, ParticleSystemStopBehavior.StopEmitting);
-                component.FindChild("PortalLight").gameObject.SetActive(false);
+                modelChildLocator.FindChild("PortalLight").gameObject.SetActive(false);
             }
         }
 
@@ -97,8 +97,8 @@ namespace BTEntityStates.BellTower {
 
             // The minion masters are only assigned on the server, so this check is limited to it.
             // A missing body counts the same as a dead one.
-            if (NetworkServer.active) if ((bool)!this.characterMasterLeft.GetBody() || !this.characterMasterLeft.GetBody().healthComponent.alive) {
-                if ((bool)!this.characterMasterRight.GetBody() || !this.characterMasterRight.GetBody().healthComponent.alive) {
+            if (NetworkServer.active) if (!this.characterMasterLeft.GetBody() || !this.characterMasterLeft.GetBody().healthComponent.alive) {
+                if (!this.characterMasterRight.GetBody() || !this.characterMasterRight.GetBody().healthComponent.alive) {
                     this.outer.SetNextStateToMain();
                 }
             }

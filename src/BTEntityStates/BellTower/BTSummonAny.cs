@@ -24,9 +24,9 @@ namespace BTEntityStates.BellTower {
         public override void OnEnter() {
             base.OnEnter();
 
-            ChildLocator component = base.GetModelChildLocator();
-            if ((bool)component) {
-                this.center = component.FindChild("Portal");
+            ChildLocator modelChildLocator = base.GetModelChildLocator();
+            if (modelChildLocator) {
+                this.center = modelChildLocator.FindChild("Portal");
             } else {
                 Debug.LogWarning("[BTPlugin]: Couldn't find ChildLocator!");
             }
@@ -84,11 +84,11 @@ namespace BTEntityStates.BellTower {
         public override void OnExit() {
             base.OnExit();
 
-            if ((bool)this.beamLeft) {
+            if (this.beamLeft) {
                 UnityEngine.Object.Destroy(this.beamLeft);
             }
 
-            if ((bool)this.beamRight) {
+            if (this.beamRight) {
                 UnityEngine.Object.Destroy(this.beamRight);
             }
         }
@@ -104,13 +104,13 @@ namespace BTEntityStates.BellTower {
             if (NetworkServer.active) {
                 // A beam is made the first tick a minion body exists. As a child of the hurtbox,
                 // it is destroyed with the body, and no new one appears until a body exists again.
-                if ((bool)!this.beamLeft && (bool)this.characterMasterLeft && (bool)this.characterMasterLeft.GetBody()) {
+                if (!this.beamLeft && this.characterMasterLeft && this.characterMasterLeft.GetBody()) {
                     this.beamLeft = UnityEngine.Object.Instantiate(VF2ContentPackProvider.beamEffect, this.characterMasterLeft.GetBody().mainHurtBox.transform);
                     // The far end follows the portal through CopyTransform.
                     this.beamLeft.GetComponentInChildren<BellTowerCSharp.BeamController>().endPoint.GetComponent<BellTowerCSharp.CopyTransform>().target = this.center.gameObject;
                 }
 
-                if ((bool)!this.beamRight && (bool)this.characterMasterRight && (bool)this.characterMasterRight.GetBody()) {
+                if (!this.beamRight && this.characterMasterRight && this.characterMasterRight.GetBody()) {
                     this.beamRight = UnityEngine.Object.Instantiate(VF2ContentPackProvider.beamEffect, this.characterMasterRight.GetBody().mainHurtBox.transform);
                     this.beamRight.GetComponentInChildren<BellTowerCSharp.BeamController>().endPoint.GetComponent<BellTowerCSharp.CopyTransform>().target = this.center.gameObject;
                 }
