@@ -18,18 +18,18 @@ namespace ForgottenRelicsEntityStates.CoilGolem
             base.OnEnter();
             if (base.cachedModelTransform)
             {
-				RagdollController component = base.cachedModelTransform.GetComponent<RagdollController>();
-				if (component)
+				RagdollController ragdollController = base.cachedModelTransform.GetComponent<RagdollController>();
+				if (ragdollController)
 				{
 					// Zero force makes the body go limp without being flung.
-					component.BeginRagdoll(Vector3.zero);
+					ragdollController.BeginRagdoll(Vector3.zero);
 				}
-				WormFiringSegment[] components = base.cachedModelTransform.GetComponentsInChildren<WormFiringSegment>();
-				foreach (WormFiringSegment wormBoy in components)
+				WormFiringSegment[] firingSegments = base.cachedModelTransform.GetComponentsInChildren<WormFiringSegment>();
+				foreach (WormFiringSegment firingSegment in firingSegments)
 				{
 					// Disabling the segments stops their WormFiringSegment behaviour on the
 					// corpse.
-					wormBoy.enabled = false;
+					firingSegment.enabled = false;
 				}
 
 			}

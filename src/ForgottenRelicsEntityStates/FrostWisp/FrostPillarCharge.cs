@@ -50,7 +50,7 @@ namespace ForgottenRelicsEntityStates.FrostWisp
         {
             if (base.isAuthority)
             {
-                Transform modelTransform = base.GetModelChildLocator().FindChild("Muzzle");
+                Transform muzzle = base.GetModelChildLocator().FindChild("Muzzle");
                 RaycastHit raycastHit = default(RaycastHit);
                 // The ray checks world geometry only, up to 2000 units. On a miss no pillar
                 // spawns, but the sound and transition still happen.

@@ -36,7 +36,7 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
 
             // The sound rate is scaled so a 2 second cue fits the charge: at 1.5 attack speed and
             // baseDuration 2 the rate is 1.5, so it lasts about 1.33 s, matching duration.
-            this.soundID = Util.PlayAttackSpeedSound(attackString, base.gameObject, base.characterBody.attackSpeed * (2f / baseDuration));
+            this.soundID = Util.PlayAttackSpeedSound(attackString, base.gameObject, base.characterBody.attackSpeed * (soundDuration / baseDuration));
             // E.g. baseDuration 2 at attack speed 2 gives a 1 second charge.
             this.duration = baseDuration / base.characterBody.attackSpeed;
             Transform modelTransform = base.GetModelTransform();
@@ -47,18 +47,18 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
             base.PlayAnimation("Body", "ChargeCannons", "ChargeCannons.playbackRate", this.duration);
             if (modelTransform)
             {
-                ChildLocator component = modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    Transform transform = component.FindChild("MuzzleLeft");
-                    if (transform)
+                    Transform muzzleLeft = childLocator.FindChild("MuzzleLeft");
+                    if (muzzleLeft)
                     {
-                        transform.GetComponent<ParticleSystem>().Play();
+                        muzzleLeft.GetComponent<ParticleSystem>().Play();
                     }
-                    Transform transform2 = component.FindChild("MuzzleRight");
-                    if (transform2)
+                    Transform muzzleRight = childLocator.FindChild("MuzzleRight");
+                    if (muzzleRight)
                     {
-                        transform2.GetComponent<ParticleSystem>().Play();
+                        muzzleRight.GetComponent<ParticleSystem>().Play();
                     }
                 }
             }
@@ -81,20 +81,20 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
             Transform modelTransform = base.GetModelTransform();
             if (modelTransform)
             {
-                ChildLocator component = modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    Transform transform = component.FindChild("MuzzleLeft");
-                    if (transform)
+                    Transform muzzleLeft = childLocator.FindChild("MuzzleLeft");
+                    if (muzzleLeft)
                     {
                         // StopEmitting lets particles already emitted fade out instead of
                         // vanishing.
-                        transform.GetComponent<ParticleSystem>().Stop(false, ParticleSystemStopBehavior.StopEmitting);
+                        muzzleLeft.GetComponent<ParticleSystem>().Stop(false, ParticleSystemStopBehavior.StopEmitting);
                     }
-                    Transform transform2 = component.FindChild("MuzzleRight");
-                    if (transform2)
+                    Transform muzzleRight = childLocator.FindChild("MuzzleRight");
+                    if (muzzleRight)
                     {
-                        transform2.GetComponent<ParticleSystem>().Stop(false, ParticleSystemStopBehavior.StopEmitting);
+                        muzzleRight.GetComponent<ParticleSystem>().Stop(false, ParticleSystemStopBehavior.StopEmitting);
                     }
                 }
             }
@@ -116,9 +116,7 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
                 // Only the authority advances the state machine so the fire state starts once.
                 if (base.isAuthority)
                 {
-                    IncineratorWispFireCannons newState = new IncineratorWispFireCannons();
-
-                    this.outer.SetNextState(newState);
+                    this.outer.SetNextState(new IncineratorWispFireCannons());
 
                 }
             }

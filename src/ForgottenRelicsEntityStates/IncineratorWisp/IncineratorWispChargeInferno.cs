@@ -38,13 +38,13 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
             
             if (modelTransform)
             {
-                ChildLocator component = modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    Transform transform = component.FindChild("MuzzleMain");
-                    if (transform)
+                    Transform muzzleMain = childLocator.FindChild("MuzzleMain");
+                    if (muzzleMain)
                     {
-                        transform.GetComponent<ParticleSystem>().Play();
+                        muzzleMain.GetComponent<ParticleSystem>().Play();
                     }
                 }
             }
@@ -67,13 +67,13 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
             Transform modelTransform = base.GetModelTransform();
             if (modelTransform)
             {
-                ChildLocator component = modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    Transform transform = component.FindChild("MuzzleMain");
-                    if (transform)
+                    Transform muzzleMain = childLocator.FindChild("MuzzleMain");
+                    if (muzzleMain)
                     {
-                        transform.GetComponent<ParticleSystem>().Stop(false, ParticleSystemStopBehavior.StopEmitting);
+                        muzzleMain.GetComponent<ParticleSystem>().Stop(false, ParticleSystemStopBehavior.StopEmitting);
 
                     }
                 }
@@ -87,8 +87,7 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
                 // The transition is authority-only, so fire is not duplicated on clients.
                 if (base.isAuthority)
                 {
-                    IncineratorWispFireInferno infernoState = new IncineratorWispFireInferno();
-                    this.outer.SetNextState(infernoState);
+                    this.outer.SetNextState(new IncineratorWispFireInferno());
 
                 }
             }

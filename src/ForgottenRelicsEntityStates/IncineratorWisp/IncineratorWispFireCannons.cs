@@ -50,21 +50,21 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
             // separately so one missing muzzle still lets the other fire.
             if (base.isAuthority && base.modelLocator && base.modelLocator.modelTransform)
             {
-                ChildLocator component = base.modelLocator.modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = base.modelLocator.modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    int childIndex = component.FindChildIndex("MuzzleLeft");
-                    int childIndex2 = component.FindChildIndex("MuzzleRight");
-                    Transform muzzleleft = component.FindChild(childIndex);
-                    Transform muzzleright = component.FindChild(childIndex2);
-                    if (muzzleleft)
+                    int childIndexLeft = childLocator.FindChildIndex("MuzzleLeft");
+                    int childIndexRight = childLocator.FindChildIndex("MuzzleRight");
+                    Transform muzzleLeft = childLocator.FindChild(childIndexLeft);
+                    Transform muzzleRight = childLocator.FindChild(childIndexRight);
+                    if (muzzleLeft)
                     {
                         // Each shot rolls crit on its own, so the two projectiles can differ.
-                        ProjectileManager.instance.FireProjectile(this.projectilePrefab, muzzleleft.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, -1f, null);
+                        ProjectileManager.instance.FireProjectile(this.projectilePrefab, muzzleLeft.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, -1f, null);
                     }
-                    if (muzzleright)
+                    if (muzzleRight)
                     {        
-                        ProjectileManager.instance.FireProjectile(this.projectilePrefab, muzzleright.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, -1f, null);   
+                        ProjectileManager.instance.FireProjectile(this.projectilePrefab, muzzleRight.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, -1f, null);   
                     }
                 }
             }

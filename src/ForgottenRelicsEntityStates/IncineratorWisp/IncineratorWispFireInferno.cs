@@ -44,14 +44,14 @@ namespace ForgottenRelicsEntityStates.IncineratorWisp
             // exist.
             if (base.isAuthority && base.modelLocator && base.modelLocator.modelTransform)
             {
-                ChildLocator component = base.modelLocator.modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = base.modelLocator.modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    int childIndex = component.FindChildIndex("MuzzleMain");
-                    Transform muzzleleft = component.FindChild(childIndex);
-                    if (muzzleleft)
+                    int childIndex = childLocator.FindChildIndex("MuzzleMain");
+                    Transform muzzleMain = childLocator.FindChild(childIndex);
+                    if (muzzleMain)
                     {
-                        ProjectileManager.instance.FireProjectile(this.projectilePrefab, muzzleleft.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, -1f, null);
+                        ProjectileManager.instance.FireProjectile(this.projectilePrefab, muzzleMain.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, this.damageStat * this.damageCoefficient, this.force, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, -1f, null);
                     }
                 }
             }

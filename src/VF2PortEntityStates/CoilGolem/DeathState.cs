@@ -17,16 +17,16 @@ namespace VF2PortEntityStates.CoilGolem
 			// The model transform can be missing, so both steps are skipped then.
 			if (this.cachedModelTransform)
 			{
-				RagdollController component = this.cachedModelTransform.GetComponent<RagdollController>();
-				if (component)
+				RagdollController ragdollController = this.cachedModelTransform.GetComponent<RagdollController>();
+				if (ragdollController)
 				{
 					// Zero force starts the ragdoll without any push.
-					component.BeginRagdoll(Vector3.zero);
+					ragdollController.BeginRagdoll(Vector3.zero);
 				}
-				WormFiringSegment[] componentsInChildren = this.cachedModelTransform.GetComponentsInChildren<WormFiringSegment>();
-				for (int i = 0; i < componentsInChildren.Length; i++)
+				WormFiringSegment[] firingSegments = this.cachedModelTransform.GetComponentsInChildren<WormFiringSegment>();
+				for (int i = 0; i < firingSegments.Length; i++)
 				{
-					componentsInChildren[i].enabled = false;
+					firingSegments[i].enabled = false;
 				}
 			}
 		}

@@ -15,11 +15,11 @@ namespace VF2PortEntityStates.FrostWisp
             // Removes the model at once instead of using the usual death animation and ragdoll.
             if (modelLocator)
             {
-                if ((bool)modelLocator.modelBaseTransform)
+                if (modelLocator.modelBaseTransform)
                 {
                     EntityState.Destroy(modelLocator.modelBaseTransform.gameObject);
                 }
-                if ((bool)modelLocator.modelTransform)
+                if (modelLocator.modelTransform)
                 {
                     EntityState.Destroy(modelLocator.modelTransform.gameObject);
                 }

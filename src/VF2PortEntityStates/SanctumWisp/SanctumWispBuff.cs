@@ -22,7 +22,7 @@ namespace VF2PortEntityStates.SanctumWisp
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if ((bool)NetworkServer.active)
+            if (NetworkServer.active)
             {
                 foreach (TeamComponent teamMember in TeamComponent.GetTeamMembers(base.teamComponent.teamIndex))
                 {

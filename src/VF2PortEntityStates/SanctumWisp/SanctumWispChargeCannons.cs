@@ -31,29 +31,29 @@ namespace VF2PortEntityStates.SanctumWisp
             base.OnEnter();
             // The sound rate is scaled so its 2 s clip fits the charge; with attack speed 2 and a
             // base of 2 s it plays at rate 2 over 1 s.
-            soundID = Util.PlayAttackSpeedSound(attackString, gameObject, base.characterBody.attackSpeed * (2f / baseDuration));
+            soundID = Util.PlayAttackSpeedSound(attackString, gameObject, base.characterBody.attackSpeed * (soundDuration / baseDuration));
             duration = baseDuration / base.characterBody.attackSpeed;
             Transform modelTransform = GetModelTransform();
             GetModelAnimator();
             PlayAnimation("Body", "ChargeCannons", "ChargeCannons.playbackRate", duration);
-            if ((bool)modelTransform)
+            if (modelTransform)
             {
-                ChildLocator component = modelTransform.GetComponent<ChildLocator>();
-                if ((bool)component)
+                ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    Transform transform = component.FindChild("MuzzleLeft");
-                    Transform transform2 = component.FindChild("MuzzleRight");
-                    if ((bool)transform)
+                    Transform muzzleLeft = childLocator.FindChild("MuzzleLeft");
+                    Transform muzzleRight = childLocator.FindChild("MuzzleRight");
+                    if (muzzleLeft)
                     {
-                        transform.GetComponent<ParticleSystem>().Play();
+                        muzzleLeft.GetComponent<ParticleSystem>().Play();
                     }
-                    if ((bool)transform2)
+                    if (muzzleRight)
                     {
-                        transform2.GetComponent<ParticleSystem>().Play();
+                        muzzleRight.GetComponent<ParticleSystem>().Play();
                     }
                 }
             }
-            if ((bool)characterBody)
+            if (characterBody)
             {
                 characterBody.SetAimTimer(duration);
             }
@@ -70,20 +70,20 @@ namespace VF2PortEntityStates.SanctumWisp
             PlayAnimation("Body", "Idle");
             base.OnExit();
             Transform modelTransform = GetModelTransform();
-            if ((bool)modelTransform)
+            if (modelTransform)
             {
-                ChildLocator component = modelTransform.GetComponent<ChildLocator>();
-                if ((bool)component)
+                ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    Transform transform = component.FindChild("MuzzleLeft");
-                    Transform transform2 = component.FindChild("MuzzleRight");
-                    if ((bool)transform)
+                    Transform muzzleLeft = childLocator.FindChild("MuzzleLeft");
+                    Transform muzzleRight = childLocator.FindChild("MuzzleRight");
+                    if (muzzleLeft)
                     {
-                        transform.GetComponent<ParticleSystem>().Stop(withChildren: false, ParticleSystemStopBehavior.StopEmitting);
+                        muzzleLeft.GetComponent<ParticleSystem>().Stop(withChildren: false, ParticleSystemStopBehavior.StopEmitting);
                     }
-                    if ((bool)transform2)
+                    if (muzzleRight)
                     {
-                        transform2.GetComponent<ParticleSystem>().Stop(withChildren: false, ParticleSystemStopBehavior.StopEmitting);
+                        muzzleRight.GetComponent<ParticleSystem>().Stop(withChildren: false, ParticleSystemStopBehavior.StopEmitting);
                     }
                 }
             }
@@ -96,8 +96,7 @@ namespace VF2PortEntityStates.SanctumWisp
             // peers.
             if (base.fixedAge >= duration && base.isAuthority)
             {
-                SanctumWispFireCannons nextState = new SanctumWispFireCannons();
-                outer.SetNextState(nextState);
+                outer.SetNextState(new SanctumWispFireCannons());
                 return;
             }
         }

@@ -37,7 +37,7 @@ namespace VF2PortEntityStates.SanctumWisp
             Ray aimRay = GetAimRay();
             // Fixed at 2 s divided by attack speed; the static baseDuration is not used.
             duration = 2f / base.characterBody.attackSpeed;
-            if ((bool)effectPrefab)
+            if (effectPrefab)
             {
                 EffectManager.SimpleMuzzleFlash(effectPrefab, base.gameObject, "MuzzleLeft", transmit: false);
                 EffectManager.SimpleMuzzleFlash(effectPrefab, base.gameObject, "MuzzleRight", transmit: false);
@@ -45,22 +45,22 @@ namespace VF2PortEntityStates.SanctumWisp
             PlayAnimation("Body", "FireCannons", "FireCannons.playbackRate", duration);
             // Only the authority fires, once per muzzle that is found, both along the same aim
             // direction.
-            if (base.isAuthority && (bool)base.modelLocator && (bool)base.modelLocator.modelTransform)
+            if (base.isAuthority && base.modelLocator && base.modelLocator.modelTransform)
             {
-                ChildLocator component = base.modelLocator.modelTransform.GetComponent<ChildLocator>();
-                if ((bool)component)
+                ChildLocator childLocator = base.modelLocator.modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    int childIndex = component.FindChildIndex("MuzzleLeft");
-                    int childIndex2 = component.FindChildIndex("MuzzleRight");
-                    Transform transform = component.FindChild(childIndex);
-                    Transform transform2 = component.FindChild(childIndex2);
-                    if ((bool)transform)
+                    int childIndexLeft = childLocator.FindChildIndex("MuzzleLeft");
+                    int childIndexRight = childLocator.FindChildIndex("MuzzleRight");
+                    Transform muzzleLeft = childLocator.FindChild(childIndexLeft);
+                    Transform muzzleRight = childLocator.FindChild(childIndexRight);
+                    if (muzzleLeft)
                     {
-                        ProjectileManager.instance.FireProjectile(projectilePrefab, transform.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat * damageCoefficient, force, Util.CheckRoll(critStat, base.characterBody.master));
+                        ProjectileManager.instance.FireProjectile(projectilePrefab, muzzleLeft.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat * damageCoefficient, force, Util.CheckRoll(critStat, base.characterBody.master));
                     }
-                    if ((bool)transform2)
+                    if (muzzleRight)
                     {
-                        ProjectileManager.instance.FireProjectile(projectilePrefab, transform2.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat * damageCoefficient, force, Util.CheckRoll(critStat, base.characterBody.master));
+                        ProjectileManager.instance.FireProjectile(projectilePrefab, muzzleRight.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat * damageCoefficient, force, Util.CheckRoll(critStat, base.characterBody.master));
                     }
                 }
             }
