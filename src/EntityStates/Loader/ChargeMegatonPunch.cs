@@ -47,7 +47,7 @@ namespace EntityStates.Loader
         {
             // Charge visuals, animation and the crosshair override only exist once the charge
             // threshold was reached, so they are cleaned up only in that case.
-            if ((bool)chargeVfxInstanceTransform)
+            if (chargeVfxInstanceTransform)
             {
                 Destroy(chargeVfxInstanceTransform.gameObject);
                 base.PlayAnimation("Gesture, Additive", "Empty");
@@ -74,23 +74,23 @@ namespace EntityStates.Loader
             base.characterBody.SetAimTimer(3f);
             // Runs once, on the first tick past the threshold, because chargeVfxInstanceTransform
             // is non-null from then on.
-            if (!chargeVfxInstanceTransform && charge >= BaseChargeFist.minChargeForChargedAttack && (bool)BaseChargeFist.chargeVfxPrefab)
+            if (!chargeVfxInstanceTransform && charge >= BaseChargeFist.minChargeForChargedAttack && BaseChargeFist.chargeVfxPrefab)
             {
-                if ((bool)BaseChargeFist.crosshairOverridePrefab && crosshairOverrideRequest == null)
+                if (BaseChargeFist.crosshairOverridePrefab && crosshairOverrideRequest == null)
                 {
                     crosshairOverrideRequest = CrosshairUtils.RequestOverrideForBody(base.characterBody, BaseChargeFist.crosshairOverridePrefab, CrosshairUtils.OverridePriority.Skill);
                 }
 
-                Transform transform = FindModelChild(BaseChargeFist.chargeVfxChildLocatorName);
-                if ((bool)transform)
+                Transform chargeVfxParent = FindModelChild(BaseChargeFist.chargeVfxChildLocatorName);
+                if (chargeVfxParent)
                 {
-                    chargeVfxInstanceTransform = UnityEngine.Object.Instantiate(BaseChargeFist.chargeVfxPrefab, transform).transform;
-                    ScaleParticleSystemDuration component = chargeVfxInstanceTransform.GetComponent<ScaleParticleSystemDuration>();
-                    if ((bool)component)
+                    chargeVfxInstanceTransform = UnityEngine.Object.Instantiate(BaseChargeFist.chargeVfxPrefab, chargeVfxParent).transform;
+                    ScaleParticleSystemDuration scaleParticleSystemDuration = chargeVfxInstanceTransform.GetComponent<ScaleParticleSystemDuration>();
+                    if (scaleParticleSystemDuration)
                     {
                         // The particles last for the rest of the charge window; with a threshold
                         // of 0.2 and a 2.5 s charge, that is 2 s.
-                        component.newDuration = (1f - BaseChargeFist.minChargeForChargedAttack) * chargeDuration;
+                        scaleParticleSystemDuration.newDuration = (1f - BaseChargeFist.minChargeForChargedAttack) * chargeDuration;
                     }
                 }
                 PlayCrossfade("Gesture, Additive", "ChargePunchIntro", "ChargePunchIntro.playbackRate", chargeDuration, 0.1f);
