@@ -53,7 +53,7 @@ namespace ForgottenRelics
             CharacterMaster senderMaster = args.GetSenderMaster();
             // The sender needs both a master and a body. The builder appears 2 units above the
             // model base.
-            if ((bool)senderMaster && (bool)senderMaster.GetBody())
+            if (senderMaster && senderMaster.GetBody())
             {
                 UnityEngine.Object.Instantiate<GameObject>(VF2ContentPackProvider.materialMaker, senderMaster.GetBody().modelLocator.modelBaseTransform.position + Vector3.up * 2f, Quaternion.identity);
             }
@@ -179,7 +179,7 @@ namespace ForgottenRelics
                 mainMenuRelicInstance = UnityEngine.Object.Instantiate(VF2ContentPackProvider.iscLooseRelic.prefab, new Vector3(5.2712f, -7.1436f, 74.463f), Quaternion.identity);
                 mainMenuRelicInstance.transform.localScale = new Vector3(2.645209f, 2.645209f, 2.645209f);
                 Transform child = mainMenuRelicInstance.transform.GetChild(1);
-                if ((bool)child)
+                if (child)
                 {
                     // Random rotations on three axes from the application rng give the relic's
                     // child a different orientation each time it is spawned.
@@ -300,13 +300,13 @@ namespace DralaTo
         /// </summary>
         private void HandleResetDccs(ResetDccs resetDccs)
         {
-            int idealCategory;
-            if (!FindDccsCategoryFromName(resetDccs.targetDccs, resetDccs.categoryName, out idealCategory))
+            int categoryIndex;
+            if (!FindDccsCategoryFromName(resetDccs.targetDccs, resetDccs.categoryName, out categoryIndex))
             {
                 return;
             }
 
-            ref var targetDccCategory = ref resetDccs.targetDccs.categories[idealCategory];
+            ref var targetDccCategory = ref resetDccs.targetDccs.categories[categoryIndex];
             for (int i = 0; i < targetDccCategory.cards.Length; i++)
             {
                 if (targetDccCategory.cards[i] == resetDccs.directorCardToRemove)
@@ -377,8 +377,7 @@ namespace DralaTo
                     continue;
                 }
                 {
-                    DccsPool.PoolEntry[] includedIfConditionsMet = targetPoolCategory.includedIfConditionsMet;
-                    HandleDccsPoolEntries(includedIfConditionsMet, categoryToCard);
+                    HandleDccsPoolEntries(targetPoolCategory.includedIfConditionsMet, categoryToCard);
                     HandleDccsPoolEntries(targetPoolCategory.includedIfNoConditionsMet, categoryToCard);
                 }
             }
@@ -401,15 +400,15 @@ namespace DralaTo
         {
             for (int i = 0; i < dccs.categories.Length; i++)
             {
-                ref DirectorCardCategorySelection.Category targetMonsterCategory = ref dccs.categories[i];
+                ref DirectorCardCategorySelection.Category targetCategory = ref dccs.categories[i];
 
-                if (!categoryToCard.TryGetValue(targetMonsterCategory.name, out var cardsToAdd))
+                if (!categoryToCard.TryGetValue(targetCategory.name, out var cardsToAdd))
                 {
                     continue;
                 }
 
 
-                ref DirectorCard[] cards = ref targetMonsterCategory.cards;
+                ref DirectorCard[] cards = ref targetCategory.cards;
                 for (int j = 0; j < cardsToAdd.Count; j++)
                 {
                     var cardRequest = cardsToAdd[j];
@@ -420,7 +419,7 @@ namespace DralaTo
                     if (!cards.Contains(cardRequest))
                     {
                         HG.ArrayUtils.ArrayAppend(ref cards, ref cardRequest);
-                        resetDccsOnDisabled.Add(new ResetDccs { targetDccs = dccs, directorCardToRemove = cardRequest, categoryName = targetMonsterCategory.name });
+                        resetDccsOnDisabled.Add(new ResetDccs { targetDccs = dccs, directorCardToRemove = cardRequest, categoryName = targetCategory.name });
                     }
                 }
             }
