@@ -63,7 +63,7 @@ namespace ForgottenRelics
 			var master = args.GetSenderMaster();
 			if (master && master.GetBody())
 			{
-				var t = Instantiate(VF2ContentPackProvider.materialMaker, master.GetBody().modelLocator.modelBaseTransform.position + Vector3.up * 2, Quaternion.identity);
+				Instantiate(VF2ContentPackProvider.materialMaker, master.GetBody().modelLocator.modelBaseTransform.position + Vector3.up * 2, Quaternion.identity);
 
 			}
 		}
@@ -132,29 +132,29 @@ namespace ForgottenRelics
 		{
 			// Edits are made on a copy so the loaded asset stays unchanged; the copy is destroyed
 			// once it has been cloned.
-			GameObject original = Instantiate(LegacyResourcesAPI.Load<GameObject>("prefabs/networkedobjects/PortalArtifactworld"));
+			GameObject editor = Instantiate(LegacyResourcesAPI.Load<GameObject>("prefabs/networkedobjects/PortalArtifactworld"));
 
-			original.GetComponent<RoR2.GenericInteraction>().contextToken = "INTERACTIBLE_STATICPORTAL_CONTEXT";
+			editor.GetComponent<RoR2.GenericInteraction>().contextToken = "INTERACTIBLE_STATICPORTAL_CONTEXT";
 
-			Transform effectTransform = original.transform.GetChild(0);
+			Transform visuals = editor.transform.GetChild(0);
 
 			// These child indices depend on the portal prefab's hierarchy, and GetChild throws if
 			// a child is not there.
-			effectTransform.GetChild(1).GetComponent<MeshRenderer>().material.SetColor("_TintColor", Color.magenta);
-			effectTransform.GetChild(2).GetComponent<Light>().color = Color.magenta;
+			visuals.GetChild(1).GetComponent<MeshRenderer>().material.SetColor("_TintColor", Color.magenta);
+			visuals.GetChild(2).GetComponent<Light>().color = Color.magenta;
 
-			Transform ps = effectTransform.GetChild(1).GetChild(0);
+			Transform vfx = visuals.GetChild(1).GetChild(0);
 
-			var main1 = ps.GetComponent<ParticleSystem>().main;
-			main1.startColor = Color.magenta;
-			ps.GetComponent<ParticleSystemRenderer>().material.SetColor("_TintColor", Color.magenta);
+			var main = vfx.GetComponent<ParticleSystem>().main;
+			main.startColor = Color.magenta;
+			vfx.GetComponent<ParticleSystemRenderer>().material.SetColor("_TintColor", Color.magenta);
 
-			original.SetActive(true);
+			editor.SetActive(true);
 
 			// The clone is the prefab that is kept, so every recolour has to happen on the copy
 			// before this call.
-			staticPortalPrefab = PrefabAPI.InstantiateClone(original, "VF2StaticPortal");
-			Destroy(original);
+			staticPortalPrefab = PrefabAPI.InstantiateClone(editor, "VF2StaticPortal");
+			Destroy(editor);
 			PlasmaLog.Log("Registered prefab: " + staticPortalPrefab.name);
 		}
 
@@ -186,15 +186,15 @@ namespace ForgottenRelics
 			{
 				mainMenuRelicInstance = GameObject.Instantiate(VF2ContentPackProvider.iscLooseRelic.prefab, new Vector3(5.2712f, -7.1436f, 74.463f), Quaternion.identity);
 				mainMenuRelicInstance.transform.localScale = new Vector3(2.645209f, 2.645209f, 2.645209f);
-				Transform chls = mainMenuRelicInstance.transform.GetChild(1);
+				Transform child = mainMenuRelicInstance.transform.GetChild(1);
 
-				if (chls)
+				if (child)
 				{
 					// Rotating the second child about three axes by random angles gives the relic
 					// a different pose on each spawn.
-					chls.Rotate(Vector3.up, RoR2Application.rng.RangeFloat(0, 360));
-					chls.Rotate(Vector3.forward, RoR2Application.rng.RangeFloat(0, 360));
-					chls.Rotate(Vector3.left, RoR2Application.rng.RangeFloat(0, 360));
+					child.Rotate(Vector3.up, RoR2Application.rng.RangeFloat(0, 360));
+					child.Rotate(Vector3.forward, RoR2Application.rng.RangeFloat(0, 360));
+					child.Rotate(Vector3.left, RoR2Application.rng.RangeFloat(0, 360));
 				}
 			}
 		}
