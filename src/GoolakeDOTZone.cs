@@ -8,7 +8,7 @@ public class GoolakeDOTZone : MonoBehaviour
         // Only colliders that carry a CharacterBody on the same object are affected; child
         // hitboxes are ignored.
         CharacterBody characterBody = other.GetComponent<CharacterBody>();
-        if ((bool)characterBody)
+        if (characterBody)
         {
             // A one-second buff refreshed every physics step while inside, so the slow lasts about
             // a second after leaving.

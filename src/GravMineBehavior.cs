@@ -36,8 +36,8 @@ public class GravMineBehavior : MonoBehaviour
     {
         // The blast and the cooldown only run on the server; on clients canTrigger stays true and
         // the timer never counts down.
-        if ((bool)NetworkServer.active && canTrigger &&
-            (bool)other.GetComponent<CharacterBody>())
+        if (NetworkServer.active && canTrigger &&
+            other.GetComponent<CharacterBody>())
         {
             Trigger();
         }
@@ -71,7 +71,7 @@ public class GravMineBehavior : MonoBehaviour
         // again.
         cooldownTimer = cooldownAmount;
         canTrigger = false;
-        if ((bool)activeEffect)
+        if (activeEffect)
         {
             activeEffect.SetActive(false);
         }

@@ -128,7 +128,7 @@ public class SkyboxMaterialControllerComponent : MonoBehaviour
         switch (RenderSettings.skybox.shader.name)
         {
             case "Skybox/6 Sided":
-                _Tint = (Color32)RenderSettings.skybox.GetColor("_Tint");
+                _Tint = RenderSettings.skybox.GetColor("_Tint");
                 _Exposure = RenderSettings.skybox.GetFloat("_Exposure");
                 _Rotation = RenderSettings.skybox.GetFloat("_Rotation");
                 SixSided_FrontTex = RenderSettings.skybox.GetTexture("_FrontTex");
@@ -140,14 +140,14 @@ public class SkyboxMaterialControllerComponent : MonoBehaviour
                 break;
 
             case "Skybox/Cubemap":
-                _Tint = (Color32)RenderSettings.skybox.GetColor("_Tint");
+                _Tint = RenderSettings.skybox.GetColor("_Tint");
                 _Exposure = RenderSettings.skybox.GetFloat("_Exposure");
                 _Rotation = RenderSettings.skybox.GetFloat("_Rotation");
                 Cubemap_Tex = RenderSettings.skybox.GetTexture("_Tex");
                 break;
 
             case "Skybox/Panoramic":
-                _Tint = (Color32)RenderSettings.skybox.GetColor("_Tint");
+                _Tint = RenderSettings.skybox.GetColor("_Tint");
                 _Exposure = RenderSettings.skybox.GetFloat("_Exposure");
                 _Rotation = RenderSettings.skybox.GetFloat("_Rotation");
                 Panoramic_MainTex = RenderSettings.skybox.GetTexture("_MainTex");

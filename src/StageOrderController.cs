@@ -75,7 +75,7 @@ public class StageOrderController : NetworkBehaviour
         // whose toggle makes the two equal again.
         if (syncStageOrder != normalStageOrder)
         {
-            if ((bool)NetworkServer.active)
+            if (NetworkServer.active)
             {
                 syncStageOrder = normalStageOrder;
             }

@@ -27,25 +27,25 @@ public class TheCoolerRampFog : MonoBehaviour
         // Builds a RampFog at runtime; each field's overrideState must be true or the profile's
         // values win over the set value.
         RampFog rampFog = ScriptableObject.CreateInstance<RampFog>();
-        ((ParameterOverride<bool>)(object)rampFog.enabled).value = true;
-        ((ParameterOverride<float>)(object)rampFog.fogIntensity).value = intensity;
-        ((ParameterOverride)rampFog.fogIntensity).overrideState = true;
-        ((ParameterOverride<float>)(object)rampFog.fogPower).value = power;
-        ((ParameterOverride)rampFog.fogPower).overrideState = true;
-        ((ParameterOverride<float>)(object)rampFog.fogOne).value = fogOne;
-        ((ParameterOverride)rampFog.fogOne).overrideState = true;
-        ((ParameterOverride<float>)(object)rampFog.fogZero).value = fogZero;
-        ((ParameterOverride)rampFog.fogZero).overrideState = true;
-        ((ParameterOverride<Color>)(object)rampFog.fogColorStart).value = startColor;
-        ((ParameterOverride)rampFog.fogColorStart).overrideState = true;
-        ((ParameterOverride<Color>)(object)rampFog.fogColorMid).value = middleColor;
-        ((ParameterOverride)rampFog.fogColorMid).overrideState = true;
-        ((ParameterOverride<Color>)(object)rampFog.fogColorEnd).value = endColor;
-        ((ParameterOverride)rampFog.fogColorEnd).overrideState = true;
-        ((ParameterOverride<float>)(object)rampFog.skyboxStrength).value = skyboxPower;
-        ((ParameterOverride)rampFog.skyboxStrength).overrideState = true;
+        rampFog.enabled.value = true;
+        rampFog.fogIntensity.value = intensity;
+        rampFog.fogIntensity.overrideState = true;
+        rampFog.fogPower.value = power;
+        rampFog.fogPower.overrideState = true;
+        rampFog.fogOne.value = fogOne;
+        rampFog.fogOne.overrideState = true;
+        rampFog.fogZero.value = fogZero;
+        rampFog.fogZero.overrideState = true;
+        rampFog.fogColorStart.value = startColor;
+        rampFog.fogColorStart.overrideState = true;
+        rampFog.fogColorMid.value = middleColor;
+        rampFog.fogColorMid.overrideState = true;
+        rampFog.fogColorEnd.value = endColor;
+        rampFog.fogColorEnd.overrideState = true;
+        rampFog.skyboxStrength.value = skyboxPower;
+        rampFog.skyboxStrength.overrideState = true;
         // Adds to the shared profile asset; if that profile already holds a RampFog, Unity's
         // post-processing AddSettings throws.
-        target.profile.AddSettings((PostProcessEffectSettings)(object)rampFog);
+        target.profile.AddSettings(rampFog);
     }
 }

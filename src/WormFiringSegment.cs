@@ -36,7 +36,7 @@ public class WormFiringSegment : MonoBehaviour
             isTriggered = true;
         }
         // The countdown pauses while underground or while any reference is missing.
-        if (isTriggered && !bodyPositions.underground && (bool)projectilePrefab && (bool)characterBody && (bool)target)
+        if (isTriggered && !bodyPositions.underground && projectilePrefab && characterBody && target)
         {
             timer -= Time.fixedDeltaTime;
             if (timer <= 0f)
@@ -46,7 +46,7 @@ public class WormFiringSegment : MonoBehaviour
 
                 // Clients also reset the timer and pass the trigger on, but only the server spawns
                 // the projectile.
-                if ((bool)NetworkServer.active && (bool)projectilePrefab)
+                if (NetworkServer.active && projectilePrefab)
                 {
                     FireProjectileInfo fireProjectileInfo = default(FireProjectileInfo);
                     fireProjectileInfo.owner = characterBody.gameObject;
@@ -60,7 +60,7 @@ public class WormFiringSegment : MonoBehaviour
                     fireProjectileInfo.force = 2f;
                     ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                 }
-                if ((bool)toTrigger)
+                if (toTrigger)
                 {
                     toTrigger.isTriggered = true;
                 }
