@@ -44,7 +44,7 @@ public class PlantPlacer : MonoBehaviour
         {
             // A negative instance id wraps around when cast to ulong; the product can also
             // overflow, which only mixes the bits.
-            seed = (ulong)(Time.realtimeSinceStartup * 10f) * (ulong)((Object)base.gameObject).GetInstanceID();
+            seed = (ulong)(Time.realtimeSinceStartup * 10f) * (ulong)base.gameObject.GetInstanceID();
         }
         rng = new Xoroshiro128Plus(seed);
         if (!plantPrefab)
@@ -56,27 +56,27 @@ public class PlantPlacer : MonoBehaviour
         for (int i = 0; i < toPlace; i++)
         {
             // Random angle in radians, a full turn of about 2π.
-            float num = rng.RangeFloat(0f, 6.28318f);
+            float angle = rng.RangeFloat(0f, 6.28318f);
             // The distance is radius times a uniform value, so points cluster toward the centre
             // rather than spreading evenly over the area; for example, half the samples fall
             // within radius/2.
-            float value = rng.RangeFloat(0f, 1f);
-            float value2 = rng.RangeFloat(0f, 360f);
-            // Tilt jitter on x and z within plus or minus maxPrefabAngle degrees; value2 is a free
+            float pos = rng.RangeFloat(0f, 1f);
+            float angley = rng.RangeFloat(0f, 360f);
+            // Tilt jitter on x and z within plus or minus maxPrefabAngle degrees; angley is a free
             // spin about y.
-            float num2 = rng.RangeFloat(0f - maxPrefabAngle, maxPrefabAngle);
-            float num3 = rng.RangeFloat(0f - maxPrefabAngle, maxPrefabAngle);
+            float anglex = rng.RangeFloat(-maxPrefabAngle, maxPrefabAngle);
+            float angleZ = rng.RangeFloat(-maxPrefabAngle, maxPrefabAngle);
 
             // Triggers are ignored, and hits steeper than maxSlope degrees are skipped rather than
             // retried.
-            if (Physics.Raycast(new Vector3(base.transform.position.x + Mathf.Sin(num) * radius * value, base.transform.position.y, base.transform.position.z + Mathf.Cos(num) * radius * value), Vector3.down, out var hitInfo, maxCastRange, -1, QueryTriggerInteraction.Ignore) && Vector3.Angle(hitInfo.normal, Vector3.up) < maxSlope)
+            if (Physics.Raycast(new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius * pos, base.transform.position.y, base.transform.position.z + Mathf.Cos(angle) * radius * pos), Vector3.down, out var hitInfo, maxCastRange, -1, QueryTriggerInteraction.Ignore) && Vector3.Angle(hitInfo.normal, Vector3.up) < maxSlope)
             {
                 // The prefab is aligned to the surface normal, then sunk placementDepth along
                 // world down.
-                GameObject obj = Object.Instantiate(plantPrefab, new Vector3(hitInfo.point.x, hitInfo.point.y - placementDepth, hitInfo.point.z), Quaternion.FromToRotation(Vector3.up, hitInfo.normal));
-                obj.transform.Rotate(new Vector3(num2, value2, num3));
+                GameObject go = Object.Instantiate(plantPrefab, new Vector3(hitInfo.point.x, hitInfo.point.y - placementDepth, hitInfo.point.z), Quaternion.FromToRotation(Vector3.up, hitInfo.normal));
+                go.transform.Rotate(new Vector3(anglex, angley, angleZ));
                 // Parenting keeps the world pose, so the plants move with this object afterward.
-                obj.transform.SetParent(base.transform, true);
+                go.transform.SetParent(base.transform, true);
             }
         }
     }
@@ -86,12 +86,12 @@ public class PlantPlacer : MonoBehaviour
         Gizmos.color = Color.green;
         // The editor gizmo draws the top and bottom rings of the cast cylinder in 32 segments (2π
         // / 0.19634), plus vertical edges.
-        for (float num = 0f; num <= 6.28318f; num += 0.19634f)
+        for (float angle = 0f; angle <= 6.28318f; angle += 0.19634f)
         {
-            float num2 = num - 0.19634f;
-            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(num2) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(num2) * radius), new Vector3(base.transform.position.x + Mathf.Sin(num) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(num) * radius));
-            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(num2) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(num2) * radius), new Vector3(base.transform.position.x + Mathf.Sin(num) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(num) * radius));
-            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(num) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(num) * radius), new Vector3(base.transform.position.x + Mathf.Sin(num) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(num) * radius));
+            float inter = angle - 0.19634f;
+            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(inter) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(inter) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(angle) * radius));
+            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(inter) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(inter) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(angle) * radius));
+            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(angle) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(angle) * radius));
         }
     }
 }
