@@ -73,10 +73,10 @@ public class PlantPlacer : MonoBehaviour
             {
                 // The prefab is aligned to the surface normal, then sunk placementDepth along
                 // world down.
-                GameObject go = Object.Instantiate(plantPrefab, new Vector3(hitInfo.point.x, hitInfo.point.y - placementDepth, hitInfo.point.z), Quaternion.FromToRotation(Vector3.up, hitInfo.normal));
-                go.transform.Rotate(new Vector3(anglex, angley, angleZ));
+                GameObject plant = Object.Instantiate(plantPrefab, new Vector3(hitInfo.point.x, hitInfo.point.y - placementDepth, hitInfo.point.z), Quaternion.FromToRotation(Vector3.up, hitInfo.normal));
+                plant.transform.Rotate(new Vector3(anglex, angley, angleZ));
                 // Parenting keeps the world pose, so the plants move with this object afterward.
-                go.transform.SetParent(base.transform, true);
+                plant.transform.SetParent(base.transform, true);
             }
         }
     }
@@ -88,9 +88,9 @@ public class PlantPlacer : MonoBehaviour
         // / 0.19634), plus vertical edges.
         for (float angle = 0f; angle <= 6.28318f; angle += 0.19634f)
         {
-            float inter = angle - 0.19634f;
-            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(inter) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(inter) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(angle) * radius));
-            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(inter) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(inter) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(angle) * radius));
+            float previousAngle = angle - 0.19634f;
+            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(previousAngle) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(previousAngle) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(angle) * radius));
+            Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(previousAngle) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(previousAngle) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(angle) * radius));
             Gizmos.DrawLine(new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y, base.transform.position.z + Mathf.Cos(angle) * radius), new Vector3(base.transform.position.x + Mathf.Sin(angle) * radius, base.transform.position.y - maxCastRange, base.transform.position.z + Mathf.Cos(angle) * radius));
         }
     }

@@ -12,12 +12,12 @@ public class VF2ModelLocator : ModelLocator
     {
         // Instantiated under modelBaseTransform; the parent is set again and the pose zeroed
         // below.
-        GameObject vf2 = Object.Instantiate(Resources.Load<GameObject>(prefabBody).GetComponent<ModelLocator>().modelTransform
+        GameObject model = Object.Instantiate(Resources.Load<GameObject>(prefabBody).GetComponent<ModelLocator>().modelTransform
             .gameObject, modelBaseTransform);
         // The tint is only applied for the default Lemurian prefab path.
         if (prefabBody == "prefabs/characterbodies/LemurianBody")
         {
-            CharacterModel modelBase = vf2.GetComponent<CharacterModel>();
+            CharacterModel modelBase = model.GetComponent<CharacterModel>();
             // The material is cloned first so the colour change does not alter the shared material
             // on every Lemurian.
             modelBase.baseRendererInfos[0].defaultMaterial = Object.Instantiate(modelBase.baseRendererInfos[0].defaultMaterial);
@@ -25,16 +25,16 @@ public class VF2ModelLocator : ModelLocator
         }
         // The copied model still points at its source body's components, so it is rewired to this
         // body's input, direction, body and health.
-        vf2.GetComponent<AimAnimator>().inputBank = GetComponent<InputBankTest>();
-        vf2.GetComponent<AimAnimator>().directionComponent = GetComponent<CharacterDirection>();
-        vf2.GetComponent<CharacterModel>().body = GetComponent<CharacterBody>();
-        foreach (HurtBox hurtBox in vf2.GetComponentsInChildren<HurtBox>())
+        model.GetComponent<AimAnimator>().inputBank = GetComponent<InputBankTest>();
+        model.GetComponent<AimAnimator>().directionComponent = GetComponent<CharacterDirection>();
+        model.GetComponent<CharacterModel>().body = GetComponent<CharacterBody>();
+        foreach (HurtBox hurtBox in model.GetComponentsInChildren<HurtBox>())
         {
             hurtBox.healthComponent = GetComponent<HealthComponent>();
         }
-        vf2.transform.SetParent(modelBaseTransform);
-        vf2.transform.localPosition = Vector3.zero;
-        vf2.transform.localRotation = Quaternion.identity;
-        modelTransform = vf2.transform;
+        model.transform.SetParent(modelBaseTransform);
+        model.transform.localPosition = Vector3.zero;
+        model.transform.localRotation = Quaternion.identity;
+        modelTransform = model.transform;
     }
 }
